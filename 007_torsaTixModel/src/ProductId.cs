@@ -1,0 +1,784 @@
+namespace torsaTix.Model
+{
+    /// <summary>
+    /// Backed by uint so that values above int.MaxValue, such as 2228685970, fit. Casting a member
+    /// to int wraps those values negative: 2228685970 becomes -2066281326.
+    /// </summary>
+    public enum ProductId : uint
+    {
+        /// <summary>
+        /// Zero is also the value of default(ProductId) and of any uninitialised field, so an unset
+        /// id reads as Error rather than as UNKNOWN.
+        /// </summary>
+        Error = 0,
+
+        /// <summary>
+        /// The unchecked cast turns -1 into the top uint value, 4294967295 (0xFFFFFFFF). No real
+        /// device code can take this value, so it is free to mean "not recognised".
+        /// </summary>
+        UNKNOWN = unchecked((uint)(-1)),     // (int)0xffFFffFF
+
+        /// <summary>
+        /// Members that carry a ProductId attribute supply a measuring range, unit, format string
+        /// and sometimes a default bus address. Members without that attribute carry none of these
+        /// values.
+        /// </summary>
+        [ProductId(UpperRange = 300.0f, LowerRange = 0.0f, Unit = "ppb", FormatString = "F2"), Text("PID_CT_500")]
+        [FullName("PID_CT_500_Fluorometer")]
+        CT500 = 50662,
+
+        [ProductId(UpperRange = 300.0f, LowerRange = 0.0f, Unit = "ppb", FormatString = "F2"), Text("PID_CT_500S")]
+        [FullName("PID_CT_500S")]
+        CT500S = 50663,
+
+        /// <summary>
+        /// DefaultAddress is set on only some entries. Where it is absent, the attribute's own
+        /// default applies, not the value 10 used here.
+        /// </summary>
+        [ProductId(UpperRange = 300.0f, LowerRange = 0.0f, Unit = "ppb", FormatString = "F2", DefaultAddress = 10), Text("PID_ST_500")]
+        [FullName("PID_ST_500_Fluorometer")]
+        ST500 = 50661,
+
+        /// <summary>
+        /// Uses the same Text and FullName keys as ST500 but a wider range (0 to 1000) and format
+        /// F0. Code that looks entries up by text key must not assume that the key identifies a
+        /// single range.
+        /// </summary>
+        [ProductId(UpperRange = 1000.0f, LowerRange = 0.0f, Unit = "ppb", FormatString = "F0"), Text("PID_ST_500")]
+        [FullName("PID_ST_500_Fluorometer")]
+        ST500JUAN = 88888,
+
+        [ProductId(UpperRange = 300.0f, LowerRange = 0.0f, Unit = "ppb", FormatString = "F2"), Text("PID_ST_510")]
+        [FullName("PID_ST_510_Fluorometer")]
+        ST510 = 50709,
+
+        [ProductId(UpperRange = 10.0f, LowerRange = 0.0f, Unit = "ppm", FormatString = "F1", DefaultAddress = 10), Text("PID_HM_600")]
+        [FullName("PID_HM_600_DOMs_Sensor")]
+        HM600 = 52111,
+
+        [ProductId(UpperRange = 200.0f, LowerRange = 0.0f, Unit = "/m", FormatString = "F0", DefaultAddress = 31), Text("PID_HM_610")]
+        [FullName("PID_HM_610_UVAS_Sensor")]
+        HM610 = 52112,
+
+        [ProductId(UpperRange = 300.0f, LowerRange = 0.0f, Unit = "ppb", FormatString = "F2"), Text("PID_HW_201")]
+        [FullName("PID_HW_201_Sugar")]
+        HW201 = 52217,
+
+        [ProductId(UpperRange = 60.0f, LowerRange = 0.0f, Unit = "ppb", FormatString = "F1"), Text("PID_ST_525")]
+        [FullName("PID_ST_525_Fluorescein")]
+        ST525 = 50665,
+
+        [ProductId(UpperRange = 300.0f, LowerRange = 0.0f, Unit = "ppb", FormatString = "F1"), Text("PID_ST_525SS")]
+        [FullName("PID_ST_525SS_Fluorometer_for_Boiler_Water")]
+        ST525SS = 50666,
+
+
+        /// <summary>
+        /// Carries only Text and FullName, with no range, unit or format. Code that reads these
+        /// values must handle a missing ProductId attribute.
+        /// </summary>
+        [Text("PID_ST_540")]
+        [FullName("PID_ST_540_NDSA")]
+        ST540 = 50667,
+
+
+        [ProductId(UpperRange = 500.0f, LowerRange = 0.0f, Unit = "ppb", FormatString = "F2", DefaultAddress = 59), Text("PID_HM_1500")]
+        [FullName("PID_HM_1500_PAH")]
+        HM1500 = 52411,
+
+        [ProductId(UpperRange = 500.0f, LowerRange = 0.0f, Unit = "ppb", FormatString = "F2", DefaultAddress = 59), Text("PID_HM_1500Ti")]
+        [FullName("PID_HM_1500Ti_PAH")]
+        HM1500Ti = 52416,
+
+        [ProductId(UpperRange = 7.5f, LowerRange = 0.0f, Unit = "ppm", FormatString = "F1"), Text("PID_ST_565")]
+        [FullName("PID_ST_565_Fluorometer_for_HST")]
+        ST565 = 50664,
+
+        /// <summary>
+        /// The integer literal 10 converts implicitly to the float 10.0f, so this range is the same
+        /// as writing 10.0f.
+        /// </summary>
+        [ProductId(UpperRange = 10, LowerRange = 0.0f, Unit = "ppm", FormatString = "F1"), Text("PID_ST_565")]
+        [FullName("PID_ST_565_Fluorometer_for_TTA")]
+        ST565TTA = 50671,
+
+        [ProductId(UpperRange = 20.0f, LowerRange = 0.0f, Unit = "ppm", FormatString = "F1"), Text("PID_ST_588")]
+        [FullName("PID_ST_588_fluorometer_of_fluorescent_polymer")]
+        ST588 = 50692,
+
+        [ProductId(UpperRange = 20.0f, LowerRange = 0.0f, Unit = "ppm", FormatString = "F1"), Text("PID_ST_590")]
+        [FullName("PID_ST_590_fluorometer_of_fluorescent_polymer")]
+        ST590 = 50687,
+
+        /// <summary>
+        /// Shares Text and FullName with ST590 (50687) under a different device code. The display
+        /// text alone cannot tell the two apart.
+        /// </summary>
+        [ProductId(UpperRange = 20.0f, LowerRange = 0.0f, Unit = "ppm", FormatString = "F1"), Text("PID_ST_590")]
+        [FullName("PID_ST_590_fluorometer_of_fluorescent_polymer")]
+        ST590New = 50690,
+
+        /// <summary>
+        /// The member name is in mixed case (St600), unlike its neighbours. Lookups that go by
+        /// member name are case-sensitive.
+        /// </summary>
+        [ProductId(UpperRange = 16.0f, LowerRange = 0.0f, Unit = "%", FormatString = "F1"), Text("PID_ST_600")]
+        [FullName("PID_ST_600_Bleach_16_")]
+        St600 = 50213,
+
+        [ProductId(UpperRange = 4000.0f, LowerRange = 0.0f, Unit = "ppm", FormatString = "F0"), Text("PID_ST_601")]
+        [FullName("PID_ST_601_ClO2")]
+        ST601 = 50214,
+
+        [ProductId(UpperRange = 450.0f, LowerRange = 0.0f, Unit = "ppm", FormatString = "F0"), Text("PID_ST_602")]
+        [FullName("PID_ST_602_Iodine")]
+        ST602 = 50216,
+
+        [ProductId(UpperRange = 2.0f, LowerRange = 0.0f, Unit = "%", FormatString = "F2"), Text("PID_ST_604_Bleach_2_")]
+        [FullName("PID_ST_604_Bleach")]
+        ST604 = 50219,
+
+        /// <summary>
+        /// Uses the same Text key as St600 but a range of 0 to 20 %, not 0 to 16 %. The range
+        /// belongs to the device code, not to the text.
+        /// </summary>
+        [ProductId(UpperRange = 20.0f, LowerRange = 0.0f, Unit = "%", FormatString = "F1"), Text("PID_ST_600")]
+        [FullName("PID_ST_600_Bleach_16_")]
+        ST600T = 50231,
+
+        /// <summary>
+        /// Shares its text with ST601, but the range here is 0 to 0.6 % while ST601 covers 0 to
+        /// 4000 ppm. Unit and format differ too.
+        /// </summary>
+        [ProductId(UpperRange = 0.6f, LowerRange = 0.0f, Unit = "%", FormatString = "F2"), Text("PID_ST_601")]
+        [FullName("PID_ST_601_ClO2")]
+        ST601T = 50232,
+
+        [ProductId(UpperRange = 2.0f, LowerRange = 0.0f, Unit = "%", FormatString = "F2"), Text("PID_ST_604_Bleach_2_")]
+        [FullName("PID_ST_604_Bleach")]
+        ST604T = 50233,
+
+        /// <summary>
+        /// The unit is empty because pH has no unit. The displayed value is the reading formatted
+        /// with F2 and no suffix, for example 7.00. 0x0B is bus address 11.
+        /// </summary>
+        [ProductId(UpperRange = 14.0f, LowerRange = 0.0f, Unit = "", FormatString = "F2", DefaultAddress = 0x0B), Text("PID_ST_710")]
+        [FullName("PID_ST_710_pH")]
+        ST710 = 53001,
+
+        /// <summary>
+        /// The Text and FullName values are literal strings, not resource keys like PID_..., so a
+        /// key lookup for these members may find no entry.
+        /// </summary>
+        [ProductId(UpperRange = 14.0f, LowerRange = 0.0f, Unit = "", FormatString = "F2", DefaultAddress = 0x0B), Text("ST-710D")]
+        [FullName("ST-710D Inline pH Analyzer")]
+        ST710D = 53007,
+
+        [ProductId(UpperRange = 14.0f, LowerRange = 0.0f, Unit = "", FormatString = "F2", DefaultAddress = 0x0B), Text("PID_EC_310")]
+        [FullName("PID_EC_310_pH")]
+        EC310 = 53024,
+
+        [ProductId(UpperRange = 14.0f, LowerRange = 0.0f, Unit = "", FormatString = "F2", DefaultAddress = 0x0B), Text("EC-310D")]
+        [FullName("EC-310D Inline pH Analyzer")]
+        EC310D = 53027,
+
+        [ProductId(UpperRange = 14.0f, LowerRange = 0.0f, Unit = "", FormatString = "F2", DefaultAddress = 0x0B), Text("PID_ST_1710")]
+        [FullName("PID_ST_1710_pH")]
+        ST1710 = 52412,
+
+        /// <summary>
+        /// The range spans -1500 to +1500 mV, the only negative lower bound here apart from none.
+        /// Range checks must allow values below zero. Address 12.
+        /// </summary>
+        [ProductId(UpperRange = 1500.0f, LowerRange = -1500.0f, Unit = "mV", FormatString = "F0", DefaultAddress = 12), Text("PID_ST_711")]
+        [FullName("PID_ST_711_ORP")]
+        ST711 = 53002,
+
+        [ProductId(UpperRange = 1500.0f, LowerRange = -1500.0f, Unit = "mV", FormatString = "F0", DefaultAddress = 12), Text("ST-711D")]
+        [FullName("ST-711D Inline ORP Analyzer")]
+        ST711D = 53008,
+
+        [ProductId(UpperRange = 1500.0f, LowerRange = -1500.0f, Unit = "mV", FormatString = "F0", DefaultAddress = 12), Text("PID_EC_311")]
+        [FullName("PID_EC_311_ORP")]
+        EC311 = 53025,
+
+        [ProductId(UpperRange = 1500.0f, LowerRange = -1500.0f, Unit = "mV", FormatString = "F0", DefaultAddress = 12), Text("EC-311D")]
+        [FullName("EC-311D Inline ORP Analyzer")]
+        EC311D = 53028,
+
+        /// <summary>
+        /// Reports in pH units (0 to 14, F2) even though the device also covers ORP. Address 0x0D
+        /// is 13.
+        /// </summary>
+        [ProductId(UpperRange = 14.0f, LowerRange = 0.0f, Unit = "", FormatString = "F2", DefaultAddress = 0x0D), Text("PID_ST_712")]
+        [FullName("PID_ST_712_pH_ORP")]
+        ST712 = 53003,
+
+        [ProductId(UpperRange = 14.0f, LowerRange = 0.0f, Unit = "", FormatString = "F2", DefaultAddress = 0x0D), Text("ST-712D")]
+        [FullName("ST-712D Inline pH+ORP Analyzer")]
+        ST712D = 53009,
+
+        [ProductId(UpperRange = 14.0f, LowerRange = 0.0f, Unit = "", FormatString = "F2", DefaultAddress = 0x0D), Text("PID_EC_312")]
+        [FullName("PID_EC_312_pH_ORP")]
+        EC312 = 53026,
+
+        [ProductId(UpperRange = 14.0f, LowerRange = 0.0f, Unit = "", FormatString = "F2", DefaultAddress = 0x0D), Text("EC-312D")]
+        [FullName("EC-312D Inline pH+ORP Analyzer")]
+        EC312D = 53029,
+
+        /// <summary>
+        /// The lower bound is 1.0, not 0, so a reading of 0 falls below the stated range. 0x0E is
+        /// address 14.
+        /// </summary>
+        [ProductId(UpperRange = 15000.0f, LowerRange = 1.0f, Unit = "uS/cm", FormatString = "F0", DefaultAddress = 0x0E), Text("PID_ST_720")]
+        [FullName("PID_ST_720_Conductivity")]
+        ST720 = 53101,
+
+        [ProductId(UpperRange = 15000.0f, LowerRange = 1.0f, Unit = "uS/cm", FormatString = "F0", DefaultAddress = 0x0E), Text("ST-720D")]
+        [FullName("ST-720D Conductivity Sensor")]
+        ST720D = 53013,
+
+        [ProductId(UpperRange = 15000.0f, LowerRange = 1.0f, Unit = "uS/cm", FormatString = "F0", DefaultAddress = 0x0E), Text("PID_EC_320")]
+        [FullName("PID_EC_320_Conductivity")]
+        EC320 = 53112,
+
+        [ProductId(UpperRange = 15000.0f, LowerRange = 1.0f, Unit = "uS/cm", FormatString = "F0", DefaultAddress = 0x0E), Text("EC-320D")]
+        [FullName("EC-320D Conductivity Sensor")]
+        EC320D = 53113,
+
+        /// <summary>
+        /// F3 together with an upper bound of 40000 gives display strings up to 40000.000, which is
+        /// 9 characters. Layouts must allow for that width.
+        /// </summary>
+        [ProductId(UpperRange = 40000.0f, LowerRange = 0.001f, Unit = "uS/cm", FormatString = "F3", DefaultAddress = 0x0E), Text("PID_ST_723")]
+        [FullName("PID_ST_723_Conductivity")]
+        ST723 = 53106,
+
+        [ProductId(UpperRange = 200.0f, LowerRange = 0.001f, Unit = "uS/cm", FormatString = "F3", DefaultAddress = 0x0E), Text("PID_ST_725")]
+        [FullName("PID_ST_725_Conductivity")]
+        ST725 = 53108,
+
+        /// <summary>
+        /// The unit is mS/cm, unlike the uS/cm used by the other conductivity entries. 300 mS/cm
+        /// equals 300000 uS/cm.
+        /// </summary>
+        [ProductId(UpperRange = 300.0f, LowerRange = 0.01f, Unit = "mS/cm", FormatString = "F2", DefaultAddress = 0x0E), Text("PID_ST_726")]
+        [FullName("PID_ST_726_Conductivity")]
+        ST726 = 53114,
+
+        /// <summary>
+        /// Has the same underlying value as ST720 (53101). At run time the two members are one
+        /// value, so ToString, Enum.GetName and attribute lookup through the value may resolve to
+        /// either member's name and attributes.
+        /// </summary>
+        [ProductId(UpperRange = 15000.0f, LowerRange = 1.0f, Unit = "uS/cm", FormatString = "F0", DefaultAddress = 0x0E), Text("PID_ST_1720")]
+        [FullName("PID_ST_1720_Conductivity")]
+        ST1720 = 53101,
+
+        /// <summary>
+        /// 0x0F is address 15. The lower bound of 1.0 NTU sits above zero, as it does for the other
+        /// ST-73x entries.
+        /// </summary>
+        [ProductId(UpperRange = 100.0f, LowerRange = 1.0f, Unit = "NTU", FormatString = "F1", DefaultAddress = 0x0F), Text("PID_ST_730")]
+        [FullName("PID_ST_730_Turbidimeter_100_NTU")]
+        ST730 = 53201,
+
+        [ProductId(UpperRange = 200.0f, LowerRange = 1.0f, Unit = "NTU", FormatString = "F1", DefaultAddress = 0x0F), Text("PID_ST_1730")]
+        [FullName("PID_ST_1730_Turbidimeter_100_NTU")]
+        ST1730 = 52414,
+
+        [ProductId(UpperRange = 1000.0f, LowerRange = 1.0f, Unit = "NTU", FormatString = "F0"), Text("PID_ST_730B")]
+        [FullName("PID_ST_730B_Turbidimeter")]
+        ST730B = 53202,
+
+        [ProductId(UpperRange = 10.0f, LowerRange = 1.0f, Unit = "NTU", FormatString = "F2"), Text("PID_ST_731")]
+        [FullName("PID_ST_731_Turbidimeter")]
+        ST731 = 53206,
+
+        [ProductId(UpperRange = 10000.0f, LowerRange = 1.0f, Unit = "NTU", FormatString = "F0", DefaultAddress = 0x10), Text("PID_ST_735")]
+        [FullName("PID_ST_735_Turbidimeter_10000_NTU")]
+        ST735 = 53204,
+
+        /// <summary>
+        /// 0x49 is address 73, shared with LT736B. Two such devices on one bus cannot both keep the
+        /// default address.
+        /// </summary>
+        [ProductId(UpperRange = 1000.0f, LowerRange = 0.0f, Unit = "NTU", FormatString = "F3", DefaultAddress = 0x49), Text("PID_LT_736")]
+        [FullName("PID_LT_736_Turbidimeter_1000_NTU")]
+        LT736 = 53215,
+
+        [ProductId(UpperRange = 1000.0f, LowerRange = 0.0f, Unit = "NTU", FormatString = "F3", DefaultAddress = 0x49), Text("PID_LT_736B")]
+        [FullName("PID_LT_736B_Turbidimeter_1000_NTU")]
+        LT736B = 53223,
+
+        /// <summary>
+        /// 0x10 is address 16, the same as ST735 and the LT739 entries.
+        /// </summary>
+        [ProductId(UpperRange = 5.0f, LowerRange = 0.0f, Unit = "NTU", FormatString = "F3", DefaultAddress = 0x10), Text("PID_LT_737")]
+        [FullName("PID_LT_737_Turbidimeter_5_NTU")]
+        LT737 = 53216,
+
+        [ProductId(UpperRange = 5.0f, LowerRange = 0.0f, Unit = "NTU", FormatString = "F3", DefaultAddress = 0x10), Text("PID_LT_737B")]
+        [FullName("PID_LT_737B_Turbidimeter_5_NTU")]
+        LT737B = 53224,
+
+        [ProductId(UpperRange = 40.0f, LowerRange = 0.0f, Unit = "NTU", FormatString = "F3", DefaultAddress = 0x10), Text("PID_LT_739")]
+        [FullName("PID_LT_739_Turbidimeter_40_NTU")]
+        LT739 = 53221,
+
+        [ProductId(UpperRange = 40.0f, LowerRange = 0.0f, Unit = "NTU", FormatString = "F3", DefaultAddress = 0x10), Text("PID_LT_739B")]
+        [FullName("PID_LT_739B_Turbidimeter_40_NTU")]
+        LT739B = 53225,
+
+
+        /// <summary>
+        /// The range runs from 1.3 to 1.6 with F5, for example 1.33300. This is the only entry
+        /// whose lower bound is well above zero, so normalising against the range uses (v - 1.3) /
+        /// 0.3.
+        /// </summary>
+        [ProductId(UpperRange = 1.6f, LowerRange = 1.3f, Unit = "nD", FormatString = "F5", DefaultAddress = 0x4D), Text("PID_RT_100")]
+        [FullName("PID_Inline_Refractometer")]
+        RT100 = 55105,
+
+        /// <summary>
+        /// 0x40 is address 64.
+        /// </summary>
+        [ProductId(UpperRange = 500.0f, LowerRange = 0.0f, Unit = "deg", FormatString = "F1", DefaultAddress = 0x40), Text("PID_ST_750")]
+        [FullName("PID_ST_750_Chromaticity_Probe")]
+        ST750 = 53501,
+
+        [Text("PID_ST_760")]
+        [FullName("PID_ST_760_Chlorine_F")]
+        ST760 = 53601,
+
+        /// <summary>
+        /// 0x0A is address 10, the same as ST500 and HM600, which write it in decimal.
+        /// </summary>
+        [ProductId(UpperRange = 10.0f, LowerRange = 0.001f, Unit = "ppm", FormatString = "F3", DefaultAddress = 0x0A), Text("PID_ST_764")]
+        [FullName("PID_ST_764_Free_Chlorine_Probe")]
+        ST764 = 53604,
+
+        [ProductId(UpperRange = 10.0f, LowerRange = 0.001f, Unit = "ppm", FormatString = "F3", DefaultAddress = 0x0A), Text("PID_ST_765")]
+        [FullName("PID_ST_765_Free_Chlorine_Probe")]
+        ST765 = 53605,
+
+        [ProductId(UpperRange = 10.0f, LowerRange = 0.001f, Unit = "ppm", FormatString = "F3", DefaultAddress = 0x0A), Text("PID_ST_765SS")]
+        [FullName("PID_ST_765SS_Free_Chlorine_Probe")]
+        ST765SS = 53607,
+
+        /// <summary>
+        /// The Text keys keep the spelling used in the resource names. Changing a key here breaks
+        /// its lookup. Address 0x01 is 1.
+        /// </summary>
+        [ProductId(UpperRange = 20.0f, LowerRange = 1.0f, Unit = "ppm", FormatString = "F2", DefaultAddress = 0x01), Text("PID_ST_772")]
+        [FullName("PID_ST_772_Ddissolved_Oxgen_Probe")]
+        ST772 = 53703,
+
+        [ProductId(UpperRange = 20.0f, LowerRange = 1.0f, Unit = "ppm", FormatString = "F2", DefaultAddress = 0x01), Text("PID_ST_772T")]
+        [FullName("PID_ST_772T_Ddissolved_Oxgen_Probe")]
+        ST772T = 53719,
+
+        [ProductId(UpperRange = 20.0f, LowerRange = 1.0f, Unit = "ppm", FormatString = "F2", DefaultAddress = 0x01), Text("PID_ST_772P")]
+        [FullName("PID_ST_772P_Ddissolved_Oxgen_Probe")]
+        ST772P = 53720,
+
+        [ProductId(UpperRange = 20.0f, LowerRange = 1.0f, Unit = "ppm", FormatString = "F2", DefaultAddress = 0x01), Text("PID_ST_772TP")]
+        [FullName("PID_ST_772TP_Ddissolved_Oxgen_Probe")]
+        ST772TP = 53721,
+
+        [ProductId(UpperRange = 20.0f, LowerRange = 1.0f, Unit = "ppm", FormatString = "F2", DefaultAddress = 0x01), Text("PID_ST_773")]
+        [FullName("PID_ST_773_Ddissolved_Oxgen_Probe")]
+        ST773 = 53709,
+
+        /// <summary>
+        /// The unit switches to ppb with an upper bound of 8000. The neighbouring entries use ppm
+        /// with an upper bound of 20, so values are not comparable across these codes without
+        /// conversion.
+        /// </summary>
+        [ProductId(UpperRange = 8000.0f, LowerRange = 0.1f, Unit = "ppb", FormatString = "F1", DefaultAddress = 0x01), Text("PID_ST_774")]
+        [FullName("PID_ST_774_Ddissolved_Oxgen_Probe")]
+        ST774 = 53715,
+
+        [ProductId(UpperRange = 2000.0f, LowerRange = 0.1f, Unit = "ppb", FormatString = "F1", DefaultAddress = 0x01), Text("PID_ST_776")]
+        [FullName("PID_ST_776_Ddissolved_Oxgen_Probe")]
+        ST776 = 53717,
+
+
+
+        [ProductId(UpperRange = 1000.0f, LowerRange = 0.0f, Unit = "ppb", FormatString = "F0"), Text("PID_EM_500")]
+        [FullName("PID_EM_500_Chlorophyll_a")]
+        EM500 = 50501,
+
+        [ProductId(UpperRange = 10.0f, LowerRange = 0.0f, Unit = "ppm", FormatString = "F2"), Text("PID_HM_500")]
+        [FullName("PID_HM_500_OIW")]
+        HM500 = 52101,
+
+        [ProductId(UpperRange = 1000.0f, LowerRange = 0.0f, Unit = "ppm", FormatString = "F0"), Text("PID_HM_510")]
+        [FullName("PID_HM_510_OIW")]
+        HM510 = 52102,
+
+
+
+        /// <summary>
+        /// From here on, most entries carry no ProductId attribute and so have no range, unit or
+        /// address.
+        /// </summary>
+        [Text("UC-50")]
+        [FullName("UC-50")]
+        UC50 = 43007,
+
+        /// <summary>
+        /// ReleaseNote and Text may name the same key. Entries without FullName have no full-name
+        /// key to look up.
+        /// </summary>
+        [ReleaseNote("SP-200"), Text("SP-200")]
+        SP200 = 50802,
+
+        [ReleaseNote("SP-201"), Text("SP-201")]
+        SP201 = 50803,
+
+        [ReleaseNote("SP-202"), Text("SP-202")]
+        SP202 = 50804,
+
+        /// <summary>
+        /// The text SP-200 is reused from SP200 under a different code (50805). Display text does
+        /// not identify the device.
+        /// </summary>
+        [Text("SP-200")]
+        [FullName("SP-200")]
+        SP203 = 50805,
+
+        [ReleaseNote("SP-210"), Text("SP-210")]
+        SP210 = 50801,
+
+
+        [Text("SP-308")]
+        [FullName("SP-308")]
+        SP308 = 60000,
+
+
+        [ReleaseNote("PID_SP_350"), Text("SP-350")]
+        [FullName("SP-350 Fluorometer")]
+        SP350 = 50206,
+
+        [Text("SP-350P")]
+        [FullName("SP-350P Fluorescent Polymer")]
+        SP350P = 50228,
+
+        [Text("SP-350N")]
+        [FullName("SP-350N Fluorescent Polymer")]
+        SP350N = 50234,
+
+        [ReleaseNote("PID_SP_350"), Text("SP-350CT")]
+        [FullName("SP-350CT Fluorometer")]
+        SP350CT = 50212,
+
+        [ReleaseNote("PID_SP_350_Alage"), Text("SP-350 Alage Fluorometer")]
+        SP350Alage = 50215,
+
+        [Text("SP-352 Fluorometer")]
+        SP352 = 50222,
+
+        [Text("SP-360")]
+        [FullName("SP-360 Dual Fluorometer")]
+        SP360 = 50207,
+
+        [ReleaseNote("PID_SP_380"), Text("SP-380")]
+        [FullName("SP-380 Dual Fluorometer")]
+        SP380 = 50208,
+
+        [ReleaseNote("PID_SP_380P"), Text("SP-380P")]
+        [FullName("SP-380P Dual Fluorometer")]
+        SP380P = 50402,
+
+        [Text("SP-355")]
+        [FullName("SP-355 Dual Fluorometer")]
+        SP355 = 50223,
+
+        [Text("SP-395")]
+        [FullName("SP-395 Dual Fluorometer")]
+        SP395 = 50209,
+
+        [Text("SP-395T")]
+        [FullName("SP-395 Dual Fluorometer")]
+        SP395T = 50221,
+
+        [Text("SP-395N")]
+        [FullName("SP-395 Dual Fluorometer")]
+        SP395N = 50226,
+
+        [Text("SP-400 CA")]
+        [FullName("SP-400 Dual Meter")]
+        SP400CA = 50201,
+
+        [Text("SP-400")]
+        [FullName("SP-400 Dual Meter")]
+        SP400 = 50211,
+
+        [Text("EM-400")]
+        [FullName("EM-400 Chlorophyl-a Analyzer")]
+        EM400 = 50508,
+
+        [Text("EM-401")]
+        [FullName("EM-401 Algae Analyzer")]
+        EM401 = 50509,
+
+        /// <summary>
+        /// The ReleaseNote key SP-5050 differs from the Text key SP-505. Each is looked up
+        /// separately.
+        /// </summary>
+        [ReleaseNote("SP-5050"), Text("SP-505")]
+        SP505 = 50355,
+
+        /// <summary>
+        /// An OIW entry with a range sits among the SP entries. Position in the enum carries no
+        /// meaning; only the value and attributes do.
+        /// </summary>
+        [ProductId(UpperRange = 100.0f, LowerRange = 0.0f, Unit = "ppm", FormatString = "F1"), Text("PID_HM_520")]
+        [FullName("PID_HM_520_OIW")]
+        HM520 = 52106,
+
+
+        [ReleaseNote("PID_SP_600"), Text("PID_SP_600")]
+        SP600 = 50353,
+
+        [ReleaseNote("PID_SP_700"), Text("PID_SP_700")]
+        SP700 = 50301,
+
+        /// <summary>
+        /// Several SP700 variants share both Text and ReleaseNote keys. Only the numeric value
+        /// separates them.
+        /// </summary>
+        [ReleaseNote("PID_SP_700"), Text("PID_SP_700")]
+        SP700PriviTro = 50304,
+
+        [ReleaseNote("PID_SP_700"), Text("PID_SP_700")]
+        SP700CREST = 50307,
+
+        [ReleaseNote("PID_SP_700"), Text("PID_SP_700")]
+        SP700DRASANIX = 50308,
+
+        [ReleaseNote("PID_SP_700"), Text("PID_SP_700")]
+        SP700US = 50311,
+
+        [ReleaseNote("PID_SP_700CT"), Text("PID_SP_700_CT")]
+        SP700CT = 50306,
+
+        [ReleaseNote("PID_SP_700B"), Text("PID_SP_700B")]
+        SP700B = 50302,
+
+        [ReleaseNote("PID_SP_700B"), Text("PID_SP_700B_PriviTro")]
+        SP700BPriviTro = 50305,
+
+        [ReleaseNote("PID_SP_700B"), Text("PID_SP_700B")]
+        [FullName("PID_SP_700B_US_Water")]
+        SP700BUS = 50313,
+
+        [ReleaseNote("PID_SP_700_pH_Orp"), Text("PID_SP_700_pH_Orp")]
+        SP700pHOrpModule = 50303,
+
+        [ReleaseNote("PID_SP_710"), Text("PID_SP_710")]
+        SP710 = 50352,
+
+        [ReleaseNote("PID_SP_710"), Text("PID_SP_710_US")]
+        SP710US = 50317,
+
+        [ReleaseNote("PID_SP_710"), Text("PID_SP_710_PriviTro")]
+        SP710CA = 50320,
+
+        [ReleaseNote("PID_SP_710"), Text("PID_SP_710B")]
+        SP710B = 50316,
+
+        [ReleaseNote("PID_SP_710"), Text("PID_SP_710B_US")]
+        SP710BUS = 50318,
+
+        [ReleaseNote("PID_SP_710"), Text("PID_SP_710B_PriviTro")]
+        SP710BCA = 50321,
+
+        [ReleaseNote("PID_SP_710"), Text("PID_SP_710P")]
+        SP710P = 50358,
+
+        [ReleaseNote("SP-710PP"), Text("SP-710PP")]
+        SP710PP = 50403,
+
+        [ReleaseNote("PID_HM_1700"), Text("PID_HM_1700_PAH_Turb_pH")]
+        HM1700 = 50322,
+
+        [ReleaseNote("PID_SP_710_pH_Orp"), Text("PID_SP_710_pH_Orp")]
+        SP710pHOrpModule = 50315,
+
+        [ReleaseNote("PID_SP_710_US_pH_Orp"), Text("PID_SP_710_pH_Orp")]
+        SP710pHOrpModuleUS = 50319,
+
+        [ReleaseNote("PID_SP_700_pH_Orp_CREST"), Text("PID_SP_700_pH_Orp")]
+        SP700pHOrpModuleCREST = 50309,
+
+        [ReleaseNote("PID_SP_700_pH_Orp_US"), Text("PID_SP_700_pH_Orp")]
+        SP700pHOrpModuleUS = 50312,
+
+        [ReleaseNote("PID_SP_910"), Text("PID_SP_910")]
+        SP910 = 50603,
+
+        [ReleaseNote("PID_SP_910"), Text("PID_SP_910")]
+        SP910B = 50608,
+
+        [ReleaseNote("PID_SP_910"), Text("PID_SP_910_CT_")]
+        SP910CT = 50613,
+
+        [ReleaseNote("PID_SP_910"), Text("PID_SP_910_CT_")]
+        SP910BCT = 50614,
+
+        [ReleaseNote("PID_SP_910"), Text("PID_SP_910")]
+        SP910DRASANIX = 50615,
+
+        [ReleaseNote("PID_SP_910"), Text("PID_SP_910")]
+        SP910CREST = 50618,
+
+        [ReleaseNote("PID_SP_910"), Text("PID_SP_910")]
+        SP910US = 50619,
+
+
+        /// <summary>
+        /// The Text key contains three underscores (PID_HM___900) and must match the resource key
+        /// exactly.
+        /// </summary>
+        [ReleaseNote("PID_HM_900"), Text("PID_HM___900")]
+        SP910OIL = 52201,
+
+
+        [ReleaseNote("PID_DR_1300_FL"), Text("PID_DR_1300_FL")]
+        [FullName("PID_DR_1300_FL")]
+        DR1300_FL = 50633,
+
+
+        /// <summary>
+        /// 65518 lies in the top range of 16-bit values, unlike the 5-digit codes in the 40000 to
+        /// 60000 band.
+        /// </summary>
+        [ReleaseNote("PID_EX_EM"), Text("PID_EX_EM")]
+        EXEM = 65518,
+
+
+        [ReleaseNote("PID_SP_800"), Text("PID_SP_800")]
+        SP800 = 50610,
+
+        [ReleaseNote("PID_SP_1900"), Text("PID_SP_1900")]
+        SP1900 = 50631,
+
+        /// <summary>
+        /// The unit string is "in" here but "inches" for LS202 and the other level sensors. Code
+        /// that compares unit strings will treat these as different.
+        /// </summary>
+        [ProductId(UpperRange = 100.0f, LowerRange = 0.0f, Unit = "in", FormatString = "F2"), Text("PID_LS_202")]
+        [FullName("PID_Ultrasonic_Level_Sensor")]
+        LS202_0 = 54001,
+
+        /// <summary>
+        /// LS202 and LS202D have identical attributes and differ only in code.
+        /// </summary>
+        [ProductId(UpperRange = 160.0f, LowerRange = 0.0f, Unit = "inches", FormatString = "F2"), Text("PID_LS_202")]
+        [FullName("PID_Ultrasonic_Level_Sensor")]
+        LS202 = 54002,
+
+        [ProductId(UpperRange = 160.0f, LowerRange = 0.0f, Unit = "inches", FormatString = "F2"), Text("PID_LS_202")]
+        [FullName("PID_Ultrasonic_Level_Sensor")]
+        LS202D = 54007,
+
+        [ProductId(UpperRange = 160.0f, LowerRange = 0.0f, Unit = "inches", FormatString = "F2"), Text("PID_LS_200")]
+        [FullName("PID_Ultrasonic_Level_Sensor")]
+        LS200 = 54011,
+
+        /// <summary>
+        /// 393 inches is roughly 10 m (393 × 0.0254 = 9.98 m).
+        /// </summary>
+        [ProductId(UpperRange = 393.0f, LowerRange = 0.0f, Unit = "inches", FormatString = "F2"), Text("PID_LSP_100")]
+        [FullName("PID_Submersible_Level_Sensor__316SS_")]
+        LSP100 = 54005,
+
+        [ProductId(UpperRange = 393.0f, LowerRange = 0.0f, Unit = "inches", FormatString = "F2"), Text("PID_LSP_101")]
+        [FullName("PID_Submersible_Level_Sensor__316SS_")]
+        LSP101 = 54012,
+
+        [ProductId(UpperRange = 393.0f, LowerRange = 0.0f, Unit = "inches", FormatString = "F2"), Text("PID_LSP_201")]
+        [FullName("PID_Submersible_Level_Sensor__316SS_")]
+        LSP201 = 54013,
+
+        [ProductId(UpperRange = 393.0f, LowerRange = 0.0f, Unit = "inches", FormatString = "F2"), Text("PID_LSP_200")]
+        [FullName("PID_Submersible_Level_Sensor__PVC_")]
+        LSP200 = 54009,
+
+        [ProductId(UpperRange = 393.0f, LowerRange = 0.0f, Unit = "inches", FormatString = "F2"), Text("PID_LSP_300")]
+        [FullName("PID_Submersible_Level_Sensor__PVDF_")]
+        LSP300 = 54010,
+
+        [ProductId(UpperRange = 393.0f, LowerRange = 0.0f, Unit = "inches", FormatString = "F2"), Text("PID_LSP_301")]
+        [FullName("PID_Submersible_Level_Sensor__PVDF_")]
+        LSP301 = 54014,
+
+        /// <summary>
+        /// Transmitters and adapters carry no range or unit. They are listed so their device codes
+        /// can be named and shown.
+        /// </summary>
+        [Text("PID_BTA_100")]
+        [FullName("PID_Bluetooth_to_4_20mA_Transmitter")]
+        BTA100 = 50729,
+
+        [Text("PID_BTA_400")]
+        [FullName("PID_Bluetooth_to_485_Transmitter")]
+        BTA400 = 50734,
+
+        [Text("PID_BTA_400C")]
+        [FullName("PID_Bluetooth_to_4_20mA_Transmitter")]
+        BTA400C = 50751,
+
+        [Text("PID_BTA_X00")]
+        [FullName("PID_Becon_to_485")]
+        BTAX00 = 54006,
+
+        [Text("PID_CloudTrac_300_with_Polymer_Analyzer")]
+        CloudTrac300 = 41003,
+
+        /// <summary>
+        /// Corrosion rate is shown in mil/Year with F3, for example 0.125, within 0 to 10.
+        /// </summary>
+        [ProductId(UpperRange = 10.0f, LowerRange = 0.0f, Unit = "mil/Year", FormatString = "F3"), Text("PID_CR_200")]
+        [FullName("PID_Corrosion_Rate_Sensor")]
+        CR200 = 51006,
+
+        [ProductId(UpperRange = 10.0f, LowerRange = 0.0f, Unit = "mil/Year", FormatString = "F3"), Text("PID_CR_300")]
+        [FullName("PID_Corrosion_Rate_Sensor")]
+        CR300 = 51007,
+
+        [ProductId(UpperRange = 10.0f, LowerRange = 0.0f, Unit = "mil/Year", FormatString = "F3"), Text("PID_CR_301")]
+        [FullName("PID_High_Temperature_Corrosion_Rate_Sensor")]
+        CR301 = 51021,
+
+        /// <summary>
+        /// Shares its Text and FullName with CR300 but has the older code 50677.
+        /// </summary>
+        [ProductId(UpperRange = 10.0f, LowerRange = 0.0f, Unit = "mil/Year", FormatString = "F3"), Text("PID_CR_300")]
+        [FullName("PID_Corrosion_Rate_Sensor")]
+        CR300_Old = 50677,
+
+        [Text("PID_MA_WB")]
+        [FullName("PID_Bluetooth_Adapter")]
+        MA_WB = 50678,
+
+        /// <summary>
+        /// These three codes exceed int.MaxValue (2147483647), so they fit only because the enum is
+        /// backed by uint. They run consecutively: 2228685970, 2228685971 and 2228685972.
+        /// </summary>
+        [Text("PID_MA_BLE_2")]
+        [FullName("PID_Power_Pack_2")]
+        MA_BLE_2 = 2228685970,
+
+        [Text("PID_MA_485DB")]
+        [FullName("PID_Bluetooth_Adapter")]
+        MA_485DB = 2228685971,
+
+        [Text("PID_PPP4")]
+        [FullName("PID_Powe_Pack_Pro_4")]
+        PPP4 = 2228685972,
+
+    }
+}
