@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using torsaTix.Ble;
 using torsaTix.Model;
 using Acr.UserDialogs;
 using Xamarin.Forms;

@@ -110,7 +110,7 @@ namespace torsaTix.Modbus
             HeartBeatCount = 5;
         }
 
-        public void EnableHeartBeat(bool enable) {
+        public void EnableHeartBeat(bool enable = true) {
             EnableHeartBeart = enable;
         }
 

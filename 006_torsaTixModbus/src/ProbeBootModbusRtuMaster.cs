@@ -17,7 +17,7 @@ namespace torsaTix.Modbus
         public async Task StartFirmwareUpdateMode(byte mode = 1)
         {
             byte f = 112;
-            byte[] res = await SendDataAsync(f, 2, 1, new byte[] { mode });
+            var res = await SendDataAsync(f, 2, 1, new byte[] { mode });
             if (res == null)//如果使能模式失败，尝试使用bootloader回复数据模式
             {
                 // On a null reply to 112, wait 4 s, then send 103 with no payload as the fallback
@@ -32,7 +32,7 @@ namespace torsaTix.Modbus
             // Little-endian: version 0x0102 and length 0x00001000 give bytes 02 01 00 10 00 00.
             byte[] data = new byte[] { (byte)(version), (byte)(version >> 8), (byte)(length),
                 (byte)(length >> 8),(byte)(length >> 16),(byte)(length >> 24) };
-            byte[] res = await SendDataAsync(f, 0, 6, data);
+            var res = await SendDataAsync(f, 0, 6, data);
             // A null reply again falls back to 103, here without a delay.
             if (res == null)//如果使能模式失败，尝试使用bootloader回复数据模式
             {

@@ -24,10 +24,10 @@ namespace torsaTix.Modbus
             // decide the standard reading layout.
             RtuReading = new ModbusRtuReading(
                     this,
-                    getReadingStartReg: GetReadingReg,
+                    getReadingReg: GetReadingReg,
                     getReadingLength: GetReadingLength,
                     parseReading: ParseReading,
-                    getReading1StartReg: GetReading1Reg,
+                    getReading1Reg: GetReading1Reg,
                     getReading1Length: GetReading1Length
                 );
         }

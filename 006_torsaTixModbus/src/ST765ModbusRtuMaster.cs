@@ -377,6 +377,15 @@ namespace torsaTix.Modbus
             return 41000;
         }
 
+        // Command, result and slope-sample registers as CL_SlpoeCalibrate uses them.
+        public override ushort GetCalCmdReg() => 44000;
+
+        public override ushort GetResultReg() => 44001;
+
+        public override ushort GetConcentrationReg() => (ushort)(productid == ProductId.Probe_ST765_CL ? 45036 : 44028);
+
+        public override ushort GetSlopeCalCommand(string param = null) => (ushort)(productid == ProductId.Probe_ST765_CL ? 14 : 2);
+
 		/// <summary>
 		/// Decodes one block read from GetReadingReg. Each float spans two registers with the low
 		/// word first, so the higher index is passed to GetSingle as the high word. For example,

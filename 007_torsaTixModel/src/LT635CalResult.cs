@@ -27,6 +27,10 @@ namespace torsaTix.Model
         // 摘要:
         //     Unknown error.
         [Text("CAL_RES_UNKONE_ERROR")]
-        UnknowError = 0x0
+        UnknowError = 0x0,
+        // added for callers in 005/006: an alias joins a member under another name, others take unused values
+        Success = RangeCalSuccess,
+        NoResult = 0xF001,
+        WritingFailure = 0xF002,
     }
 }

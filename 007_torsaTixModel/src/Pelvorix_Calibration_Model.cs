@@ -33,6 +33,16 @@ namespace torsaTix.Model
         /// </summary>
         [Text("CAL_RES_UNKONE_ERROR")]
         UnknowError = 0x00,
+        // added for callers in 005/006: an alias joins a member under another name, others take unused values
+        Succeeded = Success, HM1500CalSuccess = Success, OK = Success,
+        RestoreSuccess = 0x205, Succeed = RestoreSuccess, SUCCESS = RestoreSuccess, RestoreSucceeded = RestoreSuccess,
+        ERR_UNKNOWN = 0xF001,
+        UNKNOWN = 0xF002,
+        HM1500CalUnknow = 0xF003,
+        Error = 0xF004,
+        ErrorFailed = 0xF005,
+        TimeoutFailed = 0xF006,
+        Fail = 0xF007,
     }
     
    
@@ -60,6 +70,10 @@ namespace torsaTix.Model
 
         [Text("CAL_RES_UNKONE_ERROR")]
         UnknowError = 0x00,
+        // added for callers in 005/006: an alias joins a member under another name, others take unused values
+        SUCCESS = Success,
+        UNKNOWN = 0xF001,
+        Fail = 0xF002,
     }
 
     /// <summary>
@@ -89,5 +103,9 @@ namespace torsaTix.Model
 
         [Text("CAL_RES_UNKONE_ERROR")]
         UnknowError = 0x00,
+        // added for callers in 005/006: an alias joins a member under another name, others take unused values
+        Restore_Success = 0x205,
+        CalError = 0xF001,
+        Other_Err = 0xF002,
     }
 }

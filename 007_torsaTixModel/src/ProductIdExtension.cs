@@ -545,5 +545,39 @@ namespace torsaTix.Model
             }
             return ProductId.UNKNOWN;
         }
+
+        // Written from the callers in 005/006: which products each group holds is read from how
+        // the callers use it (register blocks, pages); GetProductId turns a raw code into an id.
+        public static bool IsSt540(this ProductId id)
+        {
+            return id == ProductId.ST540 || id == ProductId.ST540SS || id == ProductId.ST540_Glass_Product || id == ProductId.ST540_1XX_TAP;
+        }
+        public static bool IsSt60x(this ProductId id)
+        {
+            return id == ProductId.St600 || id == ProductId.ST601 || id == ProductId.ST602 || id == ProductId.ST604;
+        }
+        public static bool IsPh_Orp(this ProductId id)
+        {
+            return id == ProductId.ST710 || id == ProductId.ST710D || id == ProductId.ST711 || id == ProductId.ST711D ||
+                id == ProductId.ST712 || id == ProductId.ST712D || id == ProductId.ST1710;
+        }
+        public static bool IsRadarLevelSensor(this ProductId id)
+        {
+            return id == ProductId.LSR801 || id == ProductId.LSR801L;
+        }
+        public static bool Is500TO588Platform(this ProductId id)
+        {
+            return id.IsST500xx();
+        }
+        public static bool HasHighRangeCalibration(this ProductId id)
+        {
+            return id.IsppmDO();
+        }
+        public static ProductId GetProductId(uint code)
+        {
+            return (ProductId)code;
+        }
+        public static readonly ProductId LT635Tss = ProductId.LT635;
+        public static readonly ProductId LT635Turb = ProductId.LT635B;
     }
 }

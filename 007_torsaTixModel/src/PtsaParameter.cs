@@ -444,6 +444,10 @@ namespace torsaTix.Model
         /// Same 41-register layout as SP700PtsaParameter. Keep the two maps in step when either
         /// changes.
         /// </summary>
+        // Registers 39 and 40 as SP700ModbusRtuMaster.SP710SetPtsaParameter writes them.
+        public ushort GateHys;
+        public ushort[] Rsv = new ushort[1];
+
         public void Parse(ushort[] response)
         {
             if (response.Length < GetLength())
@@ -480,6 +484,8 @@ namespace torsaTix.Model
             t420d = response[37];
             s420d = response[38];
             s365dOff = ModbusUtility.GetSingle(response[40], response[39]);
+            GateHys = response[39];
+            Rsv[0] = response[40];
 
             // Codes outside 0..4 leave PtsaCalInfo as it was.
             if (CalResult == 1)

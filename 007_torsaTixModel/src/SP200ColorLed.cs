@@ -54,6 +54,13 @@ public class SP200ColorLed
     /// 请求最小い相当数
     /// </summary>
     /// <returns>i相当数</returns>
+    // Names the factory LED table uses for the same words.
+    public ushort Index { get; set; }
+    public ushort PdNum { get => PdCh; set => PdCh = value; }
+    public ushort LedCurrent { get => Current; set => Current = value; }
+    public ushort AdMin { get => AutoMin; set => AutoMin = value; }
+    public ushort AdMax { get => AutoMax; set => AutoMax = value; }
+
     public static ushort GetLength()
     {
         // 16 words: seven single-word settings followed by the nine reserved words.

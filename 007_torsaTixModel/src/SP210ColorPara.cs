@@ -194,6 +194,10 @@ public class SP210ColorPara
     /// 请求最小い相当数
     /// </summary>
     /// <returns>い相当数</returns>
+    // Kept with each curve by SP700SettingViewModel; not part of the 57 registers.
+    public string CurveName;
+    public ushort CurveEnable;
+
     public static ushort GetLength()
     {
         // 57 words. Each float takes two words, and the plain words sit between them.

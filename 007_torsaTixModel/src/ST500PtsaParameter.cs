@@ -92,6 +92,20 @@ namespace torsaTix.Model
         /// </summary>
         /// <param name="mA"></param>
         /// <param name="response"></param>
+        // Read from register 999 by ST500ModbusBleMaster for the products that have it.
+        public float slope;
+
+        /// <summary>
+        /// ST525 high-range block of 22 registers from 48004: the words from 48010 are the ones
+        /// Parse(mA, …) reads; the others are not used here.
+        /// </summary>
+        public void ST525HRParse(float mA, UInt16[] response)
+        {
+            if (response.Length < 22)
+                return;
+            Parse(mA, response.AsSpan(6, 12).ToArray());
+        }
+
         public void Parse(float mA, UInt16[] response)
         {
             // Total 12

@@ -39,7 +39,11 @@ namespace torsaTix.Model
         /// </summary>
         [Text("CAL_RES_UNKONE_ERROR")]
         UnknowError = 0x00,
-
+        // added for callers in 005/006: an alias joins a member under another name, others take unused values
+        NoErr = Success,
+        ErrorFailed = 0xF001,
+        InvalidReturn = 0xF002,
+        Undefined = 0xF003,
     }
 
     /// <summary>
@@ -91,6 +95,9 @@ namespace torsaTix.Model
         /// </summary>
         [Text("CAL_RES_UNKONE_ERROR")]
         UnknowError = 0x00,
+        // added for callers in 005/006: an alias joins a member under another name, others take unused values
+        LowSlopeSuccess = LowCalSuccess, MidSlopeSuccess = MidCalSucess, HighSlopeSuccess = HigCalSuccess, ModbusTimeout = Timeout,
+        MBUS_OTHER_FAIL = 0xF001,
     }
 
     public enum ST765CalResult : ushort
@@ -129,6 +136,8 @@ namespace torsaTix.Model
         /// </summary>
         [Text("CAL_RES_UNKONE_ERROR")]
         UnknowError = 0x00,
+        // added for callers in 005/006: an alias joins a member under another name, others take unused values
+        CalibrationSuccess = Success, DeviceIddle = Idle,
     }
 
     public enum ST772CalResult : ushort
@@ -171,6 +180,10 @@ namespace torsaTix.Model
         /// </summary>
         [Text("CAL_RES_UNKONE_ERROR")]
         UnknowError = 0x00,
+        // added for callers in 005/006: an alias joins a member under another name, others take unused values
+        ZeroOK = ZeroCalSuccess, SlopeOK = SlopeCalSuccess, OK = AirCalSuccess, CommError = ComError,
+        InCalibration = 0xF001,
+        RestoreOK = 0xF002,
     }
 	
     /// <summary>
@@ -195,6 +208,12 @@ namespace torsaTix.Model
             Turbidity = 0x0800,/**<holder Turbidity exceed the upper limit */
         [Text("CalibrationResult_ST500_ConcExceedUpperLimit")]
             Concentration = 0x1000,/**<holder Conc exceed the upper limit*/
-        Fail =0xFFFF
+        Fail =0xFFFF,
+        // added for callers in 005/006: an alias joins a member under another name, others take unused values
+        ErrorFailed = 0xF001,
+        InvalidData = 0xF002,
+        LessThan = 0xF003,
+        MoreThan = 0xF004,
+        ST500_CAL_FAIL = 0xF005,
     }
 }

@@ -24,6 +24,12 @@ namespace torsaTix.Model
         // 摘要:
         //     Unknown error.
         [Text("CAL_RES_UNKONE_ERROR")]
-        UnknowError = 0x0
+        UnknowError = 0x0,
+        // added for callers in 005/006: an alias joins a member under another name, others take unused values
+        RestoreSucceed = RestoreSuccess, ST710CalParamRresultSucess = RestoreSuccess, Success = RestoreSuccess,
+        NoResponse = 0xF001,
+        UnExpectedError = 0xF002,
+        Undefined = 0xF003,
+        ST710CalParamRresultEnd = 0xF004,
     }
 }

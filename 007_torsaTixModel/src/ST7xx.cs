@@ -9,6 +9,13 @@ namespace torsaTix.Model
         public float Rb { get; set; }
         public float Rc { get; set; }
         public float Rd { get; set; }
+        // Read by ST720BleModbusMaster.GetCalSettingAsync; Slope is the K the diagnosis page shows.
+        public float Slope { get => K; set => K = value; }
+        public float measureRange { get; set; }
+        public float calibValue { get; set; }
+        public float Vi { get; set; }
+        public float Vv { get; set; }
+        public ushort Rg { get; set; }
     }
     /// <summary>
     /// Cal setting.

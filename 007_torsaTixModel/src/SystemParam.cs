@@ -34,6 +34,14 @@ namespace torsaTix.Model
             }
             return false;
         }
+        // OEM part number (register 41048, 5 digits or 0) as ModbusRtuMaster reads it beside the block.
+        public UInt32 OEMPN;
+        public void Parse(UInt16[] response, UInt16 count, UInt32 oemPn)
+        {
+            OEMPN = oemPn;
+            Parse(response, count);
+        }
+
         /// <summary>
         /// The register count chooses the layout: 4 means legacy ST500 and 10 means legacy ST71x,
         /// and these checks come before the 46-register minimum.

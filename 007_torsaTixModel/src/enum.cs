@@ -5,7 +5,11 @@ namespace torsaTix.Model
         Idle,
         Calibrating,
         Success,
-        Fail
+        Fail,
+        // added for callers in 005/006: an alias joins a member under another name, others take unused values
+        Succeed = Success,
+        Error = 0xF001,
+        InvalidCalValue = 0xF002,
     }
 
     public enum MetricUnit
@@ -16,7 +20,19 @@ namespace torsaTix.Model
         /// </summary>
         InchGallon = 16,
         MeterLiter = 17,
-        CentimeterLiter = 18
+        CentimeterLiter = 18,
+        // added for callers in 005/006/008: unused values; MetricUnitExtension gives each its length/volume/density unit
+        Inch = 32,
+        INCHES = 33,
+        INCH = 34,
+        inHg = 35,
+        MM = 36,
+        MH2O = 37,
+        M_CM = 38,
+        E_UNIT = 39,
+        InchFtGallon = 40,
+        InchFtGalM3 = 41,
+        MillimeterLitterM3 = 42,
     }
 
     public enum PPP4StatusResult : ushort
@@ -33,6 +49,14 @@ namespace torsaTix.Model
         /// apart.
         /// </summary>
         [TextAttribute("CAL_RES_UNKONE_ERROR")]
-        UnknowError = 0
+        UnknowError = 0,
+        // added for callers in 005/006: an alias joins a member under another name, others take unused values
+        Succeed = 0xF001,
+        Searching = 0xF002,
+        NoResponse = 0xF003,
+        COM_FAIL = 0xF004,
+        DeviceExit = 0xF005,
+        Reset = 0xF006,
+        Ack = DeviceExit, // AbortScan's answer when the unit replies
     }
 }

@@ -183,7 +183,7 @@ namespace torsaTix.Rn4020
 
         }
 
-        public async Task<byte[]> WriteReadAsync(byte[] writeBuffer, int responseLen, Func<byte[], int, bool> checkEnd, int timeout, byte skip = 0)
+        public async Task<byte[]> WriteReadAsync(byte[] writeBuffer, int responseLen, Func<byte[], int, bool> checkEnd, int timeout = 5000, byte skip = 0)
         {
             // A null writeBuffer skips the write, so this only reads.
             if (writeBuffer != null)

@@ -5,6 +5,7 @@ using Acr.UserDialogs;
 using MvvmCross;
 using MvvmCross.Plugin.Messenger;
 using torsaTix.Core;
+using Resources = torsaTix.Core.Resources;
 using torsaTix.Core.ViewModels;
 using torsaTix.Model;
 using torsaTix.Modbus;

@@ -20,6 +20,12 @@ namespace torsaTix.Modbus.SubFuncCode
         public static byte DatalogFuncCode = 0x47; // send datalog file header, send datalog file
         public static byte UpgradeFuncCode = 0x47; // 仪器升级
 
+        // Sub-function codes; the ones sent with the table length match the entries below, the others collide with none.
+        public enum ClFuncCode1 : ushort { FunctionGetNumberID = 0x0401, FunctionGetFileID = 0x0402, FunctionConfigBeginID = 0x0403, FunctionSetFileID = 0x0404, FunctionConfigEndID = 0x0405 }
+        public enum DatalogFuncCode1 : ushort { FunctionReadInfo = 0x0011, FunctionFileListRead = 0x0012, FunctionFileLogCountRead = 0x0013, FunctionLogRead = 0x0014, FunctionFileClear = 0x0015, FunctionFileDelete = 0x0016 }
+        public enum UpgradeFuncCode1 : ushort { FunctionUpdateDownload = 0x0022 }
+        public enum LevelLogFuncCode1 : ushort { FunctionInfoID = 0x0019, FunctionDataID = 0x001A }
+
         /// <summary>
         /// Static and shared by all instances. It is filled by the first constructor call, so
         /// GetResponseLength throws on null if it is called before any request has been built.

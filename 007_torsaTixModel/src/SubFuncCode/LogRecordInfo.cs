@@ -126,7 +126,63 @@ namespace torsaTix.Model.SubFuncCode
 
         [Text("DataLogRecord_Type_PolymerCalib")]
         SP380PP_Polymer_Calib = 0xB3,
-
+        // added for callers in 005/006: the names of a record type the Log* classes carry (their Type) join that member;
+        // the others take unused values
+        [Text("DataLogRecord_Type_PTSA")] PtsaMeasure = SP710_PTSA,
+        [Text("DataLogRecord_Type_PTSA")] GET_PTSA_MEASURE = SP710_PTSA,
+        [Text("DataLogRecord_Type_Polymer")] PolymerMeasure = SP380PP_Polymer,
+        [Text("DataLogRecord_Type_Polymer")] GET_PPPOLYMER_MEASURE = SP380PP_Polymer,
+        [Text("DataLogRecord_Type_PolymerCalib")] PtsaM2024PolymerCalibration = SP380PP_Polymer_Calib,
+        [Text("DataLogRecord_Type_PolymerCalib")] GET_PPPOLYMER_CALIB = SP380PP_Polymer_Calib,
+        [Text("DataLogRecord_Type_CondTemp")] CondTempMeasure = SP710_Cond_Temp,
+        [Text("DataLogRecord_Type_CondTemp")] GET_COND_TEMP_MEASURE = SP710_Cond_Temp,
+        [Text("DataLogRecord_Type_Fluorescein")] FlcnMeasure = SP710_Flcn,
+        [Text("DataLogRecord_Type_Fluorescein")] GET_FLCN_MEASURE = SP710_Flcn,
+        [Text("DataLogRecord_Type_PHORP")] PhOrpMeasure = SP710_pH_ORP,
+        [Text("DataLogRecord_Type_PHORP")] GET_PCH_ORP_MEASURE = SP710_pH_ORP,
+        [Text("DataLogRecord_Type_Colorimetry")] ColorMeasure = SP710_Color,
+        [Text("DataLogRecord_Type_Colorimetry")] GET_COLOR_MEASURE = SP710_Color,
+        [Text("DataLogRecord_Type_PtsaCalib")] PtsaM810Calibration = SP710_PTSA_Calib,
+        [Text("DataLogRecord_Type_PtsaCalib")] GET_PTSA_CALIB = SP710_PTSA_Calib,
+        [Text("DataLogRecord_Type_PtsaCalib")] SP710_PTSA_CALIB = SP710_PTSA_Calib,
+        [Text("DataLogRecord_Type_CondCalib")] CondM810Calibration = SP710_Cond_Calib,
+        [Text("DataLogRecord_Type_CondCalib")] GET_COND_TEMP_CALIB = SP710_Cond_Calib,
+        [Text("DataLogRecord_Type_CondCalib")] SP710_COND_CALIB = SP710_Cond_Calib,
+        [Text("DataLogRecord_Type_FluoresceinCalib")] FlcnM810Calibration = SP710_Flcn_Calib,
+        [Text("DataLogRecord_Type_FluoresceinCalib")] GET_FLCN_CALIB = SP710_Flcn_Calib,
+        [Text("DataLogRecord_Type_pHCalib")] PhM810Calibration = SP710_pH_Calib,
+        [Text("DataLogRecord_Type_pHCalib")] GET_PCH_CALIB = SP710_pH_Calib,
+        [Text("DataLogRecord_Type_ORPCalib")] OrpCalibration = SP710_ORP_Calib,
+        [Text("DataLogRecord_Type_ORPCalib")] GET_ORP_CALIB = SP710_ORP_Calib,
+        [Text("DataLogRecord_Type_ColorimetryCalib")] ColorM380Calibration = SP710_Color_Calib,
+        [Text("DataLogRecord_Type_ColorimetryCalib")] GET_COLOR_CALIB = SP710_Color_Calib,
+        [Text("DataLogRecord_Type_PowerOn")] InstrumentReset = SP710_Power_On,
+        [Text("DataLogRecord_Type_PowerOn")] GET_POWER_ON = SP710_Power_On,
+        [Text("DataLogRecord_Type_PowerOff")] InstrumentPowerOff = SP710_Power_Off,
+        [Text("DataLogRecord_Type_PowerOff")] GET_POWER_OFF = SP710_Power_Off,
+        [Text("DataLogRecord_Type_PtsaInitFail")] PtsaInitFailed = SP710_Ptsa_Init_Failed,
+        [Text("DataLogRecord_Type_PtsaInitFail")] GET_PTSA_INIT_FAILED = SP710_Ptsa_Init_Failed,
+        ALARM = 0xFF,
+        CH_CHANGE = 0xFE,
+        POWER_ON = 0xFD,
+        LOG_RECORD_0 = 0xFC,
+        LOG_RECORD_1_FLUO = 0xFB,
+        LOG_RECORD_1_FLUO_CALIB = 0xFA,
+        LOG_RECORD_1_PH_ORP = 0xF9,
+        LOG_RECORD_2_PH_ORP_FLUO = 0xF8,
+        LOG_RECORD_COND = 0xF7,
+        PROBEINFO0_1 = 0xF6,
+        PROBEINFO0_2 = 0xF5,
+        PROBEINFO0_2_1 = 0xF4,
+        PROBEINFO0_3 = 0xF3,
+        PROBEINFO0_4 = 0xF2,
+        PROBEINFO2_01 = 0xF1,
+        PROBEINFOFLUOR = 0xF0,
+        PROBEINFOPPM = 0xEF,
+        PROBEINFORAW = 0xEE,
+        PROBEINFORAW1 = 0xED,
+        PROBEINFORAW2 = 0xEC,
+        PROBEINFO_FLUOR2 = 0xEB,
     }
 
     /// <summary>
@@ -148,6 +204,14 @@ namespace torsaTix.Model.SubFuncCode
         /// </summary>
         [Text("")]
         Empty = 4,
-        NTU = 254
+        NTU = 254,
+        // added for callers in 006: unused values
+        NONE = 0xF0,
+        NTU_AFU = 0xF1,
+        PERCENT = 0xF2,
+        POLYMER = 0xF3,
+        PPB = 0xF4,
+        PPM = 0xF5,
+        UGL = 0xF6,
     }
 }

@@ -100,7 +100,7 @@ namespace torsaTix.PC.ViewModels
         /// <returns></returns>
         public async Task ConnectBle()
         {
-            var _dialogService = Locator.CurrentMutable.GetService<IDialogService>();
+            var _dialogService = Locator.Current.GetService<IDialogService>();
             #region IsBluetoothEnable
             var isFlag = IsBluetoothEnable();
             if (!isFlag)

@@ -106,7 +106,7 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public async Task ConfigureBle()
         {
-            IDialogService dialogServide = Locator.CurrentMutable.GetService<IDialogService>();
+            IDialogService dialogServide = Locator.Current.GetService<IDialogService>();
             _rn4020Adapter?.Close();
             var errorCode = 0;
             var ports = System.IO.Ports.SerialPort.GetPortNames();
@@ -259,7 +259,7 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public int ConfigBleAdapter()
         {
-            IDialogService dialogServide = Locator.CurrentMutable.GetService<IDialogService>();
+            IDialogService dialogServide = Locator.Current.GetService<IDialogService>();
             _rn4020Adapter?.Close();
             var errorCode = 0;
             var ports = System.IO.Ports.SerialPort.GetPortNames();
@@ -327,7 +327,7 @@ namespace torsaTix.PC.ViewModels
             {
                 return;
             }
-            IDialogService dialogServide = Locator.CurrentMutable.GetService<IDialogService>();
+            IDialogService dialogServide = Locator.Current.GetService<IDialogService>();
             _rn4020Adapter?.Close();
             var errorCode = 0;
             var ports = System.IO.Ports.SerialPort.GetPortNames();

@@ -26,7 +26,7 @@ namespace torsaTix.PC.WpfUserDialog
         /// Resolved from Splat on every access, so the dialog service must be registered before the
         /// first dialog call.
         /// </summary>
-        protected IDialogService DialogServide => Locator.CurrentMutable.GetService<IDialogService>();
+        protected IDialogService DialogServide => Locator.Current.GetService<IDialogService>();
 
         // 不實髄
         readonly WpfUserDialogsDisposable _disposable = new WpfUserDialogsDisposable();

@@ -132,7 +132,7 @@ namespace torsaTix.Tcp
             {
                 header = 5;
                 exceptionFrame = new byte[header];
-                length = await _client.ReadStream.ReadAsync(exceptionFrame, 0, header, token).TimeoutAfter(4000);
+                while (length < header) length += await _client.ReadStream.ReadAsync(exceptionFrame, length, header - length, token).TimeoutAfter(4000);
                 // A reply whose second byte is the request's function code with the high bit set
                 // is treated as a short error frame and returned as is.
                 if (exceptionFrame[1] == (data[1] | 0x80))

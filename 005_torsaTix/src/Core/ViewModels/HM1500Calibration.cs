@@ -13,6 +13,7 @@ using ReactiveCommand = ReactiveUI.ReactiveCommand;
 
 namespace torsaTix.Core.ViewModels
 {
+    using Resources = torsaTix.Core.Resources.Resources;
     /// <summary>
     /// Keeps all members when the platform linker strips unused code, since bindings reach them by
     /// reflection.

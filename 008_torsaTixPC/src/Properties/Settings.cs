@@ -1,0 +1,28 @@
+using System.Configuration;
+
+namespace torsaTix.PC.Properties
+{
+    /// <summary>
+    /// User settings kept between runs (user.config).
+    /// </summary>
+    internal sealed class Settings : ApplicationSettingsBase
+    {
+        public static Settings Default { get; } = (Settings)Synchronized(new Settings());
+
+        /// <summary>Culture name chosen in the language menu; empty keeps the system's.</summary>
+        [UserScopedSetting, DefaultSettingValue("")]
+        public string locale
+        {
+            get => (string)this["locale"];
+            set => this["locale"] = value;
+        }
+
+        /// <summary>Where the SolraRio product lists are downloaded from.</summary>
+        [UserScopedSetting, DefaultSettingValue("http://127.0.0.1:8080/solrario/")]
+        public string SolraRioServer
+        {
+            get => (string)this["SolraRioServer"];
+            set => this["SolraRioServer"] = value;
+        }
+    }
+}
