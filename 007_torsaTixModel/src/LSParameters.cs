@@ -8,7 +8,7 @@ namespace torsaTix.Model
         public ushort DataBits;
         public ushort StopBits;
         public ushort Parity;
-        public ushort Baudrate;
+        public uint Baudrate;
         public string SParity;
 
         /// <summary>
@@ -33,6 +33,16 @@ namespace torsaTix.Model
                 SParity = "Even";
             else
                 SParity = "None";
+        }
+
+        /// <summary>
+        /// A radar sensor holds the baud rate in two registers, low word first, as Set_Parity_Baud writes it.
+        /// </summary>
+        public void Parse(ushort[] response, bool isRadarSensor)
+        {
+            Parse(response);
+            if (isRadarSensor && response.Length > 5)
+                Baudrate = ModbusUtility.GetUInt32(response[5], response[4]);
         }
 
         public static ushort GetRegLength()

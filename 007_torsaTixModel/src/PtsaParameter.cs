@@ -157,6 +157,18 @@ namespace torsaTix.Model
         public float s365dOff;
 
         /// <summary>
+        /// Registers 39-40 as the SP700 master writes them: s365dOff, low word first.
+        /// </summary>
+        public ushort[] Rsv
+        {
+            get
+            {
+                var b = BitConverter.GetBytes(s365dOff);
+                return new ushort[] { (ushort)((b[1] << 8) | b[0]), (ushort)((b[3] << 8) | b[2]) };
+            }
+        }
+
+        /// <summary>
         /// The layout is 41 registers. Solution is a single register here, not a float, so every
         /// later field sits one register lower than in the SP380P map. A short block returns
         /// without changes.

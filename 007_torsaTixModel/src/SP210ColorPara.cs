@@ -266,5 +266,33 @@ public class SP210ColorPara
         HighMeasureAbsb = Modbus.Utility.ModbusUtility.GetSingle(response[54], response[53]);
         HighMeasureTemperatureC = Modbus.Utility.ModbusUtility.GetSingle(response[56], response[55]);
     }
+
+    /// <summary>
+    /// The 57 registers in the order Parse reads them.
+    /// </summary>
+    public ushort[] BackParse()
+    {
+        var r = new ushort[GetLength()];
+        r[0] = CT365; r[1] = CS365; r[2] = CT420; r[3] = CS420;
+        r[4] = LowLedCh; r[5] = HighLedCh; r[6] = LowPGA; r[7] = HighPGA;
+        var floats = new[] { Min, Max, DefLowDP1, DefLowDP2, DefHighDP1, DefHighDP2, SwitchAbsLimit, LowDP1, LowDP2, HighDP1, HighDP2 };
+        for (var i = 0; i < floats.Length; i++)
+            Modbus.Utility.ModbusUtility.SetSingle(r, 8 + i * 2, floats[i]);
+        r[30] = LowCalDIZeroAD; r[31] = HighCalDIZeroAD; r[32] = LowCalSolution1AD;
+        Modbus.Utility.ModbusUtility.SetSingle(r, 33, LowCalSolution1Absb);
+        Modbus.Utility.ModbusUtility.SetSingle(r, 35, LowCalTemperatureC);
+        r[37] = HighCalSolution1AD;
+        Modbus.Utility.ModbusUtility.SetSingle(r, 38, HighCalSolution1Absb);
+        r[40] = HighCalSolution2AD;
+        Modbus.Utility.ModbusUtility.SetSingle(r, 41, HighCalSolution2Absb);
+        Modbus.Utility.ModbusUtility.SetSingle(r, 43, HighCalTemperatureC);
+        r[45] = LowMeasureZeroAd; r[46] = LowMeasureReadAd;
+        Modbus.Utility.ModbusUtility.SetSingle(r, 47, LowMeasureAbsb);
+        Modbus.Utility.ModbusUtility.SetSingle(r, 49, LowMeasureTemperatureC);
+        r[51] = HighMeasureZeroAd; r[52] = HighMeasureReadAd;
+        Modbus.Utility.ModbusUtility.SetSingle(r, 53, HighMeasureAbsb);
+        Modbus.Utility.ModbusUtility.SetSingle(r, 55, HighMeasureTemperatureC);
+        return r;
+    }
 }
 }

@@ -11,6 +11,7 @@ using torsaTix.Modbus;
 using torsaTix.Core.Resources;
 using torsaTix.Core.Services;
 using torsaTix.Shared.ViewModels.Level;
+using torsaTix.Core.ViewModels;
 
 namespace torsaTix.Core
 {

@@ -3,7 +3,7 @@ namespace torsaTix.Core
     /// <summary>
     /// Preserve keeps the members from being stripped by the linker.
     /// </summary>
-    [Preserve(AllMembers = true)]
+    [MvvmCross.Preserve(AllMembers = true)]
     public class UserPageParameter
     {
         public UserPageParameter()

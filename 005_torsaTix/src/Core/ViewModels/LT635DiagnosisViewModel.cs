@@ -4,7 +4,6 @@ namespace torsaTix.Core.ViewModels
     using MvvmCross;
     using MvvmCross.Commands;
     using torsaTix.Model;
-    using torsaTix.Model.Enumeration;
     using torsaTix.Modbus;
 
     /// <summary>
@@ -665,7 +664,7 @@ namespace torsaTix.Core.ViewModels
         /// Returns _lt635. No assignment to it appears in this class, so it stays null unless it is
         /// set elsewhere.
         /// </summary>
-        protected override Probe Probe
+        protected override Model.Probe Probe
         {
             get { return this._lt635; }
         }

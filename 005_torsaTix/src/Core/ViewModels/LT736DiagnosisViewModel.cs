@@ -2,7 +2,6 @@ using System;
 using torsaTix.Model;
 using System.Threading.Tasks;
 using torsaTix.Modbus;
-using torsaTix.Xamarin.Abstractions;
 
 namespace torsaTix.Core.ViewModels
 {
@@ -547,7 +546,7 @@ namespace torsaTix.Core.ViewModels
         /// code sets it.
         /// </summary>
         ST500 _st736;
-        protected override Probe Probe => _st736;
+        protected override Model.Probe Probe => _st736;
         public override async Task StartTab()
         {
             await base.StartTab();

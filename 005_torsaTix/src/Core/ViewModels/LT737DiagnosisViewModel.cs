@@ -2,7 +2,6 @@ using System;
 using torsaTix.Model;
 using System.Threading.Tasks;
 using torsaTix.Modbus;
-using torsaTix.Xamarin.Abstractions;
 
 namespace torsaTix.Core.ViewModels
 {
@@ -477,7 +476,7 @@ namespace torsaTix.Core.ViewModels
         /// elsewhere.
         /// </summary>
         ST500 _st500;
-        protected override Probe Probe => _st500;
+        protected override Model.Probe Probe => _st500;
         public override async Task StartTab()
         {
             await base.StartTab();

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using MvvmCross.Navigation;
 using torsaTix.Model;
 using torsaTix.Modbus;
-using torsaTix.Bluetooth.Abstractions;
 
 namespace torsaTix.Core.ViewModels
 {

@@ -18,7 +18,7 @@ namespace torsaTix.Core.ViewModels
     /// <summary>
     /// ViewModel for the password page
     /// </summary>
-    [Preserve(AllMembers = true)]
+    [MvvmCross.Preserve(AllMembers = true)]
     public class PasswordViewModel : DevicePageViewModel
     {
         #region Fields

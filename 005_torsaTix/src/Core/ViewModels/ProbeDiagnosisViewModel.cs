@@ -7,7 +7,6 @@ using System.Reactive;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using torsaTix.Core.Services;
-using torsaTix.Core.Validations;
 using torsaTix.Modbus;
 using torsaTix.Model;
 using Xamarin.Essentials;
@@ -17,7 +16,7 @@ namespace torsaTix.Core.ViewModels
     [MvvmCross.Preserve(AllMembers = true)]
     public abstract class ProbeDiagnosisViewModel: ProbeTabViewModel
     {
-        protected abstract Probe Probe { get; }
+        protected abstract Model.Probe Probe { get; }
 
         public abstract Task LoadDiagnosisAsync();
 

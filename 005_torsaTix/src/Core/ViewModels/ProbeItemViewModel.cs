@@ -8,7 +8,6 @@ using torsaTix.Core.Services;
 using System.Threading.Tasks;
 using torsaTix.Sqlite;
 using MvvmCross.Commands;
-using torsaTix.Core.Extensions;
 
 namespace torsaTix.Core.ViewModels
 {

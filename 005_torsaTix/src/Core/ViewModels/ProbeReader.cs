@@ -6,7 +6,6 @@ using System.Threading;
 using torsaTix.Cloud;
 using torsaTix.Model;
 using torsaTix.Modbus;
-using torsaTix.Core.Models;
 using torsaTix.Core.Services;
 using torsaTix.Core.Resources;
 

@@ -29,6 +29,7 @@ namespace torsaTix.Core.ViewModels
     [MvvmCross.Preserve(AllMembers = true)]
     public class RT1xxDiagnosisViewModel : ProbeDiagnosisViewModel
     {
+        protected override Model.Probe Probe { get; }
         public string VersionInfo;
         private uint input_num;
         private string receivedstr;

@@ -1747,7 +1747,7 @@ namespace torsaTix.Core.ViewModels
         /// The RT1xx-only calls above check for RT1xxModbusBleMaster separately.
         /// </summary>
         public new ProbeModbusMaster ModbusRtuMaster => (ProbeModbusMaster) base.ModbusRtuMaster;
-        protected override Probe Probe { get; }
+        protected override Model.Probe Probe { get; }
 
         /// <summary>
         /// The page parameter is kept for its FwVersion, which selects the packet format in

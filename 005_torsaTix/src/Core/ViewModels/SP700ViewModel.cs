@@ -6,7 +6,6 @@ using torsaTix.Model;
 using torsaTix.Core.ViewModels.SP7X9X4X;
 using torsaTix.Core.Helpers;
 using torsaTix.Modbus;
-using torsaTix.Core.Converters;
 using torsaTix.Core.Resources;
 using torsaTix.Shared.ViewModels.SP7X9X4X;
 using MvvmCross.Navigation;

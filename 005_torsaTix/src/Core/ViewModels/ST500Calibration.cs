@@ -14,7 +14,6 @@ using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
 using OxyPlot.Annotations;
-using torsaTix.Core.Views.Plugin;
 using ReactiveUI;
 using Xamarin.Essentials;
 using System.Drawing;

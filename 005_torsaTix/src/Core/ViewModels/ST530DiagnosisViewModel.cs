@@ -537,7 +537,7 @@ namespace torsaTix.Core.ViewModels
         /// </summary>
         public ST588ModbusRtuMaster ModbusRtuMaster => (ST588ModbusRtuMaster)base.ModbusRtuMaster;
         
-        protected override Probe Probe => _st588;
+        protected override Model.Probe Probe => _st588;
 
 
         /// <summary>

@@ -554,7 +554,7 @@ namespace torsaTix.Core.ViewModels
         /// The backing field is never assigned here, so the base sees null unless something else
         /// sets it.
         /// </summary>
-        protected override Probe Probe => this._ST540SS;
+        protected override Model.Probe Probe => this._ST540SS;
 
         public override async Task StartTab()
         {

@@ -617,7 +617,7 @@ namespace torsaTix.Core.ViewModels
         /// </summary>
         public ST588ModbusRtuMaster ModbusRtuMaster => (ST588ModbusRtuMaster)base.ModbusRtuMaster;
 
-        protected override Probe Probe => _st588;
+        protected override Model.Probe Probe => _st588;
 
         /// <summary>
         /// Cleanliness state and message are cleared each time the tab opens, so results from an

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using MvvmCross;
-using torsaTix.Core.Tools;
 using torsaTix.Modbus;
 using torsaTix.Model;
 using ST590 = torsaTix.Model.ST500;
@@ -500,7 +499,7 @@ namespace torsaTix.Core.ViewModels
         /// </summary>
         public new ProbeModbusMaster ModbusRtuMaster => (ProbeModbusMaster)base.ModbusRtuMaster;
 
-        protected override Probe Probe => _st590;
+        protected override Model.Probe Probe => _st590;
 
         public override async Task LoadDiagnosisAsync()
         {

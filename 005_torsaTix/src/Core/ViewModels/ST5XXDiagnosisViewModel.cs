@@ -314,7 +314,7 @@ namespace torsaTix.Core.ViewModels
         /// </summary>
         public new ST500ModbusBleMaster ModbusRtuMaster => (ST500ModbusBleMaster)base.ModbusRtuMaster;
 
-        protected override Probe Probe => _st500;
+        protected override Model.Probe Probe => _st500;
 
         private bool isForceOutputEnabled;
         public bool IsForceOutputEnabled

@@ -19,7 +19,7 @@ namespace torsaTix.Core.ViewModels
     /// <summary>
     /// The Calibration View Model.
     /// </summary>
-    [Preserve(AllMembers = true)]
+    [MvvmCross.Preserve(AllMembers = true)]
     public class ST60xTCalibration : ProbeCalibration
     {
         private string measureType;

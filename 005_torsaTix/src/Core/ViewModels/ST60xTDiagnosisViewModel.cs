@@ -310,7 +310,7 @@ namespace torsaTix.Core.ViewModels
 
         public ST60xTModbusRtuMaster ModbusRtuMaster => (ST60xTModbusRtuMaster)base.ModbusRtuMaster;
 
-        protected override Probe Probe => _st60xT;
+        protected override Model.Probe Probe => _st60xT;
 
         /// <summary>
         /// Clears the cleanliness result before reloading, so a verdict from an earlier visit is

@@ -101,7 +101,7 @@ namespace torsaTix.Core.ViewModels
         /// </summary>
         public ST720ModbusBleMaster ModbusRtuMaster => (ST720ModbusBleMaster)base.ModbusRtuMaster;
 
-        protected override Probe Probe => _st711;
+        protected override Model.Probe Probe => _st711;
 
         public override async Task LoadDiagnosisAsync()
         {

@@ -25,7 +25,7 @@ namespace torsaTix.Core.ViewModels
         }
 
         public ST720ModbusBleMaster ModbusRtuMaster => (ST720ModbusBleMaster)base.ModbusRtuMaster;
-        protected override Probe Probe => _st720;
+        protected override Model.Probe Probe => _st720;
 
         public override async Task LoadDiagnosisAsync()
         {

@@ -397,7 +397,7 @@ namespace torsaTix.Core.ViewModels
         /// <summary>
         /// The base class talks to the probe through this ST500 instance built in the constructor.
         /// </summary>
-        protected override Probe Probe => _st725;
+        protected override Model.Probe Probe => _st725;
 
         public override async Task StartTab()
         {

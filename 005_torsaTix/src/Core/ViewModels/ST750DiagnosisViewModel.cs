@@ -579,7 +579,7 @@ namespace torsaTix.Core.ViewModels
         /// <value>
         /// The probe.
         /// </value>
-        protected override Probe Probe => this._st750;
+        protected override Model.Probe Probe => this._st750;
 
         /// <summary>
         /// The result flags and the message are cleared before the base tab start runs, so a result

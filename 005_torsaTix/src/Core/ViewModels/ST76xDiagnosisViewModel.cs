@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using MvvmCross;
 using MvvmCross.Commands;
-using torsaTix.Core.ExFunctions;
 using torsaTix.Core.Resources;
 using torsaTix.Model;
 using torsaTix.Modbus;
@@ -399,7 +398,7 @@ namespace torsaTix.Core.ViewModels
         /// The base class works on the probe through this property, so it gets the ST500 built from
         /// this page's product name and id.
         /// </summary>
-        protected override Probe Probe => _st76x;
+        protected override Model.Probe Probe => _st76x;
 
         /// <summary>
         /// Cleanliness state and the message are cleared before the base start runs, so results

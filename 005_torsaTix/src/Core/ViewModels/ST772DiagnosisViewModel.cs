@@ -12,6 +12,7 @@ namespace torsaTix.Core.ViewModels
     [Preserve(AllMembers = true)]
     public class ST772DiagnosisViewModel : ProbeDiagnosisViewModel
     {
+        protected override Model.Probe Probe { get; }
         readonly string notApplicable = Resources.Resources.ST5XXDiagnosisViewModel_NotApplicable;
         readonly string air = Resources.Resources.ST5XXDiagnosisViewModel_Air;
         readonly string zeroOxygenWater = Resources.Resources.ST772DiagnosisViewModel_ZeroOxygenWater;

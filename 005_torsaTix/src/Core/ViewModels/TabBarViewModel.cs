@@ -8,7 +8,6 @@ using torsaTix.Modbus;
 using torsaTix.Model;
 using torsaTix.Core.ViewModels.SP7X9X4X;
 using MvvmCross;
-using torsaTix.Core.ViewModels.SP200;
 using System.Xml.Serialization;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;

@@ -14,9 +14,7 @@ using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.Axes;
 using System;
-using IBigScreenDisplayer = torsaTix.Core.Interfaces.IBigScreenDisplayer;
 using System.Collections.Generic;
-using torsaTix.Core.Interfaces;
 using System.Threading;
 using System.Collections.ObjectModel;
 

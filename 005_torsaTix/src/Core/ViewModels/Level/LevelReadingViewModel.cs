@@ -13,7 +13,6 @@ using torsaTix.Core.Resources;
 using torsaTix.Core.Services;
 using torsaTix.Model;
 using torsaTix.Modbus;
-using ILogger = torsaTix.Model.ILogger;
 
 namespace torsaTix.Core.ViewModels.Level
 {

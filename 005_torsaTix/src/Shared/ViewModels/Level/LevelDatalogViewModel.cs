@@ -29,6 +29,7 @@ using Plugin.Permissions;
 using Xamarin.Essentials;
 using MvvmCross.Logging;
 using Resources = torsaTix.Core.Resources;
+using torsaTix.Core.ViewModels;
 
 namespace torsaTix.Shared.ViewModels.Level
 {
