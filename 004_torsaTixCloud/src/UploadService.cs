@@ -48,7 +48,7 @@ namespace torsaTix.Cloud
                 {
                     // Response post and release the connection
                     using (HttpResponseMessage res = await client.PostAsync(
-                        @"http://uploads.example/upload.php",
+                        CloudSettings.UploadUrl,
                         content, token))
                     {
                         // An empty response body and cancellation both give a string, so callers
@@ -84,7 +84,7 @@ namespace torsaTix.Cloud
         /// <param name="url">upload address</param>
         /// <returns>server response, or a message when cancelled</returns>
         public async Task<string> UploadJson(string json, CancellationToken token, string name, 
-            string url = "https://cloud.example/api/vendor/device/diagnosis/")
+            string url = null)
         {
             string post_response = "";
 
@@ -109,7 +109,7 @@ namespace torsaTix.Cloud
                 try
                 {
                     // Response post and release the connection
-                    using (HttpResponseMessage res = await client.PostAsync(url, content, token))
+                    using (HttpResponseMessage res = await client.PostAsync(url ?? CloudSettings.DiagnosisUrl, content, token))
                     {
                         if (res.Content != null)
                         { 
@@ -139,7 +139,7 @@ namespace torsaTix.Cloud
         /// <returns>server response, or a message when cancelled</returns>
         public Task<string> ResetPassword(string json, CancellationToken token, string product)
         {
-            string url = "https://demo.cloud.example/api/vendor/device/reset/";
+            string url = CloudSettings.ResetUrl;
             // This reuses the JSON upload, so the request is a multipart file part named by
             // product plus uploader set to 2.
             return UploadJson(json, token, product, url);

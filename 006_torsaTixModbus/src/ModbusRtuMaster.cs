@@ -52,6 +52,9 @@ namespace torsaTix.Modbus
 
         public ushort CommRegNum = 4;
 
+        /// <summary>The MAC address of the link the master was made on.</summary>
+        public string macAddress => Mac;
+
         public ModbusRtuMaster(IStreamResource streamResource, byte slaveAddress, string mac)
             : base(new ModbusRtuTransport(streamResource), mac)
         {

@@ -38,10 +38,10 @@ namespace torsaTix.Modbus
 
                 return Response;
             }
-            catch (System.IO.IOException)
+            catch (Exception e) when (e is System.IO.IOException || e is TimeoutException || e is OperationCanceledException)
             {
-                // I/O failures are turned into TaskCanceledException, which callers treat as a
-                // timeout.
+                // I/O failures and read timeouts are turned into TaskCanceledException, which callers
+                // treat as a timeout.
                 throw new TaskCanceledException();
             }
         }
@@ -62,7 +62,7 @@ namespace torsaTix.Modbus
 
                 return Response;
             }
-            catch (System.IO.IOException)
+            catch (Exception e) when (e is System.IO.IOException || e is TimeoutException || e is OperationCanceledException)
             {
                 throw new TaskCanceledException();
             }

@@ -7,6 +7,7 @@ namespace torsaTix.Modbus
     {
         Bootloader = 1,
         App = 2,
-        BleBox = 3
+        BleBox = 3,
+        SFCBOOT = 4
     }
 }

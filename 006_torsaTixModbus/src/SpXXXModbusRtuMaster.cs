@@ -20,6 +20,9 @@ namespace torsaTix.Modbus
 
         protected const ushort Sp910PtsaRegNum = 52;
 
+        // Named by pH_ORP_ItemViewModel (SoftReset written with 10); 43005 is the command register the boot entries write 10 to.
+        public enum CommandRegister : ushort { SoftReset = 43005 }
+
         #endregion
 
         public SpXXXModbusRtuMaster(IStreamResource streamResource, byte slaveAddress, string mac)

@@ -16,6 +16,8 @@ namespace torsaTix.Model
         public static float M3Gallon(this float m3) => m3 * GallonsPerM3;
         public static float GallonM3(this float gallon) => gallon / GallonsPerM3;
         public static float C2F(this float celsius) => celsius * 9f / 5f + 32f;
+        public static float FromGallons(this float gallons, MetricUnit u) => u.FromGallons(gallons);
+        public static float FromInches(this float inches, MetricUnit u) => u.FromInches(inches);
     }
 
     public static class MetricUnitExtension

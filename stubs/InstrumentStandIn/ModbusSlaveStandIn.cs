@@ -21,7 +21,7 @@ namespace InstrumentStandIn
         public byte[] Data;
     }
 
-    public sealed class ModbusSlaveStandIn : IDisposable
+    public sealed partial class ModbusSlaveStandIn : IDisposable
     {
         public RegisterBank Registers { get; }
         /// <summary>When set, requests are read and dropped: nothing is answered.</summary>
@@ -140,7 +140,7 @@ namespace InstrumentStandIn
         }
 
         /// <summary>One link (a TCP client or the serial line): frames what arrives and answers it.</summary>
-        sealed class Session
+        sealed partial class Session
         {
             const byte SOH = 1, STX = 2, EOT = 4, ACK = 6, NAK = 0x15, C = 0x43;
             const byte SfcUpgrade = 0x47, SfcProbe = 0x67;
@@ -204,6 +204,8 @@ namespace InstrumentStandIn
 
             int ModbusFrameLength()
             {
+                int ext = ExtFrameLength(); // LevelLog.cs: level/corrosion log frames, PowerPack box commands
+                if (ext != 0) return ext;
                 if (_buf.Count < 4) return -1;
                 byte fc = _buf[1];
                 ushort sfc = (ushort)(_buf[2] << 8 | _buf[3]);
@@ -236,6 +238,7 @@ namespace InstrumentStandIn
 
             void OnFrame(byte[] f)
             {
+                if (OnExtFrame(f)) return;
                 if (!CrcOk(f)) return;
                 byte addr = f[0], fc = f[1];
                 if (addr != 0 && addr != _bank.SlaveAddress) return;

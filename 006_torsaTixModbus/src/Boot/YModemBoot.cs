@@ -49,7 +49,7 @@ namespace torsaTix.Modbus.Boot
         /// <param name="binIndex">序号，传第几个固件文件</param>
         /// <param name="binCount">个数，需要传多少个固件文件：比如电极固件需要传两个</param>
         /// <returns>返回 0，成功，2，开始传输失败，3，传输block0失败，4，传输block 数据失败，5，结束失败，6，传输第二个空block失败，7，完成后收尾失败</returns>
-        public async Task<int> YmodemAsync(string binFilePath, int binLength, byte[] binFileData, Action<int> progressAction, bool isUser, int binIndex = 1, int binCount = 1, bool isApp = true)
+        public async Task<int> YmodemAsync(string binFilePath, int binLength, byte[] binFileData, Action<int> progressAction, bool isUser = true, int binIndex = 1, int binCount = 1, bool isApp = true)
         {
             // The name is padded or cut to 32 chars with NULs; it is only passed to
             // StartResumeYmodemAsync. Block 0 uses the full path.

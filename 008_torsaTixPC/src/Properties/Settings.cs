@@ -18,7 +18,7 @@ namespace torsaTix.PC.Properties
         }
 
         /// <summary>Where the SolraRio product lists are downloaded from.</summary>
-        [UserScopedSetting, DefaultSettingValue("http://127.0.0.1:8080/solrario/")]
+        [UserScopedSetting, DefaultSettingValue("https://solrario.example/")]
         public string SolraRioServer
         {
             get => (string)this["SolraRioServer"];

@@ -4,11 +4,9 @@ using MvvmCross;
 
 using torsaTix.Core;
 using torsaTix.Core.ViewModels.SP910;
-using torsaTix.Shared.ViewModels.Compose;
 
 using torsaTix.Modbus;
 
-using torsaTix.Shared.Code;
 
 namespace torsaTix.PC.ViewModels
 {

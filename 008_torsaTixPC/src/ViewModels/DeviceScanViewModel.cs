@@ -18,7 +18,6 @@ using torsaTix.Modbus;
 using torsaTix.PC.Helpers;
 using torsaTix.PC.Messages;
 using torsaTix.PC.Views;
-using torsaTix.PC.Views.Probe;
 using torsaTix.PC.WpfUserDialog;
 using torsaTix.Rn4020;
 using torsaTix.Shared.Message;
@@ -186,8 +185,8 @@ namespace torsaTix.PC.ViewModels
 			{
 				OkText = Properties.Resources.G_OK,
 				Title = "Serial Setting",
-				LoginPlaceholder = "9600",
-				PasswordPlaceholder = "Even",
+				LoginPlaceholder = "Even",
+				PasswordPlaceholder = "9600",
 			});
 			// The first field (placeholder 9600) is read for parity and the second (placeholder
 			// Even) for baud. Parity is 2 for Even, 1 for Odd, 0 for anything else.

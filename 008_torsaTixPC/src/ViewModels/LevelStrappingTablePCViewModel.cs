@@ -637,6 +637,28 @@ namespace torsaTix.PC.ViewModels
         StrappingTableSettings settings;
         private BehaviorSubject<bool> setReady;
 
+        /// <summary>
+        /// Opened from the level setting tab: the table of its device, in the unit chosen there. Set is enabled once
+        /// StartPage has read the table.
+        /// </summary>
+        public LevelStrappingTablePCViewModel(torsaTix.Core.ViewModels.Level.LevelSettingViewModel setting)
+        {
+            _levelRtuMaster = setting.ModbusRtuMaster as LevelModbusBleMaster;
+            PruductType = setting.ProductName;
+            SerialNumber = setting.SerialNum;
+            if (setting.DisplayUnit != null) setting._displayUnit.TryGetValue(setting.DisplayUnit, out _metricUnit);
+            HeightHeader = string.Format(torsaTix.Core.Resources.Resources.LevelStrppingTableViewModel_HeightHeader, _metricUnit.ToLengthUnit());
+            VolumeHeader = string.Format(torsaTix.Core.Resources.Resources.LevelStrppingTableViewModel_VolumeHeader, _metricUnit.ToVolumeUnit());
+            _displayStrappingTable = new Dictionary<string, bool>
+            {
+                {TranslateHelper.GetString("G_Enabled"), true},
+                {TranslateHelper.GetString("G_Disabled"), false}
+            };
+            DisplayStrappingTable = _displayStrappingTable.Keys.ToList();
+            setReady = new BehaviorSubject<bool>(false);
+            SetCommand = ReactiveCommand.CreateFromTask(SetAsync, setReady);
+        }
+
 
         /// <summary>
         /// Writes the screen's state to the device. It relies on settings having been loaded by

@@ -1,6 +1,6 @@
 using MvvmCross.Navigation;
 
-namespace torsaTix.PC.ViewModels {
+namespace torsaTix.PC.ViewModels.Ma485db {
     /// <summary>
     /// Desktop page type; all behaviour comes from the shared core view model.
     /// </summary>

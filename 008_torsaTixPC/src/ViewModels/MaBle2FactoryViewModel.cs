@@ -2,8 +2,6 @@ using System;
 using System.Threading.Tasks;
 using ReactiveUI;
 using torsaTix.Modbus;
-using torsaTix.PC.Models;
-using torsaTix.PC.Services;
 using torsaTix.Model;
 
 namespace torsaTix.PC.ViewModels

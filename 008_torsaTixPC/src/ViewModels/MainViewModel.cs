@@ -14,18 +14,9 @@ using System.Diagnostics.Contracts;
 
 using torsaTix.Core;
 using torsaTix.PC.Messages;
-using torsaTix.PC.ViewModels.Sp360;
-using torsaTix.PC.ViewModels.FactoryMode;
-using torsaTix.Core.ViewModels.SP380;
 using torsaTix.Core.ViewModels.SP910;
-using torsaTix.PC.ViewModels.CalibrationMode;
-using torsaTix.PC.ViewModels.SP390;
-using torsaTix.PC.ViewModels.SP400;
-using torsaTix.Core.ViewModels.SP395;
-using torsaTix.PC.ViewModels.Level;
 using torsaTix.Core.ViewModels.Level;
 using torsaTix.PC.ViewModels.Probe;
-using torsaTix.PC.ViewModels.SP4xx;
 using torsaTix.Model;
 using torsaTix.PC.WpfUserDialog;
 using torsaTix.PC.ViewModels.Ma485db;
@@ -339,7 +330,7 @@ namespace torsaTix.PC.ViewModels
         /// <summary>
         /// SP-380 工厂模式
         /// </summary>
-        public SP380FactoryViewModel SP380FactoryViewModel
+        public MvxViewModel SP380FactoryViewModel
         {
             get { return _sp380FactoryViewModel; }
             set
@@ -349,7 +340,7 @@ namespace torsaTix.PC.ViewModels
                 this.RaisePropertyChanged(() => SP380FactoryViewModel);
             }
         }
-        SP380FactoryViewModel _sp380FactoryViewModel;
+        MvxViewModel _sp380FactoryViewModel;
 
         public PressLevelSensorFactoryViewModel PressLevelSensorFactoryViewModel
         {
@@ -366,7 +357,7 @@ namespace torsaTix.PC.ViewModels
         /// <summary>
         /// SP-395 校正模式
         /// </summary>
-        public SP395ViewModel SP395ViewModel
+        public MvxViewModel SP395ViewModel
         {
             get { return _sp395ViewModel; }
             set
@@ -376,12 +367,12 @@ namespace torsaTix.PC.ViewModels
                 this.RaisePropertyChanged(() => SP395ViewModel);
             }
         }
-        SP395ViewModel _sp395ViewModel;
+        MvxViewModel _sp395ViewModel;
 
         /// <summary>
         /// SP-395 高级校正模式
         /// </summary>
-        public SP395FactoryViewModel SP395FactoryViewModel
+        public MvxViewModel SP395FactoryViewModel
         {
             get { return _sp395FactoryViewModel; }
             set
@@ -391,12 +382,12 @@ namespace torsaTix.PC.ViewModels
                 this.RaisePropertyChanged(() => SP395FactoryViewModel);
             }
         }
-        SP395FactoryViewModel _sp395FactoryViewModel;
+        MvxViewModel _sp395FactoryViewModel;
 
         /// <summary>
         /// SP-400 高级校正模式
         /// </summary>
-        public SP400FactoryViewModel SP400FactoryViewModel
+        public MvxViewModel SP400FactoryViewModel
         {
             get { return _sp400FactoryViewModel; }
             set
@@ -406,9 +397,9 @@ namespace torsaTix.PC.ViewModels
                 this.RaisePropertyChanged(() => SP400FactoryViewModel);
             }
         }
-        SP400FactoryViewModel _sp400FactoryViewModel;
+        MvxViewModel _sp400FactoryViewModel;
 
-        public EM400FactoryViewModel EM400FactoryViewModel
+        public MvxViewModel EM400FactoryViewModel
         {
             get { return _em400FactoryViewModel; }
             set
@@ -418,7 +409,7 @@ namespace torsaTix.PC.ViewModels
                 this.RaisePropertyChanged(() => EM400FactoryViewModel);
             }
         }
-        EM400FactoryViewModel _em400FactoryViewModel;
+        MvxViewModel _em400FactoryViewModel;
 
 
         /// <summary>

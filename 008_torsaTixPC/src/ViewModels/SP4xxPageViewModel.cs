@@ -1,13 +1,10 @@
 using System;
 using torsaTix.Core;
-using torsaTix.Core.DataSet;
 using torsaTix.Core.Services;
 using torsaTix.Core.ViewModels;
 using torsaTix.Core.ViewModels.SP910;
 using torsaTix.Modbus;
-using torsaTix.Core.Style;
 using torsaTix.Core.ViewModels.SP7X9X4X;
-using torsaTix.Core.Views;
 using torsaTix.Modbus.Boot;
 using Acr.UserDialogs;
 using torsaTix.PC.ViewModels;

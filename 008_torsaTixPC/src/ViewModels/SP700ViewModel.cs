@@ -4,7 +4,6 @@ using torsaTix.Core.ViewModels;
 using torsaTix.Model;
 using torsaTix.Modbus;
 using torsaTix.PC.Helpers;
-using torsaTix.Shared.Services;
 using System;
 using System.Collections.Generic;
 

@@ -4,7 +4,7 @@ namespace torsaTix.PC.ViewModels
     using ReactiveUI;
     using torsaTix.Model;
     using torsaTix.Modbus;
-    using Modbus.Utility;
+    using global::Modbus.Utility;
     using System.Reactive.Linq;
     using System.Reactive.Concurrency;
     using System.Threading.Tasks;

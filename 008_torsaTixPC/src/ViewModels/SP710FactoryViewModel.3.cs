@@ -10,11 +10,8 @@ using MvvmCross.Plugin.File;
 using MvvmCross.Plugin.Messenger;
 using Newtonsoft.Json;
 using ReactiveUI;
-using torsaTix.Core.Enums;
 using torsaTix.Model;
-using torsaTix.Model.DataModel.Device.SP710;
 using torsaTix.Modbus;
-using torsaTix.PC.ViewModels.PopUp.Device;
 using ReactiveCommand = ReactiveUI.ReactiveCommand;
 
 namespace torsaTix.PC.ViewModels

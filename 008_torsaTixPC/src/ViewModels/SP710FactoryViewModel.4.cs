@@ -1,8 +1,6 @@
 using MvvmCross.ViewModels;
 using System;
 using System.Reactive;
-using torsaTix.PC.Models;
-using torsaTix.PC.Services;
 using torsaTix.PC.Helpers;
 using System.Reactive.Subjects;
 using torsaTix.Rn4020;

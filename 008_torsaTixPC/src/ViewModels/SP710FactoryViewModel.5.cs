@@ -17,11 +17,10 @@ using torsaTix.PC.Constant;
 
 using Acr.UserDialogs;
 using torsaTix.Core.ViewModels;
-using torsaTix.Core.Utils;
 
 namespace torsaTix.PC.ViewModels
 {
-    class SP710FactoryViewModel : ModebusDeviceTabCsvViewModel
+    partial class SP710FactoryViewModel : ModebusDeviceTabCsvViewModel
     {
         SP700ModbusRtuMaster _sfcMaster;
 

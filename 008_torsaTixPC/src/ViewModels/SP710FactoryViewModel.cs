@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using torsaTix.SFCMaster;
 using System;
 using System.Runtime.CompilerServices;
 using System.Linq;

@@ -1,15 +1,11 @@
 using System;
 using ReactiveUI;
-using torsaTix.Modbus.Devices;
 using torsaTix.Core;
-using torsaTix.Mldp.Devices;
 using Acr.UserDialogs;
 using OxyPlot.Legends;
 using System.Windows;
 using torsaTix.Modbus;
-using torsaTix.PC.Services;
 using Microsoft.Win32;
-using torsaTix.Mldp.Devices.PT910;
 
 namespace torsaTix.PC.ViewModels
 {

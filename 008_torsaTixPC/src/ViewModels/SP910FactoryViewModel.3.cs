@@ -10,7 +10,6 @@ using ReactiveUI;
 using ReactiveUI.Legacy;
 using System.Net.Sockets;
 using System.Windows;
-using torsaTix.ModbusMaster.SP910;
 
 namespace torsaTix.PC.ViewModels
 {

@@ -5,7 +5,6 @@ using ReactiveUI.Legacy;
 using System.Reactive.Linq;
 using torsaTix.Modbus;
 using torsaTix.Model;
-using SerialPort;
 using torsaTix.Rn4020;
 using torsaTix.Mldp;
 using torsaTix.PC.Helpers;

@@ -13,7 +13,6 @@ using System.Windows.Forms;
 using torsaTix.Model;
 using torsaTix.Modbus;
 using torsaTix.Modbus.SubFuncCode;
-using torsaTix.PC.EventAction;
 using torsaTix.Rn4020;
 
 namespace torsaTix.PC.ViewModels

@@ -4,7 +4,6 @@ using System.Linq;
 using torsaTix.Model;
 using torsaTix.Shared.Helpers;
 using torsaTix.PC.Helpers;
-using SerialPort;
 using ReactiveUI;
 using ReactiveUI.Legacy;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using torsaTix.Model;
 using torsaTix.Shared.Helpers;
-using torsaTix.Shared.Model;
 
 namespace torsaTix.PC.ViewModels
 {

@@ -13,7 +13,6 @@ using torsaTix.PC.Properties;
 using System.Reactive.Linq;
 using System.Windows.Controls;
 using torsaTix.Model;
-using torsaTix.PC.Annotations;
 using MvvmCross.ViewModels;
 using MvvmCross.Platforms.Wpf.Presenters;
 

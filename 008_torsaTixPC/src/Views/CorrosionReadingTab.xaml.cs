@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using torsaTix.Core.Enums;
 using torsaTix.Core.Helpers;
 using torsaTix.Core.ViewModels;
 using torsaTix.PC.Helpers;

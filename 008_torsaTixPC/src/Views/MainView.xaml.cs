@@ -13,7 +13,6 @@ using MvvmCross.ViewModels;
 using torsaTix.Core.Services;
 using torsaTix.Model;
 using torsaTix.PC.Properties;
-using torsaTix.PC.Views.Probe;
 
 namespace torsaTix.PC.Views
 {

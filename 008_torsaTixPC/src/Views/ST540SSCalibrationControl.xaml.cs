@@ -4,7 +4,6 @@ using System.Windows.Controls;
 
 using ReactiveUI;
 
-using torsaTix.Core.Controls;
 using torsaTix.Core.ViewModels;
 
 namespace torsaTix.PC.Views

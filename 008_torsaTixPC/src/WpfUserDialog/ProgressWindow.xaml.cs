@@ -116,5 +116,14 @@ namespace torsaTix.PC.WpfUserDialog
             }
             return viewModel;
         }
+
+        public static ProgressViewModel Show(System.Func<ProgressViewModel, System.Threading.Tasks.Task> taskFunc, string title, string status, string autoCompleteLine)
+            => Show(taskFunc, title, status, null, autoCompleteLine);
+
+        public static ProgressViewModel Show(System.Func<Acr.UserDialogs.IProgressDialog, System.Threading.Tasks.Task> taskFunc, string title, string status = "", UserControl owner = null, string iscancel = "Hidden")
+            => Show(p => taskFunc(p), title, status, owner, iscancel);
+
+        public static ProgressViewModel Show(System.Func<Acr.UserDialogs.IProgressDialog, System.Threading.Tasks.Task> taskFunc, string title, string status, UserControl owner, WindowStartupLocation location)
+            => Show(p => taskFunc(p), title, status, owner, "Hidden");
     }
 }

@@ -14,5 +14,9 @@ namespace torsaTix.PC.WpfUserDialog
         {
             InitializeComponent();
         }
+
+        // The caller's validator runs on each change of the text, which enables OK.
+        private void PlaceHolder_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e) =>
+            ((System.Windows.Input.ICommand)(DataContext as ViewModels.WpfUserDialogsPromptViewModel)?.PlaceHolderChangedCommand)?.Execute(null);
     }
 }

@@ -37,7 +37,7 @@ namespace Modbus.Utility
         }
 
         /// <summary>Text of count registers (two characters each, low byte first) up to the first NUL.</summary>
-        public static string GetString(ushort[] registers, int start, int count)
+        public static string GetString(this ushort[] registers, int start, int count)
         {
             var bytes = GetAsciiBytes(registers, start, count);
             var chars = new char[bytes.Length];
@@ -46,7 +46,7 @@ namespace Modbus.Utility
         }
 
         /// <summary>Writes up to length characters of text from register start, two per register, low byte first, zero padded.</summary>
-        public static void SetString(ushort[] registers, int start, int length, string text)
+        public static void SetString(this ushort[] registers, int start, int length, string text)
         {
             var chars = ConvertStringToChar(text, length + (length & 1));
             for (int i = 0; i < chars.Length; i += 2)

@@ -12,6 +12,19 @@ namespace torsaTix.Core.Helpers
 
     public class SecureStorageAccountStore
     {
+        // Xamarin.Essentials has no secure store on the PC (netstandard) build; there the settings file keeps the entry.
+        static async Task<string> GetAsync(string key)
+        {
+            try { return await SecureStorage.GetAsync(key); }
+            catch (NotImplementedInReferenceAssemblyException) { return Settings.AppSettings.GetValueOrDefault(key, null); }
+        }
+
+        static async Task SetAsync(string key, string value)
+        {
+            try { await SecureStorage.SetAsync(key, value); }
+            catch (NotImplementedInReferenceAssemblyException) { Settings.AppSettings.AddOrUpdateValue(key, value); }
+        }
+
         /// <summary>
         /// If no stored account has this username, the unchanged list is written back.
         /// </summary>
@@ -22,7 +35,7 @@ namespace torsaTix.Core.Helpers
             accounts.RemoveAll(a => a.Username == account.Username);
 
             string json = JsonConvert.SerializeObject(accounts);
-            await SecureStorage.SetAsync(serviceId, json);
+            await SetAsync(serviceId, json);
         }
 
         public static async Task SaveAsync(User account, string serviceId)
@@ -35,7 +48,7 @@ namespace torsaTix.Core.Helpers
             accounts.Add(account);
 
             string json = JsonConvert.SerializeObject(accounts);
-            await SecureStorage.SetAsync(serviceId, json);
+            await SetAsync(serviceId, json);
         }
 
         /// <summary>
@@ -44,7 +57,7 @@ namespace torsaTix.Core.Helpers
         /// </summary>
         public static async Task<List<User>> FindAccountsForServiceAsync(string serviceId)
         {
-            String str = await SecureStorage.GetAsync(serviceId);
+            String str = await GetAsync(serviceId);
             // A missing entry (null string), malformed JSON or a user with null Properties throws
             // here, and the method then returns an empty list.
             try

@@ -25,6 +25,7 @@ using torsaTix.Modbus;
 using torsaTix.Modbus.Boot;
 using Xamarin.Essentials;
 using Plugin.Permissions;
+using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 
 namespace torsaTix.Core.ViewModels
 {
@@ -1226,7 +1227,7 @@ namespace torsaTix.Core.ViewModels
         /// </summary>
         private async Task ReleaseNoteTask(CancellationTokenSource src)
         {
-            string json = await HttpGetAsync<string>("https://updates.example/firmware/release.json", src.Token);
+            string json = await HttpGetAsync<string>(CloudSettings.FirmwareReleaseUrl, src.Token);
 
             if (json == null)
             {

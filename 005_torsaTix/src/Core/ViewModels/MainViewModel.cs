@@ -9,6 +9,8 @@ namespace torsaTix.Core.ViewModels
     [MvvmCross.Preserve(AllMembers = true)]
     public class MainViewModel : TabBarViewModel
     {
+        public MainViewModel() : this(MvvmCross.Mvx.IoCProvider.Resolve<IMvxNavigationService>()) { }
+
         public MainViewModel(IMvxNavigationService navigationService) : base(navigationService)
         {
         }

@@ -70,7 +70,7 @@ namespace torsaTix.Core.ViewModels
                 string str = "";
                 // The name is empty for an offline slot and for product ids 0 and -1, so unused
                 // slots show no text.
-                if (isOnline && pid != (ProductId)0 && pid != (ProductId)(-1))
+                if (isOnline && pid != (ProductId)0 && pid != unchecked((ProductId)(-1)))
                 {
                     str = Resources.Resources.G_DeviceName + ":" + ((ProductId)pid).ToText();
                 }

@@ -107,7 +107,7 @@ namespace torsaTix.Core.ViewModels
         /// and address 0. The array length of 4 is assumed by every loop and by the flat slot
         /// properties.
         /// </summary>
-        PPP4Device[] _PPP4Devices = new PPP4Device[4] { new PPP4Device(false, (ProductId)(-1), 0), new PPP4Device(false, (ProductId)(-1), 0), new PPP4Device(false, (ProductId)(-1), 0), new PPP4Device(false, (ProductId)(-1), 0) };
+        PPP4Device[] _PPP4Devices = new PPP4Device[4] { new PPP4Device(false, unchecked((ProductId)(-1)), 0), new PPP4Device(false, unchecked((ProductId)(-1)), 0), new PPP4Device(false, unchecked((ProductId)(-1)), 0), new PPP4Device(false, unchecked((ProductId)(-1)), 0) };
         public PPP4Device[] PPP4Devices
         {
             get { return _PPP4Devices; }

@@ -40,7 +40,7 @@ namespace torsaTix.Core.ViewModels
             // them.
             if (modbusRtuDevice!=null&&!isBoot)
             {
-                ProbeReader = new ProbeReader(modbusRtuDevice.GetModbusRtuMaster(ModbusAddress), 4000);
+                ProbeReader = new ProbeReader(modbusRtuDevice.GetModbusRtuMaster(ModbusAddress) as IModbusRtuReading, 4000);
                 var bleDeviceService = Mvx.Resolve<IBleDeviceService>();
 
                 try

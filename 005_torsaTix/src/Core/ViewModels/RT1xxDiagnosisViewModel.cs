@@ -19,6 +19,7 @@ using torsaTix.Modbus;
 using torsaTix.Mldp;
 using FRResources = torsaTix.Core.Resources.Resources;
 using Xamarin.Essentials;
+using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 
 namespace torsaTix.Core.ViewModels      
 

@@ -17,6 +17,7 @@ using torsaTix.Model;
 using torsaTix.Mldp;
 using Xamarin.Essentials;
 using ICommand = System.Windows.Input.ICommand;
+using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 namespace torsaTix.Core.ViewModels
 {
     /// <summary>

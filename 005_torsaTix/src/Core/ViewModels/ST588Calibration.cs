@@ -374,7 +374,7 @@ namespace torsaTix.Core.ViewModels
                         }
                         catch(TaskCanceledException e)
                         {
-                            e.ToString().Info();
+                            LogUtil.Info(e.ToString());
                             result = ST588CalResult.TimeoutFailed;
                         }
                     }
@@ -406,7 +406,7 @@ namespace torsaTix.Core.ViewModels
                         }
                         catch(TaskCanceledException e)
                         {
-                            e.ToString().Info();
+                            LogUtil.Info(e.ToString());
                             result = ST588CalResult.TimeoutFailed;
                         }
                     }
@@ -589,7 +589,7 @@ namespace torsaTix.Core.ViewModels
                 MinorStep = 50,
                 Minimum = 0,
                 MajorGridlineStyle = LineStyle.Solid,
-                MinorGridlineStyle = LineStyle.Hidden,
+                MinorGridlineStyle = LineStyle.None,
                 StringFormat = "F2"
             };
             plotModel.Axes.Add(PTSAAxis);

@@ -537,7 +537,7 @@ namespace torsaTix.Core.ViewModels
                 MinorStep = 10,
                 Minimum = 0,
                 MajorGridlineStyle = LineStyle.Solid,
-                MinorGridlineStyle = LineStyle.Hidden,
+                MinorGridlineStyle = LineStyle.None,
                 StringFormat = "F2",
             };
             plotModel.Axes.Add(ST500Axis);

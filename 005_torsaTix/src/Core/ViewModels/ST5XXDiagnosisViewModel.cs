@@ -102,7 +102,7 @@ namespace torsaTix.Core.ViewModels
             _st500 = new ST500(name.ProductName, ProductId);
             // FwVersion must be a plain integer string. int.Parse throws FormatException
             // otherwise, and that exception comes out of the constructor.
-            IsLaster = (ProductId == (ushort)ProductIdValue.MCERLaster || ProductId == (ushort)ProductIdValue.Laster) && (int.Parse(name.FwVersion) >= 60);
+            IsLaster = (ProductId == (ProductId)ProductIdValue.MCERLaster || ProductId == (ProductId)ProductIdValue.Laster) && (int.Parse(name.FwVersion) >= 60);
 
             // Both selections start at notApplicable, the same text the action sheets return on
             // cancel.
@@ -128,8 +128,8 @@ namespace torsaTix.Core.ViewModels
                     sampleWater
                 };
             }
-            else if (ProductId == (ushort)ProductIdValue.Nuion || ProductId == (ushort)ProductIdValue.NuionPlusCl || ProductId == (ushort)ProductIdValue.NuionCl
-                || ProductId == (ushort)ProductIdValue.NuionCopperTurbidity)
+            else if (ProductId == (ProductId)ProductIdValue.Nuion || ProductId == (ProductId)ProductIdValue.NuionPlusCl || ProductId == (ProductId)ProductIdValue.NuionCl
+                || ProductId == (ProductId)ProductIdValue.NuionCopperTurbidity)
             {
                 EstimatedTypeStr = Resources.Resources.G_EstimatedTurbidity;
                 EstimatedUnitStr = Resources.Resources.G_NTU;
@@ -145,7 +145,7 @@ namespace torsaTix.Core.ViewModels
                     standard1000NTU
                 };
             }
-            else if (ProductId == (ushort)ProductIdValue.NuionPolymer)
+            else if (ProductId == (ProductId)ProductIdValue.NuionPolymer)
             {
                 EstimatedTypeStr = Resources.Resources.G_Fluorescent_Polymer;
                 EstimatedUnitStr = Resources.Resources.G_ppm;
@@ -178,7 +178,7 @@ namespace torsaTix.Core.ViewModels
 
             // Force output is offered only for J2. LoadDiagnosisAsync also skips the system
             // request for J2.
-            IsForceOutputEnabled = ProductId == (ushort)ProductIdValue.J2;
+            IsForceOutputEnabled = ProductId == (ProductId)ProductIdValue.J2;
         }
         /// <summary>
         /// This is async void because it is wired straight into an MvxCommand. Every exception is
@@ -191,8 +191,8 @@ namespace torsaTix.Core.ViewModels
         {
             try
             {
-                if (ProductId == (ushort)ProductIdValue.Nuion || ProductId == (ushort)ProductIdValue.NuionPlusCl || ProductId == (ushort)ProductIdValue.NuionCl
-                || ProductId == (ushort)ProductIdValue.NuionCopperTurbidity)
+                if (ProductId == (ProductId)ProductIdValue.Nuion || ProductId == (ProductId)ProductIdValue.NuionPlusCl || ProductId == (ProductId)ProductIdValue.NuionCl
+                || ProductId == (ProductId)ProductIdValue.NuionCopperTurbidity)
                 {
                     DiagMessage = Resources.Resources.ST5XXDiagnosisViewModel_DiagMessage;
                     if (await Mvx.Resolve<IUserDialogs>().ConfirmAsync(Resources.Resources.ProbeDiagnosisViewModel_Dialog_CleanlinessConfirmText, Resources.Resources.ProbeDiagnosisViewModel_CleanlinessCheckTitle))
@@ -219,7 +219,7 @@ namespace torsaTix.Core.ViewModels
                     else
                         return;
                 }
-                else if (ProductId == (ushort)ProductIdValue.NuionPolymer)
+                else if (ProductId == (ProductId)ProductIdValue.NuionPolymer)
                 {
                     DiagMessage = Resources.Resources.ST5XXDiagnosisViewModel_DiagMessage;
                     if (await Mvx.Resolve<IUserDialogs>().ConfirmAsync(Resources.Resources.ST500Calibration_Dialog_ZeroConfirmText, Resources.Resources.ProbeDiagnosisViewModel_CleanlinessCheckTitle))
@@ -261,7 +261,7 @@ namespace torsaTix.Core.ViewModels
                     // rest of the method.
                     var visible = ((float)t365 / (float)t365Di + 0.075 * ((float)s420 / (float)s420Di - 1) ) * 100;
 
-                    if (ProductId == (ushort)ProductIdValue.HM5xxGen2)
+                    if (ProductId == (ProductId)ProductIdValue.HM5xxGen2)
                     {
                         var PtsaTem = await ModbusRtuMaster.ReadMultipleRegisters(1049, 2);
                         // For HM5xxGen2 the device value replaces the computed one.
@@ -344,7 +344,7 @@ namespace torsaTix.Core.ViewModels
         {
             ToggleDeviceValueReading(false);
             await Task.Delay(500);
-            if (ProductId != (ushort)ProductIdValue.J2)
+            if (ProductId != (ProductId)ProductIdValue.J2)
             {
                 var system = new ST500System();
                 // When there is no master, the default ST500System is kept. A null reply from the
@@ -451,7 +451,7 @@ namespace torsaTix.Core.ViewModels
                     cS365 = ptsa.cS365;
                     // Slope is only updated for these products. For others it keeps its previous
                     // value.
-                    if (ProductId == (ushort)ProductIdValue.PolymerPlusCl || ProductId == (ushort)ProductIdValue.Laster || ProductId == (ushort)ProductIdValue.MCERLaster)
+                    if (ProductId == (ProductId)ProductIdValue.PolymerPlusCl || ProductId == (ProductId)ProductIdValue.Laster || ProductId == (ProductId)ProductIdValue.MCERLaster)
                     {
                         Slope = ptsa.slope;
                     }
@@ -488,15 +488,15 @@ namespace torsaTix.Core.ViewModels
             get => selectDiagConditionCommand ?? (selectDiagConditionCommand = new MvxCommand(async () =>
             {
                 var userDialog = Mvx.Resolve<IUserDialogs>();
-                if (ProductId == (ushort)ProductIdValue.Nuion || ProductId == (ushort)ProductIdValue.NuionPlusCl || ProductId == (ushort)ProductIdValue.NuionCl
-                || ProductId == (ushort)ProductIdValue.NuionCopperTurbidity)
+                if (ProductId == (ProductId)ProductIdValue.Nuion || ProductId == (ProductId)ProductIdValue.NuionPlusCl || ProductId == (ProductId)ProductIdValue.NuionCl
+                || ProductId == (ProductId)ProductIdValue.NuionCopperTurbidity)
                 {
                     // ActionSheetAsync returns the text of the tapped button, or the cancel text.
                     // DiagCondition therefore always holds one of these labels.
                     var result = await userDialog.ActionSheetAsync(Resources.Resources.ST5XXDiagnosisViewModel_Dialog_SelectConditionText, notApplicable, null, null, new[] { notApplicable, air, diWatoer, standard2NTU, standard5NTU, standard10NTU, standard40NTU, standard1000NTU });
                     DiagCondition = result;
                 }
-                else if (ProductId == (ushort)ProductIdValue.NuionPolymer)
+                else if (ProductId == (ProductId)ProductIdValue.NuionPolymer)
                 {
                     var result = await userDialog.ActionSheetAsync(Resources.Resources.ST5XXDiagnosisViewModel_Dialog_SelectConditionText, notApplicable, null, null, new[] { notApplicable, air, diWatoer, tagstandard20ppm });
                     DiagCondition = result;
@@ -1211,14 +1211,14 @@ namespace torsaTix.Core.ViewModels
         /// SelectDiagConditionCommand. IsEstimatedPpbVisible and IsVisibilityVisible both depend on
         /// this property.
         /// </summary>
-        public bool IsDiagnosisConditionVisible => ProductIdExtension.IsST500(ProductId) || ProductId == (ushort)ProductIdValue.Nuion || ProductId == (ushort)ProductIdValue.NuionPlusCl || ProductId == (ushort)ProductIdValue.NuionCl
-                || (ProductId == (ushort)ProductIdValue.NuionCopperTurbidity) || ProductId == (ushort)ProductIdValue.NuionPolymer;
+        public bool IsDiagnosisConditionVisible => ProductIdExtension.IsST500(ProductId) || ProductId == (ProductId)ProductIdValue.Nuion || ProductId == (ProductId)ProductIdValue.NuionPlusCl || ProductId == (ProductId)ProductIdValue.NuionCl
+                || (ProductId == (ProductId)ProductIdValue.NuionCopperTurbidity) || ProductId == (ProductId)ProductIdValue.NuionPolymer;
         /// <summary>
         /// This is wider than IsDiagnosisConditionVisible because it also includes Polymer and
         /// PolymerCl. Those fall into the last branch of ProbeCleanlinessCheckAsync.
         /// </summary>
-        public bool IsCleanlinessCheckVisible => ProductIdExtension.IsST500(ProductId) || ProductId == (ushort)ProductIdValue.Nuion || ProductId == (ushort)ProductIdValue.NuionPlusCl || ProductId == (ushort)ProductIdValue.NuionCl
-                || ProductId == (ushort)ProductIdValue.NuionCopperTurbidity || ProductId == (ushort)ProductIdValue.Polymer || ProductId == (ushort)ProductIdValue.PolymerCl || ProductId == (ushort)ProductIdValue.NuionPolymer;
+        public bool IsCleanlinessCheckVisible => ProductIdExtension.IsST500(ProductId) || ProductId == (ProductId)ProductIdValue.Nuion || ProductId == (ProductId)ProductIdValue.NuionPlusCl || ProductId == (ProductId)ProductIdValue.NuionCl
+                || ProductId == (ProductId)ProductIdValue.NuionCopperTurbidity || ProductId == (ProductId)ProductIdValue.Polymer || ProductId == (ProductId)ProductIdValue.PolymerCl || ProductId == (ProductId)ProductIdValue.NuionPolymer;
 
         bool _CleanLinessCheckEnable;
         public bool CleanLinessCheckEnable

@@ -1,3 +1,4 @@
+using ProductID = torsaTix.Model.ProductId;
 using Acr.UserDialogs;
 using MvvmCross;
 using MvvmCross.Base;

@@ -688,7 +688,7 @@ namespace torsaTix.Core.ViewModels
     /// <summary>
 	/// Product identifier extension.
 	/// </summary>
-	public static class ProductIdExtension
+	public static class ProductIdPromptExtension
     {
         /// <summary>
         /// Returns <see cref="PromptConfig" /> of specified product identifier,

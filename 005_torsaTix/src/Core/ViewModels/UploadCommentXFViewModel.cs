@@ -60,7 +60,7 @@ namespace torsaTix.Core.ViewModels
                 {
                     // Upload errors and cancellation are swallowed; response then stays empty and
                     // the user sees an empty alert.
-                    response = await service.UploadJson(data, cancel.Token, probe.Id.ToText(), "https://diagnosis.example/api/device/diagnosis/");
+                    response = await service.UploadJson(data, cancel.Token, probe.Id.ToText(), CloudSettings.ProbeDiagnosisUrl);
                 }
                 catch (Exception e)
                 {

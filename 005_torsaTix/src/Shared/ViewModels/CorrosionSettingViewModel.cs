@@ -97,7 +97,7 @@ namespace torsaTix.Shared.ViewModels
             this.Header = Resources.SP400SettingViewModel_Header;
             // Product 51006 hides both scale fields. Their values are still parsed, checked and
             // written by SetAsync.
-            if (ProductId == 51006)
+            if ((int)ProductId == 51006)
             {
                 this.Corrosion20mAVisible = false;
                 this.Pitting20mAVisible = false;
@@ -177,7 +177,7 @@ namespace torsaTix.Shared.ViewModels
                 }
 
                 // 合金系数改变时， 刷新腐蚀和点蚀的量程。 因为CD600
-                Corrosion20mAString = this.ProductId == 51021 ? (DefaultGeneralCorroScale[sel] * 5).ToString() : DefaultGeneralCorroScale[sel].ToString();
+                Corrosion20mAString = (int)this.ProductId == 51021 ? (DefaultGeneralCorroScale[sel] * 5).ToString() : DefaultGeneralCorroScale[sel].ToString();
                 Pitting20mAString = DefaultLocalizedCorroScal[sel].ToString();
 
                 // 页面加载过程中也会触发， 判断	IsPageStartupCompleted 是否完成
@@ -592,7 +592,7 @@ namespace torsaTix.Shared.ViewModels
                     float filter2 = float.Parse(this.Smooth2String);
 
                     ushort samplingInterval = ushort.Parse(this.SampleInterval);
-                    if (ProductId == 51021)
+                    if ((int)ProductId == 51021)
                     {
                         if (corrosionScale <= 0 || corrosionScale > 50)
                         {

@@ -244,7 +244,7 @@ namespace torsaTix.Shared.ViewModels
         private async Task ReleaseNoteTask(CancellationTokenSource src)
         {
             //Http请求获取 release.json 文件
-            string  root = await HttpGetAsync<string>("https://updates.example/firmware/release.json", src.Token);
+            string  root = await HttpGetAsync<string>(CloudSettings.FirmwareReleaseUrl, src.Token);
             if (root == null)
             {
                 Mvx.Resolve<IUserDialogs>().Toast(Resources.UpdateFirmwareViewModel_Toast_NotReachServer);

@@ -22,7 +22,7 @@ namespace torsaTix.PC.ViewModels.Probe
 
         public ST71XBootViewModel()
         {
-            this.CommPorts = SerialPort.GetPortNames().ToList();
+            this.CommPorts = global::System.IO.Ports.SerialPort.GetPortNames().ToList();
             // A port is preselected only when exactly one exists; with none or several the user
             // must pick one, and SelectedPort stays null until then.
             if (this.CommPorts.Count == 1)
@@ -158,7 +158,7 @@ namespace torsaTix.PC.ViewModels.Probe
 
             // The disconnect runs only if the transfer returns; an exception from YmodemAsync
             // skips it.
-            await SerialDevice.DisconnectAsyc();
+            await SerialDevice.DisconnectAsyc(0);
 
             return error;
         }

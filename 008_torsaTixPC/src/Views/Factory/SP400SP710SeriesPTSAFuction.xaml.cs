@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using torsaTix.PC.Interfaces;
 using torsaTix.PC.ViewModels;
 using Acr.UserDialogs;
 

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using torsaTix.PC.Interfaces;
 using torsaTix.PC.ViewModels;
 using Acr.UserDialogs;
 

@@ -27,7 +27,7 @@ namespace torsaTix.Core.ViewModels.CloudTrac
 
         public CloudTracPageViewModel() : base()
         {
-            this.Url = "https://cloud.example:6009/controller?";
+            this.Url = torsaTix.Cloud.CloudSettings.CloudTracUrl;
         }
 
         public override void Prepare(CloudTracPageParameter param)

@@ -95,7 +95,7 @@ namespace torsaTix.Core.ViewModels.Level
         }
 
         private DateTime _lastBeaconTime = DateTime.MinValue;
-        public LevelOverviewViewModel(LevelModbusBleMaster master,DevicePageParameter param) :base(master,param,isProbeData:true)
+        public LevelOverviewViewModel(LevelModbusBleMaster master,DevicePageParameter param) :base(master,param,true)
         {
             Header = Resources.Resources.LevelOverviewViewModel_Header;
             UnitViewModel = new MetricUnitViewModel(ProductId, param.MetricUnit, OnMetricUnitMessage);

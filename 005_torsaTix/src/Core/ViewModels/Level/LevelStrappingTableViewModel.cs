@@ -21,7 +21,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return frw;
             }
             set{
-                if (string.Equals(frw,value,System.StringComparison.Ordinal))
+                if (string.Equals(frw,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -35,7 +35,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return frx;
             }
             set{
-                if (string.Equals(frx,value,System.StringComparison.Ordinal))
+                if (string.Equals(frx,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -50,7 +50,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fry;
             }
             set{
-                if (string.Equals(fry,value,System.StringComparison.Ordinal))
+                if (string.Equals(fry,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -64,7 +64,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return frz;
             }
             set{
-                if (string.Equals(frz,value,System.StringComparison.Ordinal))
+                if (string.Equals(frz,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -223,7 +223,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fsd;
             }
             set{
-                if (string.Equals(fsd,value,System.StringComparison.Ordinal))
+                if (string.Equals(fsd,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -237,7 +237,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fse;
             }
             set{
-                if (string.Equals(fse,value,System.StringComparison.Ordinal))
+                if (string.Equals(fse,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -251,7 +251,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fsf;
             }
             set{
-                if (string.Equals(fsf,value,System.StringComparison.Ordinal))
+                if (string.Equals(fsf,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -265,7 +265,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fsg;
             }
             set{
-                if (string.Equals(fsg,value,System.StringComparison.Ordinal))
+                if (string.Equals(fsg,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -279,7 +279,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fsh;
             }
             set{
-                if (string.Equals(fsh,value,System.StringComparison.Ordinal))
+                if (string.Equals(fsh,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -293,7 +293,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fsi;
             }
             set{
-                if (string.Equals(fsi,value,System.StringComparison.Ordinal))
+                if (string.Equals(fsi,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -307,7 +307,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fsj;
             }
             set{
-                if (string.Equals(fsj,value,System.StringComparison.Ordinal))
+                if (string.Equals(fsj,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -321,7 +321,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fsk;
             }
             set{
-                if (string.Equals(fsk,value,System.StringComparison.Ordinal))
+                if (string.Equals(fsk,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -335,7 +335,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fsl;
             }
             set{
-                if (string.Equals(fsl,value,System.StringComparison.Ordinal))
+                if (string.Equals(fsl,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -349,7 +349,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fsm;
             }
             set{
-                if (string.Equals(fsm,value,System.StringComparison.Ordinal))
+                if (string.Equals(fsm,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -363,7 +363,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fsn;
             }
             set{
-                if (string.Equals(fsn,value,System.StringComparison.Ordinal))
+                if (string.Equals(fsn,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -377,7 +377,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fso;
             }
             set{
-                if (string.Equals(fso,value,System.StringComparison.Ordinal))
+                if (string.Equals(fso,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -391,7 +391,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fsp;
             }
             set{
-                if (string.Equals(fsp,value,System.StringComparison.Ordinal))
+                if (string.Equals(fsp,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -405,7 +405,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fsq;
             }
             set{
-                if (string.Equals(fsq,value,System.StringComparison.Ordinal))
+                if (string.Equals(fsq,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -419,7 +419,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fsr;
             }
             set{
-                if (string.Equals(fsr,value,System.StringComparison.Ordinal))
+                if (string.Equals(fsr,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -433,7 +433,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fss;
             }
             set{
-                if (string.Equals(fss,value,System.StringComparison.Ordinal))
+                if (string.Equals(fss,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -447,7 +447,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fst;
             }
             set{
-                if (string.Equals(fst,value,System.StringComparison.Ordinal))
+                if (string.Equals(fst,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -461,7 +461,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fsu;
             }
             set{
-                if (string.Equals(fsu,value,System.StringComparison.Ordinal))
+                if (string.Equals(fsu,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -475,7 +475,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fsv;
             }
             set{
-                if (string.Equals(fsv,value,System.StringComparison.Ordinal))
+                if (string.Equals(fsv,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -489,7 +489,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fsw;
             }
             set{
-                if (string.Equals(fsw,value,System.StringComparison.Ordinal))
+                if (string.Equals(fsw,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -503,7 +503,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fsx;
             }
             set{
-                if (string.Equals(fsx,value,System.StringComparison.Ordinal))
+                if (string.Equals(fsx,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -517,7 +517,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fsy;
             }
             set{
-                if (string.Equals(fsy,value,System.StringComparison.Ordinal))
+                if (string.Equals(fsy,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -531,7 +531,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fsz;
             }
             set{
-                if (string.Equals(fsz,value,System.StringComparison.Ordinal))
+                if (string.Equals(fsz,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -545,7 +545,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fta;
             }
             set{
-                if (string.Equals(fta,value,System.StringComparison.Ordinal))
+                if (string.Equals(fta,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -559,7 +559,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return ftb;
             }
             set{
-                if (string.Equals(ftb,value,System.StringComparison.Ordinal))
+                if (string.Equals(ftb,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -573,7 +573,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return ftc;
             }
             set{
-                if (string.Equals(ftc,value,System.StringComparison.Ordinal))
+                if (string.Equals(ftc,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -587,7 +587,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return ftd;
             }
             set{
-                if (string.Equals(ftd,value,System.StringComparison.Ordinal))
+                if (string.Equals(ftd,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -601,7 +601,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fte;
             }
             set{
-                if (string.Equals(fte,value,System.StringComparison.Ordinal))
+                if (string.Equals(fte,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -615,7 +615,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return ftf;
             }
             set{
-                if (string.Equals(ftf,value,System.StringComparison.Ordinal))
+                if (string.Equals(ftf,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -629,7 +629,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return ftg;
             }
             set{
-                if (string.Equals(ftg,value,System.StringComparison.Ordinal))
+                if (string.Equals(ftg,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -643,7 +643,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fth;
             }
             set{
-                if (string.Equals(fth,value,System.StringComparison.Ordinal))
+                if (string.Equals(fth,value,StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -657,7 +657,7 @@ namespace torsaTix.Core.ViewModels.Level
                 return fti;
             }
             set{
-                if (string.Equals(fti,value,System.StringComparison.Ordinal))
+                if (string.Equals(fti,value,StringComparison.Ordinal))
                 {
                     return;
                 }

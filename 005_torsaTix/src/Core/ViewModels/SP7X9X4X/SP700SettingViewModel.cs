@@ -460,7 +460,7 @@ namespace torsaTix.Core.ViewModels.SP7X9X4X
             {
                 if (null != Sp700Master)
                 {
-                    if (ProductId == 0xEF05)
+                    if ((int)ProductId == 0xEF05)
                     {
                         var userDialog = Mvx.Resolve<IUserDialogs>();
                         // Characters from U+4E00 to U+9FFF count as 2 units and all others as 1;
@@ -542,7 +542,7 @@ namespace torsaTix.Core.ViewModels.SP7X9X4X
                 TdsFactorVisible = false;
             }
 
-            if (ProductId == 0xEF05)
+            if ((int)ProductId == 0xEF05)
             {
                 IsSp210New = true;
             }
@@ -642,7 +642,7 @@ namespace torsaTix.Core.ViewModels.SP7X9X4X
                                         ConductivityUnitList[cond.Form - 1];
                                 }
                             }
-                            else if (ProductId == 0xEF05)
+                            else if ((int)ProductId == 0xEF05)
                             {
                                 // This clears and refills the list in place, and the same instance
                                 // stays bound, so no PropertyChanged fires for CurveList.

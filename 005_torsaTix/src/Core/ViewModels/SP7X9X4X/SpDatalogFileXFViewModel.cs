@@ -131,7 +131,7 @@ namespace torsaTix.Core.ViewModels.SP7X9X4X
             {
                 using (var writeStream = new StreamWriter(stream))
                 {
-                    var config = new CsvConfiguration(System.Globalization.CultureInfo.CurrentCulture)
+                    var config = new CsvConfiguration(global::System.Globalization.CultureInfo.CurrentCulture)
                         {HasHeaderRecord = false};
                     var csv = new CsvWriter(writeStream, config);
                     WriteRecordsToCsv(csv);

@@ -618,7 +618,7 @@ namespace torsaTix.Shared.ViewModels.Level
                 MinorStep = 10,
                 Minimum = 0,
                 MajorGridlineStyle = LineStyle.Solid,
-                MinorGridlineStyle = LineStyle.Hidden,
+                MinorGridlineStyle = LineStyle.None,
                 StringFormat = "F1"
             };
             chartModel.Axes.Add(PitAxis);

@@ -38,6 +38,7 @@ namespace torsaTix.Shared.ViewModels.Level
             if (ProbeReadings != null)
             {
                 var ls = new LsBeaconData(data.Data);
+                MetricUnit = ls.Unit;
                 for (int i = 0; i < ProbeReadings.Count; i++)
                 {
                     var item = ProbeReadings[i];

@@ -27,6 +27,7 @@ using torsaTix.Core.ViewModels.Level;
 using Plugin.Permissions.Abstractions;
 using Plugin.Permissions;
 using Xamarin.Essentials;
+using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 using MvvmCross.Logging;
 using Resources = torsaTix.Core.Resources;
 using torsaTix.Core.ViewModels;

@@ -1,0 +1,270 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Channels;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using InstrumentStandIn;
+using MvvmCross;
+using MvvmCross.Base;
+using MvvmCross.Plugin.File;
+using MvvmCross.Plugin.Messenger;
+using OxyPlot.Series;
+using torsaTix.Core;
+using torsaTix.Core.Services;
+using torsaTix.Core.ViewModels;
+using torsaTix.Core.ViewModels.Probe;
+using torsaTix.Modbus;
+using torsaTix.Model;
+using torsaTix.Tcp;
+using Xunit;
+
+namespace torsaTix.Tests
+{
+    /// <summary>Probe pages (issue 5) against the instrument stand-in holding a probe's registers.</summary>
+    [Collection("Mvx")]
+    public class ProbeTests
+    {
+        const string St500Bank = "slave=1\nmode=2\n41000-41049=0\n41004=u32:50661\n41014=str:SN500001\n41030=str:61\n" +
+            "1005=f32:42.5\n1024-1025=0\n1036=0\n1043=0\n43009=0\n43014-43015=0\n44003=0\n";
+        const string Rt100Bank = "slave=1\nmode=2\n41000-41049=0\n41004=u32:55105\n41014=str:SN100001\n41030=str:V1.0115\n" +
+            "43000=0\n43029-43034=0\n43040-43041=0\n";
+
+        /// <summary>Dialog fake: prompts answer <see cref="Answer"/> through the prompt's own validator (OK only when valid), confirms say yes, alerts are queued.</summary>
+        public class Dialogs : DispatchProxy
+        {
+            public static string Answer;
+            public static Channel<string> Alerts = Channel.CreateUnbounded<string>();
+            protected override object Invoke(MethodInfo m, object[] a)
+            {
+                switch (m.Name)
+                {
+                    case "PromptAsync":
+                        var arg = new PromptTextChangedArgs { Value = Answer };
+                        ((PromptConfig)a[0]).OnTextChanged?.Invoke(arg);
+                        return Task.FromResult(new PromptResult(arg.IsValid, Answer));
+                    case "ConfirmAsync": return Task.FromResult(true);
+                    case "AlertAsync": Alerts.Writer.TryWrite((string)a[0]); return Task.CompletedTask;
+                    case "Loading": case "Progress": return new Progress();
+                }
+                return m.ReturnType == typeof(Task) ? Task.CompletedTask : null;
+            }
+        }
+
+        public class Progress : IProgressDialog
+        {
+            public string Title { get; set; }
+            public int PercentComplete { get; set; }
+            public bool IsShowing => true;
+            public void Show() { }
+            public void Hide() { }
+            public void Dispose() { }
+        }
+
+        public ProbeTests()
+        {
+            var ioc = Mvx.IoCProvider;
+            ioc.RegisterSingleton<IUserDialogs>(DispatchProxy.Create<IUserDialogs, Dialogs>());
+            ioc.RegisterSingleton<IBleDeviceService>(new BleDeviceService());
+            ioc.RegisterSingleton<IMvxMainThreadDispatcher>(new MvxSynchronizationContextDispatcher(null));
+            ioc.RegisterSingleton<IMvxMessenger>(new MvxMessengerHub());
+            ioc.RegisterSingleton<IMvxFileStore>(new MvxIoFileStore(Path.GetTempPath()));
+            Dialogs.Alerts = Channel.CreateUnbounded<string>();
+            UserDialogs.Instance = Mvx.Resolve<IUserDialogs>();
+        }
+
+        /// <summary>Runs posted continuations inline and drops what async void handlers throw (Share has no desktop implementation), so the test host survives.</summary>
+        sealed class Inline : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) { try { d(state); } catch (Exception) { } }
+        }
+
+        /// <summary>Relay to the stand-in that also plays the RT100's history stream: a lone 0x78 (first) or 0x61 (next) gets the next record.</summary>
+        static int HistoryRelay(int standInPort, Queue<byte[]> records)
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            Task.Run(async () =>
+            {
+                using var c = await l.AcceptTcpClientAsync();
+                l.Stop();
+                using var up = new TcpClient();
+                await up.ConnectAsync(IPAddress.Loopback, standInPort);
+                var cs = c.GetStream();
+                _ = up.GetStream().CopyToAsync(cs);
+                var buf = new byte[512];
+                for (int n; (n = await cs.ReadAsync(buf)) > 0;)
+                    if (n == 1 && (buf[0] == 0x78 || buf[0] == 0x61)) await cs.WriteAsync(records.Dequeue());
+                    else await up.GetStream().WriteAsync(buf.AsMemory(0, n));
+            });
+            return ((IPEndPoint)l.LocalEndpoint).Port;
+        }
+
+        /// <summary>Connects as the device scan does and registers the device with the service, as the list does.</summary>
+        static async Task<(ModbusSlaveStandIn, TcpModbusRtuDevice, ProbeModbusMaster, SystemParam)> Connect(string bank, Func<int, int> relay = null)
+        {
+            var s = new ModbusSlaveStandIn(RegisterBank.Parse(bank));
+            int port = s.ListenTcp(0);
+            var socket = new TcpSocket("127.0.0.1", relay == null ? port : relay(port));
+            Assert.True(await socket.ConnectAsync(CancellationToken.None));
+            var d = new TcpModbusRtuDevice(socket);
+            var probe = new ModbusRtuMaster(d.StreamResource, 0, "mac");
+            var status = await d.RequestSalveAddressAsync(probe);
+            probe.SetSlaveAddress(status.SlaveAddress);
+            var sys = await probe.RequestSystemAsync();
+            probe.Disconnect();
+            sys.ModbusAddress = status.SlaveAddress;
+            var m = (ProbeModbusMaster)d.CreateModbusRtuMaster(status.SlaveAddress, sys, status.Mode, "mac");
+            Mvx.Resolve<IBleDeviceService>().BleModbuses[d.Guid] = d;
+            return (s, d, m, sys);
+        }
+
+        static DevicePageParameter Param(ModbusRtuDevice d, SystemParam sys) => new DevicePageParameter
+        { ProductId = sys.ProductId, SerialNum = sys.Serial, DeviceGuid = d.Guid, FwVersion = sys.SoftVersion, ModbusAddress = sys.ModbusAddress };
+
+        /// <summary>The list item (it reads and publishes) and the product page built from it.</summary>
+        static async Task<(ModbusSlaveStandIn, ProbeItemViewModel, ProbePageViewModel)> St500Page()
+        {
+            var (s, d, _, sys) = await Connect(St500Bank);
+            var item = new ProbeItemViewModel(sys, d);
+            await item.UpdateParameter(sys);
+            var page = new ProbePageViewModel(null);
+            page.Prepare(Param(d, sys));
+            return (s, item, page);
+        }
+
+        static async Task Until(Func<bool> done)
+        {
+            for (int i = 0; i < 100 && !done(); i++) await Task.Delay(50);
+            Assert.True(done());
+        }
+
+        static Task<string> NextAlert() => Dialogs.Alerts.Reader.ReadAsync().AsTask().WaitAsync(TimeSpan.FromSeconds(20));
+
+        [Fact]
+        public async Task St500_ReadingReachesCalibrationTabAndChart()
+        {
+            var (s, item, page) = await St500Page();
+            using (s)
+            {
+                var cal = Assert.IsType<ST500Calibration>(page.Calibration);
+                cal.CreateChartModel();
+                item.StartReadingTask();
+                await Until(() => cal.Reading != null);
+                item.StopReadingAsync();
+                Assert.Equal(42.5f.ToString("F2"), cal.Reading);
+                Assert.Equal("ppb", cal.Unit);
+                var points = (IEnumerable<ReadingPoint>)((LineSeries)cal.ChartModel.Series[0]).ItemsSource;
+                Assert.Equal(42.5f, Assert.Single(points).Reading);
+            }
+        }
+
+        [Fact]
+        public async Task St750_ReadingReachesCalibrationTabAndChart()
+        {
+            var (s, d, m, sys) = await Connect(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "st750.bank")));
+            using (s)
+            {
+                var item = new ProbeItemViewModel(sys, d);
+                await item.UpdateParameter(sys);
+                var cal = new ST750Calibration((ST750ModbusRtuMaster)m, Param(d, sys));
+                cal.CreateChartModel();
+                item.StartReadingTask();
+                await Until(() => cal.MainReadingStr != null);
+                item.StopReadingAsync();
+                Assert.Equal(7.25f.ToString(ProductId.ST750.GetFormatString()), cal.MainReadingStr);
+                var points = (IEnumerable<ReadingPoint>)((LineSeries)cal.ChartModel.Series[0]).ItemsSource;
+                Assert.Equal(7.25f, Assert.Single(points).Reading);
+            }
+        }
+
+        [Fact]
+        public async Task Setting_NewModbusAddressLandsInBank()
+        {
+            var (s, _, page) = await St500Page();
+            using (s)
+            {
+                Dialogs.Answer = "7";
+                await page.ProbeSetting.ChangeModbusTask();
+                Assert.Equal(7, s.Registers[1036]);
+                Assert.Equal(2, s.Registers[1043]);
+                Assert.Equal(page.ProbeSetting.ResetMessage, await NextAlert());
+            }
+        }
+
+        [Fact]
+        public async Task Calibration_SlopeWritesRegistersAndSucceeds_OutOfRangeIsRejected()
+        {
+            var (s, _, page) = await St500Page();
+            using (s)
+            {
+                Dialogs.Answer = "100";
+                page.Calibration.SlopeCommand.Execute("Low");
+                Assert.Equal(torsaTix.Core.Resources.Resources.ST500Calibration_Alert_ZeroSuccess, await NextAlert());
+                Assert.Equal(100, s.Registers[1025]);
+                Assert.Equal(3, s.Registers[1024]);
+
+                Dialogs.Answer = "500"; // above the ST500's 300 limit: the prompt's validator keeps OK off
+                page.Calibration.SlopeCommand.Execute("Low");
+                await Task.Delay(500);
+                Assert.Equal(100, s.Registers[1025]);
+                Assert.False(Dialogs.Alerts.Reader.TryRead(out _));
+            }
+        }
+
+        [Fact]
+        public async Task Diagnosis_ForceAndClearOutputWriteCommandRegisters()
+        {
+            var (s, _, page) = await St500Page();
+            using (s)
+            {
+                var diag = Assert.IsType<ST5xxDiagnosisViewModel>(page.Diagnosis);
+                await diag.Force4mA(new Progress());
+                Assert.Equal(4f, s.Registers.GetFloat(43014));
+                Assert.Equal(7, s.Registers[44003]);
+                await diag.Force20mA(new Progress());
+                Assert.Equal(20f, s.Registers.GetFloat(43014));
+                await diag.ClearForce(new Progress());
+                Assert.Equal(8, s.Registers[44003]);
+            }
+        }
+
+        [Fact]
+        public async Task Rt100_HistoryDownloadThenShareWritesCsvFile()
+        {
+            static byte[] Record(float v) { var r = new byte[48]; for (int o = 6; o < 42; o += 4) BitConverter.GetBytes(v).CopyTo(r, o); return r; }
+            var (s, d, m, sys) = await Connect(Rt100Bank, p => HistoryRelay(p, new Queue<byte[]>(new[] { Record(21.5f), Record(22.5f) })));
+            var old = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new Inline());
+            // the desktop has a documents folder; the page writes there
+            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create), $"{ProductId.RT100}-{DateTime.Now:yyyy-MM-dd}.csv");
+            try
+            {
+                using (s)
+                {
+                    var diag = new RT1xxDiagnosisViewModel((RT1xxModbusBleMaster)m, Param(d, sys)) { DataNum = 2 };
+                    diag.ReceiveDataMobileCommand();
+                    Assert.Equal(torsaTix.Core.Resources.Resources.RT100ExportFile_Success, await NextAlert());
+                    Assert.Equal(2u, s.Registers.GetUInt32(43040));
+                    await Until(() => diag.ShareCommand != null);
+                    diag.ShareCommand.Execute();
+                    await Until(() => File.Exists(path));
+                    var lines = File.ReadAllLines(path);
+                    Assert.Equal("time,Edge,Temp,nD,PG,EG,Brix,ALV,ALVPLUS,GEO", lines[0]);
+                    Assert.Equal(3, lines.Length);
+                    Assert.Equal(9, lines[2].Split(',').Count(f => f == 22.5f.ToString()));
+                }
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(old);
+                File.Delete(path);
+            }
+        }
+    }
+}

@@ -1,0 +1,58 @@
+using System.Reactive.Linq;
+using System.Threading.Tasks;
+using torsaTix.Core;
+using torsaTix.Core.ViewModels;
+using torsaTix.Core.ViewModels.SP7X9X4X;
+using torsaTix.Model;
+using Xunit;
+
+namespace torsaTix.Tests
+{
+    [Collection("Mvx")]
+    public class SpTests
+    {
+        static async Task<DeviceItemViewModel> Connect()
+        {
+            var scan = new DeviceScanViewModel { IsUsingWifi = true };
+            Assert.True(((RtuDeviceConnectResult)await scan.StartScanCommand.Execute("SP")).Connected);
+            return (DeviceItemViewModel)scan.Devices[0];
+        }
+
+        [Fact]
+        public async Task Sp400_TemperatureUnitWrittenAndReadBack()
+        {
+            CoreHost.Start();
+            using var s = CoreHost.Instrument(ProductId.SP400, "43078=1");
+            var item = await Connect();
+            var setting = new SP400SettingViewModel(item.ModbusRtuDevice,
+                new DevicePageParameter { ProductId = item.ProductId, ModbusAddress = 1, HardVersion = item.HardVersion });
+            await setting.StartTab();
+            Assert.Equal(setting.TempUnitList[0], setting.SelectedTempString);
+            setting.SelectedTempString = setting.TempUnitList[1];
+            await setting.SetTemperatureUnitTaskCore(null);
+            Assert.Equal(2, s.Registers[43078]);
+            setting.SelectedTempString = null;
+            await setting.StartTab();
+            Assert.Equal(setting.TempUnitList[1], setting.SelectedTempString);
+        }
+
+        [Fact]
+        public async Task Sp710_ConductivityUnitWrittenAndReadBack()
+        {
+            CoreHost.Start();
+            using var s = CoreHost.Instrument(ProductId.SP710, "43023-43032=0\n45010=1\n44026=2\n44027=f32:0.5");
+            var item = await Connect();
+            Assert.IsType<Sp7X9XItemViewModel>(item);
+            var setting = new SP700SettingViewModel(item.ModbusRtuDevice,
+                new DevicePageParameter { ProductId = item.ProductId, ModbusAddress = 1, HardVersion = item.HardVersion });
+            await setting.StartTab();
+            Assert.Equal((setting.ConductivityUnitList[1], 0.5f), (setting.SelectedConductivityString, setting.TdsFactor));
+            setting.SelectedConductivityString = setting.ConductivityUnitList[0];
+            await setting.SetCondUnitTaskCore(null);
+            Assert.Equal((1, 0.5f), (s.Registers[44026], s.Registers.GetFloat(44027)));
+            setting.SelectedConductivityString = null;
+            await setting.StartTab();
+            Assert.Equal(setting.ConductivityUnitList[0], setting.SelectedConductivityString);
+        }
+    }
+}
