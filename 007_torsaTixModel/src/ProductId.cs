@@ -990,7 +990,7 @@ namespace torsaTix.Model
         ST731_XPH_FDA = 900203,
         ST731_XPH_P = 900204,
         ST731_XPH_W = 900205,
-        ST750_xx = 900206,
+        ST750_xx = ST750, // the probe page names the ST750 so
         ST765SSBr = 900207,
         ST765SSCLO = 900208,
         ST765SSDCL = 900209,
