@@ -17,8 +17,8 @@ namespace CloudStandIn
                 }
             using (var server = new CloudServer(folder) { Refuse = refuse }.Start(port))
             {
-                Console.WriteLine($"Cloud stand-in on {server.BaseUrl} serving {server.Folder}; Enter stops it.");
-                Console.ReadLine();
+                Console.WriteLine($"Cloud stand-in on {server.BaseUrl} serving {server.Folder}; Enter (or Ctrl+C) stops it.");
+                if (Console.ReadLine() == null) System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite); // no console: run until killed
             }
         }
     }

@@ -205,6 +205,7 @@ namespace InstrumentStandIn
             int ModbusFrameLength()
             {
                 int ext = ExtFrameLength(); // LevelLog.cs: level/corrosion log frames, PowerPack box commands
+                if (ext == 0) ext = SpFrameLength(); // SpLog.cs: SP log files
                 if (ext != 0) return ext;
                 if (_buf.Count < 4) return -1;
                 byte fc = _buf[1];
@@ -239,6 +240,7 @@ namespace InstrumentStandIn
             void OnFrame(byte[] f)
             {
                 if (OnExtFrame(f)) return;
+                if (OnSpFrame(f)) return;
                 if (!CrcOk(f)) return;
                 byte addr = f[0], fc = f[1];
                 if (addr != 0 && addr != _bank.SlaveAddress) return;

@@ -86,7 +86,7 @@ namespace torsaTix.Tests
             Mvx.RegisterSingleton<IMvxFileStore>(new MvxIoFileStore(_dir));
         }
 
-        public void Dispose() => _cloud.Dispose();
+        public void Dispose() { _cloud.Dispose(); Directory.Delete(_dir, true); }
 
         [Fact]
         public async Task Upload_ReadingFileIsHeldByStandIn()

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using InstrumentStandIn;
 using MvvmCross;
+using MvvmCross.Base;
 using MvvmCross.Commands;
 using MvvmCross.Core;
 using MvvmCross.Presenters;
@@ -26,6 +27,7 @@ namespace torsaTix.Tests
     {
         public readonly List<IMvxViewModel> Shown = new List<IMvxViewModel>();
         protected override IMvxViewPresenter CreateViewPresenter() => this;
+        protected override IMvxMainThreadDispatcher CreateMainThreadDispatcher() => new MvxSynchronizationContextDispatcher(null);
         public Task<bool> Show(MvxViewModelRequest request) { Shown.Add(request.ViewModelInstance); return Task.FromResult(true); }
         public Task<bool> Close(IMvxViewModel viewModel) => Task.FromResult(Shown.Remove(viewModel));
 

@@ -1,5 +1,6 @@
 using Acr.UserDialogs;
 using Modbus.Utility;
+using SubFuncCode = torsaTix.Modbus.SubFuncCode;
 using MvvmCross.Plugin.File;
 using OxyPlot.Series;
 using ReactiveUI;

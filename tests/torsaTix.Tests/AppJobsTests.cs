@@ -1,0 +1,52 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using InstrumentStandIn;
+using torsaTix.Core.Helpers;
+using torsaTix.Modbus;
+using torsaTix.Model;
+using torsaTix.Tcp;
+using Xunit;
+
+namespace torsaTix.Tests
+{
+    /// <summary>Job 10: language switch and product configs from Firmware/*.json (quick-start help is WPF only).</summary>
+    [Collection("Mvx")]
+    public class AppJobsTests
+    {
+        [Fact]
+        public void Language_SwitchedCultureWithoutSatelliteFallsBackToNeutralTexts()
+        {
+            var old = CultureInfo.CurrentUICulture;
+            CultureInfo.CurrentUICulture = new CultureInfo("fr-FR"); // what LanguageSwitch_Click sets
+            try
+            {
+                Assert.Equal("Start measure", CoreTranslateHelper.GetString("G_StartMeasure"));
+                Assert.Equal("G_NoSuchKey", CoreTranslateHelper.GetString("G_NoSuchKey"));
+                Assert.Equal("ST-500", ProductId.ST500.ToText());
+            }
+            finally { CultureInfo.CurrentUICulture = old; }
+        }
+
+        [Fact]
+        public async Task ProductConfig_FirmwareJsonDrivesFloatCalibrationRegisters()
+        {
+            // a product config as a Firmware/*.json file holds it, stored by PN as MainView.OnLoaded does
+            var pc = ProductConfig.FromJson("{ \"PN\": " + (uint)ProductId.ST423222 + ", \"CalType\": \"float\", \"CalConcentrationReg\": 1025, \"CalCommandReg\": 1024 }");
+            ProductConfig.ProductConfigs[(ProductId)pc.PN] = pc;
+            using var s = new ModbusSlaveStandIn(RegisterBank.Parse("slave=1\n1024-1026=0\n41002=0\n"));
+            var socket = new TcpSocket("127.0.0.1", s.ListenTcp(0));
+            Assert.True(await socket.ConnectAsync(CancellationToken.None));
+            var m = new ST500ModbusBleMaster(ProductId.ST423222, new TcpModbusRtuDevice(socket).StreamResource, 1, "mac");
+            try
+            {
+                await m.SlopCalibrateAsync(700, "Low");
+                Assert.Equal(7f, s.Registers.GetFloat(1025)); // CalType float, Version <= 0x95 scales by 1/100
+                Assert.Equal(3, s.Registers[1024]);
+            }
+            finally { ProductConfig.ProductConfigs.Remove(ProductId.ST423222); }
+        }
+    }
+}
