@@ -206,6 +206,7 @@ namespace InstrumentStandIn
             {
                 int ext = ExtFrameLength(); // LevelLog.cs: level/corrosion log frames, PowerPack box commands
                 if (ext == 0) ext = SpFrameLength(); // SpLog.cs: SP log files
+                if (ext == 0) ext = ClFrameLength(); // ClFile.cs: SolraRio CL file
                 if (ext != 0) return ext;
                 if (_buf.Count < 4) return -1;
                 byte fc = _buf[1];
@@ -241,6 +242,7 @@ namespace InstrumentStandIn
             {
                 if (OnExtFrame(f)) return;
                 if (OnSpFrame(f)) return;
+                if (OnClFrame(f)) return;
                 if (!CrcOk(f)) return;
                 byte addr = f[0], fc = f[1];
                 if (addr != 0 && addr != _bank.SlaveAddress) return;

@@ -219,6 +219,25 @@ namespace torsaTix.Tests
         }
 
         [Fact]
+        public async Task SolraRio_ListWrittenToDeviceReadsBackEqual()
+        {
+            using var s = new ModbusSlaveStandIn(RegisterBank.Load(Path.Combine(AppContext.BaseDirectory, "st750.bank"))) { ClEntries = new List<byte[]>() };
+            var socket = new TcpSocket("127.0.0.1", s.ListenTcp(0));
+            Assert.True(await socket.ConnectAsync(CancellationToken.None));
+            var master = new SP910ModbusRtuMaster(new TcpModbusRtuDevice(socket).StreamResource, s.Registers.SlaveAddress, "mac");
+            var vm = new SolraRioProductListViewModel(master, new DevicePageParameter { FwVersion = "v1.0r400" });
+            vm.ProductList.Add(new torsaTix.Model.Solrario.ClFile("Chlorine", 250) { P1 = 1.5f, P2 = 2 });
+            vm.ProductList.Add(new torsaTix.Model.Solrario.ClFile("Bromine", 500) { P1 = 3, P2 = 4.25f });
+            var written = vm.ProductList.Select(p => (p.Pn, p.P1, p.P2, p.Factor)).ToArray();
+            var progress = DispatchProxy.Create<IProgressDialog, FakeDialogs>();
+            await vm.WriteDeviceFunc(progress);
+            Assert.Equal(2, s.ClEntries.Count);
+            vm.ProductList.Clear();
+            await vm.ReadDeviceFunc(progress);
+            Assert.Equal(written, vm.ProductList.Select(p => (p.Pn, p.P1, p.P2, p.Factor)));
+        }
+
+        [Fact]
         public async Task UserTab_LogoutForgetsAccountAndProfile()
         {
             await SecureStorageAccountStore.SaveAsync(new User { Username = "ann", Properties = new Dictionary<string, string> { ["email"] = "ann@site.test" } }, UserXFViewModel.PelvorixCloudOAuthServiceid);

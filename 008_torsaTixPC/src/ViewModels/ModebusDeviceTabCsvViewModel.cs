@@ -3,8 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using CsvHelper;
-using CsvHelper.Configuration;
 using CsvHelper.Configuration.Attributes;
 using ReactiveUI.Legacy;
 using torsaTix.Core;
@@ -25,7 +25,8 @@ namespace torsaTix.PC.ViewModels
         protected ModebusDeviceTabCsvViewModel(string header, ModbusRtuDevice device, ProductId id) : base(header, device, id) { }
 
         /// <summary>Writes head as one record (with its header when the file is new), then each list
-        /// as its own header and rows. False when the file can't be written.</summary>
+        /// as its own header and rows. Nested records and arrays are spread over columns
+        /// ("Para.Rg[0]"). False when the file can't be written.</summary>
         protected bool CsvWrite(string file, bool append, object head, params IEnumerable[] lists)
         {
             try
@@ -33,17 +34,15 @@ namespace torsaTix.PC.ViewModels
                 Directory.CreateDirectory(CsvFolder);
                 string path = Path.Combine(CsvFolder, file);
                 bool header = !(append && File.Exists(path));
-                var cfg = new CsvConfiguration(CultureInfo.InvariantCulture) { MemberTypes = MemberTypes.Fields | MemberTypes.Properties };
                 using (var writer = new StreamWriter(path, append))
-                using (var csv = new CsvWriter(writer, cfg))
+                using (var csv = new CsvWriter(writer, CultureInfo.InvariantCulture))
                 {
-                    if (header) { csv.WriteHeader(head.GetType()); csv.NextRecord(); }
-                    csv.WriteRecords((IEnumerable)new[] { head });
+                    WriteRows(csv, new[] { head }, header);
                     foreach (var list in lists)
                     {
                         if (list == null) continue;
                         csv.NextRecord();
-                        csv.WriteRecords(list);
+                        WriteRows(csv, list, true);
                     }
                 }
                 return true;
@@ -52,6 +51,37 @@ namespace torsaTix.PC.ViewModels
             {
                 Console.WriteLine(ex);
                 return false;
+            }
+        }
+
+        static void WriteRows(CsvWriter csv, IEnumerable rows, bool header)
+        {
+            foreach (var row in rows)
+            {
+                var cols = new List<KeyValuePair<string, object>>();
+                Flatten("", row, cols, 0);
+                if (header) { foreach (var c in cols) csv.WriteField(c.Key); csv.NextRecord(); header = false; }
+                foreach (var c in cols) csv.WriteField(c.Value);
+                csv.NextRecord();
+            }
+        }
+
+        static void Flatten(string name, object v, List<KeyValuePair<string, object>> cols, int depth)
+        {
+            if (v is char[] chars) v = new string(chars).TrimEnd('\0');
+            var t = v?.GetType();
+            if (v == null || v is string || t.IsPrimitive || t.IsEnum || v is decimal || depth > 3) { cols.Add(new KeyValuePair<string, object>(name, v)); return; }
+            if (v is IEnumerable e) { int i = 0; foreach (var x in e) Flatten(name + "[" + i++ + "]", x, cols, depth + 1); return; }
+            string pre = name == "" ? "" : name + ".";
+            var types = new List<Type>();
+            for (var b = t; b != null && b != typeof(object); b = b.BaseType) types.Insert(0, b);
+            const BindingFlags flags = BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly;
+            foreach (var ty in types)
+            {
+                foreach (var f in ty.GetFields(flags))
+                    if (!f.IsDefined(typeof(IgnoreAttribute), true)) Flatten(pre + f.Name, f.GetValue(v), cols, depth + 1);
+                foreach (var p in ty.GetProperties(flags))
+                    if (p.CanRead && p.GetIndexParameters().Length == 0 && !p.IsDefined(typeof(IgnoreAttribute), true)) Flatten(pre + p.Name, p.GetValue(v), cols, depth + 1);
             }
         }
 

@@ -31,6 +31,27 @@ namespace torsaTix.PC.ViewModels
         public SP710FactoryViewModel(ModbusRtuDevice modbusDevice, ProductId id) : base("Factory", modbusDevice, id)
         {
             _sfcMaster = ModbusRtuMaster as SP700ModbusRtuMaster;
+            PtsaReadCommand = ReactiveCommand.CreateFromTask(GetPtsaParameters);
+            PtsaWriteCommand = ReactiveCommand.CreateFromTask(SetPtsaParameters);
+            Ptsa2ReadCommand = ReactiveCommand.CreateFromTask(GetPtsaParameters2);
+            Ptsa2WriteCommand = ReactiveCommand.CreateFromTask(SetPtsaParameters2);
+            PtsaAutoCurrentCommand = ReactiveCommand.CreateFromTask(PtsaAutoCurrent);
+            PtsaReadAdCommand = ReactiveCommand.CreateFromTask(PtsaReadAD);
+            PtsaMeasureCommand = ReactiveCommand.CreateFromTask(PtsaReadValue);
+            PtsaAdvCalCommand = ReactiveCommand.CreateFromTask(PtsaAdvCal);
+            PtsaAdvCalReadCommand = ReactiveCommand.CreateFromTask(PtsaReadAdvCalResult);
+            PtsaAdvCaculateCommand = ReactiveCommand.CreateFromTask(PtsaAdvCalCaculate);
+            PtsaAdvCaculateNewCommand = ReactiveCommand.CreateFromTask(PtsaAdvCalCaculateNew);
+            PtsaAdvCalWriteCommand = ReactiveCommand.CreateFromTask(PtsaAdvCalWrite);
+            CondReadCommand = ReactiveCommand.CreateFromTask(GetCondParameters);
+            TemperatureReadCommand = ReactiveCommand.CreateFromTask(GetTemperatureParameters);
+            pHORPReadCommand = ReactiveCommand.CreateFromTask(GetpHORPParameters);
+            pHModuleSysReadCommand = ReactiveCommand.CreateFromTask(pHModuleGetSystemParameters);
+            pHModuleParaReadCommand = ReactiveCommand.CreateFromTask(pHModuleGetParameters);
+            FluoresceinReadCommand = ReactiveCommand.CreateFromTask(GetFluoresceinParameters);
+            ReadMethodCommad = ReactiveCommand.CreateFromTask(GetColorimetryMethod);
+            ReadFileListCommand = ReactiveCommand.CreateFromTask(ReadFileList);
+            ClearDataLogCommand = ReactiveCommand.CreateFromTask(ClearAllDataLog);
         }
 
         public string Message { get => message; set { if (String.Equals(message, value, StringComparison.Ordinal)) return; message = value; RaisePropertyChanged(() => Message); } }

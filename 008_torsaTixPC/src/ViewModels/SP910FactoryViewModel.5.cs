@@ -34,6 +34,21 @@ namespace torsaTix.PC.ViewModels
         public SP910FactoryViewModel(ModbusRtuDevice modbusDevice, ProductId id) : base("Factory", modbusDevice, id)
         {
             _sfcMaster = ModbusRtuMaster as SP910ModbusRtuMaster;
+            ReadColorLedCommad = ReactiveCommand.CreateFromTask(GetColorimetryLedInfo);
+            ReadDefaultMethodCommad = ReactiveCommand.CreateFromTask(GetColorDefaultMethod);
+            ReadDColorMethodCommad = ReactiveCommand.CreateFromTask(GetDColorMethod);
+            ColorSetCurMethodCommand = ReactiveCommand.CreateFromTask(SetColorCurMethod);
+            ColorZeroCurMethodCommand = ReactiveCommand.CreateFromTask(ColorZeroCurMethod);
+            ColorMeasureCurMethodCommand = ReactiveCommand.CreateFromTask(ColorMeasureCurMethod);
+            ColorCalBlankCommand = ReactiveCommand.CreateFromTask(ColorCalBlank);
+            ColorSetSampleValueCommand = ReactiveCommand.CreateFromTask(ColorSetSample);
+            ColorCalSlopeCommand = ReactiveCommand.CreateFromTask(ColorCalSlope);
+            ColorSetDefaultCommand = ReactiveCommand.CreateFromTask(ColorCalResumeDefault);
+            ColorAutoCurrentCommand = ReactiveCommand.CreateFromTask(ColorAutoCurrent);
+            Color16mmTestCommand = ReactiveCommand.CreateFromTask(ColorTest16mm);
+            Color16mmShowAllCommand = ReactiveCommand.Create(Color16mmShowAll);
+            Color16mmSaveExcelCommand = ReactiveCommand.Create(Test16mmSaveAsExcel);
+            SP910ParaSaveCommand = ReactiveCommand.CreateFromTask<string>(SP910ParameterSave);
         }
 
         public ushort SysIsBrarelia { get => sysIsBrarelia; set { if (sysIsBrarelia == value) return; sysIsBrarelia = value; RaisePropertyChanged(nameof(SysIsBrarelia)); } }
