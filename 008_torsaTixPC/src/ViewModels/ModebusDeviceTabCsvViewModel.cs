@@ -174,7 +174,7 @@ namespace torsaTix.PC.ViewModels
         public SP910FluoresceinParameter1 Flcn1 = new SP910FluoresceinParameter1();
         public SP910FluoresceinParameter2 Flcn2 = new SP910FluoresceinParameter2();
         public SP910TurbidityParameter Turb = new SP910TurbidityParameter();
-        [Ignore] public SP910MinMax[] ColorLedAutoCurrent;
+        public SP910MinMax[] ColorLedAutoCurrent;
         public ushort[] ColorLedCurrent;
         public byte[] ColorLedToPdMap;
         public int Color1Num;

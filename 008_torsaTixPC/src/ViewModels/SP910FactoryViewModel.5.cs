@@ -11,7 +11,7 @@ namespace torsaTix.PC.ViewModels
     // The backing fields, constructor and members no other piece of this class holds.
     partial class SP910FactoryViewModel
     {
-        private ReactiveCommand off, ofg, ofk, ofl, ofn, ofo, ofq, ofr, ofs, nxt, nxu, nxw, nxx, nxy, nxz, nya, nyb, nyc, nyd, nye, nyf, nyg, nyh, nyi, nyj;
+        private ReactiveCommand off, ofg, ofk, ofl, ofn, ofo, ofq, ofr, ofs, nxt, nxu, nxw, nxx, nxy, nxz, nya, nyb, nyc, nyd, nye, nyf, nyg, nyh, nyi, nyj, nyk, nyl, nym, nyn, nyo;
         private UInt16 ofh;
         private float ofi;
         private ReactiveList<Sp910ColorMethod_2LED> ofj;
@@ -21,7 +21,6 @@ namespace torsaTix.PC.ViewModels
         private string nxs, nxv, nyq, nyr, nys, nyt, nyw, nyz, nza, nzb, nzc, nzd, nze, nzf, nzg;
         private uint nyp;
         private ushort nyu, nyx, nyy;
-        private ReactiveCommand nyk, nyl, nym, nyn, nyo;
         private SP910ModbusRtuMaster _sfcMaster;
         private bool _loaded = false;
         private ushort sysIsBrarelia;
