@@ -9,7 +9,6 @@ namespace torsaTix.Model
     {
         public const float MmPerInch = 25.4f;
         public const float GallonsPerM3 = 264.172052f;
-        public const float KgM3PerLbGal = 119.82643f;
 
         public static float Mm2Inch(this float mm) => mm / MmPerInch;
         public static float Inch2Mm(this float inch) => inch * MmPerInch;

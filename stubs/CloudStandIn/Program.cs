@@ -1,3 +1,4 @@
+// Console host for the cloud stand-in: serves a folder and keeps what is posted, on 127.0.0.1.
 using System;
 
 namespace CloudStandIn

@@ -7,18 +7,11 @@ using System.Windows.Input;
 
 namespace MvvmCross.Commands
 {
-    public interface IMvxCommand : ICommand
-    {
-        void RaiseCanExecuteChanged();
-        void Execute();
-        bool CanExecute();
-    }
+    public interface IMvxCommand : ICommand { }
 
     public interface IMvxAsyncCommand : IMvxCommand
     {
         Task ExecuteAsync(object parameter = null);
-        bool IsRunning { get; }
-        void Cancel();
     }
 
     public abstract class MvxCommandBase
@@ -49,9 +42,7 @@ namespace MvvmCross.Commands
         }
 
         public bool CanExecute(object parameter) => _canExecute == null || _canExecute();
-        public bool CanExecute() => CanExecute(null);
         public void Execute(object parameter) { if (CanExecute(parameter)) _execute(); }
-        public void Execute() => Execute(null);
     }
 
     public class MvxCommand<T> : MvxCommandBase, IMvxCommand
@@ -66,43 +57,32 @@ namespace MvvmCross.Commands
         }
 
         public bool CanExecute(object parameter) => _canExecute == null || _canExecute(Convert<T>(parameter));
-        public bool CanExecute() => CanExecute(null);
         public void Execute(object parameter) { if (CanExecute(parameter)) _execute(Convert<T>(parameter)); }
-        public void Execute() => Execute(null);
     }
 
     /// <summary>Runs a task; while it runs the command cannot execute again unless concurrent runs are allowed.</summary>
     public class MvxAsyncCommand : MvxCommandBase, IMvxAsyncCommand
     {
-        readonly Func<CancellationToken, Task> _execute;
+        readonly Func<Task> _execute;
         readonly Func<bool> _canExecute;
         readonly bool _allowConcurrentExecutions;
-        CancellationTokenSource _cts;
         int _running;
 
         public MvxAsyncCommand(Func<Task> execute, Func<bool> canExecute = null, bool allowConcurrentExecutions = false)
-            : this(_ => execute(), canExecute, allowConcurrentExecutions) { }
-
-        public MvxAsyncCommand(Func<CancellationToken, Task> execute, Func<bool> canExecute = null, bool allowConcurrentExecutions = false)
         {
             _execute = execute ?? throw new ArgumentNullException(nameof(execute));
             _canExecute = canExecute;
             _allowConcurrentExecutions = allowConcurrentExecutions;
         }
 
-        public bool IsRunning => _running > 0;
-        public void Cancel() => _cts?.Cancel();
-
-        public bool CanExecute(object parameter) => (_allowConcurrentExecutions || !IsRunning) && (_canExecute == null || _canExecute());
-        public bool CanExecute() => CanExecute(null);
+        public bool CanExecute(object parameter) => (_allowConcurrentExecutions || _running == 0) && (_canExecute == null || _canExecute());
 
         public async Task ExecuteAsync(object parameter = null)
         {
             if (!CanExecute(parameter)) return;
-            var cts = _cts = new CancellationTokenSource();
             Interlocked.Increment(ref _running);
             RaiseCanExecuteChanged();
-            try { await _execute(cts.Token); }
+            try { await _execute(); }
             finally
             {
                 Interlocked.Decrement(ref _running);
@@ -115,7 +95,5 @@ namespace MvvmCross.Commands
             try { await ExecuteAsync(parameter); }
             catch (OperationCanceledException) { }
         }
-
-        public void Execute() => Execute(null);
     }
 }

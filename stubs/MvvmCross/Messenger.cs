@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 using MvvmCross.Base;
 
 namespace MvvmCross.Plugin.Messenger
@@ -33,9 +32,6 @@ namespace MvvmCross.Plugin.Messenger
     {
         MvxSubscriptionToken Subscribe<TMessage>(Action<TMessage> deliveryAction, string tag = null) where TMessage : MvxMessage;
         MvxSubscriptionToken SubscribeOnMainThread<TMessage>(Action<TMessage> deliveryAction, string tag = null) where TMessage : MvxMessage;
-        MvxSubscriptionToken SubscribeOnThreadPoolThread<TMessage>(Action<TMessage> deliveryAction, string tag = null) where TMessage : MvxMessage;
-        void Unsubscribe<TMessage>(MvxSubscriptionToken token) where TMessage : MvxMessage;
-        bool HasSubscriptionsFor<TMessage>() where TMessage : MvxMessage;
         void Publish<TMessage>(TMessage message) where TMessage : MvxMessage;
     }
 
@@ -73,12 +69,6 @@ namespace MvvmCross.Plugin.Messenger
                 if (Mvx.IoCProvider.TryResolve<IMvxMainThreadDispatcher>(out var d)) d.RequestMainThreadAction(() => deliveryAction((TMessage)m));
                 else deliveryAction((TMessage)m);
             });
-
-        public MvxSubscriptionToken SubscribeOnThreadPoolThread<TMessage>(Action<TMessage> deliveryAction, string tag = null) where TMessage : MvxMessage
-            => Add<TMessage>(m => Task.Run(() => deliveryAction((TMessage)m)));
-
-        public void Unsubscribe<TMessage>(MvxSubscriptionToken token) where TMessage : MvxMessage => Remove(token);
-        public bool HasSubscriptionsFor<TMessage>() where TMessage : MvxMessage => Live(typeof(TMessage)).Count > 0;
 
         public void Publish<TMessage>(TMessage message) where TMessage : MvxMessage
         {

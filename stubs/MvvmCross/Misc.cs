@@ -73,8 +73,5 @@ namespace MvvmCross.Logging
 
 namespace MvvmCross.Localization
 {
-    public interface IMvxTextProvider
-    {
-        string GetText(string namespaceKey, string typeKey, string name);
-    }
+    public interface IMvxTextProvider { }
 }

@@ -17,7 +17,6 @@ namespace MvvmCross
 
         public static T Resolve<T>() where T : class => IoCProvider.Resolve<T>();
         public static bool TryResolve<T>(out T resolved) where T : class => IoCProvider.TryResolve(out resolved);
-        public static bool CanResolve<T>() where T : class => IoCProvider.CanResolve<T>();
         public static void RegisterSingleton<T>(T instance) where T : class => IoCProvider.RegisterSingleton(instance);
         public static void RegisterSingleton<T>(Func<T> constructor) where T : class => IoCProvider.RegisterSingleton(constructor);
         public static void RegisterType<TFrom, TTo>() where TFrom : class where TTo : class, TFrom => IoCProvider.RegisterType<TFrom, TTo>();
@@ -41,7 +40,6 @@ namespace MvvmCross.IoC
 
     public interface IMvxIoCProvider
     {
-        bool CanResolve<T>() where T : class;
         bool CanResolve(Type type);
         T Resolve<T>() where T : class;
         object Resolve(Type type);
@@ -74,7 +72,6 @@ namespace MvvmCross.IoC
             return ioc;
         }
 
-        public bool CanResolve<T>() where T : class => CanResolve(typeof(T));
         public bool CanResolve(Type type) => _resolvers.ContainsKey(type);
         public T Resolve<T>() where T : class => (T)Resolve(typeof(T));
 

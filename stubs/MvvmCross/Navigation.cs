@@ -79,16 +79,6 @@ namespace MvvmCross.Presenters
 
 namespace MvvmCross.Presenters.Attributes
 {
-    public interface IMvxPresentationAttribute
-    {
-        Type ViewModelType { get; set; }
-        Type ViewType { get; set; }
-    }
-
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public abstract class MvxBasePresentationAttribute : Attribute, IMvxPresentationAttribute
-    {
-        public Type ViewModelType { get; set; }
-        public Type ViewType { get; set; }
-    }
+    public abstract class MvxBasePresentationAttribute : Attribute { }
 }

@@ -45,7 +45,7 @@ namespace MvvmCross.Core
         protected virtual void InitializeFirstChance() { }
         protected virtual void InitializeLastChance() { }
 
-        /// <summary>Starts the app start the application registered (RegisterCustomAppStart / RegisterAppStart).</summary>
+        /// <summary>Starts the app start the application registered (RegisterCustomAppStart).</summary>
         public Task StartAsync(object hint = null) => Mvx.IoCProvider.Resolve<IMvxAppStart>().StartAsync(hint);
     }
 

@@ -30,16 +30,6 @@ namespace MvvmCross.ViewModels
             return Task.CompletedTask;
         }
 
-        public Task RaiseAllPropertiesChanged() => RaisePropertyChanged(new PropertyChangedEventArgs(string.Empty));
-
-        protected bool SetProperty<T>(ref T storage, T value, [CallerMemberName] string propertyName = null)
-        {
-            if (EqualityComparer<T>.Default.Equals(storage, value)) return false;
-            storage = value;
-            RaisePropertyChanged(propertyName);
-            return true;
-        }
-
         internal static string PropertyName<T>(Expression<Func<T>> property)
         {
             var body = property.Body is UnaryExpression u ? u.Operand : property.Body;
@@ -56,11 +46,7 @@ namespace MvvmCross.ViewModels
 
     public interface IMvxViewModel : INotifyPropertyChanged
     {
-        void ViewCreated();
-        void ViewAppearing();
         void ViewAppeared();
-        void ViewDisappearing();
-        void ViewDisappeared();
         void ViewDestroy(bool viewFinishing = true);
         void Prepare();
         Task Initialize();
@@ -74,11 +60,7 @@ namespace MvvmCross.ViewModels
 
     public abstract class MvxViewModel : MvxNotifyPropertyChanged, IMvxViewModel
     {
-        public virtual void ViewCreated() { }
-        public virtual void ViewAppearing() { }
         public virtual void ViewAppeared() { }
-        public virtual void ViewDisappearing() { }
-        public virtual void ViewDisappeared() { }
         public virtual void ViewDestroy(bool viewFinishing = true) { }
         public virtual void Prepare() { }
         public virtual Task Initialize() => Task.CompletedTask;
@@ -109,18 +91,10 @@ namespace MvvmCross.ViewModels
         public IMvxViewModel ViewModelInstance { get; }
     }
 
-    /// <summary>Finds the view model type a view is for: its [MvxViewFor]-style attribute is not known here, so by name (FooView → FooViewModel).</summary>
+    /// <summary>Only built by the linker-include list; nothing asks it to find a type.</summary>
     public class MvxViewModelViewTypeFinder
     {
         public MvxViewModelViewTypeFinder(object viewModelByNameLookup, object viewModelTypeToTypeLookup) { }
-
-        public virtual Type FindTypeOrNull(Type candidateType)
-        {
-            if (candidateType == null || !candidateType.Name.EndsWith("View")) return null;
-            var name = candidateType.Name + "Model";
-            return AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.ExceptionSafeGetTypes())
-                .FirstOrDefault(t => t.Name == name && typeof(IMvxViewModel).IsAssignableFrom(t));
-        }
     }
 
     public interface IMvxApplication
@@ -133,7 +107,6 @@ namespace MvvmCross.ViewModels
     {
         void Start(object hint = null);
         Task StartAsync(object hint = null);
-        bool IsStarted { get; }
     }
 
     public abstract class MvxApplication : IMvxApplication
@@ -147,9 +120,6 @@ namespace MvvmCross.ViewModels
         /// <summary>The app start is built through IoC (constructor injection) when first resolved.</summary>
         protected void RegisterCustomAppStart<TMvxAppStart>() where TMvxAppStart : class, IMvxAppStart
             => Mvx.IoCProvider.LazyConstructAndRegisterSingleton<IMvxAppStart, TMvxAppStart>();
-
-        protected void RegisterAppStart<TViewModel>() where TViewModel : IMvxViewModel
-            => Mvx.IoCProvider.RegisterSingleton<IMvxAppStart>(() => new MvxAppStart<TViewModel>(this, Mvx.IoCProvider.Resolve<IMvxNavigationService>()));
     }
 
     public abstract class MvxAppStart : IMvxAppStart
@@ -173,8 +143,6 @@ namespace MvvmCross.ViewModels
             await Application.Startup();
             await NavigateToFirstViewModel(hint);
         }
-
-        public void ResetStart() => IsStarted = false;
 
         protected abstract Task NavigateToFirstViewModel(object hint = null);
     }

@@ -33,6 +33,5 @@ namespace Plugin.Permissions
     public static class CrossPermissions
     {
         public static IPermissions Current { get; set; } = new DesktopPermissions();
-        public static bool IsSupported => true;
     }
 }

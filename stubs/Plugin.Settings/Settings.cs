@@ -2,7 +2,6 @@
 // Values are kept as text in a JSON file, rewritten on every change.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Text.Json;
 using Plugin.Settings.Abstractions;
@@ -13,14 +12,8 @@ namespace Plugin.Settings.Abstractions
     {
         string GetValueOrDefault(string key, string defaultValue, string fileName = null);
         bool GetValueOrDefault(string key, bool defaultValue, string fileName = null);
-        int GetValueOrDefault(string key, int defaultValue, string fileName = null);
-        double GetValueOrDefault(string key, double defaultValue, string fileName = null);
         bool AddOrUpdateValue(string key, string value, string fileName = null);
         bool AddOrUpdateValue(string key, bool value, string fileName = null);
-        bool AddOrUpdateValue(string key, int value, string fileName = null);
-        bool AddOrUpdateValue(string key, double value, string fileName = null);
-        void Remove(string key, string fileName = null);
-        bool Contains(string key, string fileName = null);
     }
 }
 
@@ -33,8 +26,6 @@ namespace Plugin.Settings
         Dictionary<string, string> _values;
 
         public FileSettings(string path) => _path = path;
-
-        public string FilePath => _path;
 
         Dictionary<string, string> Values
         {
@@ -73,25 +64,9 @@ namespace Plugin.Settings
 
         public string GetValueOrDefault(string key, string defaultValue, string fileName = null) => Get(key) ?? defaultValue;
         public bool GetValueOrDefault(string key, bool defaultValue, string fileName = null) => bool.TryParse(Get(key), out var v) ? v : defaultValue;
-        public int GetValueOrDefault(string key, int defaultValue, string fileName = null)
-            => int.TryParse(Get(key), NumberStyles.Integer, CultureInfo.InvariantCulture, out var v) ? v : defaultValue;
-        public double GetValueOrDefault(string key, double defaultValue, string fileName = null)
-            => double.TryParse(Get(key), NumberStyles.Float, CultureInfo.InvariantCulture, out var v) ? v : defaultValue;
 
         public bool AddOrUpdateValue(string key, string value, string fileName = null) => Set(key, value);
         public bool AddOrUpdateValue(string key, bool value, string fileName = null) => Set(key, value.ToString());
-        public bool AddOrUpdateValue(string key, int value, string fileName = null) => Set(key, value.ToString(CultureInfo.InvariantCulture));
-        public bool AddOrUpdateValue(string key, double value, string fileName = null) => Set(key, value.ToString("R", CultureInfo.InvariantCulture));
-
-        public void Remove(string key, string fileName = null)
-        {
-            lock (_gate) { if (Values.Remove(key)) Save(); }
-        }
-
-        public bool Contains(string key, string fileName = null)
-        {
-            lock (_gate) return Values.ContainsKey(key);
-        }
     }
 
     public static class CrossSettings

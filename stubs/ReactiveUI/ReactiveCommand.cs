@@ -42,8 +42,6 @@ namespace ReactiveUI
         static IObservable<Unit> FromTask(Func<Task> f) => Observable.Defer(() => f().ToObservable());
         static IObservable<T> FromTask<T>(Func<Task<T>> f) => Observable.Defer(() => f().ToObservable());
 
-        public abstract IObservable<bool> CanExecute { get; }
-        public abstract IObservable<bool> IsExecuting { get; }
         public abstract IObservable<Exception> ThrownExceptions { get; }
 
         /// <summary>Starts the command with an untyped parameter; the returned sequence gives its result.</summary>
@@ -68,7 +66,6 @@ namespace ReactiveUI
         readonly BehaviorSubject<bool> _isExecuting = new BehaviorSubject<bool>(false);
         readonly Subject<TResult> _results = new Subject<TResult>();
         readonly Subject<Exception> _exceptions = new Subject<Exception>();
-        readonly IObservable<bool> _canExecute;
         readonly IDisposable _canExecuteSub;
         volatile bool _latestCanExecute;
         int _running;
@@ -82,7 +79,6 @@ namespace ReactiveUI
                 ? Observable.Return(true)
                 : canExecute.Catch<bool, Exception>(ex => { _exceptions.OnNext(ex); return Observable.Return(false); }).StartWith(false);
             var combined = condition.CombineLatest(_isExecuting, (c, running) => c && !running).DistinctUntilChanged().Replay(1);
-            _canExecute = combined.ObserveOn(_scheduler);
             _canExecuteSub = new CompositeDisposable(
                 combined.Subscribe(v =>
                 {
@@ -91,9 +87,6 @@ namespace ReactiveUI
                 }),
                 combined.Connect());
         }
-
-        public override IObservable<bool> CanExecute => _canExecute;
-        public override IObservable<bool> IsExecuting => _isExecuting.DistinctUntilChanged().ObserveOn(_scheduler);
 
         /// <summary>Failures of the execution. When nobody listens, they go to RxApp.DefaultExceptionHandler.</summary>
         public override IObservable<Exception> ThrownExceptions => _exceptions.ObserveOn(_scheduler);

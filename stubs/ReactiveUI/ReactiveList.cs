@@ -30,13 +30,11 @@ namespace ReactiveUI.Legacy
         IObservable<int> CountChanged { get; }
     }
 
-    /// <summary>An observable collection that also reports count changes, added/removed items and, with change tracking on,
+    /// <summary>An observable collection that also reports count changes and, with change tracking on,
     /// property changes of its items.</summary>
     public class ReactiveList<T> : ObservableCollection<T>
     {
         readonly Subject<int> _countChanged = new Subject<int>();
-        readonly Subject<T> _added = new Subject<T>();
-        readonly Subject<T> _removed = new Subject<T>();
         readonly Subject<IReactivePropertyChangedEventArgs<T>> _itemChanged = new Subject<IReactivePropertyChangedEventArgs<T>>();
         readonly Dictionary<INotifyPropertyChanged, int> _tracked = new Dictionary<INotifyPropertyChanged, int>();
         int _suppress;
@@ -47,10 +45,7 @@ namespace ReactiveUI.Legacy
         public ReactiveList(IEnumerable<T> items) { AddRange(items ?? Enumerable.Empty<T>()); }
 
         public IObservable<int> CountChanged => _countChanged.AsObservable();
-        public IObservable<T> ItemsAdded => _added.AsObservable();
-        public IObservable<T> ItemsRemoved => _removed.AsObservable();
         public IObservable<IReactivePropertyChangedEventArgs<T>> ItemChanged => _itemChanged.AsObservable();
-        public bool IsEmpty => Count == 0;
 
         public bool ChangeTrackingEnabled
         {
@@ -86,7 +81,6 @@ namespace ReactiveUI.Legacy
         {
             base.InsertItem(index, item);
             Track(item);
-            _added.OnNext(item);
         }
 
         protected override void RemoveItem(int index)
@@ -94,7 +88,6 @@ namespace ReactiveUI.Legacy
             var item = this[index];
             base.RemoveItem(index);
             Untrack(item);
-            _removed.OnNext(item);
         }
 
         protected override void SetItem(int index, T item)
@@ -102,16 +95,14 @@ namespace ReactiveUI.Legacy
             var old = this[index];
             base.SetItem(index, item);
             Untrack(old);
-            _removed.OnNext(old);
             Track(item);
-            _added.OnNext(item);
         }
 
         protected override void ClearItems()
         {
             var old = this.ToList();
             base.ClearItems();
-            foreach (var i in old) { Untrack(i); _removed.OnNext(i); }
+            foreach (var i in old) Untrack(i);
         }
 
         /// <summary>Adds all items with one Reset notification.</summary>

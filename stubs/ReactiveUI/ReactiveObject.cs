@@ -66,9 +66,6 @@ namespace ReactiveUI
         public static void RaisePropertyChanged<TSender>(this TSender This, [CallerMemberName] string propertyName = null) where TSender : IReactiveObject
             => This.RaisePropertyChanged(new PropertyChangedEventArgs(propertyName));
 
-        public static void RaisePropertyChanging<TSender>(this TSender This, [CallerMemberName] string propertyName = null) where TSender : IReactiveObject
-            => This.RaisePropertyChanging(new PropertyChangingEventArgs(propertyName));
-
         static void Raise(object o, string name)
         {
             if (o is IReactiveObject ro) { ro.RaisePropertyChanged(new PropertyChangedEventArgs(name)); return; }

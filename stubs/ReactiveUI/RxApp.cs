@@ -16,8 +16,6 @@ namespace ReactiveUI
         /// <summary>The UI scheduler; a host sets it (e.g. to its dispatcher). Until then work runs on the current thread.</summary>
         public static IScheduler MainThreadScheduler { get; set; } = DefaultMainThread;
 
-        public static IScheduler TaskpoolScheduler { get; set; } = TaskPoolScheduler.Default;
-
         /// <summary>Receives command failures nobody observes: traced, and rethrown on the UI scheduler once a host has set one.</summary>
         public static IObserver<Exception> DefaultExceptionHandler { get; set; } = Observer.Create<Exception>(ex =>
         {

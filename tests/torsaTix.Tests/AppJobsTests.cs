@@ -1,13 +1,8 @@
-using System;
 using System.Globalization;
-using System.IO;
-using System.Threading;
 using System.Threading.Tasks;
-using InstrumentStandIn;
 using torsaTix.Core.Helpers;
 using torsaTix.Modbus;
 using torsaTix.Model;
-using torsaTix.Tcp;
 using Xunit;
 
 namespace torsaTix.Tests
@@ -36,10 +31,8 @@ namespace torsaTix.Tests
             // a product config as a Firmware/*.json file holds it, stored by PN as MainView.OnLoaded does
             var pc = ProductConfig.FromJson("{ \"PN\": " + (uint)ProductId.ST423222 + ", \"CalType\": \"float\", \"CalConcentrationReg\": 1025, \"CalCommandReg\": 1024 }");
             ProductConfig.ProductConfigs[(ProductId)pc.PN] = pc;
-            using var s = new ModbusSlaveStandIn(RegisterBank.Parse("slave=1\n1024-1026=0\n41002=0\n"));
-            var socket = new TcpSocket("127.0.0.1", s.ListenTcp(0));
-            Assert.True(await socket.ConnectAsync(CancellationToken.None));
-            var m = new ST500ModbusBleMaster(ProductId.ST423222, new TcpModbusRtuDevice(socket).StreamResource, 1, "mac");
+            using var s = TestRig.StandIn("slave=1\n1024-1026=0\n41002=0\n");
+            var m = new ST500ModbusBleMaster(ProductId.ST423222, (await TestRig.TcpDevice(s)).StreamResource, 1, "mac");
             try
             {
                 await m.SlopCalibrateAsync(700, "Low");

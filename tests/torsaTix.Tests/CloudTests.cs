@@ -5,11 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Reactive.Linq;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using Acr.UserDialogs;
 using CloudStandIn;
 using InstrumentStandIn;
 using MvvmCross;
@@ -34,26 +32,6 @@ using R = torsaTix.Core.Resources.Resources;
 
 namespace torsaTix.Tests
 {
-    /// <summary>Records what the view models show; confirms say yes.</summary>
-    public class FakeDialogs : DispatchProxy
-    {
-        public readonly List<string> Shown = new List<string>();
-        public TaskCompletionSource<string> Alerted = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
-
-        protected override object Invoke(MethodInfo m, object[] a)
-        {
-            if (m.Name is "Alert" or "AlertAsync" or "Toast" && a[0] is string text)
-            {
-                lock (Shown) Shown.Add(text);
-                if (m.Name != "Toast") Alerted.TrySetResult(text);
-            }
-            if (m.Name == "ConfirmAsync") return Task.FromResult(true);
-            if (m.ReturnType == typeof(Task)) return Task.CompletedTask;
-            if (typeof(IDisposable).IsAssignableFrom(m.ReturnType)) return Create<IProgressDialog, FakeDialogs>();
-            return m.ReturnType.IsValueType && m.ReturnType != typeof(void) ? Activator.CreateInstance(m.ReturnType) : null;
-        }
-    }
-
     public class FakeDevices : IBleDeviceService
     {
         public ReactiveList<ItemViewModel> BleDevices => null;
@@ -69,7 +47,7 @@ namespace torsaTix.Tests
     {
         readonly string _dir = Directory.CreateTempSubdirectory("cloud").FullName;
         readonly CloudServer _cloud;
-        readonly FakeDialogs _dialogs = (FakeDialogs)(object)DispatchProxy.Create<IUserDialogs, FakeDialogs>();
+        readonly FakeDialogs _dialogs = FakeDialogs.Create();
         readonly FakeDevices _devices = new FakeDevices();
 
         public CloudTests()
@@ -81,7 +59,7 @@ namespace torsaTix.Tests
             CloudSettings.FirmwareReleaseUrl = _cloud.BaseUrl + "firmware/release.json";
             Plugin.Settings.CrossSettings.Current = new Plugin.Settings.FileSettings(Path.Combine(_dir, "settings.json"));
             MvxIoCProvider.Initialize();
-            Mvx.RegisterSingleton<IUserDialogs>((IUserDialogs)(object)_dialogs);
+            Mvx.RegisterSingleton(_dialogs.Service);
             Mvx.RegisterSingleton<IBleDeviceService>(_devices);
             Mvx.RegisterSingleton<IMvxFileStore>(new MvxIoFileStore(_dir));
         }
@@ -104,7 +82,7 @@ namespace torsaTix.Tests
             _devices.DiagnosisProbe = new Probe("ST750", ProductId.ST750);
             var vm = new UploadCommentXFViewModel { Comment = "sensor fouled" };
             vm.UploadCommand.Execute(null);
-            return await _dialogs.Alerted.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            return await _dialogs.NextAlert();
         }
 
         [Fact]
@@ -128,17 +106,12 @@ namespace torsaTix.Tests
 
         async Task<(PasswordViewModel, ModbusSlaveStandIn)> PasswordPage(uint password)
         {
-            var s = new ModbusSlaveStandIn(RegisterBank.Load(Path.Combine(AppContext.BaseDirectory, "st750.bank")));
+            var s = TestRig.StandIn();
             s.Registers.SetUInt32(41038, password);
-            var socket = new TcpSocket("127.0.0.1", s.ListenTcp(0));
-            Assert.True(await socket.ConnectAsync(CancellationToken.None));
-            var device = new TcpModbusRtuDevice(socket);
-            var probe = new ModbusRtuMaster(device.StreamResource, 0, "mac");
-            var status = await device.RequestSalveAddressAsync(probe);
-            probe.SetSlaveAddress(status.SlaveAddress);
-            device.CreateModbusRtuMaster(status.SlaveAddress, await probe.RequestSystemAsync(), status.Mode, "mac");
+            var device = await TestRig.TcpDevice(s);
+            await TestRig.Connect(device);
             _devices.BleModbuses[device.Guid] = device;
-            var vm = new PasswordViewModel(null, (IUserDialogs)(object)_dialogs);
+            var vm = new PasswordViewModel(null, _dialogs.Service);
             vm.Prepare(new DevicePageParameter { DeviceGuid = device.Guid, ProductId = ProductId.ST750, ModbusAddress = 9, SerialNum = "SN750001" });
             await vm.StartPage();
             return (vm, s);
@@ -221,15 +194,14 @@ namespace torsaTix.Tests
         [Fact]
         public async Task SolraRio_ListWrittenToDeviceReadsBackEqual()
         {
-            using var s = new ModbusSlaveStandIn(RegisterBank.Load(Path.Combine(AppContext.BaseDirectory, "st750.bank"))) { ClEntries = new List<byte[]>() };
-            var socket = new TcpSocket("127.0.0.1", s.ListenTcp(0));
-            Assert.True(await socket.ConnectAsync(CancellationToken.None));
-            var master = new SP910ModbusRtuMaster(new TcpModbusRtuDevice(socket).StreamResource, s.Registers.SlaveAddress, "mac");
+            using var s = TestRig.StandIn();
+            s.ClEntries = new List<byte[]>();
+            var master = new SP910ModbusRtuMaster((await TestRig.TcpDevice(s)).StreamResource, s.Registers.SlaveAddress, "mac");
             var vm = new SolraRioProductListViewModel(master, new DevicePageParameter { FwVersion = "v1.0r400" });
             vm.ProductList.Add(new torsaTix.Model.Solrario.ClFile("Chlorine", 250) { P1 = 1.5f, P2 = 2 });
             vm.ProductList.Add(new torsaTix.Model.Solrario.ClFile("Bromine", 500) { P1 = 3, P2 = 4.25f });
             var written = vm.ProductList.Select(p => (p.Pn, p.P1, p.P2, p.Factor)).ToArray();
-            var progress = DispatchProxy.Create<IProgressDialog, FakeDialogs>();
+            var progress = new FakeDialogs.Progress();
             await vm.WriteDeviceFunc(progress);
             Assert.Equal(2, s.ClEntries.Count);
             vm.ProductList.Clear();

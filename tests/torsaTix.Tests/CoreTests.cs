@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Reactive.Linq;
 using System.Reflection;
+using System.Threading.Channels;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using InstrumentStandIn;
@@ -31,35 +31,75 @@ namespace torsaTix.Tests
         public Task<bool> Show(MvxViewModelRequest request) { Shown.Add(request.ViewModelInstance); return Task.FromResult(true); }
         public Task<bool> Close(IMvxViewModel viewModel) => Task.FromResult(Shown.Remove(viewModel));
 
-        public static CoreHost Start()
+        /// <summary>Starts the app; <see cref="UserDialogs.Instance"/> answers as a cancelled dialog, <paramref name="dialogs"/> (if given) is what the view models resolve.</summary>
+        public static CoreHost Start(FakeDialogs dialogs = null)
         {
             CrossSettings.Current = new FileSettings(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json"));
-            UserDialogs.Instance = DispatchProxy.Create<IUserDialogs, Dialogs>();
+            UserDialogs.Instance = FakeDialogs.Create(confirm: false).Service;
             var host = new CoreHost();
             host.Initialize();
+            if (dialogs != null) Mvx.IoCProvider.RegisterSingleton(dialogs.Service);
             return host;
         }
 
         /// <summary>The sample bank, optionally reporting another product id (Core's probe page has no ST750 tabs).</summary>
         public static ModbusSlaveStandIn Instrument(ProductId id = ProductId.ST750, string extra = "")
         {
-            var text = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "st750.bank")).Replace("u32:53501", "u32:" + (uint)id) + "\n" + extra;
-            var s = new ModbusSlaveStandIn(RegisterBank.Parse(text));
+            var s = TestRig.StandIn(TestRig.St750Bank.Replace("u32:53501", "u32:" + (uint)id) + "\n" + extra);
             DeviceScanViewModel.WifiDeviceEndPoint = "127.0.0.1:" + s.ListenTcp(0);
             return s;
         }
+    }
 
-        /// <summary>Dialog fake: every call answers with the empty/default result (a cancelled dialog).</summary>
-        public class Dialogs : DispatchProxy
+    /// <summary>Dialog fake: records alerts and toasts (alerts also queued), confirms answer <see cref="Confirm"/>, prompts answer <see cref="Answer"/>
+    /// through the prompt's own validator (OK only when valid; no answer: none), other calls give the empty result.</summary>
+    public class FakeDialogs : DispatchProxy
+    {
+        public readonly List<string> Shown = new List<string>();
+        public readonly Channel<string> Alerts = Channel.CreateUnbounded<string>();
+        public bool Confirm = true;
+        public string Answer;
+
+        public static FakeDialogs Create(bool confirm = true)
         {
-            protected override object Invoke(MethodInfo m, object[] args)
+            var d = (FakeDialogs)(object)Create<IUserDialogs, FakeDialogs>();
+            d.Confirm = confirm;
+            return d;
+        }
+
+        public IUserDialogs Service => (IUserDialogs)(object)this;
+        public Task<string> NextAlert() => Alerts.Reader.ReadAsync().AsTask().WaitAsync(TimeSpan.FromSeconds(20));
+
+        protected override object Invoke(MethodInfo m, object[] a)
+        {
+            if (m.Name is "Alert" or "AlertAsync" or "Toast" && a[0] is string text)
             {
-                var t = m.ReturnType;
-                if (t == typeof(Task)) return Task.CompletedTask;
-                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Task<>))
-                    return typeof(Task).GetMethod(nameof(Task.FromResult)).MakeGenericMethod(t.GenericTypeArguments[0]).Invoke(null, new object[] { null });
-                return t.IsValueType && t != typeof(void) ? Activator.CreateInstance(t) : null;
+                lock (Shown) Shown.Add(text);
+                if (m.Name != "Toast") Alerts.Writer.TryWrite(text);
             }
+            if (m.Name == "PromptAsync" && Answer != null && a[0] is PromptConfig prompt)
+            {
+                var arg = new PromptTextChangedArgs { Value = Answer };
+                prompt.OnTextChanged?.Invoke(arg);
+                return Task.FromResult(new PromptResult(arg.IsValid, Answer));
+            }
+            if (m.Name == "ConfirmAsync") return Task.FromResult(Confirm);
+            var t = m.ReturnType;
+            if (t == typeof(Task)) return Task.CompletedTask;
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Task<>))
+                return typeof(Task).GetMethod(nameof(Task.FromResult)).MakeGenericMethod(t.GenericTypeArguments[0]).Invoke(null, new object[] { null });
+            if (typeof(IDisposable).IsAssignableFrom(t)) return new Progress();
+            return t.IsValueType && t != typeof(void) ? Activator.CreateInstance(t) : null;
+        }
+
+        public class Progress : IProgressDialog
+        {
+            public string Title { get; set; }
+            public int PercentComplete { get; set; }
+            public bool IsShowing => true;
+            public void Show() { }
+            public void Hide() { }
+            public void Dispose() { }
         }
     }
 

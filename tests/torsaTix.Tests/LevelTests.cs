@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
-using System.Reflection;
-using System.Threading;
 using System.Threading.Tasks;
-using Acr.UserDialogs;
 using InstrumentStandIn;
 using MvvmCross;
 using ReactiveUI;
@@ -18,7 +15,6 @@ using torsaTix.Modbus;
 using torsaTix.Model;
 using torsaTix.Shared.ViewModels;
 using torsaTix.Shared.ViewModels.Level;
-using torsaTix.Tcp;
 using Xunit;
 
 namespace torsaTix.Tests
@@ -27,30 +23,13 @@ namespace torsaTix.Tests
     [Collection("Mvx")]
     public class LevelTests
     {
-        /// <summary>Dialog fake: records alerts, confirms, answers interfaces (progress, loading) with another fake.</summary>
-        public class Dialogs : DispatchProxy
-        {
-            public static readonly List<string> Alerts = new List<string>();
-            protected override object Invoke(MethodInfo m, object[] args)
-            {
-                if (m.Name == "AlertAsync" && args[0] is string text) lock (Alerts) Alerts.Add(text);
-                var t = m.ReturnType;
-                if (t == typeof(Task)) return Task.CompletedTask;
-                if (t == typeof(Task<bool>)) return Task.FromResult(true);
-                if (t.IsInterface) return DispatchProxy.Create(t, typeof(Dialogs));
-                return t.IsValueType && t != typeof(void) ? Activator.CreateInstance(t) : null;
-            }
-        }
+        readonly FakeDialogs _dialogs = FakeDialogs.Create();
 
-        static async Task<(ModbusSlaveStandIn, TcpModbusRtuDevice)> Open(string bank)
+        async Task<(ModbusSlaveStandIn, TcpModbusRtuDevice)> Open(string bank)
         {
-            CoreHost.Start();
-            Mvx.IoCProvider.RegisterSingleton<IUserDialogs>(DispatchProxy.Create<IUserDialogs, Dialogs>());
-            lock (Dialogs.Alerts) Dialogs.Alerts.Clear();
-            var s = new ModbusSlaveStandIn(RegisterBank.Parse(bank));
-            var socket = new TcpSocket("127.0.0.1", s.ListenTcp(0));
-            Assert.True(await socket.ConnectAsync(CancellationToken.None));
-            var device = new TcpModbusRtuDevice(socket);
+            CoreHost.Start(_dialogs);
+            var s = TestRig.StandIn(bank);
+            var device = await TestRig.TcpDevice(s);
             Mvx.IoCProvider.Resolve<IBleDeviceService>().BleModbuses[device.Guid] = device;
             return (s, device);
         }
@@ -63,14 +42,8 @@ namespace torsaTix.Tests
             return master;
         }
 
-        static DevicePageParameter Param(ModbusRtuDevice d, ProductId id, MetricUnit unit, string fw = "v1.0r100", string sn = "SN1") =>
-            new DevicePageParameter { DeviceGuid = d.Guid, ProductId = id, SerialNum = sn, FwVersion = fw, MetricUnit = unit, ModbusAddress = 1 };
-
-        static async Task Until(Func<bool> done)
-        {
-            for (int i = 0; i < 100 && !done(); i++) await Task.Delay(20);
-            Assert.True(done());
-        }
+        static DevicePageParameter Param(ModbusRtuDevice d, ProductId id, MetricUnit unit, string fw = "v1.0r100") =>
+            new DevicePageParameter { DeviceGuid = d.Guid, ProductId = id, SerialNum = "SN1", FwVersion = fw, MetricUnit = unit, ModbusAddress = 1 };
 
         const string Ls202Bank = "slave=1\n43000-43007=0\n43000=u32:1000000\n43002=f32:0.5\n43004=f32:2000\n43006=f32:200\n";
 
@@ -132,15 +105,15 @@ namespace torsaTix.Tests
             var vm = new LevelDatalogViewModel(master, Param(d, ProductId.LS202, MetricUnit.MeterLiter));
             await vm.ReadDatalogInfoCommand.Execute();
             Assert.Equal(2, vm.TotalLog);
-            await vm.ReadAllDatalog(DispatchProxy.Create<IProgressDialog, Dialogs>());
-            await Until(() => vm.Datalogs.Count == 2);
+            await vm.ReadAllDatalog(new FakeDialogs.Progress());
+            await TestRig.Until(() => vm.Datalogs.Count == 2);
             var rows = vm.Datalogs.Cast<LevelLogItemViewModel>().Select(x => (x.Index, x.DateTimeString, x.Distance, x.Remaining, x.Battery));
             Assert.Equal(new[] { (1, "01/02/1970 00:00", "1.000", "500.0", "3.6"), (2, "01/02/1970 01:00", "1.500", "250.0", "3.6") }, rows);
             var csv = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
             vm.WriteCsvFile(csv);
             Assert.EndsWith("2,01/02/1970 01:00,1.500,250.0,3.6", File.ReadAllLines(csv).Last());
             Assert.True(await vm.ClearDatalog());
-            await Until(() => vm.Datalogs.Count == 0);
+            await TestRig.Until(() => vm.Datalogs.Count == 0);
             Assert.Empty(s.DataLog);
         }
 
@@ -181,7 +154,7 @@ namespace torsaTix.Tests
             setting.SelectedAlloy = 2;
             setting.Corrosion20mAString = "20";
             await setting.SetCommand.Execute();
-            Assert.Contains(Dialogs.Alerts, a => a.Contains("10"));
+            Assert.Contains(_dialogs.Shown, a => a.Contains("10"));
             Assert.Equal(1.67f, s.Registers.GetFloat(48000));
         }
 
@@ -200,8 +173,8 @@ namespace torsaTix.Tests
             var master = Join(d, new CorrosionModbusRtuMaster(ProductId.CR200, d.StreamResource, 1, "mac"), ProductId.CR200, "v1.0");
             var vm = new CorrosionDatalogViewModel(master, Param(d, ProductId.CR200, MetricUnit.InchGallon));
             await vm.ReadDatalogInfoCommand.Execute();
-            await vm.ReadAllDatalog(DispatchProxy.Create<IProgressDialog, Dialogs>());
-            await Until(() => vm.Datalogs.Count == 1);
+            await vm.ReadAllDatalog(new FakeDialogs.Progress());
+            await TestRig.Until(() => vm.Datalogs.Count == 1);
             var row = (CorrosionLogItemViewModel)vm.Datalogs[0];
             Assert.Equal(("0.125", "12.50", "77.0", "3.60"), (row.Corrosion, row.Pitting, row.Temperature, row.Battery));
         }

@@ -9,25 +9,37 @@ using Modbus;
 using torsaTix.Modbus;
 using torsaTix.Modbus.Boot;
 using torsaTix.Modbus.SubFuncCode;
+using torsaTix.Model;
 using torsaTix.Rn4020;
 using torsaTix.Tcp;
 using Xunit;
 
 namespace torsaTix.Tests
 {
-    public class ModbusTests
+    /// <summary>The instrument stand-in and the loopback link to it, shared by the test classes.</summary>
+    public static class TestRig
     {
-        static ModbusSlaveStandIn StandIn() => new ModbusSlaveStandIn(RegisterBank.Load(Path.Combine(AppContext.BaseDirectory, "st750.bank")));
+        public static string St750Bank => File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "st750.bank"));
 
-        static async Task<TcpModbusRtuDevice> TcpDevice(ModbusSlaveStandIn s)
+        /// <summary>A stand-in holding <paramref name="bank"/>, or the sample ST750 bank.</summary>
+        public static ModbusSlaveStandIn StandIn(string bank = null) => new ModbusSlaveStandIn(RegisterBank.Parse(bank ?? St750Bank));
+
+        public static async Task<TcpSocket> Socket(int port)
         {
-            var socket = new TcpSocket("127.0.0.1", s.ListenTcp(0));
+            var socket = new TcpSocket("127.0.0.1", port);
             Assert.True(await socket.ConnectAsync(CancellationToken.None));
-            return new TcpModbusRtuDevice(socket);
+            return socket;
         }
 
-        // The connect sequence: probe the address, read the system block, let the product id pick the master.
-        static async Task<ModbusRtuMaster> Connect(ModbusRtuDevice device)
+        /// <summary>A TCP device on the stand-in's port, or on the port <paramref name="relay"/> puts in front of it.</summary>
+        public static async Task<TcpModbusRtuDevice> TcpDevice(ModbusSlaveStandIn s, Func<int, int> relay = null)
+        {
+            int port = s.ListenTcp(0);
+            return new TcpModbusRtuDevice(await Socket(relay == null ? port : relay(port)));
+        }
+
+        /// <summary>The connect sequence: probe the address, read the system block, let the product id pick the master.</summary>
+        public static async Task<(ModbusRtuMaster, SystemParam)> Connect(ModbusRtuDevice device)
         {
             var probe = new ModbusRtuMaster(device.StreamResource, 0, "mac");
             var status = await device.RequestSalveAddressAsync(probe);
@@ -35,12 +47,22 @@ namespace torsaTix.Tests
             probe.SetSlaveAddress(status.SlaveAddress);
             var system = await probe.RequestSystemAsync();
             probe.Disconnect();
-            return device.CreateModbusRtuMaster(status.SlaveAddress, system, status.Mode, "mac");
+            system.ModbusAddress = status.SlaveAddress;
+            return (device.CreateModbusRtuMaster(status.SlaveAddress, system, status.Mode, "mac"), system);
         }
 
+        public static async Task Until(Func<bool> done)
+        {
+            for (int i = 0; i < 100 && !done(); i++) await Task.Delay(50);
+            Assert.True(done());
+        }
+    }
+
+    public class ModbusTests
+    {
         static async Task AssertReadingFromBank(ModbusRtuDevice device)
         {
-            var master = await Connect(device);
+            var (master, _) = await TestRig.Connect(device);
             Assert.IsType<ST750ModbusRtuMaster>(master);
             var reading = await ((IModbusRtuReading)master).RequestReadingAsyc();
             Assert.Equal(7.25f, reading.Reading);
@@ -51,8 +73,8 @@ namespace torsaTix.Tests
         [Fact]
         public async Task Tcp_ConnectPicksMasterAndReadsBank()
         {
-            using var s = StandIn();
-            await AssertReadingFromBank(await TcpDevice(s));
+            using var s = TestRig.StandIn();
+            await AssertReadingFromBank(await TestRig.TcpDevice(s));
         }
 
         [Fact]
@@ -65,7 +87,7 @@ namespace torsaTix.Tests
             try
             {
                 for (int i = 0; i < 50 && !(File.Exists(a) && File.Exists(b)); i++) await Task.Delay(100);
-                using var s = StandIn();
+                using var s = TestRig.StandIn();
                 s.ListenSerial(b, 9600);
                 Environment.SetEnvironmentVariable("CSERIAL_COM91", a);
                 var adapter = new SerialAdapter();
@@ -78,8 +100,8 @@ namespace torsaTix.Tests
         [Fact]
         public async Task SettingsWriteLandsInBank()
         {
-            using var s = StandIn();
-            var master = await Connect(await TcpDevice(s));
+            using var s = TestRig.StandIn();
+            var (master, _) = await TestRig.Connect(await TestRig.TcpDevice(s));
             Assert.True(await master.Set_Parity_Baud("Odd", "115200"));
             Assert.Equal(1, s.Registers[42002]);
             Assert.Equal(115200u, s.Registers.GetUInt32(42003));
@@ -88,8 +110,8 @@ namespace torsaTix.Tests
         [Fact]
         public async Task UnheldRegisterRaisesSlaveException()
         {
-            using var s = StandIn();
-            var master = await Connect(await TcpDevice(s));
+            using var s = TestRig.StandIn();
+            var (master, _) = await TestRig.Connect(await TestRig.TcpDevice(s));
             var e = await Assert.ThrowsAsync<SlaveException>(() => master.ReadMultipleRegisters(40000, 2));
             Assert.Equal(2, e.SlaveExceptionCode);
         }
@@ -97,8 +119,8 @@ namespace torsaTix.Tests
         [Fact]
         public async Task SilentDeviceOverTcp_ReadingTimesOutToNull()
         {
-            using var s = StandIn();
-            var master = await Connect(await TcpDevice(s));
+            using var s = TestRig.StandIn();
+            var (master, _) = await TestRig.Connect(await TestRig.TcpDevice(s));
             s.Silent = true;
             Assert.Null(await ((IModbusRtuReading)master).RequestReadingAsyc());
         }
@@ -106,8 +128,8 @@ namespace torsaTix.Tests
         [Fact]
         public async Task SpYModemUpdate_FileReachesDeviceWhole()
         {
-            using var s = StandIn();
-            var device = await TcpDevice(s);
+            using var s = TestRig.StandIn();
+            var device = await TestRig.TcpDevice(s);
             var data = Enumerable.Range(0, 2500).Select(i => (byte)(i * 7)).ToArray();
             var boot = new SpModbusYModemBoot(device.StreamResource, new SfcbootModbusRtuMaster(device.StreamResource, 1, "mac"));
             Assert.Equal(0, await boot.YmodemAsync("fw.bin", data.Length, data, _ => { }, true));

@@ -4,9 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
-using System.Threading.Channels;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using InstrumentStandIn;
@@ -18,10 +16,8 @@ using OxyPlot.Series;
 using torsaTix.Core;
 using torsaTix.Core.Services;
 using torsaTix.Core.ViewModels;
-using torsaTix.Core.ViewModels.Probe;
 using torsaTix.Modbus;
 using torsaTix.Model;
-using torsaTix.Tcp;
 using Xunit;
 
 namespace torsaTix.Tests
@@ -35,47 +31,17 @@ namespace torsaTix.Tests
         const string Rt100Bank = "slave=1\nmode=2\n41000-41049=0\n41004=u32:55105\n41014=str:SN100001\n41030=str:V1.0115\n" +
             "43000=0\n43029-43034=0\n43040-43041=0\n";
 
-        /// <summary>Dialog fake: prompts answer <see cref="Answer"/> through the prompt's own validator (OK only when valid), confirms say yes, alerts are queued.</summary>
-        public class Dialogs : DispatchProxy
-        {
-            public static string Answer;
-            public static Channel<string> Alerts = Channel.CreateUnbounded<string>();
-            protected override object Invoke(MethodInfo m, object[] a)
-            {
-                switch (m.Name)
-                {
-                    case "PromptAsync":
-                        var arg = new PromptTextChangedArgs { Value = Answer };
-                        ((PromptConfig)a[0]).OnTextChanged?.Invoke(arg);
-                        return Task.FromResult(new PromptResult(arg.IsValid, Answer));
-                    case "ConfirmAsync": return Task.FromResult(true);
-                    case "AlertAsync": Alerts.Writer.TryWrite((string)a[0]); return Task.CompletedTask;
-                    case "Loading": case "Progress": return new Progress();
-                }
-                return m.ReturnType == typeof(Task) ? Task.CompletedTask : null;
-            }
-        }
-
-        public class Progress : IProgressDialog
-        {
-            public string Title { get; set; }
-            public int PercentComplete { get; set; }
-            public bool IsShowing => true;
-            public void Show() { }
-            public void Hide() { }
-            public void Dispose() { }
-        }
+        readonly FakeDialogs _dialogs = FakeDialogs.Create();
 
         public ProbeTests()
         {
             var ioc = Mvx.IoCProvider;
-            ioc.RegisterSingleton<IUserDialogs>(DispatchProxy.Create<IUserDialogs, Dialogs>());
+            ioc.RegisterSingleton(_dialogs.Service);
             ioc.RegisterSingleton<IBleDeviceService>(new BleDeviceService());
             ioc.RegisterSingleton<IMvxMainThreadDispatcher>(new MvxSynchronizationContextDispatcher(null));
             ioc.RegisterSingleton<IMvxMessenger>(new MvxMessengerHub());
             ioc.RegisterSingleton<IMvxFileStore>(new MvxIoFileStore(Path.GetTempPath()));
-            Dialogs.Alerts = Channel.CreateUnbounded<string>();
-            UserDialogs.Instance = Mvx.Resolve<IUserDialogs>();
+            UserDialogs.Instance = _dialogs.Service;
         }
 
         /// <summary>Runs posted continuations inline and drops what async void handlers throw (Share has no desktop implementation), so the test host survives.</summary>
@@ -108,20 +74,11 @@ namespace torsaTix.Tests
         /// <summary>Connects as the device scan does and registers the device with the service, as the list does.</summary>
         static async Task<(ModbusSlaveStandIn, TcpModbusRtuDevice, ProbeModbusMaster, SystemParam)> Connect(string bank, Func<int, int> relay = null)
         {
-            var s = new ModbusSlaveStandIn(RegisterBank.Parse(bank));
-            int port = s.ListenTcp(0);
-            var socket = new TcpSocket("127.0.0.1", relay == null ? port : relay(port));
-            Assert.True(await socket.ConnectAsync(CancellationToken.None));
-            var d = new TcpModbusRtuDevice(socket);
-            var probe = new ModbusRtuMaster(d.StreamResource, 0, "mac");
-            var status = await d.RequestSalveAddressAsync(probe);
-            probe.SetSlaveAddress(status.SlaveAddress);
-            var sys = await probe.RequestSystemAsync();
-            probe.Disconnect();
-            sys.ModbusAddress = status.SlaveAddress;
-            var m = (ProbeModbusMaster)d.CreateModbusRtuMaster(status.SlaveAddress, sys, status.Mode, "mac");
+            var s = TestRig.StandIn(bank);
+            var d = await TestRig.TcpDevice(s, relay);
+            var (m, sys) = await TestRig.Connect(d);
             Mvx.Resolve<IBleDeviceService>().BleModbuses[d.Guid] = d;
-            return (s, d, m, sys);
+            return (s, d, (ProbeModbusMaster)m, sys);
         }
 
         static DevicePageParameter Param(ModbusRtuDevice d, SystemParam sys) => new DevicePageParameter
@@ -138,14 +95,6 @@ namespace torsaTix.Tests
             return (s, item, page);
         }
 
-        static async Task Until(Func<bool> done)
-        {
-            for (int i = 0; i < 100 && !done(); i++) await Task.Delay(50);
-            Assert.True(done());
-        }
-
-        static Task<string> NextAlert() => Dialogs.Alerts.Reader.ReadAsync().AsTask().WaitAsync(TimeSpan.FromSeconds(20));
-
         [Fact]
         public async Task St500_ReadingReachesCalibrationTabAndChart()
         {
@@ -155,7 +104,7 @@ namespace torsaTix.Tests
                 var cal = Assert.IsType<ST500Calibration>(page.Calibration);
                 cal.CreateChartModel();
                 item.StartReadingTask();
-                await Until(() => cal.Reading != null);
+                await TestRig.Until(() => cal.Reading != null);
                 item.StopReadingAsync();
                 Assert.Equal(42.5f.ToString("F2"), cal.Reading);
                 Assert.Equal("ppb", cal.Unit);
@@ -167,7 +116,7 @@ namespace torsaTix.Tests
         [Fact]
         public async Task St750_ReadingReachesCalibrationTabAndChart()
         {
-            var (s, d, m, sys) = await Connect(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "st750.bank")));
+            var (s, d, m, sys) = await Connect(TestRig.St750Bank);
             using (s)
             {
                 var item = new ProbeItemViewModel(sys, d);
@@ -175,7 +124,7 @@ namespace torsaTix.Tests
                 var cal = new ST750Calibration((ST750ModbusRtuMaster)m, Param(d, sys));
                 cal.CreateChartModel();
                 item.StartReadingTask();
-                await Until(() => cal.MainReadingStr != null);
+                await TestRig.Until(() => cal.MainReadingStr != null);
                 item.StopReadingAsync();
                 Assert.Equal(7.25f.ToString(ProductId.ST750.GetFormatString()), cal.MainReadingStr);
                 var points = (IEnumerable<ReadingPoint>)((LineSeries)cal.ChartModel.Series[0]).ItemsSource;
@@ -189,11 +138,11 @@ namespace torsaTix.Tests
             var (s, _, page) = await St500Page();
             using (s)
             {
-                Dialogs.Answer = "7";
+                _dialogs.Answer = "7";
                 await page.ProbeSetting.ChangeModbusTask();
                 Assert.Equal(7, s.Registers[1036]);
                 Assert.Equal(2, s.Registers[1043]);
-                Assert.Equal(page.ProbeSetting.ResetMessage, await NextAlert());
+                Assert.Equal(page.ProbeSetting.ResetMessage, await _dialogs.NextAlert());
             }
         }
 
@@ -203,17 +152,17 @@ namespace torsaTix.Tests
             var (s, _, page) = await St500Page();
             using (s)
             {
-                Dialogs.Answer = "100";
+                _dialogs.Answer = "100";
                 page.Calibration.SlopeCommand.Execute("Low");
-                Assert.Equal(torsaTix.Core.Resources.Resources.ST500Calibration_Alert_ZeroSuccess, await NextAlert());
+                Assert.Equal(torsaTix.Core.Resources.Resources.ST500Calibration_Alert_ZeroSuccess, await _dialogs.NextAlert());
                 Assert.Equal(100, s.Registers[1025]);
                 Assert.Equal(3, s.Registers[1024]);
 
-                Dialogs.Answer = "500"; // above the ST500's 300 limit: the prompt's validator keeps OK off
+                _dialogs.Answer = "500"; // above the ST500's 300 limit: the prompt's validator keeps OK off
                 page.Calibration.SlopeCommand.Execute("Low");
                 await Task.Delay(500);
                 Assert.Equal(100, s.Registers[1025]);
-                Assert.False(Dialogs.Alerts.Reader.TryRead(out _));
+                Assert.False(_dialogs.Alerts.Reader.TryRead(out _));
             }
         }
 
@@ -224,12 +173,12 @@ namespace torsaTix.Tests
             using (s)
             {
                 var diag = Assert.IsType<ST5xxDiagnosisViewModel>(page.Diagnosis);
-                await diag.Force4mA(new Progress());
+                await diag.Force4mA(new FakeDialogs.Progress());
                 Assert.Equal(4f, s.Registers.GetFloat(43014));
                 Assert.Equal(7, s.Registers[44003]);
-                await diag.Force20mA(new Progress());
+                await diag.Force20mA(new FakeDialogs.Progress());
                 Assert.Equal(20f, s.Registers.GetFloat(43014));
-                await diag.ClearForce(new Progress());
+                await diag.ClearForce(new FakeDialogs.Progress());
                 Assert.Equal(8, s.Registers[44003]);
             }
         }
@@ -249,11 +198,11 @@ namespace torsaTix.Tests
                 {
                     var diag = new RT1xxDiagnosisViewModel((RT1xxModbusBleMaster)m, Param(d, sys)) { DataNum = 2 };
                     diag.ReceiveDataMobileCommand();
-                    Assert.Equal(torsaTix.Core.Resources.Resources.RT100ExportFile_Success, await NextAlert());
+                    Assert.Equal(torsaTix.Core.Resources.Resources.RT100ExportFile_Success, await _dialogs.NextAlert());
                     Assert.Equal(2u, s.Registers.GetUInt32(43040));
-                    await Until(() => diag.ShareCommand != null);
+                    await TestRig.Until(() => diag.ShareCommand != null);
                     diag.ShareCommand.Execute();
-                    await Until(() => File.Exists(path));
+                    await TestRig.Until(() => File.Exists(path));
                     var lines = File.ReadAllLines(path);
                     Assert.Equal("time,Edge,Temp,nD,PG,EG,Brix,ALV,ALVPLUS,GEO", lines[0]);
                     Assert.Equal(3, lines.Length);

@@ -6,9 +6,7 @@ using System.Reactive.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
-using Acr.UserDialogs;
 using InstrumentStandIn;
-using MvvmCross;
 using torsaTix.Core;
 using torsaTix.Core.ViewModels;
 using torsaTix.Core.ViewModels.SP7X9X4X;
@@ -23,17 +21,13 @@ namespace torsaTix.Tests
     [Collection("Mvx")]
     public class SpFileTests
     {
-        readonly FakeDialogs _dialogs = (FakeDialogs)(object)DispatchProxy.Create<IUserDialogs, FakeDialogs>();
+        readonly FakeDialogs _dialogs = FakeDialogs.Create();
 
         async Task<(ModbusSlaveStandIn, DeviceItemViewModel, DevicePageParameter)> Sp710()
         {
-            CoreHost.Start();
-            Mvx.IoCProvider.RegisterSingleton<IUserDialogs>((IUserDialogs)(object)_dialogs);
-            var s = CoreHost.Instrument(ProductId.SP710);
-            var scan = new DeviceScanViewModel { IsUsingWifi = true };
-            Assert.True(((RtuDeviceConnectResult)await scan.StartScanCommand.Execute("SP")).Connected);
-            var item = (DeviceItemViewModel)scan.Devices[0];
-            return (s, item, new DevicePageParameter { ProductId = item.ProductId, ModbusAddress = 1, HardVersion = item.HardVersion, FwVersion = "v1.0r0", SerialNum = item.SerialNumber });
+            var (s, item, p) = await SpTests.Connect(ProductId.SP710, dialogs: _dialogs);
+            (p.FwVersion, p.SerialNum) = ("v1.0r0", item.SerialNumber);
+            return (s, item, p);
         }
 
         // A conductivity/temperature measurement record as the SP710 stores it (64 bytes, CRC-16 over the first 62).

@@ -1,5 +1,6 @@
 using System.Reactive.Linq;
 using System.Threading.Tasks;
+using InstrumentStandIn;
 using torsaTix.Core;
 using torsaTix.Core.ViewModels;
 using torsaTix.Core.ViewModels.SP7X9X4X;
@@ -11,21 +12,23 @@ namespace torsaTix.Tests
     [Collection("Mvx")]
     public class SpTests
     {
-        static async Task<DeviceItemViewModel> Connect()
+        /// <summary>Starts the app, scans the Wi-Fi instrument reporting <paramref name="id"/> as the device list does and returns its item and a page parameter.</summary>
+        internal static async Task<(ModbusSlaveStandIn, DeviceItemViewModel, DevicePageParameter)> Connect(ProductId id, string extra = "", FakeDialogs dialogs = null)
         {
+            CoreHost.Start(dialogs);
+            var s = CoreHost.Instrument(id, extra);
             var scan = new DeviceScanViewModel { IsUsingWifi = true };
             Assert.True(((RtuDeviceConnectResult)await scan.StartScanCommand.Execute("SP")).Connected);
-            return (DeviceItemViewModel)scan.Devices[0];
+            var item = (DeviceItemViewModel)scan.Devices[0];
+            return (s, item, new DevicePageParameter { ProductId = item.ProductId, ModbusAddress = 1, HardVersion = item.HardVersion });
         }
 
         [Fact]
         public async Task Sp400_TemperatureUnitWrittenAndReadBack()
         {
-            CoreHost.Start();
-            using var s = CoreHost.Instrument(ProductId.SP400, "43078=1");
-            var item = await Connect();
-            var setting = new SP400SettingViewModel(item.ModbusRtuDevice,
-                new DevicePageParameter { ProductId = item.ProductId, ModbusAddress = 1, HardVersion = item.HardVersion });
+            var (s, item, p) = await Connect(ProductId.SP400, "43078=1");
+            using var _ = s;
+            var setting = new SP400SettingViewModel(item.ModbusRtuDevice, p);
             await setting.StartTab();
             Assert.Equal(setting.TempUnitList[0], setting.SelectedTempString);
             setting.SelectedTempString = setting.TempUnitList[1];
@@ -39,12 +42,10 @@ namespace torsaTix.Tests
         [Fact]
         public async Task Sp710_ConductivityUnitWrittenAndReadBack()
         {
-            CoreHost.Start();
-            using var s = CoreHost.Instrument(ProductId.SP710, "43023-43032=0\n45010=1\n44026=2\n44027=f32:0.5");
-            var item = await Connect();
+            var (s, item, p) = await Connect(ProductId.SP710, "43023-43032=0\n45010=1\n44026=2\n44027=f32:0.5");
+            using var _ = s;
             Assert.IsType<Sp7X9XItemViewModel>(item);
-            var setting = new SP700SettingViewModel(item.ModbusRtuDevice,
-                new DevicePageParameter { ProductId = item.ProductId, ModbusAddress = 1, HardVersion = item.HardVersion });
+            var setting = new SP700SettingViewModel(item.ModbusRtuDevice, p);
             await setting.StartTab();
             Assert.Equal((setting.ConductivityUnitList[1], 0.5f), (setting.SelectedConductivityString, setting.TdsFactor));
             setting.SelectedConductivityString = setting.ConductivityUnitList[0];

@@ -9,13 +9,6 @@ namespace torsaTix.Tests
 {
     public class TcpTests
     {
-        static async Task<TcpSocket> Connect(TcpListener listener)
-        {
-            var socket = new TcpSocket("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
-            Assert.True(await socket.ConnectAsync(CancellationToken.None));
-            return socket;
-        }
-
         [Fact]
         public async Task TcpSocket_WritesFrameAndReadsReply()
         {
@@ -34,7 +27,7 @@ namespace torsaTix.Tests
                 await s.ReadExactlyAsync(request);
                 await s.WriteAsync(new byte[] { 0x0A, 0x83, 0x02, 0xC1, 0x31 });
             });
-            var socket = await Connect(listener);
+            var socket = await TestRig.Socket(((IPEndPoint)listener.LocalEndpoint).Port);
             var frame = new byte[] { 0x0A, 0x03, 0x00, 0x00, 0x00, 0x02, 0xC4, 0xB0 };
 
             Assert.Equal(new byte[] { 0x0A, 0x03, 0x04, 0x00, 0x01, 0x00, 0x02, 0xAA, 0xBB }, await socket.WriteReadAsync(frame, 9, CancellationToken.None));

@@ -16,13 +16,5 @@ namespace torsaTix.PC.Properties
             get => (string)this["locale"];
             set => this["locale"] = value;
         }
-
-        /// <summary>Where the SolraRio product lists are downloaded from.</summary>
-        [UserScopedSetting, DefaultSettingValue("https://solrario.example/")]
-        public string SolraRioServer
-        {
-            get => (string)this["SolraRioServer"];
-            set => this["SolraRioServer"] = value;
-        }
     }
 }

@@ -1,12 +1,12 @@
-using torsaTix.PC.Properties;
+using torsaTix.Cloud;
 
 namespace torsaTix.SolraRio.Core
 {
     /// <summary>
-    /// Addresses of the SolraRio product lists, under the server the settings name (SolraRioServer).
+    /// Addresses of the SolraRio product lists, under the SolraRio server (CloudSettings.SolraRioUrl).
     /// </summary>
     public static class SolraRioUrl
     {
-        public static string CL => Settings.Default.SolraRioServer + "CL.txt";
+        public static string CL => CloudSettings.SolraRioUrl + "CL.txt";
     }
 }

@@ -188,8 +188,8 @@ namespace torsaTix.PC.ViewModels
 				LoginPlaceholder = "Even",
 				PasswordPlaceholder = "9600",
 			});
-			// The first field (placeholder 9600) is read for parity and the second (placeholder
-			// Even) for baud. Parity is 2 for Even, 1 for Odd, 0 for anything else.
+			// The first field is read for parity and the second for baud. Parity is 2 for Even, 1
+			// for Odd, 0 for anything else.
 			if (result.LoginText == "Even")
 			{
 				Parity = 2;
