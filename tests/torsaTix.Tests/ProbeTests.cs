@@ -10,6 +10,8 @@ using Acr.UserDialogs;
 using InstrumentStandIn;
 using MvvmCross;
 using MvvmCross.Base;
+using MvvmCross.Commands;
+using MvvmCross.Presenters;
 using MvvmCross.Plugin.File;
 using MvvmCross.Plugin.Messenger;
 using OxyPlot.Series;
@@ -213,6 +215,23 @@ namespace torsaTix.Tests
             {
                 SynchronizationContext.SetSynchronizationContext(old);
                 File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public async Task PhOrp_MeasureShowsBankValuesOnReadingTab()
+        {
+            var (s, item, _) = await SpTests.Connect(ProductId.SP710pHOrpModule, "49072-49085=0\n49076=f32:25\n49080=f32:7.25\n49084=f32:-120.5");
+            using (s)
+            {
+                await ((IMvxAsyncCommand)item.SelectedCommand).ExecuteAsync();
+                var reading = ((CoreHost)Mvx.IoCProvider.Resolve<IMvxViewPresenter>()).Shown.OfType<pH_ORP_ViewModel>().Single().Reading;
+                var run = reading.MeasureTask();
+                await TestRig.Until(() => reading.ORPReading != "__");
+                reading.Running = false;
+                await run;
+                Assert.Equal((7.25f.ToString("F2"), (-120.5f).ToString("F1"), 25f.ToString("F1") + "℃"), (reading.pHReading, reading.ORPReading, reading.TempCReading));
+                Assert.Null(reading.ChartModel); // the pH/ORP tab builds no chart (CreateChartModel returns null)
             }
         }
     }

@@ -152,7 +152,6 @@ namespace torsaTix.Core.ViewModels
                 return new Sp7X9XItemViewModel(system, device, boot);
             if (id.IsSp4X() || id.IsSp350() || id.IsSp360() || id.IsSp380() || id.IsSp380P() || id.IsSp395() || id.IsSp400() || id.IsSP710PP() || id.IsEM400() || id.IsEM401())
                 return new SP910.Sp4XxItemViewModel(system, device, boot);
-            if (id.IspHORPModel()) return new pH_ORP_ItemViewModel(system, device, boot);
             if (id == ProductId.MA_485DB) return new Ma485dbItemViewModel(system, device, boot);
             if (id.IsMaBle2()) return new Mable2ItemViewModel(system, device, boot);
             if (id == ProductId.PPP4 || id == ProductId.MA_WB) return new PowerPackProItemViewModel(system, device, boot);

@@ -229,13 +229,12 @@ namespace torsaTix.PC.ViewModels.Probe
 
                     });
                 LogUtil.Info(String.Format(Resources.ST510BootExecute_DebugOutput, retrundCode));
-
+                progress.ErrorCode = retrundCode;
             }
             catch (System.Exception ex)
             {
+                progress.ErrorCode = -1;
             }
-            // ErrorCode is set to 0 after the try block whether the transfer failed or not.
-            progress.ErrorCode = 0;
         }
 
     }
