@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using BleDongleStandIn;
 using InstrumentStandIn;
 using Modbus;
 using torsaTix.Modbus;
@@ -51,6 +52,22 @@ namespace torsaTix.Tests
             return (device.CreateModbusRtuMaster(status.SlaveAddress, system, status.Mode, "mac"), system);
         }
 
+        /// <summary>Runs <paramref name="body"/> with port COM<paramref name="com"/> mapped to one end of a socat pty pair, given the other end; skipped without socat.</summary>
+        public static async Task Pty(int com, Func<string, Task> body)
+        {
+            string dir = Directory.CreateTempSubdirectory("pty").FullName, a = dir + "/a", b = dir + "/b";
+            Process socat;
+            try { socat = Process.Start("socat", $"pty,raw,echo=0,link={a} pty,raw,echo=0,link={b}"); }
+            catch (System.ComponentModel.Win32Exception) { return; } // socat missing: nothing to run the line on
+            try
+            {
+                for (int i = 0; i < 50 && !(File.Exists(a) && File.Exists(b)); i++) await Task.Delay(100);
+                Environment.SetEnvironmentVariable("CSERIAL_COM" + com, a);
+                await body(b);
+            }
+            finally { socat.Kill(); socat.WaitForExit(); }
+        }
+
         public static async Task Until(Func<bool> done)
         {
             for (int i = 0; i < 100 && !done(); i++) await Task.Delay(50);
@@ -80,21 +97,29 @@ namespace torsaTix.Tests
         [Fact]
         public async Task Serial_ConnectPicksMasterAndReadsBank()
         {
-            string dir = Directory.CreateTempSubdirectory("pty").FullName, a = dir + "/a", b = dir + "/b";
-            Process socat;
-            try { socat = Process.Start("socat", $"pty,raw,echo=0,link={a} pty,raw,echo=0,link={b}"); }
-            catch (System.ComponentModel.Win32Exception) { return; } // socat missing: nothing to run the line on
-            try
+            await TestRig.Pty(91, async b =>
             {
-                for (int i = 0; i < 50 && !(File.Exists(a) && File.Exists(b)); i++) await Task.Delay(100);
                 using var s = TestRig.StandIn();
                 s.ListenSerial(b, 9600);
-                Environment.SetEnvironmentVariable("CSERIAL_COM91", a);
                 var adapter = new SerialAdapter();
                 Assert.True(adapter.Open("COM91", 9600, 0));
                 await AssertReadingFromBank(new SerialModbusRtuDevice(false, adapter.SerialPort, "COM91", adapter.Guid, false, 9600));
-            }
-            finally { socat.Kill(); socat.WaitForExit(); }
+            });
+        }
+
+        [Fact]
+        public async Task Mc17Dongle_ConnectThenModbusOverBleReadsBank()
+        {
+            await TestRig.Pty(92, async b =>
+            {
+                using var s = TestRig.StandIn();
+                using var dongle = new Mc17DongleStandIn(b, s.ListenTcp(0));
+                var ble = new BLEAdapter { CurrentModel = ModelType.MC17 };
+                Assert.True(ble.Open("COM92", 115200, 0, true));
+                Assert.True(await ble.ConnectAsync("001EC0FFEE01"));
+                SerialPort.IsEnableByteSendDelay4MC17 = true; // as the PC status bar does for an MC17 link
+                await AssertReadingFromBank(new SerialModbusRtuDevice(true, ble.SerialPort, "LS", ble.Guid, SerialPort.IsEnableByteSendDelay4MC17));
+            });
         }
 
         [Fact]
@@ -148,6 +173,57 @@ namespace torsaTix.Tests
             var boot = new ST71xModbusYModemBoot(ProductId.ST712, new ModbusRtuMaster(device.StreamResource, 1, "mac"), device.StreamResource);
             Assert.Equal(0, await boot.YmodemAsync("st712.bin", data.Length, data, _ => { }));
             Assert.Equal(data, Assert.Single(s.ReceivedFiles).Data);
+        }
+
+        [Fact]
+        public async Task St510YModemUpdate_BootMenuThenFileReachesProbeWhole()
+        {
+            using var s = TestRig.StandIn();
+            s.St510Bootloader = true;
+            var device = await TestRig.TcpDevice(s);
+            string path = Path.Combine(Directory.CreateTempSubdirectory("st510").FullName, "st510.bin");
+            File.WriteAllBytes(path, Enumerable.Range(0, 2100).Select(i => (byte)(i * 5)).ToArray());
+            byte[] buffer = File.ReadAllBytes(path);
+            var boot = new ST510ModbusYModemBoot(new ModbusRtuMaster(device.StreamResource, 1, "mac"), device.StreamResource);
+            Assert.Equal(0, await boot.YmodemAsync(path, buffer.Length, buffer, _ => { }));
+            var f = Assert.Single(s.ReceivedFiles);
+            Assert.Equal(path, f.Name);
+            Assert.Equal(buffer, f.Data);
+        }
+    }
+}
+
+namespace torsaTix.Tests
+{
+    using MvvmCross;
+    using MvvmCross.Commands;
+    using torsaTix.Core.Services;
+    using torsaTix.Core.ViewModels;
+    using torsaTix.Mldp;
+
+    [Collection("Mvx")]
+    public class SimulatorDeviceTests
+    {
+        [Fact]
+        public async Task Simulator_Ls202ListedReadyGivesNoReadingAndOpensNoPage()
+        {
+            var host = CoreHost.Start();
+            // joined as the PC DeviceScanViewModel.CreateSimulatorDevices joins them
+            var device = new SerialModbusRtuDevice(false, null, "SIMULATOR", Guid.NewGuid(), false, 2, 9600);
+            var sp = new SystemParam { ProductId = ProductId.LS202 };
+            var master = device.CreateModbusRtuMaster(11, sp, SlaveMode.App, "SIMULATOR");
+            Mvx.IoCProvider.Resolve<IBleDeviceService>().BleModbuses[device.Guid] = device;
+            var item = new LevelItemViewModel(sp, device, false) { Status = MldpStatus.Ready };
+            item.SerialNumber = "201705";
+            Assert.IsType<LevelModbusBleMaster>(master);
+            // one poll as the item's reader makes it: no port, so the adapter turns to simulator mode and the read
+            // times out; the simulator branch makes up values only for corrosion masters, so nothing reaches the item
+            await new ProbeReader((IModbusRtuReading)master, 0).StartReadingAsync(item.UpdateAction);
+            Assert.True(device.StreamResource.Simulator);
+            Assert.Null(item.Reading);
+            await ((IMvxAsyncCommand)item.SelectedCommand).ExecuteAsync();
+            Assert.Empty(host.Shown); // a Ready row opens no page: the level page is not reached either
+            await device.DisconnectAsyc(11);
         }
     }
 }
