@@ -209,6 +209,7 @@ namespace InstrumentStandIn
                 if (ext == 0) ext = ClFrameLength(); // ClFile.cs: SolraRio CL file
                 if (ext == 0) ext = ProbeBootFrameLength(); // ProbeBoot.cs: probe boot-menu keys
                 if (ext == 0) ext = St510BootFrameLength(); // ST510Boot.cs: ST510 boot-menu keys
+                if (ext == 0) ext = Rt1xxBootFrameLength(); // RT1xxBoot.cs: RT1xx boot-menu keys
                 if (ext != 0) return ext;
                 if (_buf.Count < 4) return -1;
                 byte fc = _buf[1];
@@ -244,6 +245,7 @@ namespace InstrumentStandIn
             {
                 if (OnProbeBootFrame(f)) return;
                 if (OnSt510BootFrame(f)) return;
+                if (OnRt1xxBootFrame(f)) return;
                 if (OnExtFrame(f)) return;
                 if (OnSpFrame(f)) return;
                 if (OnClFrame(f)) return;
@@ -317,7 +319,7 @@ namespace InstrumentStandIn
                 if (_file == null)
                 {
                     if (seq != 0) { Send(NAK); return; }
-                    if (f[3] == 0) { Send(ACK); _boot = false; ProbeBootBatchEnd(); St510BootBatchEnd(); return; } // empty block 0: end of the batch
+                    if (f[3] == 0) { Send(ACK); _boot = false; ProbeBootBatchEnd(); St510BootBatchEnd(); Rt1xxBootBatchEnd(); return; } // empty block 0: end of the batch
                     int end = Array.IndexOf(f, (byte)0, 3);
                     _fileName = Encoding.UTF8.GetString(f, 3, end - 3);
                     int sizeEnd = end + 1;

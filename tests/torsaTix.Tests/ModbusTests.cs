@@ -190,6 +190,20 @@ namespace torsaTix.Tests
             Assert.Equal(path, f.Name);
             Assert.Equal(buffer, f.Data);
         }
+
+        [Fact]
+        public async Task Rt1xxYModemUpdate_BootMenuThenFileReachesProbeWhole()
+        {
+            using var s = TestRig.StandIn();
+            s.Rt1xxBootloader = true;
+            var device = await TestRig.TcpDevice(s);
+            string path = Path.Combine(Directory.CreateTempSubdirectory("rt1xx").FullName, "rt100.bin");
+            File.WriteAllBytes(path, Enumerable.Range(0, 1800).Select(i => (byte)(i * 11)).ToArray());
+            byte[] buffer = File.ReadAllBytes(path);
+            var boot = new RT1xxModbusYModemBoot(new RT1xxModbusBleMaster(ProductId.RT100, device.StreamResource, 1, "mac"), device.StreamResource);
+            Assert.Equal(0, await boot.YmodemAsync(path, buffer.Length, buffer, _ => { }));
+            Assert.Equal(buffer, Assert.Single(s.ReceivedFiles).Data);
+        }
     }
 }
 

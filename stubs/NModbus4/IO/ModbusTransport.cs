@@ -1,6 +1,7 @@
 // Replaces the NModbus4 fork's Modbus.IO.ModbusTransport and ModbusRtuTransport: RTU framing with CRC-16 over an IStreamResource.
 using System;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using Modbus.Message;
 using Modbus.Utility;
@@ -38,7 +39,17 @@ namespace Modbus.IO
     {
         public ModbusRtuTransport(IStreamResource streamResource) : base(streamResource) { }
 
+        readonly SemaphoreSlim _gate = new SemaphoreSlim(1, 1);
+
+        /// <summary>One request and its reply at a time: a heartbeat and a user's write share the link.</summary>
         internal override async Task<byte[]> Exchange(byte slaveAddress, byte[] pdu, int responseLength, bool check)
+        {
+            await _gate.WaitAsync();
+            try { return await ExchangeOne(slaveAddress, pdu, responseLength, check); }
+            finally { _gate.Release(); }
+        }
+
+        async Task<byte[]> ExchangeOne(byte slaveAddress, byte[] pdu, int responseLength, bool check)
         {
             byte[] frame = new byte[pdu.Length + 3];
             frame[0] = slaveAddress;
