@@ -73,6 +73,25 @@ namespace torsaTix.Tests
             Assert.Equal("MEAS0001.LOG", Assert.Single(tab.LogFileNameList).FileName);
         }
 
+        [Fact]
+        public async Task Datalog_FileReadIsUploadedUnderItsNameWithItsRecords()
+        {
+            var (s, item, p) = await SpTests.Connect(ProductId.SP910, dialogs: _dialogs);
+            using var _ = s;
+            using var cloud = new CloudStandIn.CloudServer(Directory.CreateTempSubdirectory("spcloud").FullName).Start();
+            torsaTix.Cloud.CloudSettings.UploadUrl = cloud.BaseUrl + "upload.php";
+            s.SpLogFiles = new List<SpLogFile> { new SpLogFile("MEAS0001.LOG", CondRecord(1, 1413f, 25f), CondRecord(2, 84f, 20f)) };
+            var tab = new Sp7X9XDatalogXFViewModel(item.ModbusRtuDevice, p, null);
+            await tab.ReadFileListCommand.Execute();
+            await tab.ExportDatalogTask(tab.LogFileNameList.ToList());
+            await (Task)await tab.SpDatalogFileXFViewModel.Upload2ServerCommand.Execute();
+            var file = Assert.Single(cloud.Received).Files["fileToUpload"];
+            Assert.Equal("MEAS0001.LOG", file.FileName);
+            Assert.Equal(new[] { "Conductivity: 1413 uS/cm, Temperature: 25 ℃ 77 F.", "Conductivity: 84 uS/cm, Temperature: 20 ℃ 68 F." },
+                Newtonsoft.Json.Linq.JArray.Parse(Encoding.UTF8.GetString(file.Data)).Select(r => (string)r["LogContent"]));
+            Assert.Equal("{\"stored\":[\"MEAS0001.LOG\"]}", _dialogs.Shown.Last());
+        }
+
         // The system tab the SP page builds; the chosen file's bytes go where the code keeps them.
         static SpUpdateFirmwareViewModel FirmwareTab(DeviceItemViewModel item, DevicePageParameter p, string bin)
         {

@@ -11,6 +11,7 @@ namespace torsaTix.Model.SubFuncCode
     /// </summary>
     public class DatalogRecord
     {
+        public DatalogRecord() { } // the upload serializes the records by data contract
         public DatalogRecord(bool fluorescein) { IsFluorescein = fluorescein; }
 
         public bool IsFluorescein { get; }

@@ -157,6 +157,21 @@ namespace torsaTix.Core.ViewModels.SP7X9X4X
 
         private async Task DoUpload2Server()
         {
+            var userDialogs = Mvx.Resolve<IUserDialogs>();
+            var cancel = new System.Threading.CancellationTokenSource(10000);
+            string response = "";
+            using (userDialogs.Loading(Resources.Resources.UploadCommentXFViewModel_Dialog_UploadingText, cancel.Cancel, Resources.Resources.G_Cancel))
+            {
+                try
+                {
+                    response = await new Cloud.UploadService().Upload(LogFileName.FileName, getJsonByObject(DatalogRecordList), cancel.Token);
+                }
+                catch (Exception e)
+                {
+                    LogUtil.Info(e);
+                }
+            }
+            await userDialogs.AlertAsync(response, null);
         }
 
         /// <summary>
