@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Reactive.Linq;
 using System.Text;
 using System.Threading;
@@ -175,12 +174,10 @@ namespace torsaTix.Tests
         }
 
         [Fact]
-        public async Task SolraRio_ListDownloadedSavedAndLoaded()
+        public void SolraRio_ListReadSavedAndLoaded()
         {
-            File.WriteAllText(Path.Combine(_dir, "CL.txt"), "1|Chlorine|0.25|1.5|2\n2|Bromine|0.5|3|4\n");
             var plus = new SolraRioPlus();
-            using (var http = new HttpClient())
-                plus.ReadProductListStream(new MemoryStream(await http.GetByteArrayAsync(_cloud.BaseUrl + "CL.txt")));
+            plus.ReadProductListStream(new MemoryStream(Encoding.UTF8.GetBytes("1|Chlorine|0.25|1.5|2\n2|Bromine|0.5|3|4\n")));
             var vm = new SolraRioProductListViewModel(null, new DevicePageParameter { FwVersion = "v1.0r400" }) { SolraRioPlus = plus };
             vm.UpdateProductList();
             Assert.Equal(new[] { "Bromine", "Chlorine" }, vm.ProductList.Select(p => p.Pn));

@@ -52,13 +52,11 @@ namespace torsaTix.Tests
             return (device.CreateModbusRtuMaster(status.SlaveAddress, system, status.Mode, "mac"), system);
         }
 
-        /// <summary>Runs <paramref name="body"/> with port COM<paramref name="com"/> mapped to one end of a socat pty pair, given the other end; skipped without socat.</summary>
+        /// <summary>Runs <paramref name="body"/> with port COM<paramref name="com"/> mapped to one end of a socat pty pair, given the other end; fails without socat.</summary>
         public static async Task Pty(int com, Func<string, Task> body)
         {
             string dir = Directory.CreateTempSubdirectory("pty").FullName, a = dir + "/a", b = dir + "/b";
-            Process socat;
-            try { socat = Process.Start("socat", $"pty,raw,echo=0,link={a} pty,raw,echo=0,link={b}"); }
-            catch (System.ComponentModel.Win32Exception) { return; } // socat missing: nothing to run the line on
+            var socat = Process.Start("socat", $"pty,raw,echo=0,link={a} pty,raw,echo=0,link={b}");
             try
             {
                 for (int i = 0; i < 50 && !(File.Exists(a) && File.Exists(b)); i++) await Task.Delay(100);
@@ -139,6 +137,20 @@ namespace torsaTix.Tests
             var (master, _) = await TestRig.Connect(await TestRig.TcpDevice(s));
             var e = await Assert.ThrowsAsync<SlaveException>(() => master.ReadMultipleRegisters(40000, 2));
             Assert.Equal(2, e.SlaveExceptionCode);
+        }
+
+        [Fact]
+        public async Task MaBle2_SettingsReadThenParityTextWrittenBack()
+        {
+            using var s = TestRig.StandIn();
+            ushort[] regs = { 0xC200, 0x0001, 8, 1, 1, 9600, 0, 7, 2, 2 };
+            for (int i = 0; i < regs.Length; i++) s.Registers[(ushort)(MaBle2ModbusRtuMaster.ParaRegAddr + i)] = regs[i];
+            var master = new MaBle2ModbusRtuMaster((await TestRig.TcpDevice(s)).StreamResource, s.Registers.SlaveAddress, "mac");
+            var p = await master.GetPara();
+            Assert.Equal((115200u, "Odd", "Even"), (p.USART1_BaudRate, p.sUSART1_Parity, p.sUSART3_Parity));
+            p.sUSART1_Parity = "Even"; // as the factory page copies back only the parity text
+            Assert.True(await master.SetPara(p));
+            Assert.Equal(2, s.Registers[MaBle2ModbusRtuMaster.ParaRegAddr + 4]);
         }
 
         [Fact]

@@ -52,7 +52,7 @@ namespace torsaTix.Tests
             Assert.Equal(300f, ProductId.ST500.GetUpperRange());
             Assert.Equal("F2", ProductId.ST500.GetFormatString());
             Assert.Equal(10, ProductId.ST500.GetDefaultAddress());
-            Assert.NotEqual(10, ProductId.ST510.GetDefaultAddress());
+            Assert.Equal(1, ProductId.ST510.GetDefaultAddress()); // no DefaultAddress named: the Modbus default
             Assert.Equal(-1500f, ProductId.ST711.GetLowerRange());
             // ST-540 carries no ProductId attribute: the extension's fallbacks apply.
             Assert.Equal("F0", ProductId.ST540.GetFormatString());
