@@ -17,6 +17,13 @@ namespace torsaTix.Mldp
         Disconnected,
         [Text("Connection Lost")]
         ConnectionLost,
-        NotReachable, Online, Sensor, BOOT_UPDATE, IDLE, 端不可用, 设备已连接, 主机已连接,
+        NotReachable,
+        Online,
+        Sensor,
+        BOOT_UPDATE,
+        IDLE,
+        端不可用,
+        设备已连接,
+        主机已连接,
     }
 }

@@ -139,26 +139,6 @@ namespace torsaTix.Model
         /// words. The response must hold at least 4 * MethodNum registers, and a MethodNum of 0
         /// yields empty arrays.
         /// </summary>
-        // Slope1..8 and Intercept1..8 as the factory view names the table entries.
-        float Get(float[] a, int i) => a != null && a.Length > i ? a[i] : 0f;
-        static void Put(ref float[] a, int i, float v) { if (a == null || a.Length <= i) Array.Resize(ref a, Math.Max(8, i + 1)); a[i] = v; }
-        public float Slope1 { get => Get(Slope, 0); set => Put(ref Slope, 0, value); }
-        public float Intercept1 { get => Get(Intercept, 0); set => Put(ref Intercept, 0, value); }
-        public float Slope2 { get => Get(Slope, 1); set => Put(ref Slope, 1, value); }
-        public float Intercept2 { get => Get(Intercept, 1); set => Put(ref Intercept, 1, value); }
-        public float Slope3 { get => Get(Slope, 2); set => Put(ref Slope, 2, value); }
-        public float Intercept3 { get => Get(Intercept, 2); set => Put(ref Intercept, 2, value); }
-        public float Slope4 { get => Get(Slope, 3); set => Put(ref Slope, 3, value); }
-        public float Intercept4 { get => Get(Intercept, 3); set => Put(ref Intercept, 3, value); }
-        public float Slope5 { get => Get(Slope, 4); set => Put(ref Slope, 4, value); }
-        public float Intercept5 { get => Get(Intercept, 4); set => Put(ref Intercept, 4, value); }
-        public float Slope6 { get => Get(Slope, 5); set => Put(ref Slope, 5, value); }
-        public float Intercept6 { get => Get(Intercept, 5); set => Put(ref Intercept, 5, value); }
-        public float Slope7 { get => Get(Slope, 6); set => Put(ref Slope, 6, value); }
-        public float Intercept7 { get => Get(Intercept, 6); set => Put(ref Intercept, 6, value); }
-        public float Slope8 { get => Get(Slope, 7); set => Put(ref Slope, 7, value); }
-        public float Intercept8 { get => Get(Intercept, 7); set => Put(ref Intercept, 7, value); }
-
         public void Parse(ushort[] response, ushort MethodNum)
         {
             Slope = new float[MethodNum];
@@ -172,6 +152,115 @@ namespace torsaTix.Model
                 Slope[i] = ModbusUtility.GetSingle(response[1 + i * 4], response[0 + i * 4]);
                 Intercept[i] = ModbusUtility.GetSingle(response[3 + i * 4], response[2 + i * 4]);
             }
+        }
+
+        // Slope1..8 and Intercept1..8 as the factory view names the table entries.
+        float Get(float[] a, int i)
+        {
+            return a != null && a.Length > i ? a[i] : 0f;
+        }
+
+        static void Put(ref float[] a, int i, float v)
+        {
+            if (a == null || a.Length <= i)
+                Array.Resize(ref a, Math.Max(8, i + 1));
+            a[i] = v;
+        }
+
+        public float Slope1
+        {
+            get { return Get(Slope, 0); }
+            set { Put(ref Slope, 0, value); }
+        }
+
+        public float Intercept1
+        {
+            get { return Get(Intercept, 0); }
+            set { Put(ref Intercept, 0, value); }
+        }
+
+        public float Slope2
+        {
+            get { return Get(Slope, 1); }
+            set { Put(ref Slope, 1, value); }
+        }
+
+        public float Intercept2
+        {
+            get { return Get(Intercept, 1); }
+            set { Put(ref Intercept, 1, value); }
+        }
+
+        public float Slope3
+        {
+            get { return Get(Slope, 2); }
+            set { Put(ref Slope, 2, value); }
+        }
+
+        public float Intercept3
+        {
+            get { return Get(Intercept, 2); }
+            set { Put(ref Intercept, 2, value); }
+        }
+
+        public float Slope4
+        {
+            get { return Get(Slope, 3); }
+            set { Put(ref Slope, 3, value); }
+        }
+
+        public float Intercept4
+        {
+            get { return Get(Intercept, 3); }
+            set { Put(ref Intercept, 3, value); }
+        }
+
+        public float Slope5
+        {
+            get { return Get(Slope, 4); }
+            set { Put(ref Slope, 4, value); }
+        }
+
+        public float Intercept5
+        {
+            get { return Get(Intercept, 4); }
+            set { Put(ref Intercept, 4, value); }
+        }
+
+        public float Slope6
+        {
+            get { return Get(Slope, 5); }
+            set { Put(ref Slope, 5, value); }
+        }
+
+        public float Intercept6
+        {
+            get { return Get(Intercept, 5); }
+            set { Put(ref Intercept, 5, value); }
+        }
+
+        public float Slope7
+        {
+            get { return Get(Slope, 6); }
+            set { Put(ref Slope, 6, value); }
+        }
+
+        public float Intercept7
+        {
+            get { return Get(Intercept, 6); }
+            set { Put(ref Intercept, 6, value); }
+        }
+
+        public float Slope8
+        {
+            get { return Get(Slope, 7); }
+            set { Put(ref Slope, 7, value); }
+        }
+
+        public float Intercept8
+        {
+            get { return Get(Intercept, 7); }
+            set { Put(ref Intercept, 7, value); }
         }
 
         public ushort[] BackParse(ushort MethodNum)

@@ -54,20 +54,159 @@ namespace torsaTix.PC.ViewModels
             ClearDataLogCommand = ReactiveCommand.CreateFromTask(ClearAllDataLog);
         }
 
-        public string Message { get => message; set { if (String.Equals(message, value, StringComparison.Ordinal)) return; message = value; RaisePropertyChanged(() => Message); } }
-        public string WorkStatus { get => workStatus; set { if (String.Equals(workStatus, value, StringComparison.Ordinal)) return; workStatus = value; RaisePropertyChanged(() => WorkStatus); } }
-        public string SysDeviceName { get => sysDeviceName; set { if (String.Equals(sysDeviceName, value, StringComparison.Ordinal)) return; sysDeviceName = value; RaisePropertyChanged(() => SysDeviceName); } }
-        public uint SysProductNumber { get => sysProductNumber; set { if (sysProductNumber == value) return; sysProductNumber = value; RaisePropertyChanged(() => SysProductNumber); } }
-        public ushort SysRunStatus { get => sysRunStatus; set { if (sysRunStatus == value) return; sysRunStatus = value; RaisePropertyChanged(() => SysRunStatus); } }
-        public ushort SysCommStatus { get => sysCommStatus; set { if (sysCommStatus == value) return; sysCommStatus = value; RaisePropertyChanged(() => SysCommStatus); } }
-        public ushort SysCalibStatus { get => sysCalibStatus; set { if (sysCalibStatus == value) return; sysCalibStatus = value; RaisePropertyChanged(() => SysCalibStatus); } }
-        public ushort SysConfigStatus { get => sysConfigStatus; set { if (sysConfigStatus == value) return; sysConfigStatus = value; RaisePropertyChanged(() => SysConfigStatus); } }
-        public ushort SysIsBrarelia { get => sysIsBrarelia; set { if (sysIsBrarelia == value) return; sysIsBrarelia = value; RaisePropertyChanged(() => SysIsBrarelia); } }
-        public string PtsaCalInfo { get => ptsaCalInfo; set { if (String.Equals(ptsaCalInfo, value, StringComparison.Ordinal)) return; ptsaCalInfo = value; RaisePropertyChanged(() => PtsaCalInfo); } }
-        public double PtsaAdvCalRsd { get => ptsaAdvCalRsd; set { if (ptsaAdvCalRsd == value) return; ptsaAdvCalRsd = value; RaisePropertyChanged(() => PtsaAdvCalRsd); } }
-        public float PtsaAdvT1 { get => ptsaAdvT1; set { if (ptsaAdvT1 == value) return; ptsaAdvT1 = value; RaisePropertyChanged(() => PtsaAdvT1); } }
-        public float PtsaAdvT2 { get => ptsaAdvT2; set { if (ptsaAdvT2 == value) return; ptsaAdvT2 = value; RaisePropertyChanged(() => PtsaAdvT2); } }
-        public float PtsaAdvSlope { get => ptsaAdvSlope; set { if (ptsaAdvSlope == value) return; ptsaAdvSlope = value; RaisePropertyChanged(() => PtsaAdvSlope); } }
+        public string Message
+        {
+            get { return message; }
+            set
+            {
+                if (String.Equals(message, value, StringComparison.Ordinal)) return;
+                message = value;
+                RaisePropertyChanged(() => Message);
+            }
+        }
+
+        public string WorkStatus
+        {
+            get { return workStatus; }
+            set
+            {
+                if (String.Equals(workStatus, value, StringComparison.Ordinal)) return;
+                workStatus = value;
+                RaisePropertyChanged(() => WorkStatus);
+            }
+        }
+
+        public string SysDeviceName
+        {
+            get { return sysDeviceName; }
+            set
+            {
+                if (String.Equals(sysDeviceName, value, StringComparison.Ordinal)) return;
+                sysDeviceName = value;
+                RaisePropertyChanged(() => SysDeviceName);
+            }
+        }
+
+        public uint SysProductNumber
+        {
+            get { return sysProductNumber; }
+            set
+            {
+                if (sysProductNumber == value) return;
+                sysProductNumber = value;
+                RaisePropertyChanged(() => SysProductNumber);
+            }
+        }
+
+        public ushort SysRunStatus
+        {
+            get { return sysRunStatus; }
+            set
+            {
+                if (sysRunStatus == value) return;
+                sysRunStatus = value;
+                RaisePropertyChanged(() => SysRunStatus);
+            }
+        }
+
+        public ushort SysCommStatus
+        {
+            get { return sysCommStatus; }
+            set
+            {
+                if (sysCommStatus == value) return;
+                sysCommStatus = value;
+                RaisePropertyChanged(() => SysCommStatus);
+            }
+        }
+
+        public ushort SysCalibStatus
+        {
+            get { return sysCalibStatus; }
+            set
+            {
+                if (sysCalibStatus == value) return;
+                sysCalibStatus = value;
+                RaisePropertyChanged(() => SysCalibStatus);
+            }
+        }
+
+        public ushort SysConfigStatus
+        {
+            get { return sysConfigStatus; }
+            set
+            {
+                if (sysConfigStatus == value) return;
+                sysConfigStatus = value;
+                RaisePropertyChanged(() => SysConfigStatus);
+            }
+        }
+
+        public ushort SysIsBrarelia
+        {
+            get { return sysIsBrarelia; }
+            set
+            {
+                if (sysIsBrarelia == value) return;
+                sysIsBrarelia = value;
+                RaisePropertyChanged(() => SysIsBrarelia);
+            }
+        }
+
+        public string PtsaCalInfo
+        {
+            get { return ptsaCalInfo; }
+            set
+            {
+                if (String.Equals(ptsaCalInfo, value, StringComparison.Ordinal)) return;
+                ptsaCalInfo = value;
+                RaisePropertyChanged(() => PtsaCalInfo);
+            }
+        }
+
+        public double PtsaAdvCalRsd
+        {
+            get { return ptsaAdvCalRsd; }
+            set
+            {
+                if (ptsaAdvCalRsd == value) return;
+                ptsaAdvCalRsd = value;
+                RaisePropertyChanged(() => PtsaAdvCalRsd);
+            }
+        }
+
+        public float PtsaAdvT1
+        {
+            get { return ptsaAdvT1; }
+            set
+            {
+                if (ptsaAdvT1 == value) return;
+                ptsaAdvT1 = value;
+                RaisePropertyChanged(() => PtsaAdvT1);
+            }
+        }
+
+        public float PtsaAdvT2
+        {
+            get { return ptsaAdvT2; }
+            set
+            {
+                if (ptsaAdvT2 == value) return;
+                ptsaAdvT2 = value;
+                RaisePropertyChanged(() => PtsaAdvT2);
+            }
+        }
+
+        public float PtsaAdvSlope
+        {
+            get { return ptsaAdvSlope; }
+            set
+            {
+                if (ptsaAdvSlope == value) return;
+                ptsaAdvSlope = value;
+                RaisePropertyChanged(() => PtsaAdvSlope);
+            }
+        }
 
         public async Task<bool> GetCondParameters()
         {
