@@ -37,22 +37,6 @@ namespace torsaTix.PC.Views.SP910
             await ViewModel.GetColorimetryUserMethod();
         }
 
-        /// <summary>
-        /// Copies the selected default method to the end of the user methods.
-        /// </summary>
-        private void ButtonAdd_OnClick(object sender, RoutedEventArgs e)
-        {
-            if (ViewModel.SelectedDefaultItem == null) return;
-            ViewModel.ColorimetryUserMethodList.Add(new Sp910ColorMethod(ViewModel.ColorimetryUserMethodList.Count + 1, ViewModel.SelectedDefaultItem));
-            ViewModel.SelectedTab = 1;
-        }
-
-        private void ButtonDelete_OnClick(object sender, RoutedEventArgs e)
-        {
-            if (ViewModel.SelectedUserItem != null)
-                ViewModel.ColorimetryUserMethodList.Remove(ViewModel.SelectedUserItem);
-        }
-
         private void ButtonWrite_OnClick(object sender, RoutedEventArgs e)
         {
             ProgressDialog.Show(ViewModel.WriteColorimetryUserMethod, "User Method", "", this);
