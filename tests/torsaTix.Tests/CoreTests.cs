@@ -141,6 +141,22 @@ namespace torsaTix.Tests
         }
 
         [Fact]
+        public async Task Reading_ListedProbeFeedsItsPageTabAndFollowsBank()
+        {
+            var host = CoreHost.Start();
+            using var s = CoreHost.Instrument(ProductId.ST500, "1005=f32:42.5");
+            var scan = new DeviceScanViewModel { IsUsingWifi = true };
+            await scan.StartScanCommand.Execute("WIFI-500");
+            await ((IMvxAsyncCommand)scan.Devices[0].SelectedCommand).ExecuteAsync();
+            var cal = ((ProbePageViewModel)host.Shown[0]).Calibration;
+            cal.CreateChartModel(); // as the chart view does when shown
+            await TestRig.Until(() => cal.Reading == 42.5f.ToString("F2"));
+            s.Registers.SetFloat(1005, 3.75f); // the next poll, within the item's 4 s interval
+            await TestRig.Until(() => cal.Reading == 3.75f.ToString("F2"), 10);
+            await scan.Disconnect();
+        }
+
+        [Fact]
         public async Task Connect_SilentDeviceEndsInFailureResult()
         {
             CoreHost.Start();

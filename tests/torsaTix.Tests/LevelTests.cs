@@ -6,6 +6,7 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using InstrumentStandIn;
 using MvvmCross;
+using MvvmCross.Commands;
 using ReactiveUI;
 using torsaTix.Core;
 using torsaTix.Core.Services;
@@ -61,6 +62,23 @@ namespace torsaTix.Tests
             reading.SerialNumber = "SN1";
             MessageBus.Current.SendMessage(reading); // what the device list item does with each polled reading
             Assert.Equal((level, remaining, max), (vm.MetricLevelString, vm.MetricRemainingVolumeString, vm.MetricMaxVolumeString));
+        }
+
+        [Fact]
+        public async Task Level_ListedSensorFeedsItsReadingTabAndFollowsBank()
+        {
+            var host = CoreHost.Start(_dialogs);
+            using var s = CoreHost.Instrument(ProductId.LS202, Ls202Bank + "41030=str:v1.0r100");
+            var scan = new DeviceScanViewModel { IsUsingWifi = true };
+            await scan.StartScanCommand.Execute("WIFI-LS");
+            await ((IMvxAsyncCommand)scan.Devices[0].SelectedCommand).ExecuteAsync();
+            var reading = ((LevelPageViewModel)host.Shown[0]).LevelReading;
+            reading.CreateChartModel(); // as the chart view does when shown
+            string Shown(float mm) => mm.Mm2Inch().ToString("F" + MetricUnit.Inch.LengthDecimal()); // as the tab shows it
+            await TestRig.Until(() => reading.Reading == Shown(1000), 10); // polled every 4 s
+            s.Registers.SetUInt32(43000, 2000000);
+            await TestRig.Until(() => reading.Reading == Shown(2000), 10);
+            await scan.Disconnect();
         }
 
         [Fact]

@@ -68,9 +68,9 @@ namespace torsaTix.Tests
             finally { socat.Kill(); socat.WaitForExit(); }
         }
 
-        public static async Task Until(Func<bool> done)
+        public static async Task Until(Func<bool> done, int seconds = 5)
         {
-            for (int i = 0; i < 100 && !done(); i++) await Task.Delay(50);
+            for (int i = 0; i < seconds * 20 && !done(); i++) await Task.Delay(50);
             Assert.True(done());
         }
     }

@@ -437,6 +437,7 @@ namespace torsaTix.PC.ViewModels
 			var item = new LevelItemViewModel(sp, device, false) {Status = global::torsaTix.Mldp.MldpStatus.Ready};
 			item.SerialNumber = "201705";
 			_deviceItems.Add(item);
+			item.StartReadingTask();
 		}
 
 		/// <summary>

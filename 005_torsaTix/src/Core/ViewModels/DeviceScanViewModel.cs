@@ -93,7 +93,7 @@ namespace torsaTix.Core.ViewModels
 
         /// <summary>
         /// Address 0 asks the link for the slave address first. On success the device is kept in BleModbuses
-        /// under guid and its item is added to the list.
+        /// under guid and its item is added to the list, its reading started.
         /// </summary>
         public async Task<RtuDeviceConnectResult> ConnectRtuDevice(Guid guid, ModbusRtuDevice device, string mac, byte address)
         {
@@ -134,6 +134,7 @@ namespace torsaTix.Core.ViewModels
                 item.Is588Platform = status.Is588Platform;
                 item.Status = boot ? MldpStatus.Bootloader : MldpStatus.Online;
                 InvokeOnMainThread(() => _deviceItems.Add(item));
+                (item as IProductReading)?.StartReadingTask();
                 return new RtuDeviceConnectResult { Connected = true };
             }
             catch (Exception e)
