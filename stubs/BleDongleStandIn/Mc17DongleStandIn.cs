@@ -1,7 +1,8 @@
 // Stand-in for an MC17 serial BLE dongle (a host the tool talks to, not rebuilt here), as 009 MC17Adapter drives it:
 // AT commands ending in CR LF on a serial device (e.g. one end of a socat pty pair). "AT+EX=<key>" answers "BY=00",
-// "AT+CT=<mac>" answers "OK" then "+CONNECTED>><mac>" and switches to data mode, in which bytes are relayed both ways
-// to the remote instrument (a loopback TCP port, e.g. the instrument stand-in's). Other commands get no answer.
+// "AT+SC" lists the one device it relays to as "SC:<name>,<mac>,0" (name, address, a signal strength it doesn't have),
+// "AT+CT=<that mac>" answers "OK" then "+CONNECTED>><mac>" and switches to data mode, in which bytes are relayed both
+// ways to the remote instrument (a loopback TCP port, e.g. the instrument stand-in's). Other commands get no answer.
 using System;
 using System.IO.Ports;
 using System.Net.Sockets;
@@ -14,13 +15,16 @@ namespace BleDongleStandIn
     {
         readonly SerialPort _port;
         readonly int _remotePort;
+        readonly string _name, _mac;
         readonly StringBuilder _line = new StringBuilder();
         TcpClient _remote;
         volatile bool _disposed;
 
-        public Mc17DongleStandIn(string path, int remoteTcpPort)
+        public Mc17DongleStandIn(string path, int remoteTcpPort, string name, string mac)
         {
             _remotePort = remoteTcpPort;
+            _name = name;
+            _mac = mac;
             _port = new SerialPort(path, 115200, Parity.None, 8, StopBits.One);
             _port.Open();
             new Thread(Run) { IsBackground = true }.Start();
@@ -50,11 +54,12 @@ namespace BleDongleStandIn
         void OnCommand(string cmd)
         {
             if (cmd.StartsWith("AT+EX=")) Answer("BY=00\r\n");
-            else if (cmd.StartsWith("AT+CT="))
+            else if (cmd == "AT+SC") Answer("SC:" + _name + "," + _mac + ",0\r\n");
+            else if (cmd == "AT+CT=" + _mac)
             {
                 _remote = new TcpClient("127.0.0.1", _remotePort) { NoDelay = true };
                 new Thread(Relay) { IsBackground = true }.Start();
-                Answer("OK\r\n+CONNECTED>>" + cmd.Substring(6) + "\r\n");
+                Answer("OK\r\n+CONNECTED>>" + _mac + "\r\n");
             }
         }
 

@@ -1,6 +1,9 @@
-// Console host for the instrument stand-in: loads a bank file and answers on a loopback TCP port and/or a serial device.
-// Usage: InstrumentStandIn --bank FILE [--tcp PORT] [--serial PATH] [--baud N] [--silent] [--verbose]
+// Console host for the instrument stand-in: loads a bank file and answers on a loopback TCP port and/or a serial device;
+// --logs DIR: the files in DIR (name → bytes, by name) are the SP log files it serves.
+// Usage: InstrumentStandIn --bank FILE [--tcp PORT] [--serial PATH] [--baud N] [--logs DIR] [--silent] [--verbose]
 using System;
+using System.IO;
+using System.Linq;
 using System.Threading;
 
 namespace InstrumentStandIn
@@ -9,7 +12,7 @@ namespace InstrumentStandIn
     {
         public static int Main(string[] args)
         {
-            string bank = null, serial = null;
+            string bank = null, serial = null, logs = null;
             int tcp = -1, baud = 9600;
             bool silent = false, verbose = false;
             for (int i = 0; i < args.Length; i++)
@@ -19,17 +22,20 @@ namespace InstrumentStandIn
                     case "--tcp": tcp = int.Parse(args[++i]); break;
                     case "--serial": serial = args[++i]; break;
                     case "--baud": baud = int.Parse(args[++i]); break;
+                    case "--logs": logs = args[++i]; break;
                     case "--silent": silent = true; break;
                     case "--verbose": verbose = true; break;
                     default: Console.Error.WriteLine("unknown argument " + args[i]); return 2;
                 }
             if (bank == null || (tcp < 0 && serial == null))
             {
-                Console.Error.WriteLine("usage: InstrumentStandIn --bank FILE [--tcp PORT] [--serial PATH] [--baud N] [--silent] [--verbose]");
+                Console.Error.WriteLine("usage: InstrumentStandIn --bank FILE [--tcp PORT] [--serial PATH] [--baud N] [--logs DIR] [--silent] [--verbose]");
                 return 2;
             }
             using var slave = new ModbusSlaveStandIn(RegisterBank.Load(bank)) { Silent = silent };
             if (verbose) slave.Log = Console.WriteLine;
+            if (logs != null)
+                slave.SpLogFiles = Directory.GetFiles(logs).Order().Select(f => new SpLogFile(Path.GetFileName(f)) { Data = File.ReadAllBytes(f) }).ToList();
             if (tcp >= 0) Console.WriteLine("tcp 127.0.0.1:" + slave.ListenTcp(tcp));
             if (serial != null) { slave.ListenSerial(serial, baud); Console.WriteLine("serial " + serial); }
             var stop = new ManualResetEventSlim();

@@ -1,5 +1,6 @@
 // Replaces SimpleWifi: a stand-in Wi-Fi adapter. It has no adapter and no access points unless a host gives them
-// (WifiStandIn.AdapterPresent, WifiStandIn.Networks); connecting checks the given password.
+// (WifiStandIn.AdapterPresent, WifiStandIn.Networks) or the environment variable SIMPLEWIFI_ACCESS_POINTS names open
+// ones, separated by ';'; connecting checks the given password.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,6 +17,14 @@ namespace SimpleWifi
         public static Dictionary<string, string> Networks { get; } = new Dictionary<string, string>();
         public static HashSet<string> Profiles { get; } = new HashSet<string>();
         public static string ConnectedSsid { get; internal set; }
+
+        static WifiStandIn()
+        {
+            var names = Environment.GetEnvironmentVariable("SIMPLEWIFI_ACCESS_POINTS");
+            if (string.IsNullOrEmpty(names)) return;
+            AdapterPresent = true;
+            foreach (var name in names.Split(';', StringSplitOptions.RemoveEmptyEntries)) Networks[name] = null;
+        }
     }
 
     public class Wifi

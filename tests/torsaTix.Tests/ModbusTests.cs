@@ -108,17 +108,18 @@ namespace torsaTix.Tests
         }
 
         [Fact]
-        public async Task Mc17Dongle_ConnectThenModbusOverBleReadsBank()
+        public async Task Mc17Dongle_ScanConnectThenModbusOverBleReadsBank()
         {
             await TestRig.Pty(92, async b =>
             {
                 using var s = TestRig.StandIn();
-                using var dongle = new Mc17DongleStandIn(b, s.ListenTcp(0));
+                using var dongle = new Mc17DongleStandIn(b, s.ListenTcp(0), "LS", "001EC0FFEE01");
                 var ble = new BLEAdapter { CurrentModel = ModelType.MC17 };
                 Assert.True(ble.Open("COM92", 115200, 0, true));
-                Assert.True(await ble.ConnectAsync("001EC0FFEE01"));
+                var found = Assert.Single(await ble.ScanAsync()); // as the PC status bar scans, then connects to the found address
+                Assert.True(await ble.ConnectAsync(found.MacAddress));
                 SerialPort.IsEnableByteSendDelay4MC17 = true; // as the PC status bar does for an MC17 link
-                await AssertReadingFromBank(new SerialModbusRtuDevice(true, ble.SerialPort, "LS", ble.Guid, SerialPort.IsEnableByteSendDelay4MC17));
+                await AssertReadingFromBank(new SerialModbusRtuDevice(true, ble.SerialPort, found.DeviceName, ble.Guid, SerialPort.IsEnableByteSendDelay4MC17));
             });
         }
 
