@@ -190,7 +190,7 @@ namespace torsaTix.Rn4020
             {
                 WriteBytesAsync(writeBuffer);
             }
-            return await ReadBytes(responseLen, checkEnd, 5000, skip);
+            return await ReadBytes(responseLen, checkEnd, timeout, skip);
         }
 
         public static void DebugWriteLine(string s)

@@ -212,8 +212,10 @@ namespace torsaTix.Tests
             Assert.False(found[2].IsOnline);
         }
 
-        [Fact]
-        public async Task Ma485db_SettingPageSendsFirmwareToTheBox()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)] // the PC page's Upgrade button
+        public async Task Ma485db_SettingPageSendsFirmwareToTheBox(bool pcUpgradeButton)
         {
             var (s, d) = await Open("slave=1\n");
             using var _ = s;
@@ -221,7 +223,13 @@ namespace torsaTix.Tests
             var vm = new Ma485dbSettingViewModel(master, Param(d, ProductId.PuReagent_0x10101010, MetricUnit.InchGallon));
             var bin = Enumerable.Range(0, 3000).Select(i => (byte)i).ToArray();
             (vm.FirmBytes, vm.FileName) = (bin, "ma485db.bin");
-            await vm.UpgradeFirmwareCommand.Execute();
+            if (pcUpgradeButton)
+            {
+                vm.UpgradeCommand.Execute(null);
+                await TestRig.Until(() => s.ReceivedFiles.Count > 0, 30);
+            }
+            else
+                await vm.UpgradeFirmwareCommand.Execute();
             var f = Assert.Single(s.ReceivedFiles);
             Assert.Equal("ma485db.bin", f.Name);
             Assert.Equal(bin, f.Data);

@@ -112,7 +112,8 @@ namespace torsaTix.Tests
             {
                 using var s = TestRig.StandIn();
                 using var dongle = new Mc17DongleStandIn(b, s.ListenTcp(0), "LS", "001EC0FFEE01");
-                var ble = new BLEAdapter { CurrentModel = ModelType.MC17 };
+                var ble = new BLEAdapter();
+                Assert.Equal(ModelType.MC17, await ble.CheckAdapter("COM92")); // as the PC status bar finds the dongle first
                 Assert.True(ble.Open("COM92", 115200, 0, true));
                 var found = Assert.Single(await ble.ScanAsync()); // as the PC status bar scans, then connects to the found address
                 Assert.True(await ble.ConnectAsync(found.MacAddress));
