@@ -73,10 +73,13 @@ namespace torsaTix.Tests
             Assert.Equal("MEAS0001.LOG", Assert.Single(tab.LogFileNameList).FileName);
         }
 
-        [Fact]
-        public async Task Datalog_FileReadIsUploadedUnderItsNameWithItsRecords()
+        [Theory]
+        [InlineData(ProductId.SP910, "LogContent")]
+        [InlineData(ProductId.SP710, "Content")] // the SP710 family keeps its own rows
+        public async Task Datalog_FileReadIsUploadedUnderItsNameWithItsRecords(ProductId id, string content)
         {
-            var (s, item, p) = await SpTests.Connect(ProductId.SP910, dialogs: _dialogs);
+            var (s, item, p) = await SpTests.Connect(id, dialogs: _dialogs);
+            (p.FwVersion, p.SerialNum) = ("v1.0r0", item.SerialNumber);
             using var _ = s;
             using var cloud = new CloudStandIn.CloudServer(Directory.CreateTempSubdirectory("spcloud").FullName).Start();
             torsaTix.Cloud.CloudSettings.UploadUrl = cloud.BaseUrl + "upload.php";
@@ -88,7 +91,7 @@ namespace torsaTix.Tests
             var file = Assert.Single(cloud.Received).Files["fileToUpload"];
             Assert.Equal("MEAS0001.LOG", file.FileName);
             Assert.Equal(new[] { "Conductivity: 1413 uS/cm, Temperature: 25 ℃ 77 F.", "Conductivity: 84 uS/cm, Temperature: 20 ℃ 68 F." },
-                Newtonsoft.Json.Linq.JArray.Parse(Encoding.UTF8.GetString(file.Data)).Select(r => (string)r["LogContent"]));
+                Newtonsoft.Json.Linq.JArray.Parse(Encoding.UTF8.GetString(file.Data)).Select(r => (string)r[content]));
             Assert.Equal("{\"stored\":[\"MEAS0001.LOG\"]}", _dialogs.Shown.Last());
         }
 

@@ -80,6 +80,8 @@ namespace torsaTix.Core.ViewModels.SP7X9X4X
             return SP710DatalogRecordList.Count > 0 ? true : false;
         }
 
+        protected override object UploadRecords => SP710DatalogRecordList;
+
         /// <summary>
         /// Turns one source record into one display row. Record types not listed below get an empty
         /// Content string but still add a row.

@@ -164,7 +164,7 @@ namespace torsaTix.Core.ViewModels.SP7X9X4X
             {
                 try
                 {
-                    response = await new Cloud.UploadService().Upload(LogFileName.FileName, getJsonByObject(DatalogRecordList), cancel.Token);
+                    response = await new Cloud.UploadService().Upload(LogFileName.FileName, getJsonByObject(UploadRecords), cancel.Token);
                 }
                 catch (Exception e)
                 {
@@ -344,6 +344,11 @@ namespace torsaTix.Core.ViewModels.SP7X9X4X
         {
             return DatalogRecordList.Count > 0;
         }
+
+        /// <summary>
+        /// The rows the page shows, which the upload sends.
+        /// </summary>
+        protected virtual object UploadRecords => DatalogRecordList;
 
         /// <summary>
         /// Setting this also sets the page title to the file name, so the value must not be null.
