@@ -1,16 +1,16 @@
 namespace torsaTix.Model
 {
     // Product-code constants named by the probe pages of 005, written from their callers. A name that
-    // is a known device code maps to its ProductId member; the others take fresh values that collide
-    // with no ProductId member (91xxxx, ushort 6xxxx).
+    // carries a device code (AWnnnnn, _nnnnn) takes that code (its ProductId member where there is one);
+    // the others take fresh values that collide with no ProductId member (91xxxx, ushort 6xxxx).
     public static class ProductIdCode
     {
         public const ProductId AW50213 = ProductId.St600, AW50214 = ProductId.ST601, AW50219 = ProductId.ST604,
             AW50501 = ProductId.EM500, AW50664 = ProductId.ST565, AW50671 = ProductId.ST565TTA,
             AW52111 = ProductId.HM600, AW52112 = ProductId.HM610, AW52411 = ProductId.HM1500, AW52414 = ProductId.ST1730,
             AW52416 = ProductId.HM1500Ti, AW53201 = ProductId.ST730, AW53202 = ProductId.ST730B, AW53204 = ProductId.ST735,
-            AW88888 = ProductId.ST500JUAN, AW50505 = (ProductId)910001, AW50626 = (ProductId)910002,
-            AW53218 = (ProductId)910003, AW56377 = (ProductId)910004;
+            AW88888 = ProductId.ST500JUAN, AW50505 = (ProductId)50505, AW50626 = (ProductId)50626,
+            AW53218 = (ProductId)53218, AW56377 = (ProductId)56377;
     }
 
     public static class DeviceModel
@@ -38,7 +38,7 @@ namespace torsaTix.Model
         public const ProductId ST60T_Bleach = ProductId.ST600T, ST60TA_Bleach = ProductId.ST604T, SCI710Conductivity = (ProductId)910041;
     }
 
-    public enum SubProductId : uint { ST711GP731_53001 = 910051, ST711GP731_53002 = 910052, ST711GP731_53003 = 910053 }
+    public enum SubProductId : uint { ST711GP731_53001 = 53001, ST711GP731_53002 = 53002, ST711GP731_53003 = 53003 }
 
     public static class ProductIds
     {

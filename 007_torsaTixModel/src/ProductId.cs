@@ -780,12 +780,13 @@ namespace torsaTix.Model
         [FullName("PID_Powe_Pack_Pro_4")]
         PPP4 = 2228685972,
 
-        // Members named by parts 005, 006 and 008 whose codes are not known here: each takes its own
-        // value from 900001 up so that none collides with a device code or another member.
+        // Members named by parts 005, 006 and 008. A name that the code shows to be a member above is in
+        // ProductIdNames below; one the code gives a code takes it; the others (README: names whose codes
+        // the code doesn't give) take their own value from 900001 up so that none collides with a device code.
         Unknown = UNKNOWN, // the name callers compare ToProductId's "not found" result with
         PuReagent_0x10101010 = 0x10101010,
         SEN_54164 = 54164,
-        AST530 = 900001,
+        AST530 = 100_000_010, // ModbusRtuDevice gives this code the ST588 master its page case casts to
         BTA100Age = 900002,
         BTA100_Old = 900003,
         CT915 = 900004,
@@ -805,7 +806,6 @@ namespace torsaTix.Model
         HM120 = 900018,
         HM120T = 900019,
         HM150 = 900020,
-        HM1500_HART = 900021,
         HM160 = 900022,
         HM610Ex = 900023,
         HM650N = 900024,
@@ -846,9 +846,6 @@ namespace torsaTix.Model
         LT635_IGT_Water_GC = 900059,
         LT736_HART = 900060,
         LT736_HART2 = 900061,
-        LT737_Boot = 900062,
-        LT737_HART = 900063,
-        LT737_HART2 = 900064,
         LevelSensor205 = 900065,
         LspDL200 = 900066,
         LspDL300 = 900067,
@@ -878,15 +875,7 @@ namespace torsaTix.Model
         PRODUCT_LT635_CR = 900091,
         PTSA10 = 900092,
         PTSA20 = 900093,
-        Pelvorix51007 = 900094,
-        Pelvorix52412 = 900095,
-        Pelvorix52413 = 900096,
-        Pelvorix53001 = 900097,
-        Pelvorix53002 = 900098,
-        Pelvorix53003 = 900099,
-        Pelvorix53101 = 900100,
-        Pelvorix53106 = 900101,
-        PowerPackPro4 = 900102,
+        Pelvorix52413 = 52413,
         PowerPackPro4_S = 900103,
         ProbeCR = 900104,
         ProbePower = 900105,
@@ -896,10 +885,6 @@ namespace torsaTix.Model
         RT50 = 900109,
         RT50_SHORTPN = 900110,
         RT5x_Smart_AC_DC_Amplifier_Boot = 900111,
-        SCT_ST720_53002 = 900112,
-        SCT_ST720_53003 = 900113,
-        SCT_ST720_53101 = 900114,
-        SCT_ST725_53114 = 900115,
         SLS100_C2A = 900116,
         SLS100_C3A = 900117,
         SP350B = 900118,
@@ -915,7 +900,6 @@ namespace torsaTix.Model
         SP382 = 900128,
         SP382SD = 900129,
         SP395XP = 900130,
-        SP395_TsaProductId = 900131,
         SP396 = 900132,
         SP470 = 900133,
         SP500 = 900134,
@@ -930,7 +914,6 @@ namespace torsaTix.Model
         ST500QUARAREL = 900143,
         ST500RO = 900144,
         ST500ROTi = 900145,
-        ST500_HART = 900146,
         ST500_LDO_SIM = 900147,
         ST522211 = 900148,
         ST525HR = 900149,
@@ -970,7 +953,6 @@ namespace torsaTix.Model
         ST700 = 900183,
         ST701P = 900184,
         ST710_Smart_Boot = 900185,
-        ST712GP731_53002 = 900186,
         ST720_Smart_Sanitary = 900187,
         ST722 = 900188,
         ST723_03001 = 900189,
@@ -981,7 +963,6 @@ namespace torsaTix.Model
         ST725_HT_HART = 900194,
         ST725_params = 900195,
         ST728 = 900196,
-        ST730S = 900197,
         ST730SS = 900198,
         ST730SS_T = 900199,
         ST731_XCL = 900200,
@@ -993,7 +974,7 @@ namespace torsaTix.Model
         ST750_xx = ST750, // the probe page names the ST750 so
         ST765SSBr = 900207,
         ST765SSCLO = 900208,
-        ST765SSDCL = 900209,
+        ST765SSDCL = 58444, // ST76xCalibration compares the product with 58444 for it
         ST765SSO3 = 900210,
         ST765SSSO3 = 900211,
         ST770 = 900212,
@@ -1015,5 +996,34 @@ namespace torsaTix.Model
         TT300_Level = 900228,
         ThermometeRouter = 900229,
         ULTRA_THERM_2 = 900230,
+    }
+
+    // Names that 005, 006 and 008 give to a member above: the name carries its code, or it stands beside the
+    // member in the same branch. Not enum members, so a value's ToString and attributes stay the member's.
+    public static class ProductIdNames
+    {
+        extension(ProductId)
+        {
+            public static ProductId HM1500_HART => ProductId.HM1500; // beside HM1500 in the probe page
+            public static ProductId LT737_Boot => ProductId.LT737; // beside LT737 in the probe page
+            public static ProductId LT737_HART => ProductId.LT737;
+            public static ProductId LT737_HART2 => ProductId.LT737;
+            public static ProductId Pelvorix51007 => ProductId.CR300; // the Pelvorix and SCT names carry their code
+            public static ProductId Pelvorix52412 => ProductId.ST1710;
+            public static ProductId Pelvorix53001 => ProductId.ST710;
+            public static ProductId Pelvorix53002 => ProductId.ST711;
+            public static ProductId Pelvorix53003 => ProductId.ST712;
+            public static ProductId Pelvorix53101 => ProductId.ST720;
+            public static ProductId Pelvorix53106 => ProductId.ST723;
+            public static ProductId PowerPackPro4 => ProductId.PPP4; // PID_Powe_Pack_Pro_4
+            public static ProductId SCT_ST720_53002 => ProductId.ST711;
+            public static ProductId SCT_ST720_53003 => ProductId.ST712;
+            public static ProductId SCT_ST720_53101 => ProductId.ST720;
+            public static ProductId SCT_ST725_53114 => ProductId.ST726;
+            public static ProductId SP395_TsaProductId => ProductId.SP395; // the SP4xx item gives it to the name "SP395"
+            public static ProductId ST500_HART => ProductId.ST735; // its page opens St735CalibrationViewModel
+            public static ProductId ST712GP731_53002 => ProductId.ST711; // carries its code
+            public static ProductId ST730S => ProductId.ST730; // beside ST730 in ST500Calibration
+        }
     }
 }

@@ -29,17 +29,17 @@ namespace torsaTix.Tests
         public async Task ProductConfig_FirmwareJsonDrivesFloatCalibrationRegisters()
         {
             // a product config as a Firmware/*.json file holds it, stored by PN as MainView.OnLoaded does
-            var pc = ProductConfig.FromJson("{ \"PN\": " + (uint)ProductId.ST423222 + ", \"CalType\": \"float\", \"CalConcentrationReg\": 1025, \"CalCommandReg\": 1024 }");
+            var pc = ProductConfig.FromJson("{ \"PN\": " + (uint)ProductId.ST500 + ", \"CalType\": \"float\", \"CalConcentrationReg\": 1025, \"CalCommandReg\": 1024 }");
             ProductConfig.ProductConfigs[(ProductId)pc.PN] = pc;
             using var s = TestRig.StandIn("slave=1\n1024-1026=0\n41002=0\n");
-            var m = new ST500ModbusBleMaster(ProductId.ST423222, (await TestRig.TcpDevice(s)).StreamResource, 1, "mac");
+            var m = new ST500ModbusBleMaster(ProductId.ST500, (await TestRig.TcpDevice(s)).StreamResource, 1, "mac");
             try
             {
-                await m.SlopCalibrateAsync(700, "Low");
-                Assert.Equal(7f, s.Registers.GetFloat(1025)); // CalType float, Version <= 0x95 scales by 1/100
+                await m.SlopCalibrateAsync(12.5f, "Low");
+                Assert.Equal(12.5f, s.Registers.GetFloat(1025)); // CalType float: a float at the config's register, not the ST500's whole number
                 Assert.Equal(3, s.Registers[1024]);
             }
-            finally { ProductConfig.ProductConfigs.Remove(ProductId.ST423222); }
+            finally { ProductConfig.ProductConfigs.Remove(ProductId.ST500); }
         }
     }
 }

@@ -140,6 +140,22 @@ namespace torsaTix.Tests
             Assert.Empty(scan.Devices);
         }
 
+        [Theory]
+        [InlineData(ProductId.ST772, typeof(ST772Calibration), typeof(ST772DiagnosisViewModel))]
+        [InlineData(ProductId.RT100, typeof(RT1xxCalibration), typeof(RT1xxDiagnosisViewModel))]
+        public async Task Connect_FamilyDeviceOpensItsProbeTabs(ProductId id, Type calibration, Type diagnosis)
+        {
+            var host = CoreHost.Start();
+            using var s = CoreHost.Instrument(id);
+            var scan = new DeviceScanViewModel { IsUsingWifi = true };
+            Assert.True(((RtuDeviceConnectResult)await scan.StartScanCommand.Execute("WIFI")).Connected);
+            await ((IMvxAsyncCommand)Assert.Single(scan.Devices).SelectedCommand).ExecuteAsync();
+            var page = Assert.IsType<ProbePageViewModel>(Assert.Single(host.Shown));
+            Assert.IsType(calibration, page.Calibration);
+            Assert.IsType(diagnosis, page.Diagnosis);
+            await scan.Disconnect();
+        }
+
         [Fact]
         public async Task Connect_SilentDeviceEndsInFailureResult()
         {

@@ -167,11 +167,11 @@ namespace torsaTix.Tests
         public async Task St71xYModemUpdate_BootMenuThenFileReachesProbeWhole()
         {
             using var s = TestRig.StandIn();
-            s.ProbeBootloader = true;
+            s.ProbeBootloader = (44003, 7, 315); // the ST720's loader
             var device = await TestRig.TcpDevice(s);
             var data = Enumerable.Range(0, 2500).Select(i => (byte)(i * 3)).ToArray();
-            var boot = new ST71xModbusYModemBoot(ProductId.ST712, new ModbusRtuMaster(device.StreamResource, 1, "mac"), device.StreamResource);
-            Assert.Equal(0, await boot.YmodemAsync("st712.bin", data.Length, data, _ => { }));
+            var boot = new ST71xModbusYModemBoot(ProductId.ST720, new ModbusRtuMaster(device.StreamResource, 1, "mac"), device.StreamResource);
+            Assert.Equal(0, await boot.YmodemAsync("st720.bin", data.Length, data, _ => { }));
             Assert.Equal(data, Assert.Single(s.ReceivedFiles).Data);
         }
 

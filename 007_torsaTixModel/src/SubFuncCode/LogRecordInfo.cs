@@ -210,8 +210,16 @@ namespace torsaTix.Model.SubFuncCode
         NTU_AFU = 0xF1,
         PERCENT = 0xF2,
         POLYMER = 0xF3,
-        PPB = 0xF4,
-        PPM = 0xF5,
-        UGL = 0xF6,
+    }
+
+    // The names 006 gives the units above.
+    public static class UnitTypeNames
+    {
+        extension(UnitType)
+        {
+            public static UnitType PPB => UnitType.ppb;
+            public static UnitType PPM => UnitType.ppm;
+            public static UnitType UGL => UnitType.Ugl;
+        }
     }
 }

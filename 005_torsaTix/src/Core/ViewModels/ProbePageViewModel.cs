@@ -212,6 +212,7 @@ namespace torsaTix.Core.ViewModels
 							Diagnosis = new ST720DiagnosisViewModel((ProbeModbusMaster)rtuMaster, param);
 							break;
 						case ProductId.ST720_Smart_Sanitary:
+						case ProductId.ST723: // the conductivity member of IsSt71X no case names
 							Calibration = new ST720Calibration((ProbeModbusMaster)rtuMaster, param);
 							Diagnosis = new ST720DiagnosisViewModel((ProbeModbusMaster)rtuMaster, param);
 							break;
@@ -220,6 +221,7 @@ namespace torsaTix.Core.ViewModels
 							Diagnosis = new ST711DiagnosisViewModel((ProbeModbusMaster)rtuMaster, param);
 							break;
 						case ProductId.ST710_Smart_Boot:
+						case ProductId.ST1710: // the pH member of IsSt71X no case names
 							Calibration = new ST710Calibration((ProbeModbusMaster)rtuMaster, param);
 							Diagnosis = new ST711DiagnosisViewModel((ProbeModbusMaster)rtuMaster, param);
 							break;
@@ -233,6 +235,7 @@ namespace torsaTix.Core.ViewModels
 							break;
 						case ProductId.LT635_IGT_Water_GC:
                         case ProductId.LT635_IGT_Water_4_20mA:
+						case (ProductId)53250: case (ProductId)53251: // the codes ModbusRtuDevice gives the LT635 master
 							Calibration = new LT635Calibration((LT635ModbusRtuMaster)rtuMaster, param);
 							Diagnosis = new LT635DiagnosisViewModel((LT635ModbusRtuMaster)rtuMaster, param);
 							break;
@@ -244,6 +247,7 @@ namespace torsaTix.Core.ViewModels
                         case ProductId.ST600_Water_POD:
                         case ProductId.LT600_Water_POD:
                         case ProductId.LT600_Application_5:
+						case ProductId.ST764: case ProductId.ST765: case ProductId.ST765SS:
 							Calibration = new ST76xCalibration((ST765ModbusRtuMaster)rtuMaster, param);
 							Diagnosis = new ST76xDiagnosisViewModel((ST765ModbusRtuMaster)rtuMaster, param);
 							break;
@@ -254,6 +258,7 @@ namespace torsaTix.Core.ViewModels
 						case ProductId.ST770_Cat_5_N:
 						case ProductId.ST770_Quick_Connect_BL:
 						case ProductId.ST770_Quick_Connect_GR:
+						case ProductId.ST772: case ProductId.ST774: case ProductId.ST772T: case ProductId.ST772P: case ProductId.ST772TP: case ProductId.ST776: case ProductId.ST773:
 							Calibration = new ST772Calibration((ST772ModbusBleMaster)rtuMaster, param);
 							Diagnosis = new ST772DiagnosisViewModel((ST772ModbusBleMaster)rtuMaster, param);
 							break;
@@ -261,6 +266,7 @@ namespace torsaTix.Core.ViewModels
 						case ProductId.ST580_TAP_Water_4_20mA:
 						case ProductId.ST580_pH_Buffer_Line_5:
 						case ProductId.ST580_Beverage_Pan_Cartridge:
+						case ProductId.ST588:
 							Calibration = new ST588Calibration((ST588ModbusRtuMaster)rtuMaster, param);
 							Diagnosis = new ST588DiagnosisViewModel((ST588ModbusRtuMaster)rtuMaster, param);
 							break;
@@ -270,23 +276,27 @@ namespace torsaTix.Core.ViewModels
 							break;
 						case ProductId.ST540_Glass_Product:
 						case ProductId.ST540_1XX_TAP:
+						case ProductId.ST540:
 							Calibration = new ST540SSCalibration((ST540SSModbusRtuMaster)rtuMaster, param);
 							Diagnosis = new ST540SSDiagnosisViewModel((ST540SSModbusRtuMaster)rtuMaster, param);
 							break;
 						case ProductId.Seabird_Inductive_Conductivity:
 						case ProductId.ST600_Hydrogennal_CIP_Boot:
 						case ProductId.LT600_HYGENAL_BOOT:
+						case ProductId.ST600T: case ProductId.ST601T: case ProductId.ST604T:
 							Calibration = new ST60xTCalibration((ST60xTModbusRtuMaster)rtuMaster, param);
 							Diagnosis = new ST60xTDiagnosisViewModel((ST60xTModbusRtuMaster)rtuMaster, param);
 							break;
 						case ProductId.LT736_HART:
                         case ProductId.LT736_HART2:
+						case ProductId.LT736: case ProductId.LT736B:
                             Calibration = new LT736Calibration((LT736ModbusRtuMaster)rtuMaster, param);
 							Diagnosis = new LT736DiagnosisViewModel((LT736ModbusRtuMaster)rtuMaster, param);
 							break;
 						case ProductId.ST725HT:
 						case ProductId.ST725_HT_HART:
                         case ProductId.ST725_HART:
+						case ProductId.ST725: case ProductId.ST726:
                             Calibration = new ST725Calibration((ST725ModbusRtuMaster)rtuMaster, param);
 							Diagnosis = new ST725DiagnosisViewModel((ST725ModbusRtuMaster)rtuMaster, param);
 							break;
@@ -299,6 +309,7 @@ namespace torsaTix.Core.ViewModels
 							Diagnosis = new ST750DiagnosisViewModel((ST750ModbusRtuMaster)rtuMaster, param);
 							break;
 						case ProductId.ST100_Temperature:
+						case ProductId.RT100:
 							Calibration = new RT1xxCalibration((RT1xxModbusBleMaster)rtuMaster, param);
 							Diagnosis = new RT1xxDiagnosisViewModel((RT1xxModbusBleMaster)rtuMaster, param);
 							break;
