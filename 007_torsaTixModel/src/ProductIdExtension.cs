@@ -119,7 +119,7 @@ namespace torsaTix.Model
         public static bool IsProbe(this ProductId id)
         {
             return id.IsST500xx() || id.IsSt71X() || id.IsSt77x() || id.IsSt588x() || id.IsSt60xT() || id.IsLT736() || id.IsST72x()
-                || id.IsST76x() || id.IsSt750() || id.IsRt1xx();
+                || id.IsST76x() || id.IsSt750() || id.IsRt1xx() || id.IsSt540() || (int)id == 53251 || (int)id == 53250 || (int)id == 100_000_010;
         }
 
         public static bool IsST72x(this ProductId id)

@@ -143,6 +143,9 @@ namespace torsaTix.Tests
         [Theory]
         [InlineData(ProductId.ST772, typeof(ST772Calibration), typeof(ST772DiagnosisViewModel))]
         [InlineData(ProductId.RT100, typeof(RT1xxCalibration), typeof(RT1xxDiagnosisViewModel))]
+        [InlineData(ProductId.ST540, typeof(ST540SSCalibration), typeof(ST540SSDiagnosisViewModel))]
+        [InlineData((ProductId)53251, typeof(LT635Calibration), typeof(LT635DiagnosisViewModel))]
+        [InlineData(ProductId.AST530, typeof(ST530Calibration), typeof(ST530DiagnosisViewModel))]
         public async Task Connect_FamilyDeviceOpensItsProbeTabs(ProductId id, Type calibration, Type diagnosis)
         {
             var host = CoreHost.Start();
