@@ -155,7 +155,7 @@ namespace torsaTix.Modbus
                     master.HardVer = 0;
                 }
             }
-            else if (id == ProductId.PuReagent_0x10101010)
+            else if (id == ProductId.PuReagent_0x10101010 || id == ProductId.MA_485DB)
             {
                 master = new MADBModbusRtuMaster(id, StreamResource, slaveAddress, mac);
             }

@@ -98,7 +98,7 @@ namespace torsaTix.Model
 
         public static bool IsST76x(this ProductId id)
         {
-            return id == ProductId.ST764 || id == ProductId.ST765 || id == ProductId.ST765SS;
+            return id == ProductId.ST764 || id == ProductId.ST765 || id == ProductId.ST765SS || id == ProductId.ST765SSDCL;
         }
         public static bool IsSt588x(this ProductId id)
         {

@@ -18,6 +18,7 @@ using torsaTix.Core;
 using torsaTix.Core.Services;
 using torsaTix.Core.ViewModels;
 using torsaTix.Model;
+using torsaTix.Shared;
 using Xunit;
 
 namespace torsaTix.Tests
@@ -146,6 +147,7 @@ namespace torsaTix.Tests
         [InlineData(ProductId.ST540, typeof(ST540SSCalibration), typeof(ST540SSDiagnosisViewModel))]
         [InlineData((ProductId)53251, typeof(LT635Calibration), typeof(LT635DiagnosisViewModel))]
         [InlineData(ProductId.AST530, typeof(ST530Calibration), typeof(ST530DiagnosisViewModel))]
+        [InlineData(ProductId.ST765SSDCL, typeof(ST76xCalibration), typeof(ST76xDiagnosisViewModel))]
         public async Task Connect_FamilyDeviceOpensItsProbeTabs(ProductId id, Type calibration, Type diagnosis)
         {
             var host = CoreHost.Start();
@@ -156,6 +158,19 @@ namespace torsaTix.Tests
             var page = Assert.IsType<ProbePageViewModel>(Assert.Single(host.Shown));
             Assert.IsType(calibration, page.Calibration);
             Assert.IsType(diagnosis, page.Diagnosis);
+            await scan.Disconnect();
+        }
+
+        [Fact]
+        public async Task Connect_Ma485dbBoxIsListedAndOpensItsSettingPage()
+        {
+            var host = CoreHost.Start();
+            using var s = CoreHost.Instrument(ProductId.MA_485DB);
+            var scan = new DeviceScanViewModel { IsUsingWifi = true };
+            Assert.True(((RtuDeviceConnectResult)await scan.StartScanCommand.Execute("WIFI")).Connected);
+            await ((IMvxAsyncCommand)Assert.IsType<Ma485dbItemViewModel>(Assert.Single(scan.Devices)).SelectedCommand).ExecuteAsync();
+            var page = Assert.IsType<Ma485dbPageViewModel>(host.Shown[0]);
+            Assert.IsType<Ma485dbSettingViewModel>(Assert.Single(page.DevicePageItems));
             await scan.Disconnect();
         }
 

@@ -219,8 +219,8 @@ namespace torsaTix.Tests
         {
             var (s, d) = await Open("slave=1\n");
             using var _ = s;
-            var master = Join(d, new MADBModbusRtuMaster(ProductId.PuReagent_0x10101010, d.StreamResource, 1, "mac"), ProductId.PuReagent_0x10101010, "v1.0");
-            var vm = new Ma485dbSettingViewModel(master, Param(d, ProductId.PuReagent_0x10101010, MetricUnit.InchGallon));
+            var master = Join(d, new MADBModbusRtuMaster(ProductId.MA_485DB, d.StreamResource, 1, "mac"), ProductId.MA_485DB, "v1.0");
+            var vm = new Ma485dbSettingViewModel(master, Param(d, ProductId.MA_485DB, MetricUnit.InchGallon));
             var bin = Enumerable.Range(0, 3000).Select(i => (byte)i).ToArray();
             (vm.FirmBytes, vm.FileName) = (bin, "ma485db.bin");
             if (pcUpgradeButton)

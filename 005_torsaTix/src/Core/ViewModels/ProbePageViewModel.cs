@@ -247,7 +247,7 @@ namespace torsaTix.Core.ViewModels
                         case ProductId.ST600_Water_POD:
                         case ProductId.LT600_Water_POD:
                         case ProductId.LT600_Application_5:
-						case ProductId.ST764: case ProductId.ST765: case ProductId.ST765SS:
+						case ProductId.ST764: case ProductId.ST765: case ProductId.ST765SS: case ProductId.ST765SSDCL:
 							Calibration = new ST76xCalibration((ST765ModbusRtuMaster)rtuMaster, param);
 							Diagnosis = new ST76xDiagnosisViewModel((ST765ModbusRtuMaster)rtuMaster, param);
 							break;
