@@ -204,7 +204,8 @@ namespace InstrumentStandIn
 
             int ModbusFrameLength()
             {
-                int ext = ExtFrameLength(); // LevelLog.cs: level/corrosion log frames, PowerPack box commands
+                int ext = HistoryFrameLength(); // RT1xxHistory.cs: RT1xx history records
+                if (ext == 0) ext = ExtFrameLength(); // LevelLog.cs: level/corrosion log frames, PowerPack box commands
                 if (ext == 0) ext = SpFrameLength(); // SpLog.cs: SP log files
                 if (ext == 0) ext = ClFrameLength(); // ClFile.cs: SolraRio CL file
                 if (ext == 0) ext = ProbeBootFrameLength(); // ProbeBoot.cs: probe boot-menu keys
@@ -243,6 +244,7 @@ namespace InstrumentStandIn
 
             void OnFrame(byte[] f)
             {
+                if (OnHistoryFrame(f)) return;
                 if (OnProbeBootFrame(f)) return;
                 if (OnSt510BootFrame(f)) return;
                 if (OnRt1xxBootFrame(f)) return;

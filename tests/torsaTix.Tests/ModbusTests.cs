@@ -32,11 +32,11 @@ namespace torsaTix.Tests
             return socket;
         }
 
-        /// <summary>A TCP device on the stand-in's port, or on the port <paramref name="relay"/> puts in front of it.</summary>
-        public static async Task<TcpModbusRtuDevice> TcpDevice(ModbusSlaveStandIn s, Func<int, int> relay = null)
+        /// <summary>A TCP device on the stand-in's port.</summary>
+        public static async Task<TcpModbusRtuDevice> TcpDevice(ModbusSlaveStandIn s)
         {
             int port = s.ListenTcp(0);
-            return new TcpModbusRtuDevice(await Socket(relay == null ? port : relay(port)));
+            return new TcpModbusRtuDevice(await Socket(port));
         }
 
         /// <summary>The connect sequence: probe the address, read the system block, let the product id pick the master.</summary>

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using InstrumentStandIn;
@@ -46,38 +43,11 @@ namespace torsaTix.Tests
             UserDialogs.Instance = _dialogs.Service;
         }
 
-        /// <summary>Runs posted continuations inline and drops what async void handlers throw (Share has no desktop implementation), so the test host survives.</summary>
-        sealed class Inline : SynchronizationContext
-        {
-            public override void Post(SendOrPostCallback d, object state) { try { d(state); } catch (Exception) { } }
-        }
-
-        /// <summary>Relay to the stand-in that also plays the RT100's history stream: a lone 0x78 (first) or 0x61 (next) gets the next record.</summary>
-        static int HistoryRelay(int standInPort, Queue<byte[]> records)
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            Task.Run(async () =>
-            {
-                using var c = await l.AcceptTcpClientAsync();
-                l.Stop();
-                using var up = new TcpClient();
-                await up.ConnectAsync(IPAddress.Loopback, standInPort);
-                var cs = c.GetStream();
-                _ = up.GetStream().CopyToAsync(cs);
-                var buf = new byte[512];
-                for (int n; (n = await cs.ReadAsync(buf)) > 0;)
-                    if (n == 1 && (buf[0] == 0x78 || buf[0] == 0x61)) await cs.WriteAsync(records.Dequeue());
-                    else await up.GetStream().WriteAsync(buf.AsMemory(0, n));
-            });
-            return ((IPEndPoint)l.LocalEndpoint).Port;
-        }
-
         /// <summary>Connects as the device scan does and registers the device with the service, as the list does.</summary>
-        static async Task<(ModbusSlaveStandIn, TcpModbusRtuDevice, ProbeModbusMaster, SystemParam)> Connect(string bank, Func<int, int> relay = null)
+        static async Task<(ModbusSlaveStandIn, TcpModbusRtuDevice, ProbeModbusMaster, SystemParam)> Connect(string bank)
         {
             var s = TestRig.StandIn(bank);
-            var d = await TestRig.TcpDevice(s, relay);
+            var d = await TestRig.TcpDevice(s);
             var (m, sys) = await TestRig.Connect(d);
             Mvx.Resolve<IBleDeviceService>().BleModbuses[d.Guid] = d;
             return (s, d, (ProbeModbusMaster)m, sys);
@@ -186,35 +156,21 @@ namespace torsaTix.Tests
         }
 
         [Fact]
-        public async Task Rt100_HistoryDownloadThenShareWritesCsvFile()
+        public async Task Rt100_HistoryExportAsThePcButtonReturnsTheRecordsAsCsvRows()
         {
-            static byte[] Record(float v) { var r = new byte[48]; for (int o = 6; o < 42; o += 4) BitConverter.GetBytes(v).CopyTo(r, o); return r; }
-            var (s, d, m, sys) = await Connect(Rt100Bank, p => HistoryRelay(p, new Queue<byte[]>(new[] { Record(21.5f), Record(22.5f) })));
-            var old = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new Inline());
-            // the desktop has a documents folder; the page writes there
-            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create), $"{ProductId.RT100}-{DateTime.Now:yyyy-MM-dd}.csv");
-            try
+            static byte[] Record(float v) { var r = new byte[48]; for (int o = 6; o < 42; o += 4) BitConverter.GetBytes(v).CopyTo(r, o); r[0] = r[47] = 0xFF; r[1] = r[46] = 0xAA; return r; }
+            var (s, d, m, sys) = await Connect(Rt100Bank);
+            using (s)
             {
-                using (s)
-                {
-                    var diag = new RT1xxDiagnosisViewModel((RT1xxModbusBleMaster)m, Param(d, sys)) { DataNum = 2 };
-                    diag.ReceiveDataMobileCommand();
-                    Assert.Equal(torsaTix.Core.Resources.Resources.RT100ExportFile_Success, await _dialogs.NextAlert());
-                    Assert.Equal(2u, s.Registers.GetUInt32(43040));
-                    await TestRig.Until(() => diag.ShareCommand != null);
-                    diag.ShareCommand.Execute();
-                    await TestRig.Until(() => File.Exists(path));
-                    var lines = File.ReadAllLines(path);
-                    Assert.Equal("time,Edge,Temp,nD,PG,EG,Brix,ALV,ALVPLUS,GEO", lines[0]);
-                    Assert.Equal(3, lines.Length);
-                    Assert.Equal(9, lines[2].Split(',').Count(f => f == 22.5f.ToString()));
-                }
-            }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(old);
-                File.Delete(path);
+                s.HistoryRecords = new List<byte[]> { Record(21.5f), Record(22.5f) };
+                var diag = new RT1xxDiagnosisViewModel((RT1xxModbusBleMaster)m, Param(d, sys)) { DataNum = 2 };
+                var progress = new FakeDialogs.Progress();
+                await diag.ReceiveDataCommand(progress); // as the Export button's progress dialog runs it
+                Assert.True(progress.PercentComplete > 99); // the PC counts the export finished
+                Assert.Equal(2u, s.Registers.GetUInt32(43040));
+                string Row(string time, float v) => time + "," + string.Concat(Enumerable.Repeat(v + ",", 9));
+                Assert.Equal(new[] { "time,Edge,Temp,nD,PG,EG,Brix,ALV,ALVPLUS,GEO", Row("01 00: 00:00", 21.5f), Row("01 00: 01:00", 22.5f) },
+                    diag.GetCsvString().Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries));
             }
         }
 
