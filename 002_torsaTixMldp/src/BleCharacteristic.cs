@@ -182,7 +182,7 @@ namespace torsaTix.Mldp
                                 completed = true;
                                 complete(multiResponse);
                             }
-                            else if (count == bailoutLen && multiResponse[1] ==
+                            else if (count == bailoutLen && data != null && multiResponse[1] ==
                                 ((byte)(data[1] | 0x80)))
                             {
                                 byte[] y = new byte[bailoutLen];
