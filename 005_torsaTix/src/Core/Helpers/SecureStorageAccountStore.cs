@@ -58,8 +58,8 @@ namespace torsaTix.Core.Helpers
         public static async Task<List<User>> FindAccountsForServiceAsync(string serviceId)
         {
             String str = await GetAsync(serviceId);
-            // A missing entry (null string), malformed JSON or a user with null Properties throws
-            // here, and the method then returns an empty list.
+            // A missing entry (null string) or malformed JSON throws here, and the method then
+            // returns an empty list.
             try
             {
                 var result = JsonConvert.DeserializeObject<List<User>>(str);
@@ -68,10 +68,14 @@ namespace torsaTix.Core.Helpers
                 {
                     User aCopy = new User();
                     aCopy.Username = account.Username;
+                    aCopy.Cookies = account.Cookies;
                     aCopy.Properties = new Dictionary<string, string>();
-                    foreach (var key in account.Properties.Keys)
+                    if (account.Properties != null)
                     {
-                        aCopy.Properties[key] = account.Properties[key];
+                        foreach (var key in account.Properties.Keys)
+                        {
+                            aCopy.Properties[key] = account.Properties[key];
+                        }
                     }
 
                     accountCopies.Add(aCopy);
