@@ -97,9 +97,9 @@ namespace torsaTix.Core {
                 double eTmp;
                 double fMax = Math.Abs(A[(j * n) + j]);
                 max = j;
-                for (i = j + 1; i < n - 1; i++) {
-                    if (fMax < Math.Abs(A[(i * n) + i])) {
-                        fMax = Math.Abs(A[(i * n) + i]);
+                for (i = j + 1; i < n; i++) {
+                    if (fMax < Math.Abs(A[(i * n) + j])) {
+                        fMax = Math.Abs(A[(i * n) + j]);
                         max = i;
                     }
                 }
