@@ -119,9 +119,9 @@ namespace torsaTix.Core
                 IsPanEnabled = false,
                 IsZoomEnabled = false,
                 Maximum = this.GetUpperRange(),
-                MajorStep = ((this.GetUpperRange() - ProductId.GetLowerRange()) / 5f),
-                MinorStep = ((this.GetUpperRange() - ProductId.GetLowerRange()) / 10f),
-                Minimum = ProductId.GetLowerRange(),
+                MajorStep = ((this.GetUpperRange() - UnitViewModel.MetricUnit.FromInches(ProductId.GetLowerRange())) / 5f),
+                MinorStep = ((this.GetUpperRange() - UnitViewModel.MetricUnit.FromInches(ProductId.GetLowerRange())) / 10f),
+                Minimum = UnitViewModel.MetricUnit.FromInches(ProductId.GetLowerRange()),
                 MajorGridlineStyle = LineStyle.Solid,
                 MinorGridlineStyle = LineStyle.Dot,
                 StringFormat = ProductId.IsUltraSonicLevelSensor()
@@ -266,13 +266,13 @@ namespace torsaTix.Core
 
                 if (MinReading < -0.01f)
                 {
-                    if (MinReading * 2 > this.ProductId.GetLowerRange())
+                    if (MinReading * 2 > UnitViewModel.MetricUnit.FromInches(this.ProductId.GetLowerRange()))
                     {
                         axis.Minimum = MinReading * 2;
                     }
                     else
                     {
-                        axis.Minimum = this.ProductId.GetLowerRange();
+                        axis.Minimum = UnitViewModel.MetricUnit.FromInches(this.ProductId.GetLowerRange());
                     }
                 }
                 else
