@@ -23,6 +23,7 @@ namespace torsaTix.Core.ViewModels
     {
         private Guid _guid;
         private string _productName;
+        private IDisposable _connectionLostSubscription;
 
         protected ModbusRtuDevice ModbusRtuDevice;//内部标签对应的，本页从蓝牙设备扫描页传额来的？
 
@@ -106,7 +107,7 @@ namespace torsaTix.Core.ViewModels
 
         public DevicePageViewModel(IMvxNavigationService service) : base(service)
         {
-            MessageBus.Current.Listen<ConnectionLostMessage>()
+            _connectionLostSubscription = MessageBus.Current.Listen<ConnectionLostMessage>()
                 .Subscribe(async lostMessage =>
                 {
                     // Only a loss on this page's own device closes it; a page without a device
@@ -121,6 +122,16 @@ namespace torsaTix.Core.ViewModels
         protected virtual async Task ClosePageAsync(Guid id)
         {
             await _navigationService.Close(this);
+        }
+
+        public override void ViewDestroy(bool viewFinishing = true)
+        {
+            if (viewFinishing)
+            {
+                _connectionLostSubscription?.Dispose();
+                _connectionLostSubscription = null;
+            }
+            base.ViewDestroy(viewFinishing);
         }
 
         /// <summary>
