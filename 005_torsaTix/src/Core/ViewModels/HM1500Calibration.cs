@@ -445,8 +445,11 @@ namespace torsaTix.Core.ViewModels
                 {
                     // The cast to ushort truncates the decimal part, so an entry of 12.7 is sent
                     // as 12.
-                    result = await ModbusRtuMaster.Set20mASpanAsync(
-                        (ushort) Convert.ToDouble(promptResult.Value));
+                    if (ModbusRtuMaster != null)
+                        result = await ModbusRtuMaster.Set20mASpanAsync(
+                            (ushort) Convert.ToDouble(promptResult.Value));
+                    else
+                        result = false;
                 }
 
                 // The success and fail texts here are the same resources used by zero calibration.
@@ -527,6 +530,11 @@ namespace torsaTix.Core.ViewModels
             {
                 using (var dlg = dialogs.Progress(Resources.HM1500Calibration_Dialog_RangeSetProgressText))
                 {
+                    if (ModbusRtuMaster == null)
+                    {
+                        dialogs.Toast(Resources.HM1500Calibration_Dialog_RangeSetMobileToastFail);
+                        return;
+                    }
                     ToggleDeviceValueReading(false);
                     dlg.PercentComplete = 10;
                     // Writes 5 to register 1024 before polling register 1030. The range write into
