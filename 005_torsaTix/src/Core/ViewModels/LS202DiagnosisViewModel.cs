@@ -511,15 +511,22 @@ namespace torsaTix.Core.ViewModels
 
         /// <summary>
         /// Asks the main board whether auto energy adjustment is complete, where a value of 1 means
-        /// done. Null replies are retried with no delay and no limit, so a board that never answers
-        /// keeps this awaiting forever.
+        /// done. Null replies are retried a few times with 100 ms gaps; a board that never answers
+        /// yields false.
         /// </summary>
         async Task<bool> IsScanPowerTableVisible()
         {
             ushort[] value;
+            int attempts = 0;
             do
             {
                 value = await _sfcMaster.MainBoardAutoEnergyAdjustGet();
+                if (value == null)
+                {
+                    if (++attempts >= 3)
+                        return false;
+                    await Task.Delay(100);
+                }
             } while (value == null);
             if (value[0] == 1)
                 return true;
