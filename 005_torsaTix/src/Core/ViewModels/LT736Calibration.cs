@@ -270,8 +270,8 @@ namespace torsaTix.Core.ViewModels
                 
                 // A second parse is needed because the prompt's validity flag only gates the OK
                 // button. If the text still fails to parse, the method returns before any alert,
-                // and readings still resume after the delay below.
-                if (!float.TryParse(result.Text, out float btnValue)) return;
+                // and readings still resume after the same delay.
+                if (!float.TryParse(result.Text, out float btnValue)) { await Task.Delay(4000); this.ToggleDeviceValueReading(true); return; }
 
                 ST736CalResult calibrateResult;
 
@@ -388,7 +388,15 @@ namespace torsaTix.Core.ViewModels
                 {
                     // The prompt's validity check gates the OK button, so result.Value reaching
                     // this line should already parse as a number.
-                    result1 = await ModbusRtuMaster.Set4To20mAValue(Convert.ToSingle(result.Value));
+                    try
+                    {
+                        result1 = await ModbusRtuMaster.Set4To20mAValue(Convert.ToSingle(result.Value));
+                    }
+                    catch (Exception ex)
+                    {
+                        LogUtil.Info(ex.ToString());
+                        result1 = false;
+                    }
                 }
                 await dialogs.AlertAsync(result1 ? torsaTix.Core.Resources.Resources.ST500Calibration_Alert_ZeroSuccess : torsaTix.Core.Resources.Resources.ST500Calibration_Alert_ZeroFail);
 
@@ -417,12 +425,20 @@ namespace torsaTix.Core.ViewModels
                 {
                     // A missing master is reported as ModbusTimeout, which leads to the failure
                     // alert.
-                    if (this.ModbusRtuMaster != null)
+                    try
                     {
-                        result = await ModbusRtuMaster.RestoreFactoryParameter();
+                        if (this.ModbusRtuMaster != null)
+                        {
+                            result = await ModbusRtuMaster.RestoreFactoryParameter();
+                        }
+                        else
+                        {
+                            result = ST736CalResult.ModbusTimeout;
+                        }
                     }
-                    else
+                    catch (Exception ex)
                     {
+                        LogUtil.Info(ex.ToString());
                         result = ST736CalResult.ModbusTimeout;
                     }
                 }
