@@ -340,6 +340,8 @@ namespace torsaTix.Core.ViewModels.Level
                 "Cancel"))
             {
                 ToggleDeviceValueReading(false);
+                try
+                {
                 // The progress register 43059 is zeroed first, so a leftover final value of 65
                 // from an earlier scan is not taken as completion on the first poll.
                 await LevelMaster.WriteMultipleRegisters(43059, 0);
@@ -379,8 +381,12 @@ namespace torsaTix.Core.ViewModels.Level
                 {
                     await userDialogs.AlertAsync("Scan failed, please restart the sensor and try again");
                 }
-                await LevelMaster.WriteMultipleRegisters(43054, 1);
-                ToggleDeviceValueReading(true);
+                }
+                finally
+                {
+                    try { await LevelMaster.WriteMultipleRegisters(43054, 1); }
+                    finally { ToggleDeviceValueReading(true); }
+                }
             }
         }
         #region ReadPC
@@ -450,6 +456,8 @@ namespace torsaTix.Core.ViewModels.Level
                 }
                 WaveByteBuffer.Clear();
                 ToggleDeviceValueReading(false);
+                try
+                {
                 // The heartbeat is stopped so that no other traffic shares the stream while raw
                 // wave bytes are read directly from it.
                 this.LevelMaster.IsEnabledBeatHeart = false;
@@ -544,8 +552,12 @@ namespace torsaTix.Core.ViewModels.Level
                 }
                 // Value reading and the heartbeat are restored on both the success and the failure
                 // path.
-                ToggleDeviceValueReading(true);
-                this.LevelMaster.IsEnabledBeatHeart = true;
+                }
+                finally
+                {
+                    ToggleDeviceValueReading(true);
+                    this.LevelMaster.IsEnabledBeatHeart = true;
+                }
             }
         }
         #endregion
