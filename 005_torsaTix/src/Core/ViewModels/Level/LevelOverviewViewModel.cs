@@ -671,7 +671,7 @@ namespace torsaTix.Core.ViewModels.Level
                 //可用容量
                 RemainingVolumeString = reading.Data["volume"].ToString(string.Format("F{0}", UnitViewModel.MetricUnit.VolumeDecimal()));
                 //容量百分比
-                VolumePercent = reading.Data["usage"] / (reading.Data["usage"] + reading.Data["volume"]) * 100;
+                VolumePercent = reading.Data["volume"] / (reading.Data["usage"] + reading.Data["volume"]) * 100;
             }
             else
             {
