@@ -251,7 +251,7 @@ namespace torsaTix.Tests
             var item = new LevelBeaconItemViewModel(ProductId.LS202, new BeaconData(payload));
             item.UpdateData(payload);
             Assert.Equal(("1.500", "m", MetricUnit.MeterLiter), (item.Reading, item.Unit, item.MetricUnit));
-            Assert.Equal(("59.1", "250.0"), (page.Reading, page.Volume));
+            Assert.Equal(("1.5", "250.0"), (page.Reading, page.Volume));
         }
     }
 }

@@ -87,7 +87,7 @@ namespace torsaTix.Core.ViewModels.Level
                         return;
                     }
                     
-                    Reading = ((float)data.Distance).Mm2Inch().ToString("F1");
+                    Reading = ((float)data.Distance).Mm2Inch().FromInches(UnitViewModel.MetricUnit).ToString("F1");
                     if (data.BeaconDataVersion == 0)
                     {
                         float bucket_height = (float)data.BucketHeight;
