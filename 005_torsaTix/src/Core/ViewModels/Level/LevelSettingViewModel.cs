@@ -1504,17 +1504,14 @@ namespace torsaTix.Core.ViewModels.Level
                         }
                         else
                         {
-                            // The dictionary indexer throws KeyNotFoundException if SelectedMode
-                            // or SelectedDisplay does not match a key, for example when the read
-                            // in StartTab found no matching value. Only FormatException is caught
-                            // below.
-                            var sampingMOde =
-                                _samplingMode[SelectedMode];
-                            await _levelRtuMaster?.SetSamplingInterval(sampingMOde);
+                            // If SelectedMode or SelectedDisplay does not match a key, for example
+                            // when the read in StartTab found no matching value, that write is
+                            // skipped and the device keeps its current value.
+                            if (SelectedMode != null && _samplingMode.TryGetValue(SelectedMode, out var sampingMOde))
+                                await _levelRtuMaster?.SetSamplingInterval(sampingMOde);
 
-                            var displayMode =
-                                _display[SelectedDisplay];
-                            await _levelRtuMaster?.SetDisplayMode(displayMode);
+                            if (SelectedDisplay != null && _display.TryGetValue(SelectedDisplay, out var displayMode))
+                                await _levelRtuMaster?.SetDisplayMode(displayMode);
 
                             var screenOffTimeResult =
                                 await ((ModbusRtuSfcMaster)_levelRtuMaster).SetScreenOffTimeAsync(ScreenOff);
