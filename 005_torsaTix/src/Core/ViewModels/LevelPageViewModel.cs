@@ -7,6 +7,7 @@ using MvvmCross;
 using System;
 using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
+using System.Globalization;
 using ReactiveUI;
 using torsaTix.Model;
 using torsaTix.Modbus;
@@ -139,7 +140,7 @@ namespace torsaTix.Core.ViewModels
                     // Removes the first 'r' part-split to form a number: "1.05r5" gives 1.055. A
                     // version with no 'r' throws IndexOutOfRangeException; text that does not
                     // parse leaves version at 0, which hides the new diagnosis tab.
-                    double.TryParse(param.FwVersion.Split('r')[0] + param.FwVersion.Split('r')[1], out version);
+                    double.TryParse(param.FwVersion.Split('r')[0] + param.FwVersion.Split('r')[1], NumberStyles.Float, CultureInfo.InvariantCulture, out version);
                     // Only SLS100_C2A above 1.054 gets the newer diagnosis tab. LS100 and radar
                     // sensors get the LS202 tab instead, and other products get none.
                     if (ProductId == ProductId.SLS100_C2A && version > 1.054)
