@@ -58,14 +58,17 @@ namespace torsaTix.Core.ViewModels
         
         /// <summary>
         /// The base navigation runs first; then the settings page is opened. If the device overload
-        /// was used, the view model passed here is null.
+        /// was used, there is no settings page and none is opened.
         /// </summary>
         protected override async Task ShowInitialViewModels()
         {
             
             await base.ShowInitialViewModels();
             
-            await _navigationService.Navigate(ma485DbSettingViewModel);
+            if (ma485DbSettingViewModel != null)
+            {
+                await _navigationService.Navigate(ma485DbSettingViewModel);
+            }
         }
     }
 }
