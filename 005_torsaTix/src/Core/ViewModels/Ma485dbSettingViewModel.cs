@@ -181,6 +181,11 @@ namespace torsaTix.Core.ViewModels
                     using (HttpResponseMessage httpResponse =
                         await _httpClient.SendAsync(request, token).ConfigureAwait(false))
                     {
+                        if (!httpResponse.IsSuccessStatusCode)
+                        {
+                            return null;
+                        }
+
                         if (typeof(TReturn) == typeof(string))
                         {
                             return await httpResponse.Content.ReadAsStringAsync().ConfigureAwait(false) as TReturn;
@@ -338,7 +343,7 @@ namespace torsaTix.Core.ViewModels
                 if (ret.Length == 4)
                 {
                     var retuint = BitConverter.ToUInt32(ret, 0);
-                    LogsCount = (retuint-1).ToString();
+                    LogsCount = (retuint == 0 ? 0u : retuint - 1).ToString();
                 }
                 else
                 {
@@ -864,6 +869,7 @@ namespace torsaTix.Core.ViewModels
             byte[] fileSizeByte = System.Text.Encoding.Default.GetBytes(FileSizeStr);
             byte[] fileNameByte = System.Text.Encoding.Default.GetBytes(FileNameStr);
             TxStatus status;
+            bool updated = false;
             status = TxStatus.START;
             while (status != TxStatus.EXIT)
             {
@@ -872,7 +878,11 @@ namespace torsaTix.Core.ViewModels
                     case TxStatus.START:
                         #region start
                         byte[] rxbuf = await this.ModbusRtuMaster.StreamResource.WriteReadAsyncNoCheckEnding(null, 1);
-                        if (rxbuf.Length >= 1 && rxbuf[0] == C)
+                        if (rxbuf == null || rxbuf.Length == 0)
+                        {
+                            status = TxStatus.EXIT;
+                        }
+                        else if (rxbuf.Length >= 1 && rxbuf[0] == C)
                         {
                             byte[] pktHeader = new byte[3];
                             pktHeader[0] = SOH;
@@ -895,7 +905,7 @@ namespace torsaTix.Core.ViewModels
                             await this.ModbusRtuMaster.StreamResource.WriteReadAsyncNoCheckEnding(pktfooter);
 
                             rxbuf = await this.ModbusRtuMaster.StreamResource.WriteReadAsyncNoCheckEnding(null, 2);
-                            if (rxbuf.Length >= 2 && rxbuf[0] == ACK && rxbuf[1] == 'C')
+                            if (rxbuf != null && rxbuf.Length >= 2 && rxbuf[0] == ACK && rxbuf[1] == 'C')
                             {
                                 status = TxStatus.TXING;
                                 serialNum++;
@@ -927,7 +937,7 @@ namespace torsaTix.Core.ViewModels
                             await this.ModbusRtuMaster.StreamResource.WriteReadAsyncNoCheckEnding(pktfooter);
 
                             rxbuf = await this.ModbusRtuMaster.StreamResource.WriteReadAsyncNoCheckEnding(null, 1);
-                            if (rxbuf.Length == 1 && rxbuf[0] == ACK)
+                            if (rxbuf != null && rxbuf.Length == 1 && rxbuf[0] == ACK)
                             {
                                 UpgradeProgressPercent = 1024.0f * serialNum / FirmBytes.Length;
                                 int percent = (int)(UpgradeProgressPercent * 100);
@@ -954,8 +964,9 @@ namespace torsaTix.Core.ViewModels
                         Eot[0] = EOT;
                         await this.ModbusRtuMaster.StreamResource.WriteReadAsyncNoCheckEnding(Eot);
                         rxbuf = await this.ModbusRtuMaster.StreamResource.WriteReadAsyncNoCheckEnding(null, 1);
-                        if (rxbuf.Length == 1 && rxbuf[0] == ACK)
+                        if (rxbuf != null && rxbuf.Length == 1 && rxbuf[0] == ACK)
                         {
+                            updated = true;
                             byte[] pktHeader = new byte[3];
                             pktHeader[0] = SOH;
                             pktHeader[1] = 0x00;
@@ -985,12 +996,13 @@ namespace torsaTix.Core.ViewModels
                                 status = TxStatus.EXIT;
                             }
                         }
-                        else if (rxbuf.Length == 1 && rxbuf[0] == NAK)
+                        else if (rxbuf != null && rxbuf.Length == 1 && rxbuf[0] == NAK)
                         {
                             await this.ModbusRtuMaster.StreamResource.WriteReadAsyncNoCheckEnding(Eot);
                             rxbuf = await this.ModbusRtuMaster.StreamResource.WriteReadAsyncNoCheckEnding(null, 1);
-                            if (rxbuf.Length == 1 && rxbuf[0] == ACK)
+                            if (rxbuf != null && rxbuf.Length == 1 && rxbuf[0] == ACK)
                             {
+                                updated = true;
                                 byte[] pktHeader = new byte[3];
                                 pktHeader[0] = SOH;
                                 pktHeader[1] = 0x00;
@@ -1026,6 +1038,10 @@ namespace torsaTix.Core.ViewModels
                                 status = TxStatus.EXIT;
                             }
                         }
+                        else
+                        {
+                            status = TxStatus.EXIT;
+                        }
                         #endregion
                         break;
                     default:
@@ -1033,7 +1049,10 @@ namespace torsaTix.Core.ViewModels
 
                 }
             }
-            await dialogs.AlertAsync(Resources.Resources.firmware_updated);
+            if (updated)
+            {
+                await dialogs.AlertAsync(Resources.Resources.firmware_updated);
+            }
         }
 
         private async Task SBinfileAction()
@@ -1249,11 +1268,11 @@ namespace torsaTix.Core.ViewModels
                     {
                         for (int i = 0; i < notes.Count; i++)
                         {
-                            index = i;
                             var curVer = new Version("v2.0r001".Replace('r', '.').Substring(1));
                             var serverVer = new Version(notes[i].version.Replace('r', '.').Substring(1));
                             if (serverVer.CompareTo(curVer) > 0)
                             {
+                                index = i;
                                 LatestSwVersion = notes[i].version;
                             }
                             else
