@@ -314,7 +314,14 @@ namespace torsaTix.Core.ViewModels
         public override async void ViewAppeared()
         {
             base.ViewAppeared();
-            await StartPage();
+            try
+            {
+                await StartPage();
+            }
+            catch (Exception)
+            {
+                await _dialogs.AlertAsync(Resources.Resources.PasswordViewModel_Alert_TryAgain, Resources.Resources.PasswordViewModel_Alert_CommError);
+            }
         }
 
 
