@@ -1118,9 +1118,9 @@ namespace torsaTix.Core.ViewModels.Probe
             {
                 await userDialogs.AlertAsync(Resources.Resources.ProbeSettingViewModel_BrushMessage_Failed,
                     Resources.Resources.ProbeSettingViewModel_BrushMessage);
-                // On failure the exception is rethrown before ToggleDeviceValueReading(true), so
-                // polling stays paused after an error.
-                throw;
+                // On failure polling is resumed; the alert above is the command's result.
+                ToggleDeviceValueReading(true);
+                return;
             }
 
             ToggleDeviceValueReading(true);
@@ -1137,7 +1137,7 @@ namespace torsaTix.Core.ViewModels.Probe
                 ushort cycle;
                 var retCycle = ushort.TryParse(BrushCycle, out cycle);
                 // A cycle under 60 seconds, or text that does not parse, leaves the method before
-                // any write. Polling then stays paused and progress stays at 0, which the caller
+                // any write. Polling is then resumed and progress stays at 0, which the caller
                 // reports as a failure.
                 if (cycle < 60) return;
                 if (EnableBrush)
@@ -1170,9 +1170,12 @@ namespace torsaTix.Core.ViewModels.Probe
                 if (retCycle && cycle >= 60)
                 {
                     // Converts seconds into the device's tenths-of-a-second unit, so 60 s becomes
-                    // 600. Because this is a ushort, values above 6553 s wrap around.
-                    cycle *= 10; // 0.1s
-                    await ModbusRtuMaster.WritSingleRegister((ushort) (48034), cycle);
+                    // 600. The value is written as a 32-bit pair, low word at 48034 and high word
+                    // at 48035.
+                    uint cycleTenths = cycle * 10u; // 0.1s
+                    await ModbusRtuMaster.WritSingleRegister((ushort) (48034), (ushort) (cycleTenths & 0xFFFF));
+                    await Task.Delay(1000);
+                    await ModbusRtuMaster.WritSingleRegister((ushort) (48035), (ushort) (cycleTenths >> 16));
                     await Task.Delay(1000);
                 }
 
@@ -1199,6 +1202,10 @@ namespace torsaTix.Core.ViewModels.Probe
             {
 
             }
+            finally
+            {
+                ToggleDeviceValueReading(true);
+            }
         }
 
         public async Task SetModbusMobileTask()
@@ -1207,7 +1214,14 @@ namespace torsaTix.Core.ViewModels.Probe
             bool effect = false;
             using (var dlg = userDialogs.Progress(Resources.Resources.ProbeSettingViewModel_Dialog_ChangeModbusTitle))
             {
-                await SetModbusTask(dlg);
+                try
+                {
+                    await SetModbusTask(dlg);
+                }
+                catch (Exception)
+                {
+                    ToggleDeviceValueReading(true);
+                }
                 if (dlg.PercentComplete <= 99)
                 {
                     effect = false;
@@ -1371,8 +1385,8 @@ namespace torsaTix.Core.ViewModels.Probe
                 vm.PercentComplete = 99;
             }
 
-            // Polling is resumed only when every write succeeds. A thrown write leaves it paused
-            // and the exception passes to the caller.
+            // Polling is resumed here only when every write succeeds. A thrown write passes to
+            // the caller, which resumes it.
             ToggleDeviceValueReading(true);
         }
 
