@@ -164,9 +164,9 @@ namespace torsaTix.Core.ViewModels
                                 }
                             }
                         }
-                        catch (TaskCanceledException canceled)
+                        catch (Exception canceled)
                         {
-                            // Only a cancelled bus task is caught here, and it counts as a failed
+                            // Any failed bus task is caught here, and it counts as a failed
                             // calibration.
                             LogUtil.Info(canceled.ToString());
                             f_IsZeroSuccess = false;
@@ -184,6 +184,7 @@ namespace torsaTix.Core.ViewModels
                     }
                     else
                     {
+                        ToggleDeviceValueReading(true);
                         return;
                     }
                 }
@@ -287,7 +288,7 @@ namespace torsaTix.Core.ViewModels
                 bool isSucess = false;
                 // This model takes the reference as ushort, so decimals, negatives and values
                 // above 65535 fail to parse.
-                if (ushort.TryParse(result.Text, out ushort zeroValue))
+                if (result.Ok && ushort.TryParse(result.Text, out ushort zeroValue))
                 {
                     // This branch uses a plain loading dialog because it has no timed progress
                     // steps.
@@ -335,6 +336,7 @@ namespace torsaTix.Core.ViewModels
                 }
                 else
                 {
+                    ToggleDeviceValueReading(true);
                     return;
                 }
 
