@@ -108,7 +108,7 @@ namespace torsaTix.Core.ViewModels
                     Task.Delay(4000);
                     StartReadingTask();
                 }, TaskContinuationOptions.OnlyOnCanceled);
-                // Runs on fault and on cancel, then waits four seconds before restarting the loop.
+                // Runs on fault, then waits four seconds before restarting the loop.
                 _readingTask.ContinueWith(new Action<Task>(async info =>
                 {
                     // if previous task raised an exception, try again
@@ -116,7 +116,7 @@ namespace torsaTix.Core.ViewModels
                     LogUtil.Info(string.Format(Resources.Resources.ProbeItemViewModel_Debug_StartReadingTask1, DateTime.Now, info.Exception));
                     await Task.Delay(4000);
                     StartReadingTask();
-                }), TaskContinuationOptions.NotOnRanToCompletion);
+                }), TaskContinuationOptions.OnlyOnFaulted);
             }
             else if (ProbeReader != null)
             {
