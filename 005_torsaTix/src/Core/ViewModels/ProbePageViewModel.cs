@@ -405,10 +405,9 @@ namespace torsaTix.Core.ViewModels
 			await _navigationService.Navigate(Diagnosis);
             await _navigationService.Navigate(ProbeSetting);
 
-			// The system tab is only navigated to when CreateSystem produced one. This check does
-			// not repeat the firmware test, so it can be shown even when it was not added to
-			// DevicePageItems.
-			if (ST500System != null)
+			// The system tab is only navigated to when CreateSystem produced one and it was added
+			// to DevicePageItems, so the firmware and variant test also applies here.
+			if (ST500System != null && DevicePageItems.Contains(ST500System))
             {
                 await _navigationService.Navigate(ST500System);
             }
