@@ -545,9 +545,12 @@ namespace torsaTix.Core.ViewModels
                         }
                         else
                         {
-                            // This return leaves the method without re-enabling the calibration
-                            // button or resuming reading.
+                            // This return re-enables the calibration button and resumes reading
+                            // before leaving the method.
                             state = RT1xxCalResult.ParameterError;
+                            UserDialogs.Instance.HideLoading();
+                            BtnCalibrationState = true;
+                            ToggleDeviceValueReading(true);
                             return;
                         }
 
@@ -1786,10 +1789,15 @@ namespace torsaTix.Core.ViewModels
                         }
                     }
                 }
-                catch { }
+                catch (Exception e)
+                {
+                    LogUtil.Info(e.ToString());
+                    UserDialogs.Instance.HideLoading();
+                    await dialogs.AlertAsync(RT1xxCalResult.ParameterError.ToText());
+                }
             }
 
-            // Buttons come back on every exit path, including cancel and exceptions swallowed
+            // Buttons come back on every exit path, including cancel and exceptions caught
             // above.
             IsEnableButton(true);
             await Task.Delay(4000);
@@ -1812,14 +1820,13 @@ namespace torsaTix.Core.ViewModels
                     if (version <= 98)
                     {
                         SetRangeVisible = "Hidden";
-                        // checkversion makes the removal happen only once. Without it, each call
-                        // would remove another entry at index 6.
+                        // checkversion makes the removal happen only once.
                         if (!checkversion)
                         {
                             var list = CalibrationConditions.ToList();
-                            // Index 6 exists only in the seven-fluid list. On the two-entry list
-                            // this throws.
-                            list.RemoveAt(6);
+                            // GEO is the seventh entry of the full list. The two-entry list has
+                            // no GEO, so nothing is removed from it.
+                            list.Remove(GEO);
                             CalibrationConditions = list.ToArray();
                             checkversion = true;
                         }
