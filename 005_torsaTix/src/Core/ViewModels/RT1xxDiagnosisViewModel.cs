@@ -549,7 +549,7 @@ namespace torsaTix.Core.ViewModels
             Dysmoothmax = ModbusUtility.GetSingle(spectrumData[17], spectrumData[16]).ToString();
             // "E1" gives one decimal in scientific form, e.g. 0.000123 becomes "1.2E-004".
             SecYmax = ModbusUtility.GetSingle(spectrumData[19], spectrumData[18]).ToString("E1");
-            FirstEdg = (ModbusUtility.GetUInt32(spectrumData[21], spectrumData[20]) << 16).ToString();
+            FirstEdg = (ModbusUtility.GetUInt32(spectrumData[21], spectrumData[20]) & 0xFFFF).ToString();
             // FirstEdg and SecEdg come from the same two-register value; SecEdg is its upper 16
             // bits.
             SecEdg = (ModbusUtility.GetUInt32(spectrumData[21], spectrumData[20]) >> 16).ToString();
@@ -1379,7 +1379,7 @@ namespace torsaTix.Core.ViewModels
                     TransmissionTimeVisibility = "Hidden";
                     TransmissionTimeMessage = "";
                 }
-                catch (TaskCanceledException)
+                catch (Exception)
                 {
                     result = Model.RT1xxCalResult.CommunicationError;
                 }
@@ -1456,6 +1456,10 @@ namespace torsaTix.Core.ViewModels
                     }
 
                 }, this.WhenAnyValue(x => x.HistoryShareEnabled));
+                ToggleDeviceValueReading(true);
+            }
+            else
+            {
                 ToggleDeviceValueReading(true);
             }
 
@@ -1798,6 +1802,7 @@ namespace torsaTix.Core.ViewModels
             if (probeModbusRtuMaster != null)
             {
                 var dialogs = Mvx.Resolve<IUserDialogs>();
+                var result = Model.RT1xxCalResult.Success;
                 try
                 {
                     BtnCCDState = false;
@@ -1828,9 +1833,9 @@ namespace torsaTix.Core.ViewModels
                     AirCCDstr = AirCCDstr + string.Join(",", Buffer);
                     CCDLogProgress = 100;
                 }
-                catch { }
+                catch { result = Model.RT1xxCalResult.CommunicationError; }
                 UserDialogs.Instance.HideLoading();
-                await dialogs.AlertAsync(FRResources.RT100ExportFile_Success);
+                await dialogs.AlertAsync(result == Model.RT1xxCalResult.Success ? FRResources.RT100ExportFile_Success : FRResources.UserDialog_Fail);
                 CCDShareEnabled = true;
                 // The share command is rebuilt after each capture and can run only while
                 // CCDShareEnabled is true.
@@ -1973,7 +1978,7 @@ namespace torsaTix.Core.ViewModels
                             input_num = Convert.ToUInt32(arg.Value);
                             arg.IsValid = (input_num < 65535) && (input_num != 0);
                         }
-                        catch (System.FormatException)
+                        catch (Exception ex) when (ex is System.FormatException || ex is System.OverflowException)
                         {
                             arg.IsValid = false;
                         }
