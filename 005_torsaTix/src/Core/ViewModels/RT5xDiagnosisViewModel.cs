@@ -735,7 +735,7 @@ namespace torsaTix.Core.ViewModels
             // whole transfer and leaves ShareCommand unchanged.
             if (input_num > 83000) input_num = 83000;
             if (input_num > DataNum) input_num = DataNum;
-            if (input_num < 83000 && input_num <= DataNum && input_num > 0)
+            if (input_num <= 83000 && input_num <= DataNum && input_num > 0)
             {
                 try
                 {
@@ -833,9 +833,11 @@ namespace torsaTix.Core.ViewModels
                     TransmissionTimeVisibility = "Hidden";
                     TransmissionTimeMessage="";
                 }
-                catch (TaskCanceledException tce)
+                catch (Exception tce)
                 {
                     myResult = RT1xxCalResult.ExportError;
+                    BtnHistoryState = true;
+                    BtnCCDState = true;
                 }
 
                 UserDialogs.Instance.HideLoading();
@@ -906,6 +908,10 @@ namespace torsaTix.Core.ViewModels
                         }
                     },
                     this.WhenAnyValue(x => x.HistoryShareEnabled),scheduler:null );
+                ToggleDeviceValueReading(true);
+            }
+            else
+            {
                 ToggleDeviceValueReading(true);
             }
             
@@ -1000,8 +1006,8 @@ namespace torsaTix.Core.ViewModels
                                     pkglen = 180;
                                     // From here input_num counts packets, not records, and the
                                     // extra loop pass is kept for the closing reply. For example,
-                                    // 1440 records gives 359, and the loop then runs 360 passes.
-                                    input_num = (input_num / 4) - 1;
+                                    // 1440 records gives 360, and the loop then runs 361 passes.
+                                    input_num = input_num / 4;
                                     PollTime = 4;
                                     singlePkglen = 44;
                                 }
@@ -1014,9 +1020,9 @@ namespace torsaTix.Core.ViewModels
                         if (pkglen >= 136)
                         {
                             // This turns packets back into a record count, rounded down to a
-                            // multiple of 4. 359 becomes 1440, and a request for 1442 records also
+                            // multiple of 4. 360 becomes 1440, and a request for 1442 records also
                             // ends up as 1440.
-                            await probeModbusRtuMaster.ExportMultipleFile(((input_num + 1) * 4));
+                            await probeModbusRtuMaster.ExportMultipleFile((input_num * 4));
                         }
                         else
                         {
@@ -1277,8 +1283,13 @@ namespace torsaTix.Core.ViewModels
                 }
 
                 UserDialogs.Instance.HideLoading();
-                await dialogs.AlertAsync(Resources.Resources.RT100ExportFile_Success);
-                CCDShareEnabled = true;
+                await dialogs.AlertAsync(CCDLogProgress == 100 ? Resources.Resources.RT100ExportFile_Success : Resources.Resources.UserDialog_Fail);
+                CCDShareEnabled = CCDLogProgress == 100;
+                if (!CCDShareEnabled)
+                {
+                    BtnCCDState = true;
+                    BtnHistoryState = true;
+                }
                 CCDShareCommand = ReactiveCommand.Create(async () =>
                     {
                         var userDialogs = Mvx.Resolve<IUserDialogs>();
