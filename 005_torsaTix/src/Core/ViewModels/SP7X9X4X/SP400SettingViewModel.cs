@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Modbus.Utility;
@@ -280,7 +281,7 @@ namespace torsaTix.Core.ViewModels.SP7X9X4X
             curVersion = curVersion.Replace("v", "");
             double curValue = 0;
             // A version that does not parse leaves 0 and is treated as old platform.
-            double.TryParse(curVersion, out curValue);
+            double.TryParse(curVersion, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out curValue);
             var newPlatform = curValue > 1.5;
             isOldSP400Platform = !newPlatform;
             isNewSP710Platform = !isOldSP400Platform;
