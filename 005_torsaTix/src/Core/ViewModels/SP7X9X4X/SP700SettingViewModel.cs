@@ -469,9 +469,8 @@ namespace torsaTix.Core.ViewModels.SP7X9X4X
                         int fStart = Convert.ToInt32("4e00", 16);//汉字编码范围
                         int fEnd = Convert.ToInt32("9fff", 16);
                         int len = 0;
-                        // A null CurveName makes this comparison true, and then reading Length
-                        // throws.
-                        if (CurveName != "")
+                        // A null or empty CurveName skips the length check.
+                        if (!string.IsNullOrEmpty(CurveName))
                         {
                             for (int i = 0; i < CurveName.Length; i++)
                             {
@@ -644,14 +643,15 @@ namespace torsaTix.Core.ViewModels.SP7X9X4X
                             }
                             else if ((int)ProductId == 0xEF05)
                             {
-                                // This clears and refills the list in place, and the same instance
-                                // stays bound, so no PropertyChanged fires for CurveList.
+                                // This clears and refills the list, then assigns a new instance
+                                // so that PropertyChanged fires for CurveList.
                                 CurveList.Clear();
                                 //增加可用曲线8条
                                 for (int i = 0; i < 8; i++)
                                 {
                                     CurveList.Add(i + 1);
                                 }
+                                CurveList = new List<int>(CurveList);
                                 // The curves are read only after CurveList holds 8 entries,
                                 // because GetBleachParameters sizes its array from
                                 // CurveList.Count.
