@@ -135,6 +135,7 @@ namespace torsaTix.Core.ViewModels.SP7X9X4X
                         {HasHeaderRecord = false};
                     var csv = new CsvWriter(writeStream, config);
                     WriteRecordsToCsv(csv);
+                    csv.Flush();
                 }
             });
         }
