@@ -59,6 +59,7 @@ namespace torsaTix.Core.ViewModels.SP7X9X4X
                 catch (Exception e)
                 {
                     LogUtil.Info(e);
+                    check = -1;
                 }
             }
             else
