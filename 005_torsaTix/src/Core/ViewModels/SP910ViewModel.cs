@@ -98,8 +98,13 @@ namespace torsaTix.Core.ViewModels
         {
             if (Ptsa != null)
             {
-                // Pages are opened PTSA, system, then data log; null tabs are skipped.
+                // Pages are opened PTSA, product list, system, then data log; null tabs are skipped.
                 await _navigationService.Navigate(Ptsa);
+            }
+
+            if (ProductListViewModel != null)
+            {
+                await _navigationService.Navigate(ProductListViewModel);
             }
 
             await _navigationService.Navigate(System);
