@@ -724,7 +724,7 @@ namespace torsaTix.Core.ViewModels
                     }
                     else if (ProductId == ProductId.CT915)
                     {
-                        await this.ModbusRtuMaster.WriteMultipleRegisters(0xBB89, Convert.ToUInt16(result.Value));
+                        await this.ModbusRtuMaster.WriteMultipleRegisters(0xBB89, (UInt16)Convert.ToDouble(result.Value));
                         Success = true;
                     }
                     else
@@ -820,7 +820,7 @@ namespace torsaTix.Core.ViewModels
                 }
                 else
                 {
-                    if (Int32.Parse(FwVersion) >= 0x67)
+                    if (Int32.Parse(FwVersion) >= 0x40)
                     {
                         return ptsa >= 0f && ptsa <= 5f;
                     }
@@ -1087,6 +1087,7 @@ namespace torsaTix.Core.ViewModels
                 }
                 else
                 {
+                    mid = senVal[0];
                     FinishFlag = true;
                     break;
                 }
@@ -1146,12 +1147,15 @@ namespace torsaTix.Core.ViewModels
                             try
                             {
                                 UInt16 val = Convert.ToUInt16(arg.Value);
-                                // Input above 65535 makes Convert.ToUInt16 throw an
-                                // OverflowException, which the FormatException handler does not
-                                // catch.
+                                // Input above 65535 or below 0 makes Convert.ToUInt16 throw an
+                                // OverflowException, which is handled below.
                                 arg.IsValid = (val > 0 && val < 256);
                             }
                             catch (FormatException ex)
+                            {
+                                arg.IsValid = false;
+                            }
+                            catch (OverflowException ex)
                             {
                                 arg.IsValid = false;
                             }
@@ -1188,6 +1192,7 @@ namespace torsaTix.Core.ViewModels
                 if (Val == 1)
                 {
                     dialogs.Toast(Resources.Resources.ST500Calibration_Toast_Adj20mA_underway);
+                    this.ToggleDeviceValueReading(true);
                     return;
                 }
                 else
