@@ -321,6 +321,8 @@ namespace torsaTix.Core.ViewModels
                 // argument.
                 AutoScaleChart(Axis, reading.Data["PTSA"], ref MaxReading, 2000);
 
+                lock (ChartModel.SyncRoot)
+                {
                 // Caps the history at 10000 points by dropping the oldest before adding a new one.
                 if (Readings.Count >= 10000)
                 {
@@ -334,6 +336,7 @@ namespace torsaTix.Core.ViewModels
                     var ori_data = new ValueUnit { Value = reading.Data["PTSA"] };
                     var rp = new ReadingPoint { Time = time, ValueUnit = ori_data };
                     Readings.Add(rp);
+                }
                 }
 
                 // The plot is redrawn on the main thread because readings can arrive on a
