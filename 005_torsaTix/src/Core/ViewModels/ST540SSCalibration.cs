@@ -171,10 +171,13 @@ namespace torsaTix.Core.ViewModels
             if (promptResult.Ok)
             {
                 // The prompt accepts fractional values such as 1.5, but only whole numbers parse
-                // as ushort here. A value like 1.5 returns early without an alert, and this early
-                // return also skips the final lines, leaving live reading off.
+                // as ushort here. A value like 1.5 shows the failure alert and is not sent, and
+                // live reading restarts after the usual delay.
                 if (!ushort.TryParse(promptResult.Text, out var ndsa))
                 {
+                    await dialogs.AlertAsync(Resources.ST500Calibration_Alert_ZeroFail);
+                    await Task.Delay(4000);
+                    this.ToggleDeviceValueReading(true);
                     return;
                 }
 
