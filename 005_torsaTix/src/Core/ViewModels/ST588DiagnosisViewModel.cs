@@ -568,47 +568,57 @@ namespace torsaTix.Core.ViewModels
 
         /// <summary>
         /// This is async void because it runs as the command handler. An exception thrown by the
-        /// Modbus read is not caught here, and in that case live reading stays switched off.
+        /// Modbus read is caught here, and live reading is switched back on in every case.
         /// </summary>
         public async void ProbeCleanlinessCheckAsync()
         {
             // Background polling is paused before the read so it does not share the Modbus link
             // with this read. The 500 ms delay gives any in-flight request time to finish first.
             ToggleDeviceValueReading(false);
-            await Task.Delay(500);
-            var reTurbidity = await ModbusRtuMaster.ReadSingleRegister(46028);
-
-            // This is the default message, kept only for the clean outcome. The other two outcomes
-            // replace it.
-            DiagMessage = Resources.Resources.ST5XXDiagnosisViewModel_DiagMessage;
-
-            // The register value is graded in three bands. Above 80 is clean, 51 to 80 is a
-            // warning, and 50 or below means the probe must be cleaned. For example, 80 gives a
-            // warning and 81 gives clean.
-            if (reTurbidity > 80)
+            try
             {
-                PleaseClean = false;
-                IsClean = true;
-                IsWarning = false;
-            }
-            else if (reTurbidity > 50)
-            {
-                PleaseClean = false;
-                IsClean = false;
-                IsWarning = true;
-                DiagMessage = warningMessage;
-            }
-            else
-            {
-                DiagMessage = cleanMessage;
-                PleaseClean = true;
-                IsClean = false;
-                IsWarning = false;
-            }
+                await Task.Delay(500);
+                var reTurbidity = await ModbusRtuMaster.ReadSingleRegister(46028);
 
-            // The message is shown only for ST500-family products and only when there is text to
-            // show.
-            DiagMessageVisible =  ProductId.IsST500() && DiagMessage.Length > 0;
+                // This is the default message, kept only for the clean outcome. The other two outcomes
+                // replace it.
+                DiagMessage = Resources.Resources.ST5XXDiagnosisViewModel_DiagMessage;
+
+                // The register value is graded in three bands. Above 80 is clean, 51 to 80 is a
+                // warning, and 50 or below means the probe must be cleaned. For example, 80 gives a
+                // warning and 81 gives clean.
+                if (reTurbidity > 80)
+                {
+                    PleaseClean = false;
+                    IsClean = true;
+                    IsWarning = false;
+                }
+                else if (reTurbidity > 50)
+                {
+                    PleaseClean = false;
+                    IsClean = false;
+                    IsWarning = true;
+                    DiagMessage = warningMessage;
+                }
+                else
+                {
+                    DiagMessage = cleanMessage;
+                    PleaseClean = true;
+                    IsClean = false;
+                    IsWarning = false;
+                }
+
+                // The message is shown only for ST500-family products and only when there is text to
+                // show.
+                DiagMessageVisible =  ProductId.IsST500() && DiagMessage.Length > 0;
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                ToggleDeviceValueReading(true);
+            }
         }
 
         /// <summary>
@@ -654,17 +664,17 @@ namespace torsaTix.Core.ViewModels
                 TAG = parameter[3].ToString("F2");
                 TAG_mA = parameter[4].ToString("F2");
 
-                // The TAG slope and T fields below reuse calibration[0..2], the same indices as
-                // PTSA, so both sets always show identical values.
+                // The PTSA slope and T fields use calibration[0..2], and the TAG fields use
+                // calibration[3..5].
                 calibration = await ModbusRtuMaster.ReadMultipleFloats(46001, 6);
                 await Task.Delay(500);
                 PTSA_Slope = calibration[0].ToString("F2");
                 PTSA_T1 = calibration[1].ToString("F2");
                 PTSA_T2 = calibration[2].ToString("F2");
 
-                TAG_Slope = calibration[0].ToString("F2");
-                TAG_T1 = calibration[1].ToString("F2");
-                TAG_T2 = calibration[2].ToString("F2");
+                TAG_Slope = calibration[3].ToString("F2");
+                TAG_T1 = calibration[4].ToString("F2");
+                TAG_T2 = calibration[5].ToString("F2");
                 // This reads 24 registers laid out as five groups of four channels (T365, S365,
                 // S410, S470). The groups start at indices 0, 5, 10, 15 and 20, so indices 4, 9,
                 // 14 and 19 are not shown.
