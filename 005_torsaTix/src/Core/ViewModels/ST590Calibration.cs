@@ -298,6 +298,7 @@ namespace torsaTix.Core.ViewModels
                 // float check in the prompt but fails this parse.
                 if (!ushort.TryParse(result.Text, out readingValue))
                 {
+                    ToggleDeviceValueReading(true); // Resume auto refresh
                     return;
                 }
                 // Starts from a result built from the product id. The alert below reads this value
@@ -367,6 +368,7 @@ namespace torsaTix.Core.ViewModels
                 ushort readingValue;
                 if (!ushort.TryParse(result.Text, out readingValue))
                 {
+                    ToggleDeviceValueReading(true); // Resume auto refresh
                     return;
                 }
                 CalibrationResult calRes = new CalibrationResult(this.ProductId);
