@@ -800,7 +800,7 @@ namespace torsaTix.Core.ViewModels
                     return;
                 _slope = value;
                 RaisePropertyChanged(() => Slope);
-                RaisePropertyChanged(() => _slope);
+                RaisePropertyChanged(nameof(_slope));
 
             }
         }
