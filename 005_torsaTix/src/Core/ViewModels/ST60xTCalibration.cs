@@ -560,27 +560,34 @@ namespace torsaTix.Core.ViewModels
                 }
 
                 this.AutoScaleChart(this.MainReadingAxis, reading.Data["MainReading"], ref this.MaxReading, this.ProductId.GetUpperRange());
-                // Each series keeps at most 10000 points. The oldest is dropped before the new one
-                // is added.
-                if (this.MainReadings.Count >= 10000)
-                {
-                    this.MainReadings.RemoveAt(0);
-                }
+                var mainReadings = this.MainReadings;
+                float mainValue = reading.Data["MainReading"];
+                System.DateTime mainTime = time;
 
-                // Points dated in or before the year 2000 are not plotted, even though the axis
-                // was already rescaled for them.
-                if (time.Year > 2000)
+                // List updates and redrawing are posted to the main thread because readings can
+                // arrive on another thread.
+                Mvx.Resolve<IMvxMainThreadDispatcher>().RequestMainThreadAction(() =>
                 {
-                    this.MainReadings.Add(new ReadingPoint
+                    // Each series keeps at most 10000 points. The oldest is dropped before the new one
+                    // is added.
+                    if (mainReadings.Count >= 10000)
                     {
-                        Time = time,
-                        ValueUnit = new ValueUnit { Value = reading.Data["MainReading"] }
-                    });
-                }
+                        mainReadings.RemoveAt(0);
+                    }
 
-                // Redrawing is posted to the main thread because readings can arrive on another
-                // thread.
-                Mvx.Resolve<IMvxMainThreadDispatcher>().RequestMainThreadAction(() => this.ChartModel.InvalidatePlot(true));
+                    // Points dated in or before the year 2000 are not plotted, even though the axis
+                    // was already rescaled for them.
+                    if (mainTime.Year > 2000)
+                    {
+                        mainReadings.Add(new ReadingPoint
+                        {
+                            Time = mainTime,
+                            ValueUnit = new ValueUnit { Value = mainValue }
+                        });
+                    }
+
+                    this.ChartModel.InvalidatePlot(true);
+                });
             }
 
             if (!float.IsNaN(reading.Data["Temp"]))
@@ -593,21 +600,27 @@ namespace torsaTix.Core.ViewModels
                 // The temperature axis scales against a fixed ceiling of 100, matching its initial
                 // maximum.
                 this.AutoScaleChart(this.TempAxis, reading.Data["Temp"], ref this.MaxReading, 100f);
-                if (this.TempReadings.Count >= 10000)
+                var tempReadings = this.TempReadings;
+                float tempValue = reading.Data["Temp"];
+                System.DateTime tempTime = time;
+                Mvx.Resolve<IMvxMainThreadDispatcher>().RequestMainThreadAction(() =>
                 {
-                    this.TempReadings.RemoveAt(0);
-                }
-
-                if (time.Year > 2000)
-                {
-                    this.TempReadings.Add(new ReadingPoint
+                    if (tempReadings.Count >= 10000)
                     {
-                        Time = time,
-                        ValueUnit = new ValueUnit { Value = reading.Data["Temp"] }
-                    });
-                }
+                        tempReadings.RemoveAt(0);
+                    }
 
-                Mvx.Resolve<IMvxMainThreadDispatcher>().RequestMainThreadAction(() => this.ChartModel.InvalidatePlot(true));
+                    if (tempTime.Year > 2000)
+                    {
+                        tempReadings.Add(new ReadingPoint
+                        {
+                            Time = tempTime,
+                            ValueUnit = new ValueUnit { Value = tempValue }
+                        });
+                    }
+
+                    this.ChartModel.InvalidatePlot(true);
+                });
             }
         }
     }
