@@ -289,9 +289,10 @@ namespace torsaTix.Core.ViewModels
             // This message is overwritten below when cleaning is needed; otherwise it stays as the
             // shown text.
             DiagMessage = Resources.Resources.ST5XXDiagnosisViewModel_DiagMessage;
-            // int.Parse throws if T365 is null or not an integer, for example before
-            // LoadDiagnosisAsync has filled it.
-            if (int.Parse(T365) < 1000)
+            // T365 may be null or not an integer, for example before
+            // LoadDiagnosisAsync has filled it; the check is skipped then.
+            if (!int.TryParse(T365, out int t365Value)) return;
+            if (t365Value < 1000)
             {
                 DiagMessage = CleanMessage;
                 PleaseClean = true;
