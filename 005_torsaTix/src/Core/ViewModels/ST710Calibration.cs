@@ -9,6 +9,7 @@ using System.Runtime;
 using MvvmCross.ViewModels;
 using torsaTix.Core.Resources;
 using System.Windows.Input;
+using System.Globalization;
 
 namespace torsaTix.Core.ViewModels
 {
@@ -145,9 +146,9 @@ namespace torsaTix.Core.ViewModels
                     {
                         try
                         {
-                            // Convert.ToSingle uses the current culture, so the decimal separator
-                            // depends on the phone locale.
-                            var cond = Convert.ToSingle(arg.Value);
+                            // Parsed with the invariant culture, accepting either a dot or a comma
+                            // as the decimal separator.
+                            var cond = Convert.ToSingle(arg.Value.Replace(',', '.'), CultureInfo.InvariantCulture);
                             arg.IsValid = IsCalibrationValid(cond, param);
                         }
                         catch (FormatException)
@@ -203,7 +204,7 @@ namespace torsaTix.Core.ViewModels
             {
                 // Parses the text again; it passed validation in OnTextChanged under the same
                 // culture.
-                float sample = Convert.ToSingle(result.Text);
+                float sample = Convert.ToSingle(result.Text.Replace(',', '.'), CultureInfo.InvariantCulture);
                 CalibrationResult calResult;
                 using (dialogs.Loading(Resources.Resources.ST500Calibration_Dialog_ZeroLoadingText, null, null, true, MaskType.Gradient))
                 {
