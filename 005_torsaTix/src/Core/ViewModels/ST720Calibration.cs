@@ -70,12 +70,16 @@ namespace torsaTix.Core.ViewModels
                         try
                         {
                             // Non-numeric, negative or decimal input throws FormatException or
-                            // OverflowException. Only FormatException is caught here, so "-5" or a
-                            // value above uint.MaxValue is not marked invalid by this handler.
+                            // OverflowException. Both are caught here, so "-5" or a value above
+                            // uint.MaxValue is marked invalid by this handler.
                             var cond = Convert.ToUInt32(arg.Value);
                             arg.IsValid = IsCalibrationValid(cond);
                         }
                         catch (FormatException)
+                        {
+                            arg.IsValid = false;
+                        }
+                        catch (OverflowException)
                         {
                             arg.IsValid = false;
                         }
@@ -196,9 +200,9 @@ namespace torsaTix.Core.ViewModels
                         {
                             var resultValue = Convert.ToSingle(result.Value);
                             // Newer hardware writes to register 45003. The float is truncated to
-                            // ushort, so 12.7 becomes 12. Values above 65535 do not fit in a
-                            // ushort, even though the prompt accepts up to 100000.
-                            var valueConvert = (ushort) resultValue;
+                            // uint, so 12.7 becomes 12. Values up to 100000, as the prompt
+                            // accepts, fit in a uint.
+                            var valueConvert = (uint) resultValue;
                             uint span = valueConvert;
                             await ModbusRtuMaster.WriteMultipleRegisters((ushort)45003, span);
                         }
