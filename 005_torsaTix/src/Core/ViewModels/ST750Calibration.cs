@@ -275,6 +275,8 @@ namespace torsaTix.Core.ViewModels
             // Restore reports success only on Restore_Success, not on Success.
             await dialogs.AlertAsync(result == ST750CalResult.Restore_Success ? Resources.Resources.G_Restore_Succeed : Resources.Resources.G_Restore_Failed,
                                      result == ST750CalResult.Restore_Success ? Resources.Resources.G_Restore_Succeed : Resources.Resources.G_Restore_Failed);
+            await System.Threading.Tasks.Task.Delay(4000);
+            ToggleDeviceValueReading(true);
 
 
         }
@@ -325,7 +327,7 @@ namespace torsaTix.Core.ViewModels
                 bool response = true;
                 using (dialogs.Loading(Resources.Resources.ST500Calibration_Dialog_Set20mASpanLoadingText))
                 {
-                    response = await ModbusRtuMaster.Set4To20mAValue(Convert.ToSingle(result.Value));
+                    response = ModbusRtuMaster != null ? await ModbusRtuMaster.Set4To20mAValue(Convert.ToSingle(result.Value)) : false;
                 }
                 await dialogs.AlertAsync(response ? Resources.Resources.ST500Calibration_Alert_ZeroSuccess : Resources.Resources.ST500Calibration_Alert_ZeroFail);
             }
