@@ -540,11 +540,16 @@ namespace torsaTix.Core.ViewModels
             DiagMessage = torsaTix.Core.Resources.Resources.ST5XXDiagnosisViewModel_DiagMessage;
 
             // The check uses only T365; a value under 1000 asks for cleaning and 1000 or more
-            // counts as clean, so 999 gives the clean message and 1000 does not. T365 must already
-            // hold digits from LoadDiagnosisAsync, because int.Parse throws on null or non-numeric
-            // text, and in an async void method that exception does not reach the command's
-            // caller.
-            if (int.Parse(T365) < 1000)
+            // counts as clean, so 999 gives the clean message and 1000 does not. T365 should already
+            // hold digits from LoadDiagnosisAsync; until it does, the check returns without
+            // changing the state flags.
+            int t365Value;
+            if (!int.TryParse(T365, out t365Value))
+            {
+                return;
+            }
+
+            if (t365Value < 1000)
             {
                 DiagMessage = cleanMessage;
                 PleaseClean = true;
