@@ -1042,9 +1042,9 @@ namespace torsaTix.Core.ViewModels
                     if (ProductId == (ProductID)0xD1D3)
                         input /= 1000;
 
-                    // Unlike the other handlers, this one does not check ModbusRtuMaster for null
-                    // first.
-                    result = await ModbusRtuMaster.DOSet4To20mAValue(input);
+                    // Like the other handlers, this one checks ModbusRtuMaster for null first.
+                    ST772ModbusBleMaster mbusMaster = ModbusRtuMaster;
+                    result = mbusMaster != null && await mbusMaster.DOSet4To20mAValue(input);
                 }
                 await dialogs.AlertAsync(result ? Resources.Resources.ST500Calibration_Alert_ZeroSuccess : Resources.Resources.ST500Calibration_Alert_ZeroFail);
             }
