@@ -628,7 +628,7 @@ namespace torsaTix.Core.ViewModels
         {
             // The first block holds 10 floats (44009 - 44000 + 1 = 10), which fill RTDA through
             // Humi in order. Adding a field here means changing num, not only the index.
-            const ushort start = 44009;
+            const ushort start = 44000;
             const ushort num = 44009 - 44000 + 1;
             float[] floats = await ModbusRtuMaster.ReadMultipleFloats(start, num);
             RTDA = floats[0].ToString("F3");
@@ -729,7 +729,7 @@ namespace torsaTix.Core.ViewModels
                                     short value = Convert.ToInt16(arg.Value);
                                     arg.IsValid = isValid(value);
                                 }
-                                catch (FormatException)
+                                catch (Exception ex) when (ex is FormatException || ex is OverflowException)
                                 {
                                     arg.IsValid = false;
                                 }
