@@ -177,12 +177,10 @@ namespace torsaTix.Core.ViewModels
                         this.DatalogNum = FileInfo.FileNumber;
                 }
 
-                if(FileInfo != null)
-                    FileName = await SpModbusRtuSfcMaster.ReadDatalogFileNames(FileInfo);
+                FileName = FileInfo != null ? await SpModbusRtuSfcMaster.ReadDatalogFileNames(FileInfo) : null;
             }
 
-            // If FileName is still set from an earlier read and this read failed, the old names
-            // are listed again.
+            // If this read failed, FileName is null and no names are listed.
             if(FileName != null)
             {
                 for (int i = 0; i < FileName.FileNames.Count; i++)
@@ -253,8 +251,10 @@ namespace torsaTix.Core.ViewModels
         {
             IMvxNavigationService service = Mvx.Resolve<IMvxNavigationService>();
 
-            // FileInfo must have been read first (by StartTab or ReadFileList); otherwise this
-            // throws on null.
+            // FileInfo must have been read first (by StartTab or ReadFileList); otherwise nothing
+            // is opened.
+            if (this.FileInfo == null)
+                return;
             this.SpDatalogFileXFViewModel.FileNameLength = this.FileInfo.NameLength;
             this.SpDatalogFileXFViewModel.LogFileName = fileName;
             // Records from the previously opened file are cleared before navigating, so the page
@@ -274,9 +274,9 @@ namespace torsaTix.Core.ViewModels
             {
                 LogFileName temp = fileName;
                 // LogFileName is a class, so temp and fileName are the same object; the count read
-                // here is the value formatted on the next line. This needs a device and FileInfo,
-                // with no simulator fallback.
-                temp.LogCount = await SpModbusRtuSfcMaster.ReadDatalogFileLogCount(fileName.FileName, FileInfo.NameLength);
+                // here is the value formatted below. Without a device the count is left as it is.
+                if (SpModbusRtuSfcMaster != null)
+                    temp.LogCount = await SpModbusRtuSfcMaster.ReadDatalogFileLogCount(fileName.FileName, FileInfo.NameLength);
                 fileName.LogCountString = fileName.LogCount.ToString();
                 // Files are read one after another, and records append to the single
                 // DatalogRecordList that was cleared above.
@@ -286,10 +286,11 @@ namespace torsaTix.Core.ViewModels
 
         public async Task DeleteLogFile(LogFileName fileName)
         {
-            // The entry leaves the list before the device delete runs, so it disappears even if
-            // the delete fails.
+            // The entry leaves the list after the device delete runs, so it stays if the delete
+            // throws.
+            if (SpModbusRtuSfcMaster != null)
+                await SpModbusRtuSfcMaster.DeleteFile(fileName.FileName);
             LogFileNameList.Remove(fileName);
-            await SpModbusRtuSfcMaster.DeleteFile(fileName.FileName);
         }
     }
 }
