@@ -58,13 +58,13 @@ namespace torsaTix.Core.ViewModels
                 UploadService service = new UploadService();
                 try
                 {
-                    // Upload errors and cancellation are swallowed; response then stays empty and
-                    // the user sees an empty alert.
+                    // On upload errors and cancellation the exception message becomes the response
+                    // shown to the user.
                     response = await service.UploadJson(data, cancel.Token, probe.Id.ToText(), CloudSettings.ProbeDiagnosisUrl);
                 }
                 catch (Exception e)
                 {
-
+                    response = e.Message;
                 }
             }
 
