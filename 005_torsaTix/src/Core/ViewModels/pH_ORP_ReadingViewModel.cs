@@ -534,11 +534,15 @@ namespace torsaTix.Core.ViewModels
                         try
                         {
                             // Convert.ToInt16 throws OverflowException for values outside the
-                            // short range. Only FormatException is caught here.
+                            // short range. Both FormatException and OverflowException are caught here.
                             var serial = Convert.ToInt16(arg.Value);
                             arg.IsValid = IsOrpCalibrationValid(serial);
                         }
                         catch (FormatException)
+                        {
+                            arg.IsValid = false;
+                        }
+                        catch (OverflowException)
                         {
                             arg.IsValid = false;
                         }
@@ -646,7 +650,7 @@ namespace torsaTix.Core.ViewModels
                 // ResetState also resets Running without raising a change, and MeasurepH then sets
                 // it to true.
                 ResetState();
-                await MeasurepH();
+                _ = MeasurepH();
 
             }
         }
