@@ -138,6 +138,8 @@ namespace torsaTix.Shared.ViewModels
         protected override async Task ShowInitialViewModels()
         {
             await base.ShowInitialViewModels();
+            if (ProbeSetting != null)
+                await _navigationService.Navigate(ProbeSetting);
             if (Reading != null)
                 await _navigationService.Navigate(Reading);
 			if (Setting != null)
