@@ -675,15 +675,18 @@ namespace torsaTix.Shared.ViewModels.Level
                 }
                 AutoScaleChart(CorrAxis, cr.Reading, ref MaxCorr, 100f);
                 // Each series is capped at 10000 points by dropping the oldest before adding.
-                if (CorrReadings.Count >= 10000)
+                lock (ChartModel.SyncRoot)
                 {
-                    CorrReadings.RemoveAt(0);
-                }
-                // Timestamps from year 2000 or earlier are not plotted, though the axis is still
-                // rescaled.
-                if (time.Year > 2000)
-                {
-                    CorrReadings.Add(new ReadingPoint() { Time = time, ValueUnit = new ValueUnit() { Value = cr.Reading } });
+                    if (CorrReadings.Count >= 10000)
+                    {
+                        CorrReadings.RemoveAt(0);
+                    }
+                    // Timestamps from year 2000 or earlier are not plotted, though the axis is still
+                    // rescaled.
+                    if (time.Year > 2000)
+                    {
+                        CorrReadings.Add(new ReadingPoint() { Time = time, ValueUnit = new ValueUnit() { Value = cr.Reading } });
+                    }
                 }
                 // The plot is redrawn on the main thread because UpdateAction can run on the
                 // beacon or polling thread.
@@ -700,13 +703,16 @@ namespace torsaTix.Shared.ViewModels.Level
                     time = DateTime.Now;
                 }
                 AutoScaleChart(PitAxis, cr.Pitting, ref MaxPit, 200f);
-                if (PitReadings.Count >= 10000)
+                lock (ChartModel.SyncRoot)
                 {
-                    PitReadings.RemoveAt(0);
-                }
-                if (time.Year > 2000)
-                {
-                    PitReadings.Add(new ReadingPoint() { Time = time, ValueUnit = new ValueUnit() { Value = cr.Pitting } });
+                    if (PitReadings.Count >= 10000)
+                    {
+                        PitReadings.RemoveAt(0);
+                    }
+                    if (time.Year > 2000)
+                    {
+                        PitReadings.Add(new ReadingPoint() { Time = time, ValueUnit = new ValueUnit() { Value = cr.Pitting } });
+                    }
                 }
                 MvvmCross.Mvx.Resolve<IMvxMainThreadDispatcher>().RequestMainThreadAction(() => ChartModel.InvalidatePlot(true));
             }
@@ -802,7 +808,7 @@ namespace torsaTix.Shared.ViewModels.Level
                     // Waits SampleInterval minutes between rows, e.g. 3 gives 180000 ms.
                     // Cancelling the token makes the delay throw; the catch below swallows that,
                     // and the next loop pass sees the cancellation and returns. Any other failure
-                    // is logged and retried after no delay, so the loop only ends through the
+                    // is logged and retried after the same delay, so the loop only ends through the
                     // token.
                     await Task.Delay(SampleInterval * 60 * 1000, token);
                 }
@@ -811,6 +817,7 @@ namespace torsaTix.Shared.ViewModels.Level
                 catch (Exception x)
                 {
                     Console.WriteLine(x);
+                    await Task.Delay(SampleInterval * 60 * 1000, token).ContinueWith(_ => { });
                 }
             }
         }
