@@ -67,15 +67,15 @@ namespace torsaTix.Shared.ViewModels.Level
                 var item = new Lsp100BeaconData(update);
                 MessageBus.Current.SendMessage(item);
                 // Level products report in millimetres; the value goes to inches and then to the
-                // current unit.
-                level = MetricUnit.FromInches(Metrics.Mm2Inch(item.Level));
+                // unit carried in the packet.
+                level = item.Unit.FromInches(Metrics.Mm2Inch(item.Level));
                 ls = item;
             }
             else
             {
                 var item = new LevelBeaconData(update);
                 MessageBus.Current.SendMessage(item);
-                level = MetricUnit.FromInches(Metrics.Mm2Inch(item.Distance));
+                level = item.Unit.FromInches(Metrics.Mm2Inch(item.Distance));
                 ls = item;
             }
             // The unit carried in the packet becomes the selected unit, which raises MetricUnit
