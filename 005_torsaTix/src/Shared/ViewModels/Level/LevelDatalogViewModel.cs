@@ -206,7 +206,7 @@ namespace torsaTix.Shared.ViewModels.Level
                             // Mm2Inch, then the value goes to the selected length unit, so 1.5 m
                             // becomes 1500 mm, then about 59.06 in.
                             reading = Metrics.Mm2Inch(log.Level * 1000);
-                            reading = UnitViewModel.MetricUnit.FromInches(reading);
+                            var lengthReading = UnitViewModel.MetricUnit.FromInches(reading);
                             var volumeReading = Metrics.M3Gallon(log.Volume);
                             volumeReading = UnitViewModel.MetricUnit.FromGallons(volumeReading);
 
@@ -214,7 +214,7 @@ namespace torsaTix.Shared.ViewModels.Level
                             {
                                 Index = (int)msg.LogMeasure.Index,
                                 DateTimeString = time.ToString("MM/dd/yyyy HH:mm"),
-                                Distance = reading.ToString($"F{UnitViewModel.MetricUnit.LengthDecimal()}"),
+                                Distance = lengthReading.ToString($"F{UnitViewModel.MetricUnit.LengthDecimal()}"),
                                 Remaining = volumeReading.ToString($"F{UnitViewModel.MetricUnit.VolumeDecimal()}"),
                             });
                         }
@@ -226,7 +226,7 @@ namespace torsaTix.Shared.ViewModels.Level
                             // MeasureResult is divided by 1000 before Mm2Inch, so it is taken to
                             // be in thousandths of a millimetre.
                             reading = Metrics.Mm2Inch((float)log.MeasureResult / 1000);
-                            reading = UnitViewModel.MetricUnit.FromInches(reading);
+                            var lengthReading = UnitViewModel.MetricUnit.FromInches(reading);
                             // Remaining volume is (BucketMaxHeight - distance in mm) / 1000 metres
                             // times SectionArea, converted from cubic metres to gallons and then
                             // to the selected volume unit. With height 2000, distance 500 mm and
@@ -238,7 +238,7 @@ namespace torsaTix.Shared.ViewModels.Level
                             {
                                 Index = (int)msg.LogMeasure.Index,
                                 DateTimeString = time.ToString("MM/dd/yyyy HH:mm"),
-                                Distance = reading.ToString($"F{UnitViewModel.MetricUnit.LengthDecimal()}"),
+                                Distance = lengthReading.ToString($"F{UnitViewModel.MetricUnit.LengthDecimal()}"),
                                 Battery = (log.Battery / 10f).ToString("F1"),
                                 Remaining = volumeReading.ToString($"F{UnitViewModel.MetricUnit.VolumeDecimal()}"),
                             });
@@ -246,8 +246,8 @@ namespace torsaTix.Shared.ViewModels.Level
                     }
                 }
 
-                // The chart reading is converted with FromInches again inside UpdateAction, so the
-                // value passed here goes through the unit conversion twice. This line is the
+                // The chart reading is passed in inches and converted with FromInches inside
+                // UpdateAction. This line is the
                 // single place where every record, of any product type, reaches the chart.
                 UpdateAction(new ProbeReading(ProductId, reading), time);
             });
@@ -1053,9 +1053,19 @@ namespace torsaTix.Shared.ViewModels.Level
              });
         }
 
+        private static string CsvField(object value)
+        {
+            var text = Convert.ToString(value) ?? "";
+            if (text.IndexOfAny(new[] { ',', '"', '\n', '\r' }) < 0)
+            {
+                return text;
+            }
+            return "\"" + text.Replace("\"", "\"\"") + "\"";
+        }
+
         /// <summary>
-        /// Fields are joined with commas and not quoted, so a value containing a comma or a decimal
-        /// comma shifts the columns.
+        /// Fields are joined with commas, and record values containing a comma or a decimal
+        /// comma are quoted so they keep their column.
         /// </summary>
         public string GetCsvString()
         {
@@ -1095,30 +1105,30 @@ namespace torsaTix.Shared.ViewModels.Level
                 {
                     if (item is LevelLogItemViewModel lamItem)
                     {
-                        result += lamItem.Distance + ",";
-                        result += lamItem.Remaining + ",";
+                        result += CsvField(lamItem.Distance) + ",";
+                        result += CsvField(lamItem.Remaining) + ",";
                     }
                 }
                 if (ProductId.IsSubmersibleLevelSensor())
                 {
                     if (item is LevelLogItemViewModel lamItem)
                     {
-                        result += lamItem.Distance + ",";
-                        result += lamItem.Remaining + ",";
+                        result += CsvField(lamItem.Distance) + ",";
+                        result += CsvField(lamItem.Remaining) + ",";
                     }
                 }
                 else if (ProductId.IsCorrosion())
                 {
                     if (item is CorrosionLogItemViewModel corrosionItem)
                     {
-                        result += corrosionItem.Corrosion + ",";
-                        result += corrosionItem.Pitting + ",";
-                        result += corrosionItem.Temperature + ",";
+                        result += CsvField(corrosionItem.Corrosion) + ",";
+                        result += CsvField(corrosionItem.Pitting) + ",";
+                        result += CsvField(corrosionItem.Temperature) + ",";
                     }
                 }
                 // Every row and every header ends with a trailing comma, which gives an empty last
                 // column.
-                result += item.Battery + ",";
+                result += CsvField(item.Battery) + ",";
                 result += "\n";
             }            
             return result;
