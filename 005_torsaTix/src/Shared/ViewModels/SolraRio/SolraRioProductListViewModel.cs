@@ -172,6 +172,7 @@ namespace torsaTix.Shared.ViewModels.SolraRio
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
+                progressViewModel.PercentComplete = 99;
             }
         }
 
