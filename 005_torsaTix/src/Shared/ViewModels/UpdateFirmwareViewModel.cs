@@ -198,6 +198,10 @@ namespace torsaTix.Shared.ViewModels
                 {
                     using (var httpResponse = await this._httpClient.SendAsync(httpRequestMessage, token).ConfigureAwait(false))
                     {
+                        if (!httpResponse.IsSuccessStatusCode)
+                        {
+                            return null;
+                        }
                         if (typeof(TReturn) == typeof(String))
                         {
                             string returnValue;
