@@ -45,7 +45,7 @@ namespace torsaTix.Modbus.Boot
             {
                 elements.Add(0x00);
             }
-            byte[] tempTxBuffer = elements.ToArray();
+            byte[] tempTxBuffer = elements.GetRange(0, 128).ToArray();
             // 数据区域校验
             short result = ComputeCRC(tempTxBuffer);
             binBytes[0] = (byte)(result >> 8);
@@ -213,8 +213,8 @@ namespace torsaTix.Modbus.Boot
             byte[] eotBuffer = { EOT };
             byte[] rxBuffer = await StreamResource.WriteReadAsync(eotBuffer, 2, 0x00);
             // The reply to EOT must be ACK (or 0x83) followed by 'C', the request for the end
-            // block. rxBuffer is not checked for null.
-            return rxBuffer.Length == 2 && (rxBuffer[0] == ACK || rxBuffer[0] == 0x83) && rxBuffer[1] == C;
+            // block. A missing reply returns false.
+            return rxBuffer != null && rxBuffer.Length == 2 && (rxBuffer[0] == ACK || rxBuffer[0] == 0x83) && rxBuffer[1] == C;
         }
 
 
