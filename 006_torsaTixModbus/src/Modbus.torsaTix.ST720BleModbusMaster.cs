@@ -194,7 +194,7 @@ namespace torsaTix.Modbus
             {
                 Slope = ModbusUtility.GetSingle(K_b_response[1], K_b_response[0]),
                 measureRange = ModbusUtility.GetSingle(measureRange_response[1], measureRange_response[0]),
-                calibValue = ModbusUtility.GetSingle(K_b_response[7], K_b_response[8]),
+                calibValue = ModbusUtility.GetSingle(K_b_response[8], K_b_response[7]),
                 Vi = ModbusUtility.GetSingle(resistance_response[1], resistance_response[0]),
                 Vv = ModbusUtility.GetSingle(resistance_response[3], resistance_response[2]),
                 Rg = resistance_response[4],
