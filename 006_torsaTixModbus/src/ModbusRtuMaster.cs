@@ -186,12 +186,12 @@ namespace torsaTix.Modbus
         {
             ResetHeartBeat();
 
-            // Only the first three floats are packed, so an array shorter than 3 throws; longer
-            // arrays leave the extra register pairs at zero.
+            // Each float is packed into its own register pair, in array order.
             ushort[] u16 = new ushort[2 * floats.Length];
-            SetSingle(u16, 0, floats[0]);
-            SetSingle(u16, 2, floats[1]);
-            SetSingle(u16, 4, floats[2]);
+            for (int i = 0; i < floats.Length; i++)
+            {
+                SetSingle(u16, i * 2, floats[i]);
+            }
             return WriteMultipleRegisters(SlaveAddress, startAddress, u16);
         }
 
