@@ -205,11 +205,12 @@ namespace torsaTix.Modbus
             catch (Exception ex)
             {
                 LogUtil.Info(ex.ToString());
+                return CalibrationResult.Fail();
             }
             
             
-            // Only a timeout stops calibration here. Any other exception while writing the
-            // concentration is logged, and the calibration command is still sent.
+            // A timeout stops calibration here. Any other exception while writing the
+            // concentration is logged and also stops calibration before the command is sent.
             if(timedout){
                 return CalibrationResult.Fail();
             }
