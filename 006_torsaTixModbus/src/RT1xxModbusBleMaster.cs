@@ -376,8 +376,8 @@ namespace torsaTix.Modbus
 
         /// <summary>
         /// The name is packed into 4 registers, so it must fit in 8 ASCII bytes. Non-ASCII
-        /// characters are encoded as '?'. An odd final byte is dropped, because only whole byte
-        /// pairs are copied. Unused registers stay zero.
+        /// characters are encoded as '?'. An odd final byte is paired with a zero byte, so it is
+        /// copied too. Unused registers stay zero.
         /// </summary>
         public async Task<RT1xxCalResult> AddCustomFluid(string name)
         {
@@ -386,6 +386,10 @@ namespace torsaTix.Modbus
             {
                 ushort[] data = new ushort[4];
                 byte[] nameBytes = ASCIIEncoding.ASCII.GetBytes(name);
+                if (nameBytes.Length % 2 != 0)
+                {
+                    Array.Resize(ref nameBytes, nameBytes.Length + 1);
+                }
                 for (int i = 0; i < nameBytes.Length / 2; i++)
                 {
                     // BitConverter uses the platform byte order. On little-endian devices the
