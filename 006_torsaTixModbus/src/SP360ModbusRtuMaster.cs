@@ -124,6 +124,7 @@ namespace torsaTix.Modbus
             try
             {
                 await base.WriteMultipleRegisters(this.SlaveAddress, startAddress, regByte);
+                await base.WriteMultipleRegisters(this.SlaveAddress, SP360FlcnParameter.RegCalSolutionAddr, new ushort[] { (ushort)parameter.CalSolution });
                 res = true;
             }
             catch (TaskCanceledException)
