@@ -272,7 +272,7 @@ namespace torsaTix.Modbus
         }
 
         /// <summary>
-        /// Every exception is swallowed, so the caller cannot tell whether the unit was changed.
+        /// Every exception is logged and passed on, so the caller can tell whether the unit was changed.
         /// </summary>
         public async Task SetTemperatureUnit(ushort unit)
         {
@@ -280,8 +280,11 @@ namespace torsaTix.Modbus
             {
                 await WriteSingleRegister(SlaveAddress, 43078, unit);
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                LogUtil.Info(ex.ToString());
+                throw;
+            }
         }
         public async Task<Boolean> Sp400EnableLog(ushort LogFlag)
         {

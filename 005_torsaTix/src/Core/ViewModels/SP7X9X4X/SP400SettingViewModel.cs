@@ -437,8 +437,15 @@ namespace torsaTix.Core.ViewModels.SP7X9X4X
                 var success = false;
                 using (var progress = dlg.Loading(Resources.Resources.SP400SettingViewModel_Dialog_SetTempUnitLoadingText))
                 {
-                    await SetTemperatureUnitTaskCore(progress);
-                    success = (progress.PercentComplete <= 100);
+                    try
+                    {
+                        await SetTemperatureUnitTaskCore(progress);
+                        success = (progress.PercentComplete <= 100);
+                    }
+                    catch (Exception)
+                    {
+                        // The master has logged the failed write; success stays false.
+                    }
                 }
 
                 await UserDialog.ShowResult(success, Resources.Resources.SP400SettingViewModel_Dialog_SetTempUnitResultText);
