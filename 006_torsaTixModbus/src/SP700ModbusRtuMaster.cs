@@ -2772,6 +2772,7 @@ namespace torsaTix.Modbus
             var res = false;
 
             ushort addr = SP200ColorMethodReg;
+            var allWritten = true;
             ushort num = SP200ColorMethodRegNum;
 
             for (int i = 0; i < parameter.Length; i++)
@@ -2793,11 +2794,12 @@ namespace torsaTix.Modbus
                 catch (TaskCanceledException)
                 { }
                 catch (Exception) { }
+                allWritten &= res;
                 // The address always moves forward, even after a failed write. The return value
-                // shows only whether the last record was written.
+                // is true only if every record was written.
                 addr += num;
             }
-            return res;
+            return res && allWritten;
         }
 
         // for SP200
