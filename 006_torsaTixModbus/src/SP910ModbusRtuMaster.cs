@@ -765,7 +765,7 @@ namespace torsaTix.Modbus
         public async Task<ushort[]> ColorimetryGetDefaultMethod2Num()
         {
             //方法2 个数占用一个寄存器单位
-            ushort reg = Sp910ColorimetryMethod2Reg;
+            ushort reg = Sp910ColorimetryMethod2NumReg;
             try
             {
                 ushort res = await ReadSingleRegister(reg);
@@ -1395,11 +1395,11 @@ namespace torsaTix.Modbus
             registers[35] = (ushort) ((calLimitBytes_1[1] << 8) + calLimitBytes_1[0]);
             registers[36] = (ushort) ((calLimitBytes_1[3] << 8) + calLimitBytes_1[2]);
 
-            var calLimitBytes_2 = BitConverter.GetBytes(method.CalLimit_1);
+            var calLimitBytes_2 = BitConverter.GetBytes(method.CalLimit_2);
             registers[37] = (ushort) ((calLimitBytes_2[1] << 8) + calLimitBytes_2[0]);
             registers[38] = (ushort) ((calLimitBytes_2[3] << 8) + calLimitBytes_2[2]);
 
-            var calLimitBytes_3 = BitConverter.GetBytes(method.CalLimit_1);
+            var calLimitBytes_3 = BitConverter.GetBytes(method.CalLimit_3);
             registers[39] = (ushort) ((calLimitBytes_3[1] << 8) + calLimitBytes_3[0]);
             registers[40] = (ushort) ((calLimitBytes_3[3] << 8) + calLimitBytes_3[2]);
 
@@ -1827,7 +1827,7 @@ namespace torsaTix.Modbus
         /// <summary>
         /// Reads the scan data in chunks of at most 50 registers. 1296 registers take 25 full reads
         /// plus a final read of 46. A chunk is added, and count advanced, only when the read
-        /// returns data. A cancelled read retries the same chunk.
+        /// returns data. A failed, short or cancelled read stops the loop.
         /// </summary>
         public async Task<ushort[]> SP308ReadData()
         {
@@ -1851,12 +1851,12 @@ namespace torsaTix.Modbus
 
                 try
                 {
-                    // The address is recomputed from the running count on every pass, so a retried
-                    // chunk reads the same addresses again.
+                    // The address is recomputed from the running count on every pass, so each
+                    // chunk reads the addresses after those already collected.
                     reg = (ushort) (SP308DataReg + count);
                     var registers =
                         await ReadHoldingRegistersAsync(SlaveAddress, reg, PackNum);
-                    if (registers != null)
+                    if (registers != null && registers.Length >= PackNum)
                     {
                         for (int i = 0; i < PackNum; i++)
                         {
@@ -1865,14 +1865,19 @@ namespace torsaTix.Modbus
 
                         count += PackNum;
                     }
+                    else
+                    {
+                        break;
+                    }
                 }
                 catch (TaskCanceledException)
                 {
-                    continue;
+                    break;
                 }
                 catch (Exception ex)
                 {
                     LogUtil.Info(ex.ToString());
+                    break;
                 }
             }
 
