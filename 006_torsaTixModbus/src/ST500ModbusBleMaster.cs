@@ -200,6 +200,7 @@ namespace torsaTix.Modbus
             catch (Exception e)
             {
                 LogUtil.Info(e.ToString());
+                return CalibrationResult.Fail();
             }
 
             if (timedout) return CalibrationResult.Fail();
