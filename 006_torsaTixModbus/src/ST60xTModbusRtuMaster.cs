@@ -57,6 +57,10 @@ namespace torsaTix.Modbus
 				// Command 3 on register 43005 starts zero calibration; the result code is then
 				// read back from 48025.
 				await this.WriteMultipleRegisters(43005, 3);
+				await Task.Delay(100);
+				// The longer wait gives the probe time to finish calibrating before the result
+				// register is polled.
+				await Task.Delay(1000);
 				ushort[] res = await this.ReadMultipleRegisters(48025, 1);
 				// Any exception leaves the result as Fail and is only logged.
 				ret = (ST60xTCalResult)res[0];
