@@ -1027,9 +1027,8 @@ namespace torsaTix.Modbus.SubFuncCode
                     {
                         await Task.Delay(1000);
                         Count++;
-                        // Count stops the loop at 10, so this check for more than 10 never fires.
-                        // Exhausting the polls falls through to the final "success!".
-                        if (Count > 10)
+                        // The tenth busy poll ends the loop and reports failure.
+                        if (Count >= 10)
                         {
                             return "failed!";
                         }
@@ -1396,7 +1395,7 @@ namespace torsaTix.Modbus.SubFuncCode
                         }
                         else
                         {
-                            // An unexpected result code leaves the loop and returns "Success!".
+                            // An unexpected result code leaves the loop and reports failure.
                             break;
                         }
                     }
@@ -1417,7 +1416,7 @@ namespace torsaTix.Modbus.SubFuncCode
                 LogUtil.Info(e);
                 return "failed";
             }
-            return "Success!";
+            return "failed!";
         }
 
         public async Task<ushort[]> FlcnReadValue()
@@ -1700,7 +1699,7 @@ namespace torsaTix.Modbus.SubFuncCode
                         }
                         else
                         {
-                            // An unexpected code ends polling and reports "Success!".
+                            // An unexpected code ends polling and reports failure.
                             break;
                         }
                     }
@@ -1721,7 +1720,7 @@ namespace torsaTix.Modbus.SubFuncCode
                 LogUtil.Info(e);
                 return "failed";
             }
-            return "Success!";
+            return "failed!";
         }
 
         public async Task<ushort[]> TurbidityReadValue()
