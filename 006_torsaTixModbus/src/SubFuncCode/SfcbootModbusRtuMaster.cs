@@ -79,7 +79,7 @@ namespace torsaTix.Modbus.SubFuncCode
                 if (sex.SlaveExceptionCode == 1)
                     return true;
                 else
-                    return true;
+                    return false;
             }
             catch (Exception ex)
             {
