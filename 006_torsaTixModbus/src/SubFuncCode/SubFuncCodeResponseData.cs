@@ -55,16 +55,15 @@ namespace torsaTix.Modbus.SubFuncCode
             System.UInt16 recordNo = BitConverter.ToUInt16(DataBytes, 0);
             int dataLen = this.DataBytes.Length;
 
-            // Counts whole 16-bit words. An odd trailing byte is ignored, and the count is capped
-            // at record.Data's length.
-            dataLen = (int)Math.Floor(dataLen *1.0  / 2.0);
+            // Counts whole 16-bit words after the first two bytes. An odd trailing byte is ignored,
+            // and the count is capped at record.Data's length.
+            dataLen = (int)Math.Floor((dataLen - 2) *1.0  / 2.0);
 
 
             if (dataLen > record.Data.Length)
                 dataLen = record.Data.Length;
 
-            // Words are read from offset 2, so the last word reads 2 bytes past the computed
-            // range. When there is no cap, a full-length buffer throws.
+            // Words are read from offset 2, so the word count above excludes the first two bytes.
             for (int i = 0; i < dataLen; i++)
                 record.Data[i] = BitConverter.ToUInt16(this.DataBytes, 2 * i + 2);
 
@@ -101,7 +100,7 @@ namespace torsaTix.Modbus.SubFuncCode
                     break;
                 // PTSA/Polymer Calibration
                 case LogRecordType.PtsaM2024PolymerCalibration:
-                    record.SP710PtsaCalib.Parse(record.Data);
+                    record.SP380PPPolymerCalib.Parse(record.Data);
                     // The calibration cases append to LogContent (+=), while the measure cases
                     // replace it.
                     record.LogContent += record.SP380PPPolymerCalib.GetCalibInfo();
@@ -286,9 +285,8 @@ namespace torsaTix.Modbus.SubFuncCode
                     }
                     else
                     {
-                        // This divides by the same float it scales (offset 25), so the result is
-                        // always 1000 unless val is 0.
-                        val = (float) (val * 1000.0 / BitConverter.ToSingle(this.DataBytes, 25));
+                        // Scaled to ug/L by 1000 divided by the product factor at offset 49.
+                        val = (float) (val * 1000.0 / BitConverter.ToSingle(this.DataBytes, 49));
                         units = UnitType.UGL;
                         deciDigits = 2;
                     }
