@@ -105,12 +105,16 @@ namespace torsaTix.Model
     public class LevelSensor
     {
         /// <summary>
-        /// Decrypt returns null for input that is not 22 bytes, and that null is passed on to the
-        /// constructor.
+        /// Decrypt returns null for input that is not 22 bytes, and in that case null is
+        /// returned.
         /// </summary>
         public static LevelBeaconData GetBeaconData(byte[] encrypt)
         {
             var data = BeaconData.DecryptBeaconData(encrypt);
+            if (data == null)
+            {
+                return null;
+            }
             return new LevelBeaconData(data);
         }
     }
