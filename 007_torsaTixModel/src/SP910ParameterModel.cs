@@ -1001,6 +1001,7 @@ namespace torsaTix.Model
                 {
                     tempArrayMethod[j] = response[i * 41 + j];
                 }
+                if (ColorMethod[i] == null) ColorMethod[i] = new SP910Method();
                 ColorMethod[i].Parse(tempArrayMethod);
             }
 
@@ -1013,6 +1014,7 @@ namespace torsaTix.Model
                     // 1927.
                     tempArrayMethodMix[j] = response[47 * 41 + i * 2 + j];
                 }
+                if (LedAutoCurrent[i] == null) LedAutoCurrent[i] = new SP910MinMax();
                 LedAutoCurrent[i].Parse(tempArrayMethodMix);
             }
 
@@ -1075,6 +1077,7 @@ namespace torsaTix.Model
                     // registers.
                     tempArrayMethod[j] = response[1 + i * 41 + j];
                 }
+                if (ColorMethod[i] == null) ColorMethod[i] = new SP910Method();
                 ColorMethod[i].Parse(tempArrayMethod);
             }
         }
