@@ -277,8 +277,13 @@ namespace torsaTix.PC.ViewModels
         {
             global::torsaTix.Model.BTA100 btleDevice = new global::torsaTix.Model.BTA100();
 
-            // ConvertStringToChar is called with the property's own length, so a null property
-            // throws here before anything is sent.
+            // ConvertStringToChar is called with the property's own length, so nothing is sent
+            // while any text property is still null.
+            if (this.BTLEMac == null || this.BTLEVersion == null || this.DeviceMac == null || this.DeviceName == null)
+            {
+                Message += Environment.NewLine + "Set device parameterfailed! Read device parameter first.";
+                return;
+            }
             char[] chars = ModbusUtility.ConvertStringToChar(this.BTLEMac, this.BTLEMac.Length);
             // The copy stops at the shorter of the model's fixed array and the text, so longer
             // input is cut silently and shorter input leaves the remaining model slots at their
