@@ -198,7 +198,7 @@ namespace torsaTix.PC.ViewModels
 
         public void DisConnectBle()
         {
-            bleCore.Dispose();
+            bleCore?.Dispose();
 
         }
 
