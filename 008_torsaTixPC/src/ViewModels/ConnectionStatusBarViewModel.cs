@@ -146,6 +146,15 @@ namespace torsaTix.PC.ViewModels
                             MessageBoxImage.Error,
                             MessageBoxResult.OK);
                         break;
+                    case int _ when !(result.ResultObject is bool configured && configured):
+                        dialogServide.ShowMessageBox(
+                            _mainVm,
+                            GetString("G_BluetoothAdapter_device_not_find"),
+                            GetString("G_BluetoothAdapter"),
+                            MessageBoxButton.OK,
+                            MessageBoxImage.Error,
+                            MessageBoxResult.OK);
+                        break;
                     default:
                         dialogServide.ShowMessageBox(
                             _mainVm,
@@ -224,7 +233,7 @@ namespace torsaTix.PC.ViewModels
             // Bounded to 10 seconds, so a silent adapter cannot hold the dialog open forever.
             var resetToFactoryResult = await TaskWhenAllTimeout.WhenAll(hsart, TimeSpan.FromSeconds(10));
             viewModel.PercentComplete = 60;
-            // Only the first reset result is kept as ResultObject. Results from the other adapters
+            // Only the first reset result is used for ResultObject. Results from the other adapters
             // are ignored.
             foreach (var b in resetToFactoryResult)
             {
@@ -240,9 +249,10 @@ namespace torsaTix.PC.ViewModels
                 hsart.Add(adapter.SetBleModeAsync());
             }
             viewModel.PercentComplete = 90;
-            // The result of the BLE-mode step is not checked. The adapters are closed afterwards
-            // whatever it returned.
-            await TaskWhenAllTimeout.WhenAll(hsart, TimeSpan.FromSeconds(10));
+            // Every serial port that opened is in adapters, so one adapter taking BLE mode is
+            // enough. The adapters are closed afterwards whatever it returned.
+            var bleModeResult = await TaskWhenAllTimeout.WhenAll(hsart, TimeSpan.FromSeconds(10));
+            result = result && bleModeResult.Any(b => b);
             viewModel.PercentComplete = 100;
 
             viewModel.ResultObject = result;
@@ -494,8 +504,12 @@ namespace torsaTix.PC.ViewModels
 
             viewModel.ResultObject = mldpMacs;
             // Picks the adapter that produced the results by the port of the first entry. Every
-            // entry in one array is assumed to share that port. The other adapters stay open.
+            // entry in one array is assumed to share that port. The other adapters are closed.
             _rn4020Adapter = adapters.First(adapter => adapter.PortName == mldpMacs[0].PortName);
+            foreach (var other in adapters.Where(a => a != _rn4020Adapter))
+            {
+                other.Close();
+            }
         }
 
         /// <summary>
