@@ -1412,6 +1412,9 @@ namespace torsaTix.PC.ViewModels
             parameter.VGAGAIN = VGAGAIN;
 
 
+            if (_sfcMaster == null)
+                return;
+
             if (await _sfcMaster.SetParameters(parameter))
             {
                 Message += Environment.NewLine + $"Set sensor parameters success!";
@@ -1429,6 +1432,8 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public async Task SetIsTurnOffWhenFailed()
         {
+            if (_sfcMaster == null)
+                return;
             if (await _sfcMaster.SetIsTurnOffWhenFailed(IsTurnOffWhenFailed,rsv))
             {
                 Message += Environment.NewLine + $"Set turn off sensor success!";
@@ -1442,6 +1447,8 @@ namespace torsaTix.PC.ViewModels
         }
         public async Task SetUnitFlag()
         {
+            if (_sfcMaster == null)
+                return;
             // An index outside 0 to 2 leaves UnitFlag as it was, and that value is sent.
             if (UnitFlagIndex == 0)
                 UnitFlag = Unit_Flag_Inch_Gal;
@@ -1462,6 +1469,8 @@ namespace torsaTix.PC.ViewModels
 
         public async Task SetFristCalPoint()
         {
+            if (_sfcMaster == null)
+                return;
             if (await _sfcMaster.SetFirstCalPoint(FirstCalibPointLength))
             {
                 Message += Environment.NewLine + "Set first calibrate length success!";
@@ -1474,6 +1483,8 @@ namespace torsaTix.PC.ViewModels
 
         public async Task SetSecondCalPoint()
         {
+            if (_sfcMaster == null)
+                return;
             if (await _sfcMaster.SetSecondCalPoint(SecondCalibPointLength))
             {
                 Message += Environment.NewLine + "Set second calibrate length success!";
@@ -1486,6 +1497,8 @@ namespace torsaTix.PC.ViewModels
 
         public async Task SetThirdCalPoint()
         {
+            if (_sfcMaster == null)
+                return;
             if (await _sfcMaster.SetThirdCalPoint(ThirdCalibPointLength))
             {
                 Message += Environment.NewLine + "Set third calibrate length success!";
@@ -1498,6 +1511,8 @@ namespace torsaTix.PC.ViewModels
 
         public async Task GetCalRealPoint()
         {
+            if (_sfcMaster == null)
+                return;
             // The device returns the three real lengths in the order first, second, third.
             uint[] software = await _sfcMaster.GetCalRealPoint();
             if (software == null)
@@ -1518,6 +1533,8 @@ namespace torsaTix.PC.ViewModels
 
         public async Task GetMainBoardFirmVersion()
         {
+            if (_sfcMaster == null)
+                return;
             uint[] software = await _sfcMaster.GetMainBoardFirmVersion();
             if (software == null)
             {
@@ -1537,6 +1554,8 @@ namespace torsaTix.PC.ViewModels
 
         public async Task GetMainBoardHardVersion()
         {
+            if (_sfcMaster == null)
+                return;
             uint[] software = await _sfcMaster.GetMainBoardHardVersion();
             if (software == null)
             {
@@ -1557,6 +1576,8 @@ namespace torsaTix.PC.ViewModels
 
         public async Task SetMainBoardHardVersion()
         {
+            if (_sfcMaster == null)
+                return;
             // The low word goes first in the array, the reverse of the display order, so that a
             // value written and then read back lands in the same fields.
             ushort[] software = new ushort[2] { MainBoardHardVersion2, MainBoardHardVersion1 };
@@ -1573,6 +1594,8 @@ namespace torsaTix.PC.ViewModels
 
         public async Task GetMainBoardStatus()
         {
+            if (_sfcMaster == null)
+                return;
             uint[] software = await _sfcMaster.GetMainBoardStatus();
             if (software == null)
             {
@@ -1590,6 +1613,8 @@ namespace torsaTix.PC.ViewModels
 
         public async Task GetMainBoardVGA()
         {
+            if (_sfcMaster == null)
+                return;
             ushort[] software = await _sfcMaster.GetMainBoardVGA();
             if (software == null)
             {
@@ -1606,6 +1631,8 @@ namespace torsaTix.PC.ViewModels
 
         public async Task SetMainBoardVGA()
         {
+            if (_sfcMaster == null)
+                return;
             // The first word is always written as 0, and the gain goes in the second word,
             // matching the read layout.
             ushort[] software = new ushort[2] { 0, MainBoardVGA };
@@ -1622,6 +1649,8 @@ namespace torsaTix.PC.ViewModels
 
         public async Task GetMainBoardSlope1()
         {
+            if (_sfcMaster == null)
+                return;
             float[] software = await _sfcMaster.GetMainBoardSlope1();
             if (software == null)
             {
@@ -1637,6 +1666,8 @@ namespace torsaTix.PC.ViewModels
 
         public async Task SetMainBoardSlope1()
         {
+            if (_sfcMaster == null)
+                return;
             if (!await _sfcMaster.SetMainBoardSlope1(MainBoardSlope1))
             {
                 Message += Environment.NewLine + "Write main board slope1 failed!";
@@ -1649,6 +1680,8 @@ namespace torsaTix.PC.ViewModels
 
         public async Task GetMainBoardIntercept1()
         {
+            if (_sfcMaster == null)
+                return;
             float[] software = await _sfcMaster.GetMainBoardIntercept1();
             if (software == null)
             {
@@ -1664,6 +1697,8 @@ namespace torsaTix.PC.ViewModels
 
         public async Task SetMainBoardIntercept1()
         {
+            if (_sfcMaster == null)
+                return;
             if (!await _sfcMaster.SetMainBoardIntercept1(MainBoardIntercept1))
             {
                 Message += Environment.NewLine + "Write main board Intercept1 failed!";
@@ -1678,6 +1713,8 @@ namespace torsaTix.PC.ViewModels
 
         public async Task GetMainBoardSlope2()
         {
+            if (_sfcMaster == null)
+                return;
             float[] software = await _sfcMaster.GetMainBoardSlope2();
             if (software == null)
             {
@@ -1693,6 +1730,8 @@ namespace torsaTix.PC.ViewModels
 
         public async Task SetMainBoardSlope2()
         {
+            if (_sfcMaster == null)
+                return;
             if (!await _sfcMaster.SetMainBoardSlope2(MainBoardSlope2))
             {
                 Message += Environment.NewLine + "Write main board slope2 failed!";
@@ -1705,6 +1744,8 @@ namespace torsaTix.PC.ViewModels
 
         public async Task GetMainBoardIntercept2()
         {
+            if (_sfcMaster == null)
+                return;
             float[] software = await _sfcMaster.GetMainBoardIntercept2();
             if (software == null)
             {
@@ -1720,6 +1761,8 @@ namespace torsaTix.PC.ViewModels
 
         public async Task SetMainBoardIntercept2()
         {
+            if (_sfcMaster == null)
+                return;
             if (!await _sfcMaster.SetMainBoardIntercept2(MainBoardIntercept2))
             {
                 Message += Environment.NewLine + "Write main board Intercept2 failed!";
@@ -1734,6 +1777,8 @@ namespace torsaTix.PC.ViewModels
 
         public async Task GetMainBoardFilterRatio()
         {
+            if (_sfcMaster == null)
+                return;
             uint[] software = await _sfcMaster.GetMainBoardFilterRatio();
             if (software == null)
             {
@@ -1749,6 +1794,8 @@ namespace torsaTix.PC.ViewModels
 
         public async Task SetMainBoardFilterRatio()
         {
+            if (_sfcMaster == null)
+                return;
             if (!await _sfcMaster.SetMainBoardFilterRatio(MainBoardFilterRatio))
             {
                 Message += Environment.NewLine + "Write main board filter ratio failed!";
@@ -1761,6 +1808,8 @@ namespace torsaTix.PC.ViewModels
 
         public async Task LoadMainBoardFactoryPara()
         {
+            if (_sfcMaster == null)
+                return;
             if (!await _sfcMaster.LoadMainBoardFactoryPara())
             {
                 Message += Environment.NewLine + "Load Main board factory parameter failed!";
@@ -1773,6 +1822,8 @@ namespace torsaTix.PC.ViewModels
 
         public async Task SetAsMainBoardFactoryPara()
         {
+            if (_sfcMaster == null)
+                return;
             if (!await _sfcMaster.SetAsMainBoardFactoryPara())
             {
                 Message += Environment.NewLine + "Set Main board's Current parameter as factory parameter failed!";
@@ -1791,6 +1842,8 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public async Task<bool> GetVolumeListinfo()
         {
+            if (_sfcMaster == null)
+                return false;
             ushort[] dataList;
             dataList = await _sfcMaster.GetVolumeListInfo();
             if (dataList != null)
@@ -1821,6 +1874,8 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public async Task SetVolumeListEnableFlag()
         {
+            if (_sfcMaster == null)
+                return;
             string s;
             if (VolumeListEnable == VolumeEnableFlag)
             {
@@ -1891,6 +1946,8 @@ namespace torsaTix.PC.ViewModels
         /// <returns></returns>
         public async Task<bool> SetVolumeList()
         {
+            if (_sfcMaster == null)
+                return false;
             //如果列表为空，则写0个个数，避免上位机没有删除任何项但点下载也会导致写入数据错误
             if(VolumeList.Count <= 0)
             {
@@ -2025,15 +2082,15 @@ namespace torsaTix.PC.ViewModels
             if (index < 0)
             {
                 // A negative index means the new row goes after the last row.
-                index = VolumeListTable.Length - 1;
+                index = VolumeList.Count - 1;
             }
-            // An index at or beyond the table length is ignored.
-            if (VolumeListTable.Length <= index && VolumeListTable.Length != 0)
+            // An index at or beyond the list length is ignored.
+            if (VolumeList.Count <= index && VolumeList.Count != 0)
             {
                 return ;
             }
             //新建一个缓存
-            LeveleSensorVolumeListItem[] temp = new LeveleSensorVolumeListItem[VolumeListTable.Length + 1];
+            LeveleSensorVolumeListItem[] temp = new LeveleSensorVolumeListItem[VolumeList.Count + 1];
             //复制[0,index]
             for (int i = 0; i <= index; i++)
             {
@@ -2045,7 +2102,7 @@ namespace torsaTix.PC.ViewModels
             temp[index + 1] = new LeveleSensorVolumeListItem();
             temp[index + 1] = temp[index];
             //复制(index,VolumeList.Count-1]
-            for (int i = index + 1; i < VolumeListTable.Length; i++)
+            for (int i = index + 1; i < VolumeList.Count; i++)
             {
                 temp[i + 1] = new LeveleSensorVolumeListItem();
                 temp[i + 1].Height = VolumeList[i].Height;
@@ -2078,6 +2135,8 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public async Task<bool> GetMeasureInfo()
         {
+            if (_sfcMaster == null)
+                return false;
             LevelSensorMeasureInfo tempMeasureInfo;
             tempMeasureInfo = await _sfcMaster.GetMeasureInfo();
             if (tempMeasureInfo == null)
