@@ -291,7 +291,12 @@ namespace torsaTix.PC.ViewModels
 		{
 			// Only the text form of parity is copied back, not the numeric Usart1Parity, so the
 			// value sent for parity comes from sUsart1Parity. Para must already hold a read
-			// result; before any successful GetPara it is null and this line throws.
+			// result; before any successful GetPara it is null and the write is reported as failed.
+			if (Para == null)
+			{
+				Message = Message + "\r\n" + "Write parameter failed!";
+				return false;
+			}
 			Para.USART1_BaudRate = Usart1BaudRate;
 			Para.USART1_Databits = Usart1Databits;
 			Para.USART1_Stopbits = Usart1Stopbits;
