@@ -1359,12 +1359,17 @@ namespace torsaTix.PC.ViewModels
 
         /// <summary>
         /// Exports FileLogRecordList as it is, with identity taken from the last system and sensor
-        /// reads. The list must already be filled by one of the log reads, because a null list
-        /// throws.
+        /// reads. The list must already be filled by one of the log reads; otherwise nothing is
+        /// saved and an error message is shown.
         /// </summary>
         public void SaveDatalogCsvFile()
         {
             Message += System.Environment.NewLine + ("Please wait...");
+            if (FileLogRecordList == null)
+            {
+                Message += System.Environment.NewLine + ("No datalogs to save, read logs first!");
+                return;
+            }
             Task.Delay(100);
             LSP100Datalogs logs = new LSP100Datalogs();
             logs.PN = SysProductNumber;
