@@ -26,8 +26,8 @@ namespace torsaTix.PC.ViewModels.Probe
     public class RT1xxBootViewModel : FileBootViewModel
     {
         /// <summary>
-        /// Holds the code from the last YModem run; it starts at 0, so a run that throws before
-        /// assigning it still reads as success.
+        /// Holds the code from the last YModem run; it starts at 0 and is set to -1 when a run
+        /// throws, so the failure is shown.
         /// </summary>
         int state;
         protected IStreamResource StreamResource;
@@ -99,6 +99,7 @@ namespace torsaTix.PC.ViewModels.Probe
             }
             catch (System.Exception ex)
             {
+                state = -1;
             }
         }
     }
