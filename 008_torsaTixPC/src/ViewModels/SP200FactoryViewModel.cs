@@ -958,77 +958,81 @@ namespace torsaTix.PC.ViewModels
                 Message = Message + Environment.NewLine + "No method!";
                 return false;
             }
-            // Matched by position; rows past the shorter of the two collections are not copied.
-            for (int i = 0; i < ColorMethod.Length && i < ColorimetryMethodList.Count; i++)
+            // Each row is matched by its Index, the array position it was read from; rows past the
+            // device array or on an empty entry are not copied.
+            foreach (SP200ColorMethodList row in ColorimetryMethodList)
             {
-                ColorMethod[i].methodId = ColorimetryMethodList[i].methodId;
-                ColorMethod[i].sName = ColorimetryMethodList[i].sName;
+                int i = row.Index;
+                if (i >= ColorMethod.Length || ColorMethod[i] == null) continue;
+                ColorMethod[i].methodId = row.methodId;
+                ColorMethod[i].sName = row.sName;
                 // The char buffer length comes from the object as read, so the block size stays
                 // fixed.
                 ColorMethod[i].name = ModbusUtility.ConvertStringToChar(this.ColorMethod[i].sName, ColorMethod[i].name.Length);
-                ColorMethod[i].Form_Count = ColorimetryMethodList[i].Form_Count;
-                ColorMethod[i].FormIndex = ColorimetryMethodList[i].FormIndex;
-                ColorMethod[i].sForm1 = ColorimetryMethodList[i].form1;
-                ColorMethod[i].sForm2 = ColorimetryMethodList[i].form2;
-                ColorMethod[i].sForm3 = ColorimetryMethodList[i].form3;
-                ColorMethod[i].sForm4 = ColorimetryMethodList[i].form4;
-                ColorMethod[i].formcoefficient[0] = ColorimetryMethodList[i].formcoefficient1;
-                ColorMethod[i].formcoefficient[1] = ColorimetryMethodList[i].formcoefficient2;
-                ColorMethod[i].formcoefficient[2] = ColorimetryMethodList[i].formcoefficient3;
-                ColorMethod[i].formcoefficient[3] = ColorimetryMethodList[i].formcoefficient4;
-                ColorMethod[i].LedChannelCount = ColorimetryMethodList[i].LedChannelCount;
-                ColorMethod[i].LedNum[0] = ColorimetryMethodList[i].LedNum1;
-                ColorMethod[i].LedNum[1] = ColorimetryMethodList[i].LedNum2;
-                ColorMethod[i].LedNum[2] = ColorimetryMethodList[i].LedNum3;
-                ColorMethod[i].LedNum[3] = ColorimetryMethodList[i].LedNum4;
-                ColorMethod[i].LedNum[4] = ColorimetryMethodList[i].LedNum5;
-                ColorMethod[i].LedNum[5] = ColorimetryMethodList[i].LedNum6;
-                ColorMethod[i].PdCh[0] = ColorimetryMethodList[i].PdCh1;
-                ColorMethod[i].PdCh[1] = ColorimetryMethodList[i].PdCh2;
-                ColorMethod[i].PdCh[2] = ColorimetryMethodList[i].PdCh3;
-                ColorMethod[i].PdCh[3] = ColorimetryMethodList[i].PdCh4;
-                ColorMethod[i].PdCh[4] = ColorimetryMethodList[i].PdCh5;
-                ColorMethod[i].PdCh[5] = ColorimetryMethodList[i].PdCh6;
-                ColorMethod[i].timeCount[0] = ColorimetryMethodList[i].timeCount1;
-                ColorMethod[i].timeCount[1] = ColorimetryMethodList[i].timeCount2;
-                ColorMethod[i].timeCount[2] = ColorimetryMethodList[i].timeCount3;
-                ColorMethod[i].zeroPdValue[0] = ColorimetryMethodList[i].zeroPdValue1;
-                ColorMethod[i].zeroPdValue[1] = ColorimetryMethodList[i].zeroPdValue2;
-                ColorMethod[i].zeroPdValue[2] = ColorimetryMethodList[i].zeroPdValue3;
-                ColorMethod[i].zeroPdValue[3] = ColorimetryMethodList[i].zeroPdValue4;
-                ColorMethod[i].zeroPdValue[4] = ColorimetryMethodList[i].zeroPdValue5;
-                ColorMethod[i].zeroPdValue[5] = ColorimetryMethodList[i].zeroPdValue6;
-                ColorMethod[i].samplePdValue[0] = ColorimetryMethodList[i].samplePdValue1;
-                ColorMethod[i].samplePdValue[1] = ColorimetryMethodList[i].samplePdValue2;
-                ColorMethod[i].samplePdValue[2] = ColorimetryMethodList[i].samplePdValue3;
-                ColorMethod[i].samplePdValue[3] = ColorimetryMethodList[i].samplePdValue4;
-                ColorMethod[i].samplePdValue[4] = ColorimetryMethodList[i].samplePdValue5;
-                ColorMethod[i].samplePdValue[5] = ColorimetryMethodList[i].samplePdValue6;
-                ColorMethod[i].max = ColorimetryMethodList[i].max;
-                ColorMethod[i].slope = ColorimetryMethodList[i].slope;
-                ColorMethod[i].intercept = ColorimetryMethodList[i].intercept;
-                ColorMethod[i].defSlope = ColorimetryMethodList[i].defSlope;
-                ColorMethod[i].defIntercept = ColorimetryMethodList[i].defIntercept;
-                ColorMethod[i].absb[0] = ColorimetryMethodList[i].absb1;
-                ColorMethod[i].absb[1] = ColorimetryMethodList[i].absb2;
-                ColorMethod[i].absb[2] = ColorimetryMethodList[i].absb3;
-                ColorMethod[i].absb[3] = ColorimetryMethodList[i].absb4;
-                ColorMethod[i].absb[4] = ColorimetryMethodList[i].absb5;
-                ColorMethod[i].absb[5] = ColorimetryMethodList[i].absb6;
-                ColorMethod[i].currentabsb = ColorimetryMethodList[i].currentabsb;
-                ColorMethod[i].sampleConcAbsbHigh = ColorimetryMethodList[i].sampleConcAbsbHigh;
-                ColorMethod[i].sampleConcAbsbLow = ColorimetryMethodList[i].sampleConcAbsbLow;
-                ColorMethod[i].AbsbHigh = ColorimetryMethodList[i].AbsbHigh;
-                ColorMethod[i].AbsbLow = ColorimetryMethodList[i].AbsbLow;
-                ColorMethod[i].absbresult = ColorimetryMethodList[i].absbresult;
+                ColorMethod[i].Form_Count = row.Form_Count;
+                ColorMethod[i].FormIndex = row.FormIndex;
+                ColorMethod[i].sForm1 = row.form1;
+                ColorMethod[i].sForm2 = row.form2;
+                ColorMethod[i].sForm3 = row.form3;
+                ColorMethod[i].sForm4 = row.form4;
+                ColorMethod[i].formcoefficient[0] = row.formcoefficient1;
+                ColorMethod[i].formcoefficient[1] = row.formcoefficient2;
+                ColorMethod[i].formcoefficient[2] = row.formcoefficient3;
+                ColorMethod[i].formcoefficient[3] = row.formcoefficient4;
+                ColorMethod[i].LedChannelCount = row.LedChannelCount;
+                ColorMethod[i].LedNum[0] = row.LedNum1;
+                ColorMethod[i].LedNum[1] = row.LedNum2;
+                ColorMethod[i].LedNum[2] = row.LedNum3;
+                ColorMethod[i].LedNum[3] = row.LedNum4;
+                ColorMethod[i].LedNum[4] = row.LedNum5;
+                ColorMethod[i].LedNum[5] = row.LedNum6;
+                ColorMethod[i].PdCh[0] = row.PdCh1;
+                ColorMethod[i].PdCh[1] = row.PdCh2;
+                ColorMethod[i].PdCh[2] = row.PdCh3;
+                ColorMethod[i].PdCh[3] = row.PdCh4;
+                ColorMethod[i].PdCh[4] = row.PdCh5;
+                ColorMethod[i].PdCh[5] = row.PdCh6;
+                ColorMethod[i].timeCount[0] = row.timeCount1;
+                ColorMethod[i].timeCount[1] = row.timeCount2;
+                ColorMethod[i].timeCount[2] = row.timeCount3;
+                ColorMethod[i].zeroPdValue[0] = row.zeroPdValue1;
+                ColorMethod[i].zeroPdValue[1] = row.zeroPdValue2;
+                ColorMethod[i].zeroPdValue[2] = row.zeroPdValue3;
+                ColorMethod[i].zeroPdValue[3] = row.zeroPdValue4;
+                ColorMethod[i].zeroPdValue[4] = row.zeroPdValue5;
+                ColorMethod[i].zeroPdValue[5] = row.zeroPdValue6;
+                ColorMethod[i].samplePdValue[0] = row.samplePdValue1;
+                ColorMethod[i].samplePdValue[1] = row.samplePdValue2;
+                ColorMethod[i].samplePdValue[2] = row.samplePdValue3;
+                ColorMethod[i].samplePdValue[3] = row.samplePdValue4;
+                ColorMethod[i].samplePdValue[4] = row.samplePdValue5;
+                ColorMethod[i].samplePdValue[5] = row.samplePdValue6;
+                ColorMethod[i].max = row.max;
+                ColorMethod[i].slope = row.slope;
+                ColorMethod[i].intercept = row.intercept;
+                ColorMethod[i].defSlope = row.defSlope;
+                ColorMethod[i].defIntercept = row.defIntercept;
+                ColorMethod[i].absb[0] = row.absb1;
+                ColorMethod[i].absb[1] = row.absb2;
+                ColorMethod[i].absb[2] = row.absb3;
+                ColorMethod[i].absb[3] = row.absb4;
+                ColorMethod[i].absb[4] = row.absb5;
+                ColorMethod[i].absb[5] = row.absb6;
+                ColorMethod[i].currentabsb = row.currentabsb;
+                ColorMethod[i].sampleConcAbsbHigh = row.sampleConcAbsbHigh;
+                ColorMethod[i].sampleConcAbsbLow = row.sampleConcAbsbLow;
+                ColorMethod[i].AbsbHigh = row.AbsbHigh;
+                ColorMethod[i].AbsbLow = row.AbsbLow;
+                ColorMethod[i].absbresult = row.absbresult;
 
             }
             // Writing every method takes long enough that a wait notice is posted first.
             Message = Message + Environment.NewLine + "Please wait...";
-            // The write call's result is not read.
-            await _sfcMaster.SP200SetColorMethod(ColorMethod);
+            // The read stops at its first failed record and leaves the rest null, so only the
+            // records before it are sent. The write call's result decides what is reported.
+            bool written = await _sfcMaster.SP200SetColorMethod(ColorMethod.TakeWhile(m => m != null).ToArray());
 
-            if (ColorMethod != null)
+            if (written)
             {
                 Message = Message + Environment.NewLine + "Write Color methods success!";
                 return true;
