@@ -1043,6 +1043,7 @@ namespace torsaTix.PC.ViewModels
             SetPowerOffTimeCommand = ReactiveCommand.CreateFromTask(SetSysPowerOffTime);
             SetScreenOffTimeCommand = ReactiveCommand.CreateFromTask(SetSysScreenOffTime);
             SetPNCommand = ReactiveCommand.CreateFromTask<bool>(SetPN);
+            SysFactoryDefaultCommand = ReactiveCommand.CreateFromTask(SetFactoryDefault);
 
             GetBleachParaCommand = ReactiveCommand.CreateFromTask<bool>(GetBleachParameters);
             SetBleachParaCommand = ReactiveCommand.CreateFromTask<bool>(SetBleachParameters);
@@ -1479,16 +1480,17 @@ namespace torsaTix.PC.ViewModels
 
             bool rc = false;
 
-            // Para is replaced by the device's record, or by null when the read fails. After a
-            // failed read, SetBleachParameters and the CSV save have no record to write into.
-            Para = await _sfcMaster.SP210GetColorPara();
+            // Para is replaced by the device's record only when the read succeeds. A failed
+            // read keeps the previous record.
+            var para = await _sfcMaster.SP210GetColorPara();
 
-            if (null == Para)
+            if (null == para)
             {
                 Message += Environment.NewLine + "Read bleach parameter failed!";
             }
             else
             {
+                Para = para;
                 Message += Environment.NewLine + "Read bleach parameter success!";
 
                 CT365 = Para.CT365;
@@ -1619,18 +1621,18 @@ namespace torsaTix.PC.ViewModels
             if (null == _sfcMaster)
                 return false;
 
-            // Temp is replaced by the device's record, or by null when the read fails.
-            // SetTemperatureParameters writes into Temp without checking it, so it relies on an
-            // earlier successful read.
-            Temp = await _sfcMaster.GetTemperatureParameters();
+            // Temp is replaced by the device's record only when the read succeeds. A failed
+            // read keeps the previous record.
+            var temp = await _sfcMaster.GetTemperatureParameters();
 
-            if (null == Temp)
+            if (null == temp)
             {
                 Message += Environment.NewLine + "Read temperature parameter failed!";
                 return false;
             }
             else
             {
+                Temp = temp;
                 Message += Environment.NewLine + "Read temperature parameter success!";
 
                 TemperatureTempK = Temp.TempK;
