@@ -427,6 +427,7 @@ namespace torsaTix.PC.ViewModels
             param.ChangeLimit[2] = FluoresceinChangeLimit3;
             param.t365di = FluoresceinT365di;
             param.ct365 = FluoresceinCt365;
+            param.CalSolution = FluoresceinCalSolution;
             // The reply is only true or false, and the fields are not reread after writing.
             bool result = await _sfcMaster.SetFluoresceinParametersAsync(param);
             if (!result)
