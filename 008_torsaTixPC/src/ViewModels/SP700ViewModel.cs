@@ -203,14 +203,15 @@ namespace torsaTix.PC.ViewModels
 				if (curHardVersion != null && appSetBinFile != null)
 				{
 					// Drops the first character of the hardware version and parses the rest as a
-					// float, e.g. "V3.0" gives 3.0. The parse throws if the remainder is not
-					// numeric or the string is empty.
-					hardVer = float.Parse(curHardVersion.Substring(1, curHardVersion.Length - 1));
+					// float, e.g. "V3.0" gives 3.0. An empty string skips the check, like a missing
+					// one; a remainder that is not numeric stops the update like a mismatch.
 					// An app image with Info "02" needs hardware above 2.8, and any other app
 					// image needs 2.8 or below; either mismatch stops the update before anything
 					// is written.
-					if ((appSetBinFile.Info == "02" && hardVer <= 2.8)
-						|| (appSetBinFile.Info != "02" && hardVer > 2.8))
+					if (curHardVersion.Length > 0
+						&& (!float.TryParse(curHardVersion.Substring(1, curHardVersion.Length - 1), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out hardVer)
+						|| (appSetBinFile.Info == "02" && hardVer <= 2.8)
+						|| (appSetBinFile.Info != "02" && hardVer > 2.8)))
 					{
 						System.Windows.MessageBox.Show(System.Windows.Application.Current.MainWindow, TranslateHelper.GetString("firmware_version_mismatch"), "torsaTix", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
 						return 1;
