@@ -741,6 +741,7 @@ namespace torsaTix.PC.ViewModels
 
             this.LogList = null;
             this.LogListFileName = null;
+            this.FileName = null;
 
             IUserDialogs dialog = Mvx.Resolve<IUserDialogs>();
             // The loading dialog covers only the info and name reads. It is disposed before the
@@ -760,7 +761,7 @@ namespace torsaTix.PC.ViewModels
                     }
                 }
                 // File names can only be requested with a known file info, because the read needs
-                // it. If the info read failed, FileName keeps whatever value it had before.
+                // it. If the info read failed, FileName stays null.
                 if (FileInfo != null)
                 {
                     FileName = await _sfcMaster.ReadDatalogFileNames(FileInfo);
@@ -946,9 +947,10 @@ namespace torsaTix.PC.ViewModels
             }
 
             // A start position at or past the record count reads nothing. In that case the method
-            // returns before EnableFilesList is set back to true.
+            // sets EnableFilesList back to true and returns.
             if (index >= logFileNames[0].RecordCount)
             {
+                EnableFilesList = true;
                 return;
             }
             // The page is trimmed to the records that exist. For example, with index = 10, num =
