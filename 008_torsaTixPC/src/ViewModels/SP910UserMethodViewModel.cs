@@ -214,8 +214,8 @@ namespace torsaTix.PC.ViewModels
         /// <returns></returns>
         public async Task WriteColorimetryUserMethod(IProgressDialog progressViewModel)
         {
-            // The count register is later written with the full list count, even when more than 32
-            // items were skipped by the loop cap.
+            // The count register is later written with the number of methods actually sent, which
+            // is at most 32 because of the loop cap.
             var count = ColorimetryUserMethodList.Count;
             ushort offset;
             if (ProductId.IsSp910())
@@ -246,7 +246,7 @@ namespace torsaTix.PC.ViewModels
             {
                 // The count register is written last, after all method records, and a failure here
                 // is only logged.
-                await _sfcMaster.WritSingleRegister(47000, (ushort)count);
+                await _sfcMaster.WritSingleRegister(47000, (ushort)Math.Min(count, 32));
             }
             catch (Exception e)
             {
