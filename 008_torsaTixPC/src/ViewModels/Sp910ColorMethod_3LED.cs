@@ -192,6 +192,7 @@ namespace torsaTix.PC.ViewModels
             UnitId = method.UnitId;
             DecNum = method.DecNum;
             sDisable = method.sDisable;
+            SubAddBits = method.SubAddBits;
         }
     }
 }
