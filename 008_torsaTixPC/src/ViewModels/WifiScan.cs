@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using SimpleWifi.Win32;
 using SimpleWifi.Win32.Interop;
@@ -29,12 +30,15 @@ namespace torsaTix.PC.ViewModels
 
             var tcs = new TaskCompletionSource<WlanNotificationData>();
 
-            foreach (WlanInterface wlan in _client.Interfaces)
-            {
-                // Handlers are added on every call and never removed, so repeated scans stack up
-                // handlers; later results are ignored through TrySetResult.
-                wlan.WlanNotification += data =>
+            Action<WlanNotificationData> handler = null;
+            // The handler is added on every call and removes itself from every interface on the
+            // first notification; later results are ignored through TrySetResult.
+            handler = data =>
                 {
+                    foreach (WlanInterface w in _client.Interfaces)
+                    {
+                        w.WlanNotification -= handler.Invoke;
+                    }
                     LogUtil.Info(data.notificationSource);
                     LogUtil.Info(data.notificationCode);
                     LogUtil.Info(data.interfaceGuid);
@@ -42,6 +46,9 @@ namespace torsaTix.PC.ViewModels
                     LogUtil.Info(data.dataPtr);
                     tcs.TrySetResult(data);
                 };
+            foreach (WlanInterface wlan in _client.Interfaces)
+            {
+                wlan.WlanNotification += handler.Invoke;
             }
             // Handlers are attached before scanning starts, so an early notification is not
             // missed.
