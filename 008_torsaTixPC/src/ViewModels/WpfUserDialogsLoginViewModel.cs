@@ -39,6 +39,7 @@ namespace torsaTix.PC.ViewModels
             // Allows only digits and dots; a sign, a blank value or separators other than the dot
             // are rejected.
             var isNumberCheckRegex = new Regex("^[0-9.]+$");
+            bool loginValid = true, passwordValid = true;
 
             OkCommand = ReactiveCommand.Create(() =>
             {
@@ -51,7 +52,8 @@ namespace torsaTix.PC.ViewModels
                 args.Value = LoginPlaceholder;
                 // Both checks must pass: the regex alone accepts things like "1.2.3", which
                 // float.TryParse then refuses.
-                OkButtonEnable = isNumberCheckRegex.IsMatch(args.Value) && float.TryParse(args.Value, out float e);
+                loginValid = isNumberCheckRegex.IsMatch(args.Value) && float.TryParse(args.Value, out float e);
+                OkButtonEnable = loginValid && passwordValid;
             });
 
             // The same numeric check is applied to the password placeholder text, so either field
@@ -60,7 +62,8 @@ namespace torsaTix.PC.ViewModels
             {
                 PromptTextChangedArgs args = new PromptTextChangedArgs();
                 args.Value = PasswordPlaceholder;
-                OkButtonEnable = isNumberCheckRegex.IsMatch(args.Value) && float.TryParse(args.Value, out float e);
+                passwordValid = isNumberCheckRegex.IsMatch(args.Value) && float.TryParse(args.Value, out float e);
+                OkButtonEnable = loginValid && passwordValid;
 
             });
         }
