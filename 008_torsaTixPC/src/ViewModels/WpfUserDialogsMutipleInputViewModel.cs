@@ -81,19 +81,21 @@ namespace torsaTix.PC.ViewModels
                      DialogResult = true;
             });
 
-            // Each field's command sets OkButtonEnable from that one field alone. The last edited
-            // field decides the button, so a valid entry in one field re-enables OK while another
-            // field still holds invalid text.
+            // Each field's command sets OkButtonEnable from all four fields, so an invalid entry
+            // in any field keeps OK disabled whichever field was edited last.
+            bool IsInputValid(string value) => value != null && regex.IsMatch(value) && float.TryParse(value, out float parsed);
+            bool AllInputsValid() => IsInputValid(ThirdOrderPlaceholder) && IsInputValid(SecondOrderPlaceholder)
+                && IsInputValid(OneOrderPlaceholder) && IsInputValid(ConstantPlaceholder);
+
             ThirdOrderPlaceholderChangedCommand = ReactiveCommand.Create(() =>
             {
-                // The args object only carries the current text into the check and is not passed
-                // on anywhere.
+                // The args object only holds the current text and is not passed on anywhere.
                 PromptTextChangedArgs args = new PromptTextChangedArgs();
                 args.Value = this.ThirdOrderPlaceholder;
 
-                // OK is enabled only when both checks pass. A null value makes Regex.IsMatch
-                // throw, and an empty string fails the pattern, so an empty field disables OK.
-                OkButtonEnable = regex.IsMatch(args.Value) && float.TryParse(args.Value, out float result);
+                // OK is enabled only when every field passes both checks. A null value or an
+                // empty string fails the check, so an empty field disables OK.
+                OkButtonEnable = AllInputsValid();
             });
 
             SecondOrderPlaceChangedCommand = ReactiveCommand.Create(() =>
@@ -101,7 +103,7 @@ namespace torsaTix.PC.ViewModels
                 PromptTextChangedArgs args = new PromptTextChangedArgs();
                 args.Value = this.SecondOrderPlaceholder;
 
-                OkButtonEnable = regex.IsMatch(args.Value) && float.TryParse(args.Value, out float result);
+                OkButtonEnable = AllInputsValid();
             });
 
             OneOrderPlaceholderChangedCommand = ReactiveCommand.Create(() =>
@@ -109,7 +111,7 @@ namespace torsaTix.PC.ViewModels
                 PromptTextChangedArgs args = new PromptTextChangedArgs();
                 args.Value = this.OneOrderPlaceholder;
 
-                OkButtonEnable = regex.IsMatch(args.Value) && float.TryParse(args.Value, out float result);
+                OkButtonEnable = AllInputsValid();
             });
 
             ConstantPlaceChangedCommand = ReactiveCommand.Create(() =>
@@ -117,7 +119,7 @@ namespace torsaTix.PC.ViewModels
                 PromptTextChangedArgs args = new PromptTextChangedArgs();
                 args.Value = this.ConstantPlaceholder;
 
-                OkButtonEnable = regex.IsMatch(args.Value) && float.TryParse(args.Value, out float result);
+                OkButtonEnable = AllInputsValid();
             });
         }
 
