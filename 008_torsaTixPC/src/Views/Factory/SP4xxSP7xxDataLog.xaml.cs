@@ -91,10 +91,14 @@ namespace torsaTix.PC.Views.Factory
             var model = DataContext as SP710FactoryViewModel;
 
             List<DataLogFile> SelectedList = null;
-            // int.Parse throws on empty or non-numeric text, so both boxes need whole numbers
-            // before anything is read. Index and Count reach ReadLogFile unchecked.
-            int Index = int.Parse(LogStartIndex.Text);
-            int Count = int.Parse(LogReadCount.Text);
+            // Both boxes need whole numbers before anything is read; otherwise the click does
+            // nothing. Index and Count reach ReadLogFile unchecked.
+            int Index;
+            int Count;
+            if (!int.TryParse(LogStartIndex.Text, out Index) || !int.TryParse(LogReadCount.Text, out Count))
+            {
+                return;
+            }
 
             if (LogFilesList.SelectedItems.Count > 0)
             {
