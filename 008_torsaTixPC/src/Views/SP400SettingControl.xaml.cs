@@ -28,14 +28,14 @@ namespace torsaTix.PC.Views
         {
             var p = ProgressDialog.Show(ViewModel.SetPtsaTaskCore, EnumExtension.ToText(ViewModel.ProductId), Properties.Resources.G_Setting_PTSA, null, "Hidden");
 
-            WpfUserDialogs.ShowResult(p.PercentComplete <= 100, Properties.Resources.SP400SettingControl_Str_35_0_1, null, null);
+            WpfUserDialogs.ShowResult(p.PercentComplete >= 100, Properties.Resources.SP400SettingControl_Str_35_0_1, null, null);
         }
 
         private void ButtonSetTempUnit_OnClick(object sender, RoutedEventArgs e)
         {
             var p = ProgressDialog.Show(ViewModel.SetTemperatureUnitTaskCore, EnumExtension.ToText(ViewModel.ProductId), Properties.Resources.SP400SettingControl_Str_40_0_2, null, "Hidden");
 
-            WpfUserDialogs.ShowResult(p.PercentComplete <= 100, Properties.Resources.SP400SettingControl_Str_42_0_3, null, null);
+            WpfUserDialogs.ShowResult(p.PercentComplete >= 100, Properties.Resources.SP400SettingControl_Str_42_0_3, null, null);
         }
 
         private void ButtonSetConductivity_OnClick(object sender, RoutedEventArgs e)
@@ -50,7 +50,7 @@ namespace torsaTix.PC.Views
         {
             var p = ProgressDialog.Show(ViewModel.SetFluoresceinTaskCore, EnumExtension.ToText(ViewModel.ProductId), Properties.Resources.SP400SettingControl_Str_54_0_6, null, "Hidden");
 
-            WpfUserDialogs.ShowResult(p.PercentComplete <= 100, Properties.Resources.SP400SettingControl_Str_56_0_7, null, null);
+            WpfUserDialogs.ShowResult(p.PercentComplete >= 100, Properties.Resources.SP400SettingControl_Str_56_0_7, null, null);
         }
     }
 }

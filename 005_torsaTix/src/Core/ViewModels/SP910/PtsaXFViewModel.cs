@@ -121,7 +121,8 @@ namespace torsaTix.Core.ViewModels.SP910
                 para.Name = ProductName.Substring(0, Math.Min(ProductName.Length, 16)).PadRight(16, '\0').ToCharArray();
                 para.sName = new string(para.Name);
                 para.Factor = ProductFactor;
-                await Sp380Master.SP380PSetPtsaPara(para);
+                if (await Sp380Master.SP380PSetPtsaPara(para))
+                    progress.PercentComplete = 100;
             }
             else if ((ProductId.IsSp350()) && isSp35x371)
             {
@@ -140,6 +141,7 @@ namespace torsaTix.Core.ViewModels.SP910
                     sNamevalue[(i / 2)] = (ushort)((nameBufferChars[i + 1] << 8) + nameBufferChars[i]);
                 }
                 await SpModbusRtuSfcMaster.WriteMultipleRegisters(0xA843, sNamevalue);
+                progress.PercentComplete = 100;
             }
             else
             {
