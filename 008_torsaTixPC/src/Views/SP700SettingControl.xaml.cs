@@ -29,8 +29,8 @@ namespace torsaTix.PC.Views
             var result = ProgressDialog.Show(ViewModel.SetPtsaTaskCore,
                 ViewModel.ProductId.ToText(), Properties.Resources.G_Setting_PTSA, null, WindowStartupLocation.CenterScreen);
 
-            // The success flag is true for any PercentComplete of 100 or less.
-            WpfUserDialogs.ShowResult(result.PercentComplete <= 100, Properties.Resources.G_Setting_PTSA_Msg_Tittle);
+            // The success flag is true only when PercentComplete reaches 100.
+            WpfUserDialogs.ShowResult(result.PercentComplete == 100, Properties.Resources.G_Setting_PTSA_Msg_Tittle);
         }
 
         private void ButtonSetTempUnit_OnClick(object sender, RoutedEventArgs e)
@@ -38,7 +38,7 @@ namespace torsaTix.PC.Views
             var result = ProgressDialog.Show(ViewModel.SetTemperatureUnitTaskCore,
                 ViewModel.ProductId.ToText(), Properties.Resources.G_Setting_Unit, null, WindowStartupLocation.CenterScreen);
 
-            WpfUserDialogs.ShowResult(result.PercentComplete <= 100, Properties.Resources.G_Setting_Unit_Msg_Tittle);
+            WpfUserDialogs.ShowResult(result.PercentComplete == 100, Properties.Resources.G_Setting_Unit_Msg_Tittle);
         }
 
         private void CurveIndex_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -81,7 +81,7 @@ namespace torsaTix.PC.Views
 
                 var result = ProgressDialog.Show(ViewModel.SetCondUnitTaskCore, ViewModel.ProductId.ToText(), Properties.Resources.G_Setting_Conductivity, null, WindowStartupLocation.CenterScreen);
 
-                WpfUserDialogs.ShowResult(result.PercentComplete <= 100, Properties.Resources.G_Setting_Conductivity_Msg_Tittle);
+                WpfUserDialogs.ShowResult(result.PercentComplete == 100, Properties.Resources.G_Setting_Conductivity_Msg_Tittle);
             }
             else
             {

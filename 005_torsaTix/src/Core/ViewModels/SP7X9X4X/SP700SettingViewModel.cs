@@ -852,7 +852,8 @@ namespace torsaTix.Core.ViewModels.SP7X9X4X
                     {
                         cond.EnableBits = (ushort)(cond.EnableBits & ~0x01);
                     }
-                    await Sp700Master.SP600SetCondParameter(cond);
+                    // Above 100 marks a failed write, as SetCondUnit does.
+                    progress.PercentComplete = await Sp700Master.SP600SetCondParameter(cond) ? 100 : 101;
 
                 }
                 else
