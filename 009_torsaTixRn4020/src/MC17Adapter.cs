@@ -178,17 +178,23 @@ namespace torsaTix.Rn4020
         private async Task<string[]> SendCmdAsync(string cmd, int response = 256, int timeout = 20, bool isWarp = true)
         {
             var cmdLine = isWarp? GetCmd(cmd): Encoding.UTF8.GetBytes(cmd);
-            SerialPort.PurgeComm();
-            // The purge happens before taking the lock, so it can discard bytes that belong to
+            // The purge happens after taking the lock, so it cannot discard bytes that belong to
             // another command still in progress.
             await _rn4020Lock.WaitAsync();
-            var data = await SerialPort.WriteReadAsync(cmdLine, response, CheckEnding, timeout);
-            _rn4020Lock.Release();
-            if (data.Length == 0)
+            try
             {
-                return null;
+                SerialPort.PurgeComm();
+                var data = await SerialPort.WriteReadAsync(cmdLine, response, CheckEnding, timeout);
+                if (data.Length == 0)
+                {
+                    return null;
+                }
+                return Encoding.UTF8.GetString(data).Split(Separators, StringSplitOptions.RemoveEmptyEntries);
             }
-            return Encoding.UTF8.GetString(data).Split(Separators, StringSplitOptions.RemoveEmptyEntries);
+            finally
+            {
+                _rn4020Lock.Release();
+            }
         }
 
         private byte[] GetCmd(string cmd)
