@@ -35,8 +35,7 @@ namespace torsaTix.Rn4020
                     return null;
                 }
 
-                // Wraps the 5 s port timeout in an outer 6 s limit; a timeout returns the previous
-                // Response.
+                // Wraps the 5 s port timeout in an outer 6 s limit; a timeout returns null.
                 Response = await _serialPort.WriteReadAsync(data, responseLength, CheckEnding, 5000, skip).TimeoutAfter(6000);
                 LogUtil.Info($"From Serial: {Response.Length}: {BitConverter.ToString(Response)}");
                 // ReadIndex is set to the requested length, not to the number of bytes actually
@@ -54,6 +53,7 @@ namespace torsaTix.Rn4020
             }
             catch (TimeoutException)
             {
+                Response = null;
                 return Response;
             }
         }
@@ -119,6 +119,7 @@ namespace torsaTix.Rn4020
             }
             catch (TimeoutException)
             {
+                Response = null;
                 return Response;
             }
         }
