@@ -163,17 +163,30 @@ namespace torsaTix.Rn4020
         {
             var cmdLine = GetCmd(cmd); //cmd + 0x0d + 0x0a
             await _rn4020Lock.WaitAsync();
-            // The write is not awaited, so the lock is released before the bytes are sent.
-            SerialPort.WriteBytesAsync(cmdLine);
-            _rn4020Lock.Release();
+            try
+            {
+                // The write is not awaited, so the lock is released before the bytes are sent.
+                SerialPort.WriteBytesAsync(cmdLine);
+            }
+            finally
+            {
+                _rn4020Lock.Release();
+            }
         }
 
         private async Task<string[]> SendCmdAsync(string cmd, int response = 256, int timeout = 20)
         {
             var cmdLine = GetCmd(cmd); //cmd + 0x0d + 0x0a
+            byte[] data;
             await _rn4020Lock.WaitAsync();
-            var data = await SerialPort.WriteReadAsync(cmdLine, response, CheckEnding, timeout);
-            _rn4020Lock.Release();
+            try
+            {
+                data = await SerialPort.WriteReadAsync(cmdLine, response, CheckEnding, timeout);
+            }
+            finally
+            {
+                _rn4020Lock.Release();
+            }
             if (data.Length == 0)
             {
                 return null;
@@ -191,9 +204,16 @@ namespace torsaTix.Rn4020
         private async Task<bool> PostCmdAsync(string cmd, int response = 256, int timeout = 40)
         {
             var cmdLine = GetCmd(cmd); //cmd + 0x0d + 0x0a
+            byte[] data;
             await _rn4020Lock.WaitAsync();
-            var data = await SerialPort.WriteReadAsync(cmdLine, response, CheckEnding, timeout);
-            _rn4020Lock.Release();
+            try
+            {
+                data = await SerialPort.WriteReadAsync(cmdLine, response, CheckEnding, timeout);
+            }
+            finally
+            {
+                _rn4020Lock.Release();
+            }
             // No answer at all throws TimeoutException rather than returning false; callers catch
             // it.
             var result = Encoding.UTF8.GetString(data).Split(Separators, StringSplitOptions.RemoveEmptyEntries);
