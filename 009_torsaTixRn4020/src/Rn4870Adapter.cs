@@ -180,8 +180,15 @@ namespace torsaTix.Rn4020
         {
             var cmdLine = GetCmd(cmd); //cmd + 0x0d + 0x0a
             await _rn4020Lock.WaitAsync();
-            var data = await SerialPort.WriteReadAsync(cmdLine, response, CheckEnding, timeout);
-            _rn4020Lock.Release();
+            byte[] data;
+            try
+            {
+                data = await SerialPort.WriteReadAsync(cmdLine, response, CheckEnding, timeout);
+            }
+            finally
+            {
+                _rn4020Lock.Release();
+            }
             if (data.Length == 0)
             {
                 return null;
@@ -197,8 +204,15 @@ namespace torsaTix.Rn4020
         {
             var cmdLine = !IgnoreEndBytes?GetCmd(cmd): Encoding.UTF8.GetBytes(cmd); //!IgnoreEndBytes? cmd + 0x0d + 0x0a:cmd;
             await _rn4020Lock.WaitAsync();
-            var data = await SerialPort.WriteReadAsync(cmdLine, response, CheckEnding, timeout);
-            _rn4020Lock.Release();
+            byte[] data;
+            try
+            {
+                data = await SerialPort.WriteReadAsync(cmdLine, response, CheckEnding, timeout);
+            }
+            finally
+            {
+                _rn4020Lock.Release();
+            }
             var result = Encoding.UTF8.GetString(data).Split(Separators, StringSplitOptions.RemoveEmptyEntries);
             if (result.Length == 0)
             {
