@@ -91,9 +91,9 @@ namespace torsaTix.Rn4020
             }
 
             var b = await ReadBytes(count - 1, null, timeOut, 0);
-            var bytes = new byte[count];
+            var bytes = new byte[Math.Min(b.Length, count - 1) + 1];
             bytes[0] = c;
-            Array.Copy(b, 0, bytes, 1, count - 1);
+            Array.Copy(b, 0, bytes, 1, bytes.Length - 1);
 
             return bytes;
         }
