@@ -1237,11 +1237,10 @@ namespace torsaTix.Core.ViewModels
                 TransmissionTimeMessage = "";
             }
             // The count is clamped to 83000 and then to DataNum. The check below needs input_num
-            // below 83000 and above 0, so nothing is downloaded when DataNum is 0 or when both
-            // values reach 83000.
+            // above 0, so nothing is downloaded when DataNum is 0.
             if (input_num >= 83000) { input_num = 83000; }
             if (input_num > DataNum) { input_num = DataNum; }
-            if (input_num < 83000 && input_num <= DataNum && input_num > 0)
+            if (input_num <= 83000 && input_num <= DataNum && input_num > 0)
             {
                 try
                 {
@@ -1517,7 +1516,7 @@ namespace torsaTix.Core.ViewModels
                 int pkglen = 44;
                 int PollTime = 1;
                 int singlePkglen = 44;
-                if (input_num < 83000 && input_num <= DataNum && input_num > 0)
+                if (input_num <= 83000 && input_num <= DataNum && input_num > 0)
                 {
                     try
                     {
@@ -1836,7 +1835,12 @@ namespace torsaTix.Core.ViewModels
                 catch { result = Model.RT1xxCalResult.CommunicationError; }
                 UserDialogs.Instance.HideLoading();
                 await dialogs.AlertAsync(result == Model.RT1xxCalResult.Success ? FRResources.RT100ExportFile_Success : FRResources.UserDialog_Fail);
-                CCDShareEnabled = true;
+                CCDShareEnabled = result == Model.RT1xxCalResult.Success;
+                if (!CCDShareEnabled)
+                {
+                    BtnCCDState = true;
+                    BtnHistoryState = true;
+                }
                 // The share command is rebuilt after each capture and can run only while
                 // CCDShareEnabled is true.
                 CCDShareCommand = ReactiveCommand.Create(async () =>

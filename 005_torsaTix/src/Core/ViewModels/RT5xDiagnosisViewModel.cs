@@ -973,7 +973,7 @@ namespace torsaTix.Core.ViewModels
                 int pkglen = 48;
                 int PollTime = 1;
                 int singlePkglen = 44;
-                if (input_num < 83000 && input_num <= DataNum && input_num > 0)
+                if (input_num <= 83000 && input_num <= DataNum && input_num > 0)
                 {
                     try
                     {
@@ -1476,10 +1476,9 @@ namespace torsaTix.Core.ViewModels
             FistYmax = ModbusUtility.GetSingle(tmp[15], tmp[14]).ToString("F3");
             Dysmoothmax = ModbusUtility.GetSingle(tmp[17], tmp[16]).ToString();
             SecYmax = ModbusUtility.GetSingle(tmp[19], tmp[18]).ToString("E1");
-            // FirstEdg and SecEdg come from one 32-bit value. SecEdg is its upper 16 bits;
-            // FirstEdg is its lower 16 bits shifted up by 16. For 0x00120034, SecEdg shows 18 and
-            // FirstEdg shows 3407872.
-            FirstEdg = (ModbusUtility.GetUInt32(tmp[21], tmp[20]) << 16).ToString();
+            // FirstEdg and SecEdg come from one 32-bit value. SecEdg is its upper 16 bits and
+            // FirstEdg its lower 16 bits. For 0x00120034, SecEdg shows 18 and FirstEdg shows 52.
+            FirstEdg = (ModbusUtility.GetUInt32(tmp[21], tmp[20]) & 0xFFFF).ToString();
             SecEdg = (ModbusUtility.GetUInt32(tmp[21], tmp[20]) >>16).ToString();
             FirstBestEdg = ModbusUtility.GetSingle(tmp[23], tmp[22]).ToString("F5");
             SecBestEdg = ModbusUtility.GetSingle(tmp[25], tmp[24]).ToString("F3");
