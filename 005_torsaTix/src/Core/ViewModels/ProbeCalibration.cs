@@ -257,7 +257,7 @@ namespace torsaTix.Core.ViewModels
 
                             }
                         }
-                        catch (TaskCanceledException canceled)
+                        catch (Exception canceled)
                         {
                             LogUtil.Info(canceled.ToString());
                             isSucess = false;
@@ -275,6 +275,7 @@ namespace torsaTix.Core.ViewModels
                     }
                     else
                     {
+                        ToggleDeviceValueReading(true);
                         return;
                     }
                 }
@@ -320,7 +321,7 @@ namespace torsaTix.Core.ViewModels
 
                         }
                     }
-                    catch (TaskCanceledException canceled)
+                    catch (Exception canceled)
                     {
                         LogUtil.Info(canceled.ToString());
                         isSucess = false;
@@ -413,7 +414,7 @@ namespace torsaTix.Core.ViewModels
                                 }
                             }
                         }
-                        catch (TaskCanceledException canceled)
+                        catch (Exception canceled)
                         {
                             LogUtil.Info(canceled.ToString());
                             isSucess = false;
@@ -429,6 +430,7 @@ namespace torsaTix.Core.ViewModels
                     }
                     else
                     {
+                        ToggleDeviceValueReading(true);
                         return;
                     }
                 }
@@ -482,7 +484,7 @@ namespace torsaTix.Core.ViewModels
 
                             }
                         }
-                        catch (TaskCanceledException canceled)
+                        catch (Exception canceled)
                         {
                             LogUtil.Info(canceled.ToString());
                             status = ST500CalibrationResult.InvalidData;
@@ -498,6 +500,7 @@ namespace torsaTix.Core.ViewModels
                     }
                     else
                     {
+                        ToggleDeviceValueReading(true);
                         return;
                     }
                 }
@@ -554,7 +557,7 @@ namespace torsaTix.Core.ViewModels
                                 }
                             }
                         }
-                        catch (TaskCanceledException canceled)
+                        catch (Exception canceled)
                         {
                             LogUtil.Info(canceled.ToString());
                             status = ST500CalibrationResult.InvalidData;
@@ -570,6 +573,7 @@ namespace torsaTix.Core.ViewModels
                     }
                     else
                     {
+                        ToggleDeviceValueReading(true);
                         return;
                     }
                 }
@@ -601,10 +605,10 @@ namespace torsaTix.Core.ViewModels
                             }
 
                         }
-                        catch (TaskCanceledException canceled)
+                        catch (Exception canceled)
                         {
                             LogUtil.Info(canceled.ToString());
-                            // A cancelled exchange is reported as a plain failure with that
+                            // A failed exchange is reported as a plain failure with that
                             // result's message.
                             status = CalibrationResult.Fail();
                         }
@@ -621,6 +625,7 @@ namespace torsaTix.Core.ViewModels
                     }
                     else
                     {
+                        ToggleDeviceValueReading(true);
                         return;
                     }
                 }
