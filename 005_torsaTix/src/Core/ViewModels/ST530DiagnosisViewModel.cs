@@ -503,15 +503,19 @@ namespace torsaTix.Core.ViewModels
                 DiagMessage = Resources.ST5XXDiagnosisViewModel_DiagMessage;
 
                 // The verdict compares T365 with T365DI, and both must hold integer text, which
-                // only a successful LoadDiagnosisAsync writes. An equal pair means clean and keeps
-                // the default message set just above.
-                if (int.Parse(T365) - int.Parse(T365DI) == 0)
+                // only a successful LoadDiagnosisAsync writes; until then the check returns. An
+                // equal pair means clean and keeps the default message set just above.
+                if (!int.TryParse(T365, out int t365) || !int.TryParse(T365DI, out int t365DI))
+                {
+                    return;
+                }
+                if (t365 - t365DI == 0)
                 {
                     PleaseClean = false;
                     IsClean = true;
                     IsWarning = false;
                 }
-                else if ((double)(int.Parse(T365) - int.Parse(T365DI)) / int.Parse(T365) > 0.5)
+                else if ((double)(t365 - t365DI) / t365 > 0.5)
                 {
                     DiagMessage = cleanMessage;
                     PleaseClean = true;
