@@ -245,10 +245,10 @@ namespace torsaTix.Core.ViewModels
                 bool result = true;
                 using (dialogs.Loading(Resources.ST500Calibration_Dialog_Set20mASpanLoadingText))
                 {
-                    // The ModbusRtuMaster is not null-checked here, unlike the other actions.
+                    // The ModbusRtuMaster is null-checked here, like the other actions.
                     // Convert.ToUInt16 rounds to the nearest integer, so 12.5 sends 12 (round half
                     // to even) and 12.6 sends 13; valid inputs below 0.5 send 0.
-                    result = await this.ModbusRtuMaster.Set4To20mAValue(Convert.ToUInt16(Convert.ToDouble(promptResult.Value)));
+                    result = this.ModbusRtuMaster != null && await this.ModbusRtuMaster.Set4To20mAValue(Convert.ToUInt16(Convert.ToDouble(promptResult.Value)));
                 }
 
                 await dialogs.AlertAsync(result ? Resources.ST500Calibration_Alert_ZeroSuccess : Resources.ST500Calibration_Alert_ZeroFail);

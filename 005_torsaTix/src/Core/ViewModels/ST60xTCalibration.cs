@@ -393,7 +393,7 @@ namespace torsaTix.Core.ViewModels
                 {
                     // The loading dialog is disposed when the write completes, before the result
                     // alert is shown.
-                    setResult = await this.ModbusRtuMaster.Set4To20mAValue(System.Convert.ToSingle(result.Value));
+                    setResult = this.ModbusRtuMaster != null && await this.ModbusRtuMaster.Set4To20mAValue(System.Convert.ToSingle(result.Value));
                 }
 
                 await dialogs.AlertAsync(setResult ? Core.Resources.Resources.ST500Calibration_Alert_ZeroSuccess : Core.Resources.Resources.ST500Calibration_Alert_ZeroFail);

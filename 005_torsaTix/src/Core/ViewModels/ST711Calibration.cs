@@ -137,7 +137,7 @@ namespace torsaTix.Core.ViewModels
                 {
                     // The earlier true value is always replaced here. The result alert uses the
                     // zero-calibration success and fail strings.
-                    successFlag = await st720ModbusRtuMaster.PH_Set4To20mAValue(Convert.ToSingle(result.Value));
+                    successFlag = st720ModbusRtuMaster != null && await st720ModbusRtuMaster.PH_Set4To20mAValue(Convert.ToSingle(result.Value));
                 }
                 await dialogs.AlertAsync(successFlag ? Resources.Resources.ST500Calibration_Alert_ZeroSuccess : Resources.Resources.ST500Calibration_Alert_ZeroFail);
             }
@@ -184,7 +184,7 @@ namespace torsaTix.Core.ViewModels
                 bool successFlag = true;
                 using (dialogs.Loading(Resources.Resources.ST500Calibration_Dialog_Set20mASpanLoadingText, maskType: MaskType.Black))
                 {
-                    successFlag = await st720ModbusRtuMaster.ORP_Set4To20mAValue(Convert.ToSingle(result.Value));
+                    successFlag = st720ModbusRtuMaster != null && await st720ModbusRtuMaster.ORP_Set4To20mAValue(Convert.ToSingle(result.Value));
                 }
                 await dialogs.AlertAsync(successFlag ? Resources.Resources.ST500Calibration_Alert_ZeroSuccess : Resources.Resources.ST500Calibration_Alert_ZeroFail);
             }

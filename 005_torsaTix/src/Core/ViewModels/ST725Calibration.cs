@@ -290,9 +290,8 @@ namespace torsaTix.Core.ViewModels
                 bool result = true;
                 using (dialogs.Loading(Resources.Resources.ST500Calibration_Dialog_Set20mASpanLoadingText, null, null, true, MaskType.Clear))
                 {
-                    // This path has no null check on the master, unlike the slope and restore
-                    // paths.
-                    result = await this.ModbusRtuMaster.Set4To20mAValue(Convert.ToSingle(value.Value));
+                    // Like the slope and restore paths, this one checks the master for null first.
+                    result = this.ModbusRtuMaster != null && await this.ModbusRtuMaster.Set4To20mAValue(Convert.ToSingle(value.Value));
                 }
                 // The success and failure texts are the same resources the zero calibration flow
                 // uses.

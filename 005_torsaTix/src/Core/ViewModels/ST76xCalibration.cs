@@ -787,7 +787,7 @@ namespace torsaTix.Core.ViewModels
                 {
                     // result.Value already passed the validator, so Convert.ToSingle parses the
                     // same text under the same culture.
-                    workResult = await this.ModbusRtuMaster.CL_Set4To20mAValue(Convert.ToSingle(result.Value));
+                    workResult = this.ModbusRtuMaster != null && await this.ModbusRtuMaster.CL_Set4To20mAValue(Convert.ToSingle(result.Value));
                 }
 
                 await dialogs.AlertAsync(workResult ? Resources.Resources.ST500Calibration_Alert_ZeroSuccess : Resources.Resources.ST500Calibration_Alert_ZeroFail);
@@ -836,7 +836,7 @@ namespace torsaTix.Core.ViewModels
                 bool workResult = true;
                 using (dialogs.Loading(Resources.Resources.ST500Calibration_Dialog_Set20mASpanLoadingText, null, null, true, MaskType.Clear))
                 {
-                    workResult = await this.ModbusRtuMaster.Sul_Set4To20mAValue(Convert.ToSingle(result.Value));
+                    workResult = this.ModbusRtuMaster != null && await this.ModbusRtuMaster.Sul_Set4To20mAValue(Convert.ToSingle(result.Value));
                 }
 
                 await dialogs.AlertAsync(workResult ? Resources.Resources.ST500Calibration_Alert_ZeroSuccess : Resources.Resources.ST500Calibration_Alert_ZeroFail);
