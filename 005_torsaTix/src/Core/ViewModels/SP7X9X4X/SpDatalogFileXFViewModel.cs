@@ -170,6 +170,8 @@ namespace torsaTix.Core.ViewModels.SP7X9X4X
                 catch (Exception e)
                 {
                     LogUtil.Info(e);
+                    // The exception message becomes the response shown to the user.
+                    response = e.Message;
                 }
             }
             await userDialogs.AlertAsync(response, null);
