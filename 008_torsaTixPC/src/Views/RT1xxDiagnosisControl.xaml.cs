@@ -84,7 +84,7 @@ namespace torsaTix.PC.Views
         }
 
         /// <summary>
-        /// Exports spectrum data; the same message is shown whether or not progress reached 100.
+        /// Exports spectrum data; an error message is shown when progress did not reach 100.
         /// </summary>
         private async void Button_CCDClickAsync(object sender, RoutedEventArgs e)
         {
@@ -106,7 +106,7 @@ namespace torsaTix.PC.Views
                 // Save document
                 if (p.PercentComplete <= 99)
                 {
-                    MessageBox.Show(ViewModel.ExportFileMessage, ViewModel.ProgressMessage,
+                    MessageBox.Show(ViewModel.ExportErrorMessage, ViewModel.ProgressMessage,
                         MessageBoxButton.OK, MessageBoxImage.Information);
                 }
                 else
