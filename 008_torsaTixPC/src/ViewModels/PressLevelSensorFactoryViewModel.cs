@@ -1003,15 +1003,15 @@ namespace torsaTix.PC.ViewModels
             {
                 if (index < 0)
                 {
-                    // This reads VolumeListTable.Length, so when VolumeList is not empty the table
-                    // must exist and match it; after GetVolumeList or an earlier edit it does.
-                    index = VolumeListTable.Length - 1;
+                    // The rows are copied from VolumeList, so its count bounds the index, also
+                    // after a GetVolumeList that stopped part way.
+                    index = VolumeList.Count - 1;
                 }
-                if ((VolumeListTable.Length <= index) && (VolumeListTable.Length != 0))
+                if ((VolumeList.Count <= index) && (VolumeList.Count != 0))
                 {
                     return;
                 }
-                LeveleSensorVolumeListItem[] voltablelist = new LeveleSensorVolumeListItem[VolumeListTable.Length + 1];
+                LeveleSensorVolumeListItem[] voltablelist = new LeveleSensorVolumeListItem[VolumeList.Count + 1];
                 // For example, with 3 rows and index 1, slots 0 and 1 get rows 0 and 1, slot 2
                 // gets the copy, and slot 3 gets row 2.
                 for (int i = 0; i <= index; i++)
@@ -1024,7 +1024,7 @@ namespace torsaTix.PC.ViewModels
                 // The new slot refers to the same item object as slot index, not a fresh copy. The
                 // grid rows built below are separate objects, though.
                 voltablelist[index + 1] = voltablelist[index];
-                for (int i = index + 1; i < VolumeListTable.Length; i++)
+                for (int i = index + 1; i < VolumeList.Count; i++)
                 {
                     voltablelist[i + 1] = new LeveleSensorVolumeListItem();
                     voltablelist[i + 1].Height = VolumeList[i].Height;
