@@ -192,6 +192,7 @@ namespace torsaTix.PC.ViewModels.Probe
             }
             catch (System.Exception ex)
             {
+                progress.ErrorCode = -1;
             }
         }
 
