@@ -1125,12 +1125,15 @@ namespace torsaTix.Modbus
             try
             {
                 // 45010 is Sp700TemperatureReg + 10, which is the Unit slot (data[10]) in
-                // SetTemperatureParameter. Failures are swallowed with no result.
+                // SetTemperatureParameter. Failures are logged and passed on.
                 await WriteSingleRegister(SlaveAddress,
                     (ushort)45010, unit);
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                LogUtil.Info(ex.ToString());
+                throw;
+            }
         }
 
         // for SP700
