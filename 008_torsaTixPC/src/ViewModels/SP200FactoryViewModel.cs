@@ -302,6 +302,7 @@ namespace torsaTix.PC.ViewModels
             SysSetSerialCommand = ReactiveCommand.CreateFromTask(SetSystemSerial);
             SysSetHardVersionCommand = ReactiveCommand.CreateFromTask<bool>(SetSystemHardversion);
             SysSetDeviceNameCommand = ReactiveCommand.CreateFromTask<bool>(SetSystemDeviceName);
+            SysFactoryDefaultCommand = ReactiveCommand.CreateFromTask(SetFactoryDefault);
 
             SetPowerOffTimeCommand = ReactiveCommand.CreateFromTask(SetSysPowerOffTime);
             SetScreenOffTimeCommand = ReactiveCommand.CreateFromTask(SetSysScreenOffTime);

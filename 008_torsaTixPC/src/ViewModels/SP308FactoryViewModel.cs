@@ -91,6 +91,7 @@ namespace torsaTix.PC.ViewModels
             this.SysSetHardVersionCommand = ReactiveCommand.CreateFromTask(SetSystemHardversion);
             this.SysSetPNCommand = ReactiveCommand.CreateFromTask(SetDevicePN);
             this.SysReadCommand = ReactiveCommand.CreateFromTask(GetSystemParameters);
+            this.SysFactoryDefaultCommand = ReactiveCommand.CreateFromTask(SetFactoryDefault);
             this.MeasureCommand = ReactiveCommand.CreateFromTask<bool>(Measure);
             this.SaveDataCommand = ReactiveCommand.Create<bool>(SaveDaraAsCsv);
         }
