@@ -1067,14 +1067,15 @@ namespace torsaTix.Core.ViewModels
             {
                 torsaTix.Modbus.Boot.MA485DBYmodemBoot boot = new Modbus.Boot.MA485DBYmodemBoot(ModbusRtuMaster.StreamResource);
                 torsaTix.Mldp.BleCharacteristic.SetMldpDelay(5000);
-                await boot.YmodemAsync(FileName, FirmBytes.Length, FirmBytes, (int progress) =>
+                // YmodemAsync returns 0 when the transfer succeeded.
+                int ret = await boot.YmodemAsync(FileName, FirmBytes.Length, FirmBytes, (int progress) =>
                  {
                      UpgradeProgressPercent = progress / 100f;
                      UpgradeProgress = progress;
                      UpgradeProgressStr = UpgradeProgress.ToString() + "%";
                  });
                 torsaTix.Mldp.BleCharacteristic.SetMldpDelayToDefault();
-                dialogs.Toast(Resources.Resources.firmware_updated);
+                dialogs.Toast(ret == 0 ? Resources.Resources.firmware_updated : Resources.Resources.UserDialog_Fail);
             }
 
         }
