@@ -189,6 +189,8 @@ namespace torsaTix.Core.ViewModels
                 await _navigationService.Navigate(LevelDatalog);
             if (Ls202LevelDiagnosis != null)
                 await _navigationService.Navigate(Ls202LevelDiagnosis);
+            if (System != null)
+                await _navigationService.Navigate(System);
         }
     }
 }

@@ -146,6 +146,8 @@ namespace torsaTix.Shared.ViewModels
 				await _navigationService.Navigate(Setting);
 			if (Datalog != null)
                 await _navigationService.Navigate(Datalog);
+            if (System != null)
+                await _navigationService.Navigate(System);
         }
 	}
 }
