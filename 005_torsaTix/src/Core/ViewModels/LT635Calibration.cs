@@ -460,11 +460,13 @@ namespace torsaTix.Core.ViewModels
 
                 AutoScaleChart(MainReadingAxis, reading.Reading, ref MaxReading, ProductId.GetUpperRange());
 
-                // The history is capped at 10000 points by dropping the oldest. The point is
-                // removed even when the new point is later skipped by the year check.
-                if (MainReadings.Count >= 10000)
+                lock (ChartModel.SyncRoot)
                 {
-                    MainReadings.RemoveAt(0);
+                    // The history is capped at 10000 points by dropping the oldest. The point is
+                    // removed even when the new point is later skipped by the year check.
+                    if (MainReadings.Count >= 10000)
+                    {
+                        MainReadings.RemoveAt(0);
                 }
                 
                 // Timestamps at or before year 2000 are treated as an unset device clock and are
@@ -481,6 +483,7 @@ namespace torsaTix.Core.ViewModels
                     cp.ValueUnit = valueUnit;
 
                     MainReadings.Add(cp);
+                }
                 }
 
                 // The redraw is marshalled to the UI thread. The true flag also refreshes data

@@ -563,11 +563,13 @@ namespace torsaTix.Core.ViewModels
                     time = DateTime.Now;
                 }
                 this.AutoScaleChart(this.MainReadingAxis, reading.Reading, ref MaxReading, ProductId.GetUpperRange());
-                // History is capped at 10000 points by dropping the oldest one before adding a new
-                // one.
-                if (this.MainReadings.Count >= 10000)
+                lock (this.ChartModel.SyncRoot)
                 {
-                    this.MainReadings.RemoveAt(0);
+                    // History is capped at 10000 points by dropping the oldest one before adding a new
+                    // one.
+                    if (this.MainReadings.Count >= 10000)
+                    {
+                        this.MainReadings.RemoveAt(0);
                 }
 
                 // Timestamps in year 2000 or earlier are skipped for plotting, though they still
@@ -577,6 +579,7 @@ namespace torsaTix.Core.ViewModels
                     var valueUnit = new ValueUnit();
                     valueUnit.Value = reading.Reading;
                     this.MainReadings.Add(new ReadingPoint { Time = time, ValueUnit = valueUnit });
+                }
                 }
 
 

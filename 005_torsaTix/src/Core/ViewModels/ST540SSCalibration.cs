@@ -356,10 +356,12 @@ namespace torsaTix.Core.ViewModels
                 // The value 500 is passed as the cap when autoscaling the axis, matching the upper
                 // limit used in the span prompt.
                 this.AutoScaleChart(this.yAxis, reading.Data["NDSA"], ref this.MaxReading, 500f);
-                // Keeps at most 10000 points by dropping the oldest one first.
-                if (this.Readings.Count >= 10000)
+                lock (this.ChartModel.SyncRoot)
                 {
-                    this.Readings.RemoveAt(0);
+                    // Keeps at most 10000 points by dropping the oldest one first.
+                    if (this.Readings.Count >= 10000)
+                    {
+                        this.Readings.RemoveAt(0);
                 }
 
                 // Timestamps from 2000 or earlier are treated as invalid and are not plotted,
@@ -367,6 +369,7 @@ namespace torsaTix.Core.ViewModels
                 if (time.Year > 2000)
                 {
                     this.Readings.Add(new ReadingPoint { Time = time, ValueUnit = new ValueUnit { Value = reading.Data["NDSA"] } });
+                }
                 }
 
                 // Redraw is posted to the UI thread because readings may arrive on a background

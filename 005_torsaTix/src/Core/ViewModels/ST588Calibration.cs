@@ -643,11 +643,13 @@ namespace torsaTix.Core.ViewModels
                     time = DateTime.Now;
                 }
                 AutoScaleChart(TAGAxis, reading.Data["TAG"], ref MaxReading, 100f);
-                // Each channel keeps at most 10000 points; the oldest is dropped before a new one
-                // is added.
-                if (TAGReadings.Count >= 10000)
+                lock (ChartModel.SyncRoot)
                 {
-                    TAGReadings.RemoveAt(0);
+                    // Each channel keeps at most 10000 points; the oldest is dropped before a new one
+                    // is added.
+                    if (TAGReadings.Count >= 10000)
+                    {
+                        TAGReadings.RemoveAt(0);
                 }
 
                 // Points stamped in the year 2000 or earlier are not added, but the axis is still
@@ -663,6 +665,7 @@ namespace torsaTix.Core.ViewModels
                         },
                     });
                 }
+                }
                 // The redraw is posted to the main thread. Passing true makes OxyPlot re-read the
                 // ItemsSource.
                 Mvx.Resolve<IMvxMainThreadDispatcher>().RequestMainThreadAction(() => { ChartModel.InvalidatePlot(true); });
@@ -676,9 +679,11 @@ namespace torsaTix.Core.ViewModels
                 // Scaling uses the same MaxReading reference as the TAG axis, with 500 as the last
                 // argument instead of 100.
                 AutoScaleChart(PTSAAxis, reading.Data["PTSA"], ref MaxReading, 500f);
-                if (PTSAReadings.Count >= 10000)
+                lock (ChartModel.SyncRoot)
                 {
-                    PTSAReadings.RemoveAt(0);
+                    if (PTSAReadings.Count >= 10000)
+                    {
+                        PTSAReadings.RemoveAt(0);
                 }
 
                 if (time.Year > 2000)
@@ -691,6 +696,7 @@ namespace torsaTix.Core.ViewModels
                             Value = reading.Data["PTSA"],
                         },
                     });
+                }
                 }
                 Mvx.Resolve<IMvxMainThreadDispatcher>().RequestMainThreadAction(() => { ChartModel.InvalidatePlot(true); });
             }

@@ -605,10 +605,12 @@ namespace torsaTix.Core.ViewModels
                 // The ST590 axis is scaled with a minimum span of 100.
                 AutoScaleChart(ST590Axis, reading.Data["590Reading"], ref MaxReading, 100f);
 
-                // Limit the readings collection to 10000 samples.
-                if (ST590Readings.Count >= 10000)
+                lock (ChartModel.SyncRoot)
                 {
-                    ST590Readings.RemoveAt(0);
+                    // Limit the readings collection to 10000 samples.
+                    if (ST590Readings.Count >= 10000)
+                    {
+                        ST590Readings.RemoveAt(0);
                 }
                 // Points with a year of 2000 or earlier are not plotted, though the axis scaling
                 // above has already used them.
@@ -620,6 +622,7 @@ namespace torsaTix.Core.ViewModels
                         Time = time,
                         ValueUnit = valueUnit,
                     });
+                }
                 }
                 // The redraw is sent to the main thread because this method may be called from the
                 // reading loop.
@@ -640,10 +643,12 @@ namespace torsaTix.Core.ViewModels
                 // field as the ST590 axis.
                 AutoScaleChart(ST500Axis, reading.Data["500Reading"], ref MaxReading, 100f);
 
-                // Limit the readings collection to 10000 samples.
-                if (ST500Readings.Count >= 10000)
+                lock (ChartModel.SyncRoot)
                 {
-                    ST500Readings.RemoveAt(0);
+                    // Limit the readings collection to 10000 samples.
+                    if (ST500Readings.Count >= 10000)
+                    {
+                        ST500Readings.RemoveAt(0);
                 }
                 if (time.Year > 2000)
                 {
@@ -653,6 +658,7 @@ namespace torsaTix.Core.ViewModels
                         Time = time,
                         ValueUnit = valueUnit,
                     });
+                }
                 }
                 Mvx.Resolve<IMvxMainThreadDispatcher>().RequestMainThreadAction(() =>
                 {

@@ -435,14 +435,17 @@ namespace torsaTix.Core.ViewModels
                 // share that running value.
                 AutoScaleChart(MainReadingAxis, reading.Data["MainReading"], ref MaxReading, ProductId.GetUpperRange());
 
-                // Each series keeps at most 10000 points by dropping the oldest before adding,
-                // which makes the chart scroll.
-                if (MainReadings.Count >= 10000)
-                    MainReadings.RemoveAt(0);
-                // Points dated in or before the year 2000 are not added, although a removal may
-                // already have happened for that reading.
-                if (time.Year > 2000)
-                    MainReadings.Add(new ReadingPoint { Time = time, ValueUnit = new ValueUnit { Value = reading.Data["MainReading"] } });
+                lock (ChartModel.SyncRoot)
+                {
+                    // Each series keeps at most 10000 points by dropping the oldest before adding,
+                    // which makes the chart scroll.
+                    if (MainReadings.Count >= 10000)
+                        MainReadings.RemoveAt(0);
+                    // Points dated in or before the year 2000 are not added, although a removal may
+                    // already have happened for that reading.
+                    if (time.Year > 2000)
+                        MainReadings.Add(new ReadingPoint { Time = time, ValueUnit = new ValueUnit { Value = reading.Data["MainReading"] } });
+                }
 
                 // The redraw runs on the UI thread because updates may arrive from the device read
                 // loop; a reading with both values valid causes two redraws.
@@ -459,10 +462,13 @@ namespace torsaTix.Core.ViewModels
                 }
 
                 AutoScaleChart(TempAxis, reading.Data["Temp"], ref MaxReading, 100);
-                if (TempReadings.Count >= 10000)
-                    TempReadings.RemoveAt(0);
-                if (time.Year > 2000)
-                    TempReadings.Add(new ReadingPoint { Time = time, ValueUnit = new ValueUnit { Value = reading.Data["Temp"] }});
+                lock (ChartModel.SyncRoot)
+                {
+                    if (TempReadings.Count >= 10000)
+                        TempReadings.RemoveAt(0);
+                    if (time.Year > 2000)
+                        TempReadings.Add(new ReadingPoint { Time = time, ValueUnit = new ValueUnit { Value = reading.Data["Temp"] }});
+                }
 
                 Mvx.Resolve<IMvxMainThreadDispatcher>().RequestMainThreadAction(() =>
                 {

@@ -418,16 +418,19 @@ namespace torsaTix.Core.ViewModels
                 }
                 // MaxReading is passed by ref so the running maximum carries over between samples.
                 this.AutoScaleChart(MainReadingAxis, reading.Data["MainReading"], ref this.MaxReading, ProductId.GetUpperRange());
-                // The history is capped at 10000 points. The oldest point is dropped first, before
-                // the new one is added.
-                if (MainReadings.Count >= 10000)
+                lock (ChartModel.SyncRoot)
                 {
-                    MainReadings.RemoveAt(0);
+                    // The history is capped at 10000 points. The oldest point is dropped first, before
+                    // the new one is added.
+                    if (MainReadings.Count >= 10000)
+                    {
+                        MainReadings.RemoveAt(0);
                 }
                 // Points dated in year 2000 or earlier are not plotted, but the axis may already
                 // have been rescaled for them.
                 if (time.Year > 2000) { MainReadings.Add(new ReadingPoint() { Time = time,
                     ValueUnit = new ValueUnit() { Value = reading.Data["MainReading"] } }); }
+                }
                 // Redrawing is posted to the main thread. The argument true makes OxyPlot reload
                 // the data from ItemsSource.
                 Mvx.Resolve<IMvxMainThreadDispatcher>().RequestMainThreadAction(() =>

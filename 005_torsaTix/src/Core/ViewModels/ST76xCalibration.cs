@@ -1277,21 +1277,24 @@ namespace torsaTix.Core.ViewModels
                     // Autoscale the axis to the current reading before adding the point.
                     this.AutoScaleChart(this.MainReadingAxis, reading.Data["CL_ppm"], ref this.MaxReading, this.ProductId.GetUpperRange());
 
-                    // Caps each history at 10000 points. The oldest point is dropped before the
-                    // year check, so once the cap is reached a reading with a rejected timestamp
-                    // still shortens the history by one.
-                    if (this.MainReadings.Count >= 10000)
-                        this.MainReadings.RemoveAt(0);
-
-                    // Readings stamped in 2000 or earlier are not plotted; a default time was
-                    // already replaced with the current time.
-                    if (time.Year > 2000)
+                    lock (this.ChartModel.SyncRoot)
                     {
-                        this.MainReadings.Add(new ReadingPoint
+                        // Caps each history at 10000 points. The oldest point is dropped before the
+                        // year check, so once the cap is reached a reading with a rejected timestamp
+                        // still shortens the history by one.
+                        if (this.MainReadings.Count >= 10000)
+                            this.MainReadings.RemoveAt(0);
+
+                        // Readings stamped in 2000 or earlier are not plotted; a default time was
+                        // already replaced with the current time.
+                        if (time.Year > 2000)
                         {
-                            Time = time,
-                            ValueUnit = new ValueUnit { Value = reading.Data["CL_ppm"] }
-                        });
+                            this.MainReadings.Add(new ReadingPoint
+                            {
+                                Time = time,
+                                ValueUnit = new ValueUnit { Value = reading.Data["CL_ppm"] }
+                            });
+                    }
                     }
 
                     // Add the current time and reading value to the chart
@@ -1314,16 +1317,19 @@ namespace torsaTix.Core.ViewModels
                     // Autoscale the axis to the current reading before adding the point.
                     this.AutoScaleChart(this.SulReadingAxis, Convert.ToSingle(reading.Data["Sulfite"]), ref this.MaxReading, 100);
 
-                    if (this.SulReadings.Count >= 10000)
-                        this.SulReadings.RemoveAt(0);
-
-                    if (time.Year > 2000)
+                    lock (this.ChartModel.SyncRoot)
                     {
-                        this.SulReadings.Add(new ReadingPoint
+                        if (this.SulReadings.Count >= 10000)
+                            this.SulReadings.RemoveAt(0);
+
+                        if (time.Year > 2000)
                         {
-                            Time = time,
-                            ValueUnit = new ValueUnit { Value = reading.Data["Sulfite"] }
-                        });
+                            this.SulReadings.Add(new ReadingPoint
+                            {
+                                Time = time,
+                                ValueUnit = new ValueUnit { Value = reading.Data["Sulfite"] }
+                            });
+                    }
                     }
 
                     // Add the current time and reading value to the chart
@@ -1343,16 +1349,19 @@ namespace torsaTix.Core.ViewModels
                     // Autoscale the axis to the current reading before adding the point.
                     this.AutoScaleChart(this.pHAxis, reading.Data["pH"], ref this.MaxReading, 14);
 
-                    if (this.pHReadings.Count >= 10000)
-                        this.pHReadings.RemoveAt(0);
-
-                    if (time.Year > 2000)
+                    lock (this.ChartModel.SyncRoot)
                     {
-                        this.pHReadings.Add(new ReadingPoint
+                        if (this.pHReadings.Count >= 10000)
+                            this.pHReadings.RemoveAt(0);
+
+                        if (time.Year > 2000)
                         {
-                            Time = time,
-                            ValueUnit = new ValueUnit { Value = reading.Data["pH"] }
-                        });
+                            this.pHReadings.Add(new ReadingPoint
+                            {
+                                Time = time,
+                                ValueUnit = new ValueUnit { Value = reading.Data["pH"] }
+                            });
+                    }
                     }
 
                     // Add the current time and reading value to the chart

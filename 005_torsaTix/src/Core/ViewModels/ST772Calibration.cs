@@ -928,11 +928,13 @@ namespace torsaTix.Core.ViewModels
                 // share one running maximum.
                 AutoScaleChart(DOAxis, reading.Data["DOReading"], ref MaxReading, 100);
 
-                // Each series is capped at 10000 points by dropping the oldest point before adding
-                // a new one.
-                if (DOReadings.Count >= 10000)
+                lock (ChartModel.SyncRoot)
                 {
-                    DOReadings.RemoveAt(0);
+                    // Each series is capped at 10000 points by dropping the oldest point before adding
+                    // a new one.
+                    if (DOReadings.Count >= 10000)
+                    {
+                        DOReadings.RemoveAt(0);
                 }
 
                 // Points with a timestamp in year 2000 or earlier are skipped. This excludes unset
@@ -945,6 +947,7 @@ namespace torsaTix.Core.ViewModels
                         Time = time,
                         ValueUnit = valueData
                     });
+                }
                 }
 
                 // OxyPlot redraws must run on the UI thread. Readings may arrive on a Bluetooth
@@ -962,9 +965,11 @@ namespace torsaTix.Core.ViewModels
                 if (time == default(DateTime)) time = DateTime.Now;
                 AutoScaleChart(TempAxis, reading.Data["Temperature"], ref MaxReading, 100);
 
-                if (TempReadings.Count >= 10000)
+                lock (ChartModel.SyncRoot)
                 {
-                    TempReadings.RemoveAt(0);
+                    if (TempReadings.Count >= 10000)
+                    {
+                        TempReadings.RemoveAt(0);
                 }
 
                 if (time.Year > 2000)
@@ -975,6 +980,7 @@ namespace torsaTix.Core.ViewModels
                         Time = time,
                         ValueUnit = valueData
                     });
+                }
                 }
 
                 Mvx.Resolve<IMvxMainThreadDispatcher>().RequestMainThreadAction(() =>
