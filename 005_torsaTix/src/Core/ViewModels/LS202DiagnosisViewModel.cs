@@ -547,106 +547,111 @@ namespace torsaTix.Core.ViewModels
         public async Task GetDiagnosisAsync()
         {
             // Periodic value reading is paused for the duration of this request sequence. It is
-            // resumed only at the end, so an exception part-way through leaves reading paused.
+            // resumed in the finally block, so it is resumed even if a request throws.
             ToggleDeviceValueReading(false);
 
-            // Radar sensors are read through generic Modbus registers. Other sensors use the
-            // dedicated main-board calls with 100 ms gaps between requests.
-            if (ProductId.IsRadarLevelSensor())
+            try
             {
-                // Get Unit
-                ushort[] values = await LevelMaster.ReadMultipleRegisters(43007, 1);
-                // Inches are the default. A unit register value of 17 selects metres and 18
-                // selects centimetres.
-                String strUnit = " inch";
-                if (values[0] == 17)
+                // Radar sensors are read through generic Modbus registers. Other sensors use the
+                // dedicated main-board calls with 100 ms gaps between requests.
+                if (ProductId.IsRadarLevelSensor())
                 {
-                    strUnit = " m";
-                }
-                else if (values[0] == 18)
-                {
-                    strUnit = " cm";
-                }
-                MeasureVal = MetricReading + strUnit;
-
-
-                // Get ErrWord
-                values = await LevelMaster.ReadMultipleRegisters(46006, 1);
-                ErrorCode = values[0].ToString();
-
-                //Get Current
-                float[] floatValue = await LevelMaster.ReadMultipleFloats(46007, 1);
-                CurrentVal = floatValue[0].ToString("F2") + " mA";
-
-                //Get Peaks
-                values = await LevelMaster.ReadMultipleRegisters(46002, 4);
-                for (int i = 0; i < 4; i++)
-                {
-                    Peaks[i].Value = values[i].ToString();
-                }
-
-                // The MAC text is decoded from 8 registers. Each register carries two characters.
-                BleMac = ModbusUtility.GetString(await LevelMaster.ReadMultipleRegisters(48000, 8), 0, 8);
-
-                FirmVersion = FwVersion;
-
-            }
-            else
-            {
-                // Get TurstDistanceCm
-                float[] floatValue = await _sfcMaster.MainBoardTurstDistanceCmGet();
-                // Every main-board reply may be null. On a null reply, the previously shown value
-                // is kept.
-                if (floatValue != null)
-                {
-                    _TurstDistanceCm = floatValue[0];
-                    TurstDistanceCm = _TurstDistanceCm.ToString();
-                }
-
-                await Task.Delay(100);
-
-                // Get Status
-                uint[] statusValue = await _sfcMaster.GetMainBoardStatus();
-                if (statusValue != null)
-                {
-                    Status = statusValue[0].ToString();
-                }
-
-                await Task.Delay(100);
-
-                // Get FirmVersion
-                uint[] firmValue = await _sfcMaster.GetMainBoardFirmVersion();
-                if (firmValue != null)
-                {
-                    // The 32-bit firmware word is split into little-endian bytes. It is shown as
-                    // "v<byte3>.<byte2>r<byte1:byte0>"; for example 0x0102000A gives "v1.2r10".
-                    var b = BitConverter.GetBytes(firmValue[0]);
-                    FirmVersion = "v" + b[3].ToString() + "." + (b[2]).ToString() + "r" + ((ushort)((b[1] << 8) + b[0])).ToString();
-                }
-
-                await Task.Delay(100);
-
-                // Eight reads fill sixteen PowerTable slots, two per read. On the last read (i ==
-                // 7) only the first value is used, so slot 15 is never written by this loop.
-                for (int i = 0; i < 8; i++)
-                {
-                    // Get Power Table
-                    ushort[] values = await _sfcMaster.MainBoardvTalGet(i);
-                    if (values != null)
+                    // Get Unit
+                    ushort[] values = await LevelMaster.ReadMultipleRegisters(43007, 1);
+                    // Inches are the default. A unit register value of 17 selects metres and 18
+                    // selects centimetres.
+                    String strUnit = " inch";
+                    if (values[0] == 17)
                     {
-                        PowerTable[i * 2].Value = values[0].ToString();
-                        if (i != 7)
-                        {
-                            PowerTable[i * 2 + 1].Value = values[1].ToString();
-                        }
+                        strUnit = " m";
+                    }
+                    else if (values[0] == 18)
+                    {
+                        strUnit = " cm";
+                    }
+                    MeasureVal = MetricReading + strUnit;
+
+
+                    // Get ErrWord
+                    values = await LevelMaster.ReadMultipleRegisters(46006, 1);
+                    ErrorCode = values[0].ToString();
+
+                    //Get Current
+                    float[] floatValue = await LevelMaster.ReadMultipleFloats(46007, 1);
+                    CurrentVal = floatValue[0].ToString("F2") + " mA";
+
+                    //Get Peaks
+                    values = await LevelMaster.ReadMultipleRegisters(46002, 4);
+                    for (int i = 0; i < 4; i++)
+                    {
+                        Peaks[i].Value = values[i].ToString();
+                    }
+
+                    // The MAC text is decoded from 8 registers. Each register carries two characters.
+                    BleMac = ModbusUtility.GetString(await LevelMaster.ReadMultipleRegisters(48000, 8), 0, 8);
+
+                    FirmVersion = FwVersion;
+
+                }
+                else
+                {
+                    // Get TurstDistanceCm
+                    float[] floatValue = await _sfcMaster.MainBoardTurstDistanceCmGet();
+                    // Every main-board reply may be null. On a null reply, the previously shown value
+                    // is kept.
+                    if (floatValue != null)
+                    {
+                        _TurstDistanceCm = floatValue[0];
+                        TurstDistanceCm = _TurstDistanceCm.ToString();
                     }
 
                     await Task.Delay(100);
 
+                    // Get Status
+                    uint[] statusValue = await _sfcMaster.GetMainBoardStatus();
+                    if (statusValue != null)
+                    {
+                        Status = statusValue[0].ToString();
+                    }
+
+                    await Task.Delay(100);
+
+                    // Get FirmVersion
+                    uint[] firmValue = await _sfcMaster.GetMainBoardFirmVersion();
+                    if (firmValue != null)
+                    {
+                        // The 32-bit firmware word is split into little-endian bytes. It is shown as
+                        // "v<byte3>.<byte2>r<byte1:byte0>"; for example 0x0102000A gives "v1.2r10".
+                        var b = BitConverter.GetBytes(firmValue[0]);
+                        FirmVersion = "v" + b[3].ToString() + "." + (b[2]).ToString() + "r" + ((ushort)((b[1] << 8) + b[0])).ToString();
+                    }
+
+                    await Task.Delay(100);
+
+                    // Eight reads fill sixteen PowerTable slots, two per read. On the last read (i ==
+                    // 7) only the first value is used, so slot 15 is never written by this loop.
+                    for (int i = 0; i < 8; i++)
+                    {
+                        // Get Power Table
+                        ushort[] values = await _sfcMaster.MainBoardvTalGet(i);
+                        if (values != null)
+                        {
+                            PowerTable[i * 2].Value = values[0].ToString();
+                            if (i != 7)
+                            {
+                                PowerTable[i * 2 + 1].Value = values[1].ToString();
+                            }
+                        }
+
+                        await Task.Delay(100);
+
+                    }
                 }
             }
-
-            ToggleDeviceValueReading(true);
+            finally
+            {
+                ToggleDeviceValueReading(true);
+            }
 
         }
 

@@ -256,44 +256,50 @@ namespace torsaTix.Core.ViewModels.Level
             // Background value reading is switched off while this block of register reads runs and
             // switched back on at the end.
             ToggleDeviceValueReading(false);
-            var distances = await LevelMaster.ReadMultipleRegisters(43000, 2);
+            try
+            {
+                var distances = await LevelMaster.ReadMultipleRegisters(43000, 2);
 
-            //Uint32 = distance
-            Distance_CM = (IntArray2UInt32(distances, 0) / 10000.0).ToString("F1");
-            // The 22 registers are laid out as follows: 0..14 are the power table, 15 is the
-            // power, 16 is the peak count and 17..21 are the five peak slots. The index ranges
-            // below depend on this layout and on the 15 and 5 entries created in the constructor.
-            var powerTable = await LevelMaster.ReadMultipleRegisters(43060, 22);
-            for (int i = 0; i < 15; i++)
-            {
-                PowerTable[i].Value = powerTable[i].ToString();
+                //Uint32 = distance
+                Distance_CM = (IntArray2UInt32(distances, 0) / 10000.0).ToString("F1");
+                // The 22 registers are laid out as follows: 0..14 are the power table, 15 is the
+                // power, 16 is the peak count and 17..21 are the five peak slots. The index ranges
+                // below depend on this layout and on the 15 and 5 entries created in the constructor.
+                var powerTable = await LevelMaster.ReadMultipleRegisters(43060, 22);
+                for (int i = 0; i < 15; i++)
+                {
+                    PowerTable[i].Value = powerTable[i].ToString();
+                }
+                Power = powerTable[15].ToString();
+                PeakCount = powerTable[16].ToString();
+                for (int i = 0; i < 5; i++)
+                {
+                    Peaks[i].Value = powerTable[i + 17].ToString();
+                }
+                // Peak slots beyond the reported count are blanked so stale values are not shown. For
+                // example, a count of 2 clears Peaks[2] to Peaks[4]. A count of 5 or more keeps all
+                // five slots.
+                if (powerTable[16] < 5)
+                {
+                    for (int i = (int)powerTable[16]; i < 5; i++)
+                        Peaks[i].Value = "";
+                }
+                var endIndex = await LevelMaster.ReadMultipleRegisters(43083, 1);
+                EndIndexPower = endIndex[0].ToString();
+                var isD2 = await LevelMaster.ReadMultipleRegisters(43088, 1);
+                IsDivede2 = isD2[0].ToString();
+                var fusioncm = await LevelMaster.ReadMultipleFloats(43091, 1);
+                Fusion_CM = fusioncm[0].ToString("F1");
+                var errors = await LevelMaster.ReadMultipleRegisters(43095, 4);
+                ErrorAlarm = errors[0].ToString();
+                ErrorCode = errors[1].ToString();
+                MAPI = errors[2].ToString();
+                WSSPI = errors[3].ToString();
             }
-            Power = powerTable[15].ToString();
-            PeakCount = powerTable[16].ToString();
-            for (int i = 0; i < 5; i++)
+            finally
             {
-                Peaks[i].Value = powerTable[i + 17].ToString();
+                ToggleDeviceValueReading(true);
             }
-            // Peak slots beyond the reported count are blanked so stale values are not shown. For
-            // example, a count of 2 clears Peaks[2] to Peaks[4]. A count of 5 or more keeps all
-            // five slots.
-            if (powerTable[16] < 5)
-            {
-                for (int i = (int)powerTable[16]; i < 5; i++)
-                    Peaks[i].Value = "";
-            }
-            var endIndex = await LevelMaster.ReadMultipleRegisters(43083, 1);
-            EndIndexPower = endIndex[0].ToString();
-            var isD2 = await LevelMaster.ReadMultipleRegisters(43088, 1);
-            IsDivede2 = isD2[0].ToString();
-            var fusioncm = await LevelMaster.ReadMultipleFloats(43091, 1);
-            Fusion_CM = fusioncm[0].ToString("F1");
-            var errors = await LevelMaster.ReadMultipleRegisters(43095, 4);
-            ErrorAlarm = errors[0].ToString();
-            ErrorCode = errors[1].ToString();
-            MAPI = errors[2].ToString();
-            WSSPI = errors[3].ToString();
-            ToggleDeviceValueReading(true);
         }
         /// <summary>
         /// Loads the diagnosis values once when the tab starts, with a loading dialog shown over
