@@ -1,4 +1,6 @@
+using System;
 using System.Globalization;
+using System.Linq;
 using System.Threading.Tasks;
 using torsaTix.Core.Helpers;
 using torsaTix.Modbus;
@@ -38,8 +40,27 @@ namespace torsaTix.Tests
                 await m.SlopCalibrateAsync(12.5f, "Low");
                 Assert.Equal(12.5f, s.Registers.GetFloat(1025)); // CalType float: a float at the config's register, not the ST500's whole number
                 Assert.Equal(3, s.Registers[1024]);
+                s.Registers[1024] = 0;
+                pc.CalConcentrationReg = 1030; // not held: the write gets exception 2
+                Assert.Equal(CalResult.Fail, (await m.SlopCalibrateAsync(12.5f, "Low")).CalResult);
+                Assert.Equal(0, s.Registers[1024]);
             }
             finally { ProductConfig.ProductConfigs.Remove(ProductId.ST500); }
+        }
+
+        [Fact]
+        public async Task St525_SlopeCalibrationWithUnreadableRatiosFails()
+        {
+            using var s = TestRig.StandIn("slave=1\n");
+            var m = new ST500ModbusBleMaster(ProductId.ST525, (await TestRig.TcpDevice(s)).StreamResource, 1, "mac");
+            Assert.Equal(CalResult.Fail, (await m.SlopCalibrateAsync(10f, "Low")).CalResult);
+        }
+
+        [Fact]
+        public void Calibration_CustomFluidFitOfPointsAroundZero()
+        {
+            var fit = new torsaTix.Core.Polyfit().Polynomial(5, new double[] { -2, -1, 0, 1, 2 }, new double[] { 4, 1, 0, 1, 4 }, 2); // as the RT1xx custom-fluid calibration fits
+            Assert.Equal(new[] { 0d, 0, 1, 1 }, fit.Select(c => Math.Round(c, 9)));
         }
     }
 }

@@ -65,6 +65,17 @@ namespace torsaTix.Tests
         }
 
         [Fact]
+        public void Level_OverviewWithStrappingTableShowsRemainingShareAsFill()
+        {
+            CoreHost.Start(_dialogs);
+            var vm = new LevelOverviewViewModel(null, new DevicePageParameter { ProductId = ProductId.LS202, SerialNum = "SN2", FwVersion = "v1.0r133", MetricUnit = MetricUnit.MeterLiter });
+            var r = new ProbeReading(ProductId.LS202) { Reading = 10 };
+            (r.Data["usage"], r.Data["volume"]) = (100, 300);
+            vm.UpdateAction(r);
+            Assert.Equal(75, vm.VolumePercent);
+        }
+
+        [Fact]
         public async Task Level_ListedSensorFeedsItsReadingTabAndFollowsBank()
         {
             var host = CoreHost.Start(_dialogs);
@@ -123,10 +134,12 @@ namespace torsaTix.Tests
             var vm = new LevelDatalogViewModel(master, Param(d, ProductId.LS202, MetricUnit.MeterLiter));
             await vm.ReadDatalogInfoCommand.Execute();
             Assert.Equal(2, vm.TotalLog);
+            vm.CreateChartModel(); // as the chart view does when shown
             await vm.ReadAllDatalog(new FakeDialogs.Progress());
             await TestRig.Until(() => vm.Datalogs.Count == 2);
             var rows = vm.Datalogs.Cast<LevelLogItemViewModel>().Select(x => (x.Index, x.DateTimeString, x.Distance, x.Remaining, x.Battery));
             Assert.Equal(new[] { (1, "01/02/1970 00:00", "1.000", "500.0", "3.6"), (2, "01/02/1970 01:00", "1.500", "250.0", "3.6") }, rows);
+            Assert.Equal("1.500", vm.Reading);
             var csv = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
             vm.WriteCsvFile(csv);
             Assert.EndsWith("2,01/02/1970 01:00,1.500,250.0,3.6", File.ReadAllLines(csv).Last());
@@ -252,6 +265,9 @@ namespace torsaTix.Tests
             item.UpdateData(payload);
             Assert.Equal(("1.500", "m", MetricUnit.MeterLiter), (item.Reading, item.Unit, item.MetricUnit));
             Assert.Equal(("1.5", "250.0"), (page.Reading, page.Volume));
+            payload[18] = (byte)MetricUnit.CentimeterLiter;
+            item.UpdateData(payload);
+            Assert.Equal(("150.0", "cm"), (item.Reading, item.Unit));
         }
     }
 }

@@ -122,6 +122,24 @@ namespace torsaTix.Tests
             });
         }
 
+        [Theory]
+        [InlineData(typeof(MC17Adapter))]
+        [InlineData(typeof(Rn4870Adapter))]
+        [InlineData(typeof(Rn4020Adapter))]
+        public async Task Dongle_CommandFailingAfterCloseLeavesAdapterFree(Type type)
+        {
+            var a = (SerialAdapter)Activator.CreateInstance(type);
+            Task Command() => a switch { MC17Adapter m => m.GotoCmdModeAsync(), Rn4870Adapter r => r.GotoCmdModeAsync(), _ => ((Rn4020Adapter)a).ScanAsync(new[] { "" }) };
+            Assert.False(a.Open("COM99")); // no such port: an unopened port object stays
+            var first = Command();
+            var second = Command(); // waits for the first
+            a.Close();
+            await first;
+            await Assert.ThrowsAsync<NullReferenceException>(() => second);
+            a.Open("COM99");
+            await Command().WaitAsync(TimeSpan.FromSeconds(5));
+        }
+
         [Fact]
         public async Task SettingsWriteLandsInBank()
         {
@@ -139,6 +157,17 @@ namespace torsaTix.Tests
             var (master, _) = await TestRig.Connect(await TestRig.TcpDevice(s));
             var e = await Assert.ThrowsAsync<SlaveException>(() => master.ReadMultipleRegisters(40000, 2));
             Assert.Equal(2, e.SlaveExceptionCode);
+        }
+
+        [Fact]
+        public async Task Sp910_3LedMethodWrittenReadsBackItsCalLimits()
+        {
+            using var s = TestRig.StandIn("slave=1\n52000=1\n52001-52060=0\n");
+            var master = new SP910ModbusRtuMaster((await TestRig.TcpDevice(s)).StreamResource, s.Registers.SlaveAddress, "mac");
+            Assert.True(await master.ColorimetrySetOneDefaultMethod3(0, new SP910Method3Led { CalLimit_1 = 1, CalLimit_2 = 2, CalLimit_3 = 3 }));
+            await master.ColorimetryGetDefaultMethod3Num();
+            var m = await master.ColorimetryGetOneDefaultMethod3(0);
+            Assert.Equal((1f, 2f, 3f), (m.CalLimit_1, m.CalLimit_2, m.CalLimit_3));
         }
 
         [Fact]

@@ -15,6 +15,7 @@ using OxyPlot.Series;
 using torsaTix.Core;
 using torsaTix.Core.Services;
 using torsaTix.Core.ViewModels;
+using torsaTix.Core.ViewModels.Probe;
 using torsaTix.Modbus;
 using torsaTix.Model;
 using Xunit;
@@ -139,6 +140,44 @@ namespace torsaTix.Tests
         }
 
         [Fact]
+        public async Task Calibration_AdjustSensitivityKeepsSettingAlreadyInBand()
+        {
+            var (s, d, m, sys) = await Connect(St500Bank + "1021=3000\n1027=80\n");
+            using (s)
+            {
+                var progress = new FakeDialogs.Progress();
+                await new ST500Calibration(m, Param(d, sys)).DoAdjSenAsync(progress);
+                Assert.Equal(100, progress.PercentComplete);
+                Assert.Equal(80, s.Registers[1027]);
+            }
+        }
+
+        [Fact]
+        public async Task St720_Span20mAAboveUshortReachesProbeWhole()
+        {
+            var (s, d, m, sys) = await Connect("slave=1\nmode=2\n41000-41049=0\n41004=u32:53101\n41014=str:SN720001\n41022=str:v3.1\n41030=str:61\n45003-45004=0\n");
+            using (s)
+            {
+                _dialogs.Answer = "70000";
+                new ST720Calibration(m, Param(d, sys)).DoSpan20mAAsync();
+                Assert.Equal(torsaTix.Core.Resources.Resources.ST500Calibration_Alert_ZeroSuccess, await _dialogs.NextAlert());
+                Assert.Equal(70000u, s.Registers.GetUInt32(45003));
+            }
+        }
+
+        [Fact]
+        public async Task Setting_BrushCycleAboveUshortTenthsLandsAsLowAndHighWord()
+        {
+            var (s, d, m, sys) = await Connect("slave=1\nmode=2\n41000-41049=0\n41004=u32:53251\n41014=str:SN635001\n41030=str:61\n43005=0\n48032-48041=0\n");
+            using (s)
+            {
+                await new ProbeSettingViewModel(m, Param(d, sys)) { EnableBrush = true, BrushCycle = "7000" }.SetBrushTask();
+                Assert.Equal(torsaTix.Core.Resources.Resources.ProbeSettingViewModel_BrushMessage_Success, await _dialogs.NextAlert());
+                Assert.Equal(70000u, s.Registers.GetUInt32(48034));
+            }
+        }
+
+        [Fact]
         public async Task Diagnosis_ForceAndClearOutputWriteCommandRegisters()
         {
             var (s, _, page) = await St500Page();
@@ -171,6 +210,35 @@ namespace torsaTix.Tests
                 string Row(string time, float v) => time + "," + string.Concat(Enumerable.Repeat(v + ",", 9));
                 Assert.Equal(new[] { "time,Edge,Temp,nD,PG,EG,Brix,ALV,ALVPLUS,GEO", Row("01 00: 00:00", 21.5f), Row("01 00: 01:00", 22.5f) },
                     diag.GetCsvString().Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries));
+            }
+        }
+
+        [Fact]
+        public async Task St772_DiagnosisShowsFirstBlockFrom44000()
+        {
+            var (s, d, m, sys) = await Connect("slave=1\nmode=2\n41000-41049=0\n41004=u32:53703\n41014=str:SN772001\n41030=str:61\n" +
+                "44000-44028=0\n44000=f32:1.25\n44018=f32:55.5\n44049-44050=0\n46000-46041=0\n");
+            using (s)
+            {
+                var diag = new ST772DiagnosisViewModel((ST772ModbusBleMaster)m, Param(d, sys));
+                await diag.LoadDiagnosisAsync();
+                Assert.Equal((1.25f.ToString("F3"), 55.5f.ToString("F3")), (diag.RTDA, diag.Humi));
+            }
+        }
+
+        [Fact]
+        public async Task Rt5x_HistoryExportInFourRecordFramesReturnsEveryRecord()
+        {
+            static byte[] Frame(float v) { var r = new byte[180]; for (int j = 0; j < 4; j++) foreach (int o in new[] { 6, 10, 14, 26 }) BitConverter.GetBytes(v).CopyTo(r, 44 * j + o); r[0] = r[179] = 0xFF; r[1] = r[178] = 0xAA; return r; }
+            var (s, d, m, sys) = await Connect(Rt100Bank.Replace("V1.0115", "V1.0128"));
+            using (s)
+            {
+                s.HistoryRecords = new List<byte[]> { Frame(21.5f), Frame(22.5f) };
+                var diag = new RT5xDiagnosisViewModel((RT1xxModbusBleMaster)m, Param(d, sys)) { DataNum = 8 };
+                await diag.ReceiveDataCommand(new FakeDialogs.Progress());
+                Assert.Equal(8u, s.Registers.GetUInt32(43040));
+                var rows = diag.GetCsvString().Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+                Assert.Equal((9, "01 00: 07:00," + string.Concat(Enumerable.Repeat(22.5f + ",", 4))), (rows.Length, rows[^1]));
             }
         }
 

@@ -130,6 +130,17 @@ namespace torsaTix.Tests
         }
 
         [Fact]
+        public async Task Firmware_DeviceSilentMidTransferShowsFailure()
+        {
+            var (s, item, p) = await Sp710();
+            using var _ = s;
+            var fw = FirmwareTab(item, p, Bin((uint)ProductId.SP710, new byte[3000]));
+            fw.PropertyChanged += (o, e) => { if (e.PropertyName == nameof(fw.Progress) && fw.Progress > 0) s.Silent = true; };
+            await fw.UpgradeFirmwareCommand.Execute();
+            Assert.Equal(R.SpUpgradeFirmwareViewModel_Toast_UpgradeFailed, _dialogs.Shown.Last());
+        }
+
+        [Fact]
         public async Task Firmware_BinForAnotherProductIsRefusedBeforeAnyTransfer()
         {
             var (s, item, p) = await Sp710();
