@@ -1125,12 +1125,15 @@ namespace torsaTix.Modbus
             try
             {
                 // 45010 is Sp700TemperatureReg + 10, which is the Unit slot (data[10]) in
-                // SetTemperatureParameter. Failures are swallowed with no result.
+                // SetTemperatureParameter. Failures are logged and passed on.
                 await WriteSingleRegister(SlaveAddress,
                     (ushort)45010, unit);
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                LogUtil.Info(ex.ToString());
+                throw;
+            }
         }
 
         // for SP700
@@ -2772,6 +2775,7 @@ namespace torsaTix.Modbus
             var res = false;
 
             ushort addr = SP200ColorMethodReg;
+            var allWritten = true;
             ushort num = SP200ColorMethodRegNum;
 
             for (int i = 0; i < parameter.Length; i++)
@@ -2793,11 +2797,12 @@ namespace torsaTix.Modbus
                 catch (TaskCanceledException)
                 { }
                 catch (Exception) { }
+                allWritten &= res;
                 // The address always moves forward, even after a failed write. The return value
-                // shows only whether the last record was written.
+                // is true only if every record was written.
                 addr += num;
             }
-            return res;
+            return res && allWritten;
         }
 
         // for SP200

@@ -164,9 +164,9 @@ namespace torsaTix.Core.ViewModels
                                 }
                             }
                         }
-                        catch (TaskCanceledException canceled)
+                        catch (Exception canceled)
                         {
-                            // Only a cancelled bus task is caught here, and it counts as a failed
+                            // Any failed bus task is caught here, and it counts as a failed
                             // calibration.
                             LogUtil.Info(canceled.ToString());
                             f_IsZeroSuccess = false;
@@ -184,6 +184,7 @@ namespace torsaTix.Core.ViewModels
                     }
                     else
                     {
+                        ToggleDeviceValueReading(true);
                         return;
                     }
                 }
@@ -256,7 +257,7 @@ namespace torsaTix.Core.ViewModels
 
                             }
                         }
-                        catch (TaskCanceledException canceled)
+                        catch (Exception canceled)
                         {
                             LogUtil.Info(canceled.ToString());
                             isSucess = false;
@@ -274,6 +275,7 @@ namespace torsaTix.Core.ViewModels
                     }
                     else
                     {
+                        ToggleDeviceValueReading(true);
                         return;
                     }
                 }
@@ -287,7 +289,7 @@ namespace torsaTix.Core.ViewModels
                 bool isSucess = false;
                 // This model takes the reference as ushort, so decimals, negatives and values
                 // above 65535 fail to parse.
-                if (ushort.TryParse(result.Text, out ushort zeroValue))
+                if (result.Ok && ushort.TryParse(result.Text, out ushort zeroValue))
                 {
                     // This branch uses a plain loading dialog because it has no timed progress
                     // steps.
@@ -319,7 +321,7 @@ namespace torsaTix.Core.ViewModels
 
                         }
                     }
-                    catch (TaskCanceledException canceled)
+                    catch (Exception canceled)
                     {
                         LogUtil.Info(canceled.ToString());
                         isSucess = false;
@@ -335,6 +337,7 @@ namespace torsaTix.Core.ViewModels
                 }
                 else
                 {
+                    ToggleDeviceValueReading(true);
                     return;
                 }
 
@@ -411,7 +414,7 @@ namespace torsaTix.Core.ViewModels
                                 }
                             }
                         }
-                        catch (TaskCanceledException canceled)
+                        catch (Exception canceled)
                         {
                             LogUtil.Info(canceled.ToString());
                             isSucess = false;
@@ -427,6 +430,7 @@ namespace torsaTix.Core.ViewModels
                     }
                     else
                     {
+                        ToggleDeviceValueReading(true);
                         return;
                     }
                 }
@@ -480,7 +484,7 @@ namespace torsaTix.Core.ViewModels
 
                             }
                         }
-                        catch (TaskCanceledException canceled)
+                        catch (Exception canceled)
                         {
                             LogUtil.Info(canceled.ToString());
                             status = ST500CalibrationResult.InvalidData;
@@ -496,6 +500,7 @@ namespace torsaTix.Core.ViewModels
                     }
                     else
                     {
+                        ToggleDeviceValueReading(true);
                         return;
                     }
                 }
@@ -552,7 +557,7 @@ namespace torsaTix.Core.ViewModels
                                 }
                             }
                         }
-                        catch (TaskCanceledException canceled)
+                        catch (Exception canceled)
                         {
                             LogUtil.Info(canceled.ToString());
                             status = ST500CalibrationResult.InvalidData;
@@ -568,6 +573,7 @@ namespace torsaTix.Core.ViewModels
                     }
                     else
                     {
+                        ToggleDeviceValueReading(true);
                         return;
                     }
                 }
@@ -599,10 +605,10 @@ namespace torsaTix.Core.ViewModels
                             }
 
                         }
-                        catch (TaskCanceledException canceled)
+                        catch (Exception canceled)
                         {
                             LogUtil.Info(canceled.ToString());
-                            // A cancelled exchange is reported as a plain failure with that
+                            // A failed exchange is reported as a plain failure with that
                             // result's message.
                             status = CalibrationResult.Fail();
                         }
@@ -619,6 +625,7 @@ namespace torsaTix.Core.ViewModels
                     }
                     else
                     {
+                        ToggleDeviceValueReading(true);
                         return;
                     }
                 }

@@ -549,7 +549,7 @@ namespace torsaTix.Core.ViewModels
             Dysmoothmax = ModbusUtility.GetSingle(spectrumData[17], spectrumData[16]).ToString();
             // "E1" gives one decimal in scientific form, e.g. 0.000123 becomes "1.2E-004".
             SecYmax = ModbusUtility.GetSingle(spectrumData[19], spectrumData[18]).ToString("E1");
-            FirstEdg = (ModbusUtility.GetUInt32(spectrumData[21], spectrumData[20]) << 16).ToString();
+            FirstEdg = (ModbusUtility.GetUInt32(spectrumData[21], spectrumData[20]) & 0xFFFF).ToString();
             // FirstEdg and SecEdg come from the same two-register value; SecEdg is its upper 16
             // bits.
             SecEdg = (ModbusUtility.GetUInt32(spectrumData[21], spectrumData[20]) >> 16).ToString();
@@ -1237,11 +1237,10 @@ namespace torsaTix.Core.ViewModels
                 TransmissionTimeMessage = "";
             }
             // The count is clamped to 83000 and then to DataNum. The check below needs input_num
-            // below 83000 and above 0, so nothing is downloaded when DataNum is 0 or when both
-            // values reach 83000.
+            // above 0, so nothing is downloaded when DataNum is 0.
             if (input_num >= 83000) { input_num = 83000; }
             if (input_num > DataNum) { input_num = DataNum; }
-            if (input_num < 83000 && input_num <= DataNum && input_num > 0)
+            if (input_num <= 83000 && input_num <= DataNum && input_num > 0)
             {
                 try
                 {
@@ -1379,7 +1378,7 @@ namespace torsaTix.Core.ViewModels
                     TransmissionTimeVisibility = "Hidden";
                     TransmissionTimeMessage = "";
                 }
-                catch (TaskCanceledException)
+                catch (Exception)
                 {
                     result = Model.RT1xxCalResult.CommunicationError;
                 }
@@ -1458,6 +1457,10 @@ namespace torsaTix.Core.ViewModels
                 }, this.WhenAnyValue(x => x.HistoryShareEnabled));
                 ToggleDeviceValueReading(true);
             }
+            else
+            {
+                ToggleDeviceValueReading(true);
+            }
 
         }
 
@@ -1513,7 +1516,7 @@ namespace torsaTix.Core.ViewModels
                 int pkglen = 44;
                 int PollTime = 1;
                 int singlePkglen = 44;
-                if (input_num < 83000 && input_num <= DataNum && input_num > 0)
+                if (input_num <= 83000 && input_num <= DataNum && input_num > 0)
                 {
                     try
                     {
@@ -1798,6 +1801,7 @@ namespace torsaTix.Core.ViewModels
             if (probeModbusRtuMaster != null)
             {
                 var dialogs = Mvx.Resolve<IUserDialogs>();
+                var result = Model.RT1xxCalResult.Success;
                 try
                 {
                     BtnCCDState = false;
@@ -1828,10 +1832,15 @@ namespace torsaTix.Core.ViewModels
                     AirCCDstr = AirCCDstr + string.Join(",", Buffer);
                     CCDLogProgress = 100;
                 }
-                catch { }
+                catch { result = Model.RT1xxCalResult.CommunicationError; }
                 UserDialogs.Instance.HideLoading();
-                await dialogs.AlertAsync(FRResources.RT100ExportFile_Success);
-                CCDShareEnabled = true;
+                await dialogs.AlertAsync(result == Model.RT1xxCalResult.Success ? FRResources.RT100ExportFile_Success : FRResources.UserDialog_Fail);
+                CCDShareEnabled = result == Model.RT1xxCalResult.Success;
+                if (!CCDShareEnabled)
+                {
+                    BtnCCDState = true;
+                    BtnHistoryState = true;
+                }
                 // The share command is rebuilt after each capture and can run only while
                 // CCDShareEnabled is true.
                 CCDShareCommand = ReactiveCommand.Create(async () =>
@@ -1973,7 +1982,7 @@ namespace torsaTix.Core.ViewModels
                             input_num = Convert.ToUInt32(arg.Value);
                             arg.IsValid = (input_num < 65535) && (input_num != 0);
                         }
-                        catch (System.FormatException)
+                        catch (Exception ex) when (ex is System.FormatException || ex is System.OverflowException)
                         {
                             arg.IsValid = false;
                         }

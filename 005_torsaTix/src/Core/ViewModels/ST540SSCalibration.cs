@@ -171,10 +171,13 @@ namespace torsaTix.Core.ViewModels
             if (promptResult.Ok)
             {
                 // The prompt accepts fractional values such as 1.5, but only whole numbers parse
-                // as ushort here. A value like 1.5 returns early without an alert, and this early
-                // return also skips the final lines, leaving live reading off.
+                // as ushort here. A value like 1.5 shows the failure alert and is not sent, and
+                // live reading restarts after the usual delay.
                 if (!ushort.TryParse(promptResult.Text, out var ndsa))
                 {
+                    await dialogs.AlertAsync(Resources.ST500Calibration_Alert_ZeroFail);
+                    await Task.Delay(4000);
+                    this.ToggleDeviceValueReading(true);
                     return;
                 }
 
@@ -242,10 +245,10 @@ namespace torsaTix.Core.ViewModels
                 bool result = true;
                 using (dialogs.Loading(Resources.ST500Calibration_Dialog_Set20mASpanLoadingText))
                 {
-                    // The ModbusRtuMaster is not null-checked here, unlike the other actions.
+                    // The ModbusRtuMaster is null-checked here, like the other actions.
                     // Convert.ToUInt16 rounds to the nearest integer, so 12.5 sends 12 (round half
                     // to even) and 12.6 sends 13; valid inputs below 0.5 send 0.
-                    result = await this.ModbusRtuMaster.Set4To20mAValue(Convert.ToUInt16(Convert.ToDouble(promptResult.Value)));
+                    result = this.ModbusRtuMaster != null && await this.ModbusRtuMaster.Set4To20mAValue(Convert.ToUInt16(Convert.ToDouble(promptResult.Value)));
                 }
 
                 await dialogs.AlertAsync(result ? Resources.ST500Calibration_Alert_ZeroSuccess : Resources.ST500Calibration_Alert_ZeroFail);
@@ -353,10 +356,12 @@ namespace torsaTix.Core.ViewModels
                 // The value 500 is passed as the cap when autoscaling the axis, matching the upper
                 // limit used in the span prompt.
                 this.AutoScaleChart(this.yAxis, reading.Data["NDSA"], ref this.MaxReading, 500f);
-                // Keeps at most 10000 points by dropping the oldest one first.
-                if (this.Readings.Count >= 10000)
+                lock (this.ChartModel.SyncRoot)
                 {
-                    this.Readings.RemoveAt(0);
+                    // Keeps at most 10000 points by dropping the oldest one first.
+                    if (this.Readings.Count >= 10000)
+                    {
+                        this.Readings.RemoveAt(0);
                 }
 
                 // Timestamps from 2000 or earlier are treated as invalid and are not plotted,
@@ -364,6 +369,7 @@ namespace torsaTix.Core.ViewModels
                 if (time.Year > 2000)
                 {
                     this.Readings.Add(new ReadingPoint { Time = time, ValueUnit = new ValueUnit { Value = reading.Data["NDSA"] } });
+                }
                 }
 
                 // Redraw is posted to the UI thread because readings may arrive on a background

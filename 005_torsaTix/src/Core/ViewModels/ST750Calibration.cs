@@ -275,6 +275,8 @@ namespace torsaTix.Core.ViewModels
             // Restore reports success only on Restore_Success, not on Success.
             await dialogs.AlertAsync(result == ST750CalResult.Restore_Success ? Resources.Resources.G_Restore_Succeed : Resources.Resources.G_Restore_Failed,
                                      result == ST750CalResult.Restore_Success ? Resources.Resources.G_Restore_Succeed : Resources.Resources.G_Restore_Failed);
+            await System.Threading.Tasks.Task.Delay(4000);
+            ToggleDeviceValueReading(true);
 
 
         }
@@ -325,7 +327,7 @@ namespace torsaTix.Core.ViewModels
                 bool response = true;
                 using (dialogs.Loading(Resources.Resources.ST500Calibration_Dialog_Set20mASpanLoadingText))
                 {
-                    response = await ModbusRtuMaster.Set4To20mAValue(Convert.ToSingle(result.Value));
+                    response = ModbusRtuMaster != null ? await ModbusRtuMaster.Set4To20mAValue(Convert.ToSingle(result.Value)) : false;
                 }
                 await dialogs.AlertAsync(response ? Resources.Resources.ST500Calibration_Alert_ZeroSuccess : Resources.Resources.ST500Calibration_Alert_ZeroFail);
             }
@@ -416,16 +418,19 @@ namespace torsaTix.Core.ViewModels
                 }
                 // MaxReading is passed by ref so the running maximum carries over between samples.
                 this.AutoScaleChart(MainReadingAxis, reading.Data["MainReading"], ref this.MaxReading, ProductId.GetUpperRange());
-                // The history is capped at 10000 points. The oldest point is dropped first, before
-                // the new one is added.
-                if (MainReadings.Count >= 10000)
+                lock (ChartModel.SyncRoot)
                 {
-                    MainReadings.RemoveAt(0);
+                    // The history is capped at 10000 points. The oldest point is dropped first, before
+                    // the new one is added.
+                    if (MainReadings.Count >= 10000)
+                    {
+                        MainReadings.RemoveAt(0);
                 }
                 // Points dated in year 2000 or earlier are not plotted, but the axis may already
                 // have been rescaled for them.
                 if (time.Year > 2000) { MainReadings.Add(new ReadingPoint() { Time = time,
                     ValueUnit = new ValueUnit() { Value = reading.Data["MainReading"] } }); }
+                }
                 // Redrawing is posted to the main thread. The argument true makes OxyPlot reload
                 // the data from ItemsSource.
                 Mvx.Resolve<IMvxMainThreadDispatcher>().RequestMainThreadAction(() =>

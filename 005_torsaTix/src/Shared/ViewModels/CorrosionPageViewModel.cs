@@ -138,12 +138,16 @@ namespace torsaTix.Shared.ViewModels
         protected override async Task ShowInitialViewModels()
         {
             await base.ShowInitialViewModels();
+            if (ProbeSetting != null)
+                await _navigationService.Navigate(ProbeSetting);
             if (Reading != null)
                 await _navigationService.Navigate(Reading);
 			if (Setting != null)
 				await _navigationService.Navigate(Setting);
 			if (Datalog != null)
                 await _navigationService.Navigate(Datalog);
+            if (System != null)
+                await _navigationService.Navigate(System);
         }
 	}
 }

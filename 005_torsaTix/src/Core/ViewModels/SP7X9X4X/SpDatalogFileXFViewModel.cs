@@ -135,6 +135,7 @@ namespace torsaTix.Core.ViewModels.SP7X9X4X
                         {HasHeaderRecord = false};
                     var csv = new CsvWriter(writeStream, config);
                     WriteRecordsToCsv(csv);
+                    csv.Flush();
                 }
             });
         }
@@ -169,6 +170,8 @@ namespace torsaTix.Core.ViewModels.SP7X9X4X
                 catch (Exception e)
                 {
                     LogUtil.Info(e);
+                    // The exception message becomes the response shown to the user.
+                    response = e.Message;
                 }
             }
             await userDialogs.AlertAsync(response, null);
