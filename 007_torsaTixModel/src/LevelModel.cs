@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace torsaTix.Model
 {
-    // Level-sensor data written from the callers (LevelModbusBleMaster, the level view models).
+    // Level-sensor data of LevelModbusBleMaster and the level view models.
 
     /// <summary>One strapping-table row: height in inches and volume in US gallons.</summary>
     public class StrappingTableItem

@@ -4,8 +4,7 @@ using Modbus.Utility;
 namespace torsaTix.Model
 {
     /// <summary>
-    /// SP710 event records (power on/reset, power off, PTSA init failure), written from the
-    /// callers in 005/006. The header is read as in the other SP710 records (index, time, type
+    /// SP710 event records (power on/reset, power off, PTSA init failure). The header is read as in the other SP710 records (index, time, type
     /// byte); the payload layout is not known here, so byte 1 is shown as the event's code and
     /// the factory text adds the raw payload.
     /// </summary>

@@ -33,7 +33,7 @@ namespace torsaTix.Model
         /// </summary>
         [Text("CAL_RES_UNKONE_ERROR")]
         UnknowError = 0x00,
-        // added for callers in 005/006: an alias joins a member under another name, others take unused values
+        // Names callers use: an alias joins a member under another name, others take unused values
         Succeeded = Success, HM1500CalSuccess = Success, OK = Success,
         RestoreSuccess = 0x205, Succeed = RestoreSuccess, SUCCESS = RestoreSuccess, RestoreSucceeded = RestoreSuccess,
         ERR_UNKNOWN = 0xF001,
@@ -70,7 +70,7 @@ namespace torsaTix.Model
 
         [Text("CAL_RES_UNKONE_ERROR")]
         UnknowError = 0x00,
-        // added for callers in 005/006: an alias joins a member under another name, others take unused values
+        // Names callers use: an alias joins a member under another name, others take unused values
         SUCCESS = Success,
         UNKNOWN = 0xF001,
         Fail = 0xF002,
@@ -103,7 +103,7 @@ namespace torsaTix.Model
 
         [Text("CAL_RES_UNKONE_ERROR")]
         UnknowError = 0x00,
-        // added for callers in 005/006: an alias joins a member under another name, others take unused values
+        // Names callers use: an alias joins a member under another name, others take unused values
         Restore_Success = 0x205,
         CalError = 0xF001,
         Other_Err = 0xF002,

@@ -1,6 +1,6 @@
 namespace torsaTix.Model
 {
-    // Product-code constants named by the probe pages of 005, written from their callers. A name that
+    // Product-code constants named by the probe pages. A name that
     // carries a device code (AWnnnnn, _nnnnn) takes that code (its ProductId member where there is one);
     // the others take fresh values that collide with no ProductId member (91xxxx, ushort 6xxxx).
     public static class ProductIdCode

@@ -5,8 +5,8 @@ namespace torsaTix.Model
 {
     /// <summary>
     /// Calibration settings of a probe product, read from a Firmware/*.json file (the PC program
-    /// stores each file under its PN). Written from the callers: ProbeModbusMaster,
-    /// ST500ModbusBleMaster, ProductConfigExtension, MainView.
+    /// stores each file under its PN). Read by ProbeModbusMaster, ST500ModbusBleMaster,
+    /// ProductConfigExtension and MainView.
     /// </summary>
     public class ProductConfig
     {

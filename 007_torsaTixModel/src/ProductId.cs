@@ -780,8 +780,8 @@ namespace torsaTix.Model
         [FullName("PID_Powe_Pack_Pro_4")]
         PPP4 = 2228685972,
 
-        // Members named by parts 005, 006 and 008. A name that the code shows to be a member above is in
-        // ProductIdNames below; one the code gives a code takes it; the others (README: names whose codes
+        // Members the callers name. A name that the code shows to be a member above is in
+        // ProductIdNames below; one the code gives a code takes it; the others (names whose codes
         // the code doesn't give) take their own value from 900001 up so that none collides with a device code.
         Unknown = UNKNOWN, // the name callers compare ToProductId's "not found" result with
         PuReagent_0x10101010 = 0x10101010,
@@ -998,7 +998,7 @@ namespace torsaTix.Model
         ULTRA_THERM_2 = 900230,
     }
 
-    // Names that 005, 006 and 008 give to a member above: the name carries its code, or it stands beside the
+    // Names the callers give to a member above: the name carries its code, or it stands beside the
     // member in the same branch. Not enum members, so a value's ToString and attributes stay the member's.
     public static class ProductIdNames
     {

@@ -546,7 +546,7 @@ namespace torsaTix.Model
             return ProductId.UNKNOWN;
         }
 
-        // Written from the callers in 005/006: which products each group holds is read from how
+        // Which products each group holds is read from how
         // the callers use it (register blocks, pages); GetProductId turns a raw code into an id.
         public static bool IsSt540(this ProductId id)
         {

@@ -23,7 +23,7 @@ namespace torsaTix.Model
         /// </summary>
         [Text("CAL_RES_UNKONE_ERROR")]
         UnknowError = 0x00,
-        // added for callers in 005/006: an alias joins a member under another name, others take unused values
+        // Names callers use: an alias joins a member under another name, others take unused values
         CommunicationError = ComError,
         None = 0xF001,
         ParameterError = 0xF002,

@@ -39,7 +39,7 @@ namespace torsaTix.Model
         /// </summary>
         [Text("CAL_RES_UNKONE_ERROR")]
         UnknowError = 0x00,
-        // added for callers in 005/006: an alias joins a member under another name, others take unused values
+        // Names callers use: an alias joins a member under another name, others take unused values
         NoErr = Success,
         ErrorFailed = 0xF001,
         InvalidReturn = 0xF002,
@@ -95,7 +95,7 @@ namespace torsaTix.Model
         /// </summary>
         [Text("CAL_RES_UNKONE_ERROR")]
         UnknowError = 0x00,
-        // added for callers in 005/006: an alias joins a member under another name, others take unused values
+        // Names callers use: an alias joins a member under another name, others take unused values
         LowSlopeSuccess = LowCalSuccess, MidSlopeSuccess = MidCalSucess, HighSlopeSuccess = HigCalSuccess, ModbusTimeout = Timeout,
         MBUS_OTHER_FAIL = 0xF001,
     }
@@ -136,7 +136,7 @@ namespace torsaTix.Model
         /// </summary>
         [Text("CAL_RES_UNKONE_ERROR")]
         UnknowError = 0x00,
-        // added for callers in 005/006: an alias joins a member under another name, others take unused values
+        // Names callers use: an alias joins a member under another name, others take unused values
         CalibrationSuccess = Success, DeviceIddle = Idle,
     }
 
@@ -180,7 +180,7 @@ namespace torsaTix.Model
         /// </summary>
         [Text("CAL_RES_UNKONE_ERROR")]
         UnknowError = 0x00,
-        // added for callers in 005/006: an alias joins a member under another name, others take unused values
+        // Names callers use: an alias joins a member under another name, others take unused values
         ZeroOK = ZeroCalSuccess, SlopeOK = SlopeCalSuccess, OK = AirCalSuccess, CommError = ComError,
         InCalibration = 0xF001,
         RestoreOK = 0xF002,
@@ -209,7 +209,7 @@ namespace torsaTix.Model
         [Text("CalibrationResult_ST500_ConcExceedUpperLimit")]
             Concentration = 0x1000,/**<holder Conc exceed the upper limit*/
         Fail =0xFFFF,
-        // added for callers in 005/006: an alias joins a member under another name, others take unused values
+        // Names callers use: an alias joins a member under another name, others take unused values
         ErrorFailed = 0xF001,
         InvalidData = 0xF002,
         LessThan = 0xF003,

@@ -25,7 +25,7 @@ namespace torsaTix.Model
         //     Unknown error.
         [Text("CAL_RES_UNKONE_ERROR")]
         UnknowError = 0x0,
-        // added for callers in 005/006: an alias joins a member under another name, others take unused values
+        // Names callers use: an alias joins a member under another name, others take unused values
         RestoreSucceed = RestoreSuccess, ST710CalParamRresultSucess = RestoreSuccess, Success = RestoreSuccess,
         NoResponse = 0xF001,
         UnExpectedError = 0xF002,

@@ -2,7 +2,7 @@ using System;
 
 namespace torsaTix.Model
 {
-    // Written from the callers in 005/006/008. Level values are kept in inches, US gallons and
+    // Level values are kept in inches, US gallons and
     // kg/m3; a MetricUnit says how they are shown (as LevelSettingViewModel describes: MM shows cm,
     // litres and g/cm3, MH2O shows m, litres and kg/m3, inHg the stored inches and gallons).
     public static class Metrics

@@ -6,7 +6,7 @@ namespace torsaTix.Model
         Calibrating,
         Success,
         Fail,
-        // added for callers in 005/006: an alias joins a member under another name, others take unused values
+        // Names callers use: an alias joins a member under another name, others take unused values
         Succeed = Success,
         Error = 0xF001,
         InvalidCalValue = 0xF002,
@@ -21,7 +21,7 @@ namespace torsaTix.Model
         InchGallon = 16,
         MeterLiter = 17,
         CentimeterLiter = 18,
-        // added for callers in 005/006/008: unused values; MetricUnitExtension gives each its length/volume/density unit
+        // Names callers use, with unused values; MetricUnitExtension gives each its length/volume/density unit
         Inch = 32,
         INCHES = 33,
         INCH = 34,
@@ -50,7 +50,7 @@ namespace torsaTix.Model
         /// </summary>
         [TextAttribute("CAL_RES_UNKONE_ERROR")]
         UnknowError = 0,
-        // added for callers in 005/006: an alias joins a member under another name, others take unused values
+        // Names callers use: an alias joins a member under another name, others take unused values
         Succeed = 0xF001,
         Searching = 0xF002,
         NoResponse = 0xF003,

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace torsaTix.Tests
 {
-    /// <summary>Job 10: language switch and product configs from Firmware/*.json (quick-start help is WPF only).</summary>
+    /// <summary>Language switch and product configs from Firmware/*.json (quick-start help is WPF only).</summary>
     [Collection("Mvx")]
     public class AppJobsTests
     {

@@ -20,7 +20,7 @@ using Xunit;
 
 namespace torsaTix.Tests
 {
-    /// <summary>Level, corrosion and box pages (issue 6) against the instrument stand-in over loopback TCP.</summary>
+    /// <summary>Level, corrosion and box pages against the instrument stand-in over loopback TCP.</summary>
     [Collection("Mvx")]
     public class LevelTests
     {

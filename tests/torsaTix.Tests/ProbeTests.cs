@@ -22,7 +22,7 @@ using Xunit;
 
 namespace torsaTix.Tests
 {
-    /// <summary>Probe pages (issue 5) against the instrument stand-in holding a probe's registers.</summary>
+    /// <summary>Probe pages against the instrument stand-in holding a probe's registers.</summary>
     [Collection("Mvx")]
     public class ProbeTests
     {

@@ -4,8 +4,8 @@ namespace torsaTix.Model.SubFuncCode
 {
     /// <summary>
     /// One datalog record read by sub-function code (ModbusRtuSfcMaster.ReadDatalogRecord):
-    /// the raw words, the record type and time, the parsed 007 Log* record of its type and the
-    /// display strings the datalog pages and CSV export show. Written from its callers.
+    /// the raw words, the record type and time, the parsed Log* record of its type and the
+    /// display strings the datalog pages and CSV export show.
     /// The calibration records exist only where their class is compiled (the same symbols as
     /// their files).
     /// </summary>

@@ -126,7 +126,7 @@ namespace torsaTix.Model.SubFuncCode
 
         [Text("DataLogRecord_Type_PolymerCalib")]
         SP380PP_Polymer_Calib = 0xB3,
-        // added for callers in 005/006: the names of a record type the Log* classes carry (their Type) join that member;
+        // Names callers use: the names of a record type the Log* classes carry (their Type) join that member;
         // the others take unused values
         [Text("DataLogRecord_Type_PTSA")] PtsaMeasure = SP710_PTSA,
         [Text("DataLogRecord_Type_PTSA")] GET_PTSA_MEASURE = SP710_PTSA,
@@ -205,14 +205,14 @@ namespace torsaTix.Model.SubFuncCode
         [Text("")]
         Empty = 4,
         NTU = 254,
-        // added for callers in 006: unused values
+        // Names callers use, with unused values
         NONE = 0xF0,
         NTU_AFU = 0xF1,
         PERCENT = 0xF2,
         POLYMER = 0xF3,
     }
 
-    // The names 006 gives the units above.
+    // The names the Modbus masters give the units above.
     public static class UnitTypeNames
     {
         extension(UnitType)
