@@ -18,93 +18,93 @@ namespace torsaTix.Core.ViewModels.Level
         #region fields
         public string PruductType{
             get{
-                return frw;
+                return _pruductType;
             }
             set{
-                if (string.Equals(frw,value,StringComparison.Ordinal))
+                if (string.Equals(_pruductType,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                frw=value;
+                _pruductType=value;
                 RaisePropertyChanged(tx.PruductType);
             }
         }
-        private string frw;
+        private string _pruductType;
         public string SerialNumber{
             get{
-                return frx;
+                return _serialNumber;
             }
             set{
-                if (string.Equals(frx,value,StringComparison.Ordinal))
+                if (string.Equals(_serialNumber,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                frx=value;
+                _serialNumber=value;
                 RaisePropertyChanged(tx.SerialNumber);
             }
         }
         private ProductId Id;
-        private string frx;
+        private string _serialNumber;
         public string HeightHeader{
             get{
-                return fry;
+                return _heightHeader;
             }
             set{
-                if (string.Equals(fry,value,StringComparison.Ordinal))
+                if (string.Equals(_heightHeader,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fry=value;
+                _heightHeader=value;
                 RaisePropertyChanged(tx.HeightHeader);
             }
         }
-        private string fry;
+        private string _heightHeader;
         public string VolumeHeader{
             get{
-                return frz;
+                return _volumeHeader;
             }
             set{
-                if (string.Equals(frz,value,StringComparison.Ordinal))
+                if (string.Equals(_volumeHeader,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                frz=value;
+                _volumeHeader=value;
                 RaisePropertyChanged(tx.VolumeHeader);
             }
         }
-        private string frz;
+        private string _volumeHeader;
         public bool StrappingTableEnabled{
             get{
-                return fsa;
+                return _strappingTableEnabled;
             }
             set{
-                if (fsa==value)
+                if (_strappingTableEnabled==value)
                 {
                     return;
                 }
-                fsa=value;
+                _strappingTableEnabled=value;
                 RaisePropertyChanged(tx.StrappingTableEnabled);
             }
         }
-        private bool fsa;
+        private bool _strappingTableEnabled;
         private IUserDialogs _dialogs;
         protected LevelModbusBleMaster _levelRtuMaster => ModbusRtuDevice.ModbusRtuMaster as LevelModbusBleMaster;
         private MetricUnit metricUnit;
         private StrappingTableSettings settings;
         public ReactiveCommand SetCommand{
             get{
-                return fsb;
+                return _setCommand;
             }
             protected set{
-                if (Equals(fsb,value))
+                if (Equals(_setCommand,value))
                 {
                     return;
                 }
-                fsb=value;
+                _setCommand=value;
                 RaisePropertyChanged(tx.SetCommand);
             }
         }
-        private ReactiveCommand fsb;
+        private ReactiveCommand _setCommand;
         #endregion
         #region ctor.
 
@@ -205,467 +205,467 @@ namespace torsaTix.Core.ViewModels.Level
         }
         public torsaTix.Model.StrappingTableItem firstItem{
             get{
-                return fsc;
+                return _firstItem;
             }
             set{
-                if (object.Equals(fsc,value))
+                if (object.Equals(_firstItem,value))
                 {
                     return;
                 }
-                fsc=value;
+                _firstItem=value;
                 RaisePropertyChanged(tx.firstItem);
             }
         }
-        private torsaTix.Model.StrappingTableItem fsc;
+        private torsaTix.Model.StrappingTableItem _firstItem;
 
         public string Height1{
             get{
-                return fsd;
+                return _height1;
             }
             set{
-                if (string.Equals(fsd,value,StringComparison.Ordinal))
+                if (string.Equals(_height1,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fsd=value;
+                _height1=value;
                 RaisePropertyChanged(tx.Height1);
             }
         }
-        private string fsd;
+        private string _height1;
         public string Height2{
             get{
-                return fse;
+                return _height2;
             }
             set{
-                if (string.Equals(fse,value,StringComparison.Ordinal))
+                if (string.Equals(_height2,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fse=value;
+                _height2=value;
                 RaisePropertyChanged(tx.Height2);
             }
         }
-        private string fse;
+        private string _height2;
         public string Height3{
             get{
-                return fsf;
+                return _height3;
             }
             set{
-                if (string.Equals(fsf,value,StringComparison.Ordinal))
+                if (string.Equals(_height3,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fsf=value;
+                _height3=value;
                 RaisePropertyChanged(tx.Height3);
             }
         }
-        private string fsf;
+        private string _height3;
         public string Height4{
             get{
-                return fsg;
+                return _height4;
             }
             set{
-                if (string.Equals(fsg,value,StringComparison.Ordinal))
+                if (string.Equals(_height4,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fsg=value;
+                _height4=value;
                 RaisePropertyChanged(tx.Height4);
             }
         }
-        private string fsg;
+        private string _height4;
         public string Height5{
             get{
-                return fsh;
+                return _height5;
             }
             set{
-                if (string.Equals(fsh,value,StringComparison.Ordinal))
+                if (string.Equals(_height5,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fsh=value;
+                _height5=value;
                 RaisePropertyChanged(tx.Height5);
             }
         }
-        private string fsh;
+        private string _height5;
         public string Height6{
             get{
-                return fsi;
+                return _height6;
             }
             set{
-                if (string.Equals(fsi,value,StringComparison.Ordinal))
+                if (string.Equals(_height6,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fsi=value;
+                _height6=value;
                 RaisePropertyChanged(tx.Height6);
             }
         }
-        private string fsi;
+        private string _height6;
         public string Height7{
             get{
-                return fsj;
+                return _height7;
             }
             set{
-                if (string.Equals(fsj,value,StringComparison.Ordinal))
+                if (string.Equals(_height7,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fsj=value;
+                _height7=value;
                 RaisePropertyChanged(tx.Height7);
             }
         }
-        private string fsj;
+        private string _height7;
         public string Height8{
             get{
-                return fsk;
+                return _height8;
             }
             set{
-                if (string.Equals(fsk,value,StringComparison.Ordinal))
+                if (string.Equals(_height8,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fsk=value;
+                _height8=value;
                 RaisePropertyChanged(tx.Height8);
             }
         }
-        private string fsk;
+        private string _height8;
         public string Height9{
             get{
-                return fsl;
+                return _height9;
             }
             set{
-                if (string.Equals(fsl,value,StringComparison.Ordinal))
+                if (string.Equals(_height9,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fsl=value;
+                _height9=value;
                 RaisePropertyChanged(tx.Height9);
             }
         }
-        private string fsl;
+        private string _height9;
         public string Height10{
             get{
-                return fsm;
+                return _height10;
             }
             set{
-                if (string.Equals(fsm,value,StringComparison.Ordinal))
+                if (string.Equals(_height10,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fsm=value;
+                _height10=value;
                 RaisePropertyChanged(tx.Height10);
             }
         }
-        private string fsm;
+        private string _height10;
         public string Height11{
             get{
-                return fsn;
+                return _height11;
             }
             set{
-                if (string.Equals(fsn,value,StringComparison.Ordinal))
+                if (string.Equals(_height11,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fsn=value;
+                _height11=value;
                 RaisePropertyChanged(tx.Height11);
             }
         }
-        private string fsn;
+        private string _height11;
         public string Height12{
             get{
-                return fso;
+                return _height12;
             }
             set{
-                if (string.Equals(fso,value,StringComparison.Ordinal))
+                if (string.Equals(_height12,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fso=value;
+                _height12=value;
                 RaisePropertyChanged(tx.Height12);
             }
         }
-        private string fso;
+        private string _height12;
         public string Height13{
             get{
-                return fsp;
+                return _height13;
             }
             set{
-                if (string.Equals(fsp,value,StringComparison.Ordinal))
+                if (string.Equals(_height13,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fsp=value;
+                _height13=value;
                 RaisePropertyChanged(tx.Height13);
             }
         }
-        private string fsp;
+        private string _height13;
         public string Height14{
             get{
-                return fsq;
+                return _height14;
             }
             set{
-                if (string.Equals(fsq,value,StringComparison.Ordinal))
+                if (string.Equals(_height14,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fsq=value;
+                _height14=value;
                 RaisePropertyChanged(tx.Height14);
             }
         }
-        private string fsq;
+        private string _height14;
         public string Height15{
             get{
-                return fsr;
+                return _height15;
             }
             set{
-                if (string.Equals(fsr,value,StringComparison.Ordinal))
+                if (string.Equals(_height15,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fsr=value;
+                _height15=value;
                 RaisePropertyChanged(tx.Height15);
             }
         }
-        private string fsr;
+        private string _height15;
         public string Height16{
             get{
-                return fss;
+                return _height16;
             }
             set{
-                if (string.Equals(fss,value,StringComparison.Ordinal))
+                if (string.Equals(_height16,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fss=value;
+                _height16=value;
                 RaisePropertyChanged(tx.Height16);
             }
         }
-        private string fss;
+        private string _height16;
         public string Volume1{
             get{
-                return fst;
+                return _volume1;
             }
             set{
-                if (string.Equals(fst,value,StringComparison.Ordinal))
+                if (string.Equals(_volume1,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fst=value;
+                _volume1=value;
                 RaisePropertyChanged(tx.Volume1);
             }
         }
-        private string fst;
+        private string _volume1;
         public string Volume2{
             get{
-                return fsu;
+                return _volume2;
             }
             set{
-                if (string.Equals(fsu,value,StringComparison.Ordinal))
+                if (string.Equals(_volume2,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fsu=value;
+                _volume2=value;
                 RaisePropertyChanged(tx.Volume2);
             }
         }
-        private string fsu;
+        private string _volume2;
         public string Volume3{
             get{
-                return fsv;
+                return _volume3;
             }
             set{
-                if (string.Equals(fsv,value,StringComparison.Ordinal))
+                if (string.Equals(_volume3,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fsv=value;
+                _volume3=value;
                 RaisePropertyChanged(tx.Volume3);
             }
         }
-        private string fsv;
+        private string _volume3;
         public string Volume4{
             get{
-                return fsw;
+                return _volume4;
             }
             set{
-                if (string.Equals(fsw,value,StringComparison.Ordinal))
+                if (string.Equals(_volume4,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fsw=value;
+                _volume4=value;
                 RaisePropertyChanged(tx.Volume4);
             }
         }
-        private string fsw;
+        private string _volume4;
         public string Volume5{
             get{
-                return fsx;
+                return _volume5;
             }
             set{
-                if (string.Equals(fsx,value,StringComparison.Ordinal))
+                if (string.Equals(_volume5,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fsx=value;
+                _volume5=value;
                 RaisePropertyChanged(tx.Volume5);
             }
         }
-        private string fsx;
+        private string _volume5;
         public string Volume6{
             get{
-                return fsy;
+                return _volume6;
             }
             set{
-                if (string.Equals(fsy,value,StringComparison.Ordinal))
+                if (string.Equals(_volume6,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fsy=value;
+                _volume6=value;
                 RaisePropertyChanged(tx.Volume6);
             }
         }
-        private string fsy;
+        private string _volume6;
         public string Volume7{
             get{
-                return fsz;
+                return _volume7;
             }
             set{
-                if (string.Equals(fsz,value,StringComparison.Ordinal))
+                if (string.Equals(_volume7,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fsz=value;
+                _volume7=value;
                 RaisePropertyChanged(tx.Volume7);
             }
         }
-        private string fsz;
+        private string _volume7;
         public string Volume8{
             get{
-                return fta;
+                return _volume8;
             }
             set{
-                if (string.Equals(fta,value,StringComparison.Ordinal))
+                if (string.Equals(_volume8,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fta=value;
+                _volume8=value;
                 RaisePropertyChanged(tx.Volume8);
             }
         }
-        private string fta;
+        private string _volume8;
         public string Volume9{
             get{
-                return ftb;
+                return _volume9;
             }
             set{
-                if (string.Equals(ftb,value,StringComparison.Ordinal))
+                if (string.Equals(_volume9,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                ftb=value;
+                _volume9=value;
                 RaisePropertyChanged(tx.Volume9);
             }
         }
-        private string ftb;
+        private string _volume9;
         public string Volume10{
             get{
-                return ftc;
+                return _volume10;
             }
             set{
-                if (string.Equals(ftc,value,StringComparison.Ordinal))
+                if (string.Equals(_volume10,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                ftc=value;
+                _volume10=value;
                 RaisePropertyChanged(tx.Volume10);
             }
         }
-        private string ftc;
+        private string _volume10;
         public string Volume11{
             get{
-                return ftd;
+                return _volume11;
             }
             set{
-                if (string.Equals(ftd,value,StringComparison.Ordinal))
+                if (string.Equals(_volume11,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                ftd=value;
+                _volume11=value;
                 RaisePropertyChanged(tx.Volume11);
             }
         }
-        private string ftd;
+        private string _volume11;
         public string Volume12{
             get{
-                return fte;
+                return _volume12;
             }
             set{
-                if (string.Equals(fte,value,StringComparison.Ordinal))
+                if (string.Equals(_volume12,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fte=value;
+                _volume12=value;
                 RaisePropertyChanged(tx.Volume12);
             }
         }
-        private string fte;
+        private string _volume12;
         public string Volume13{
             get{
-                return ftf;
+                return _volume13;
             }
             set{
-                if (string.Equals(ftf,value,StringComparison.Ordinal))
+                if (string.Equals(_volume13,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                ftf=value;
+                _volume13=value;
                 RaisePropertyChanged(tx.Volume13);
             }
         }
-        private string ftf;
+        private string _volume13;
         public string Volume14{
             get{
-                return ftg;
+                return _volume14;
             }
             set{
-                if (string.Equals(ftg,value,StringComparison.Ordinal))
+                if (string.Equals(_volume14,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                ftg=value;
+                _volume14=value;
                 RaisePropertyChanged(tx.Volume14);
             }
         }
-        private string ftg;
+        private string _volume14;
         public string Volume15{
             get{
-                return fth;
+                return _volume15;
             }
             set{
-                if (string.Equals(fth,value,StringComparison.Ordinal))
+                if (string.Equals(_volume15,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fth=value;
+                _volume15=value;
                 RaisePropertyChanged(tx.Volume15);
             }
         }
-        private string fth;
+        private string _volume15;
         public string Volume16{
             get{
-                return fti;
+                return _volume16;
             }
             set{
-                if (string.Equals(fti,value,StringComparison.Ordinal))
+                if (string.Equals(_volume16,value,StringComparison.Ordinal))
                 {
                     return;
                 }
-                fti=value;
+                _volume16=value;
                 RaisePropertyChanged(tx.Volume16);
             }
         }
-        private string fti;
+        private string _volume16;
         public async Task SetAsync()
         {
             if (_levelRtuMaster != null)
