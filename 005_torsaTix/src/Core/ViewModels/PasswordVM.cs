@@ -17,38 +17,38 @@ namespace torsaTix.Core.ViewModels
         {
             get
             {
-                return this.ftw;
+                return this._hasPassword;
             }
             set
             {
-                if (this.ftw == value)
+                if (this._hasPassword == value)
                 {
                     return;
                 }
-                this.ftw = value;
+                this._hasPassword = value;
                 this.RaisePropertyChanged(tx.HasPassword);
             }
         }
-        private bool ftw;
+        private bool _hasPassword;
         #endregion
         #region EnterPasswordCommand
         public MvxAsyncCommand EnterPasswordCommand
         {
             get
             {
-                return this.ftx;
+                return this._enterPasswordCommand;
             }
             set
             {
-                if (object.Equals(this.ftx, value))
+                if (object.Equals(this._enterPasswordCommand, value))
                 {
                     return;
                 }
-                this.ftx = value;
+                this._enterPasswordCommand = value;
                 this.RaisePropertyChanged(tx.EnterPasswordCommand);
             }
         }
-        private MvvmCross.Commands.MvxAsyncCommand ftx;
+        private MvvmCross.Commands.MvxAsyncCommand _enterPasswordCommand;
         #endregion
         public uint DevicePassword = 0;
         private ModbusRtuMaster Master;
