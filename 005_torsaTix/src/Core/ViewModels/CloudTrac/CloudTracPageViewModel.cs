@@ -11,19 +11,19 @@ namespace torsaTix.Core.ViewModels.CloudTrac
         {
             get
             {
-                return this.fun;
+                return this._url;
             }
             set
             {
-                if (string.Equals(this.fun, value, StringComparison.Ordinal))
+                if (string.Equals(this._url, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                this.fun = value;
+                this._url = value;
                 this.RaisePropertyChanged(tx.Url);
             }
         }
-        private string fun;
+        private string _url;
 
         public CloudTracPageViewModel() : base()
         {
