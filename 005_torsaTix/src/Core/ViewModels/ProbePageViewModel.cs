@@ -20,7 +20,7 @@ namespace torsaTix.Core.ViewModels
 		/// <summary>
 		/// Backing field for Calibration.
 		/// </summary>
-		private ProbeCalibration bwt;
+		private ProbeCalibration _calibration;
 		/// <summary>
 		/// Every tab property raises a change notification only when the reference actually
 		/// changes, so assigning the same view model again does not refresh the bound view.
@@ -31,7 +31,7 @@ namespace torsaTix.Core.ViewModels
 
 			{
 
-				return bwt;
+				return _calibration;
 
 			}
 
@@ -41,7 +41,7 @@ namespace torsaTix.Core.ViewModels
 
 			{
 
-				if (object.Equals(bwt, value))
+				if (object.Equals(_calibration, value))
 
 				{
 
@@ -51,14 +51,14 @@ namespace torsaTix.Core.ViewModels
 
 
 
-				bwt = value;
+				_calibration = value;
 
 				RaisePropertyChanged(() => Calibration);
 
 			}
 
 		}
-		private ProbeDiagnosisViewModel bwu;
+		private ProbeDiagnosisViewModel _diagnosis;
 
 		public ProbeDiagnosisViewModel Diagnosis
 
@@ -68,7 +68,7 @@ namespace torsaTix.Core.ViewModels
 
 			{
 
-				return bwu;
+				return _diagnosis;
 
 			}
 
@@ -78,7 +78,7 @@ namespace torsaTix.Core.ViewModels
 
 			{
 
-				if (object.Equals(bwu, value))
+				if (object.Equals(_diagnosis, value))
 
 				{
 
@@ -88,14 +88,14 @@ namespace torsaTix.Core.ViewModels
 
 
 
-				bwu = value;
+				_diagnosis = value;
 
 				RaisePropertyChanged(() => Diagnosis);
 
 			}
 
 		}
-		private torsaTix.Core.ViewModels.Probe.ProbeSettingViewModel bwv;
+		private torsaTix.Core.ViewModels.Probe.ProbeSettingViewModel _probeSetting;
 		public torsaTix.Core.ViewModels.Probe.ProbeSettingViewModel ProbeSetting
 
 		{
@@ -104,7 +104,7 @@ namespace torsaTix.Core.ViewModels
 
 			{
 
-				return bwv;
+				return _probeSetting;
 
 			}
 
@@ -114,7 +114,7 @@ namespace torsaTix.Core.ViewModels
 
 			{
 
-				if (object.Equals(bwv, value))
+				if (object.Equals(_probeSetting, value))
 
 				{
 
@@ -124,14 +124,14 @@ namespace torsaTix.Core.ViewModels
 
 
 
-				bwv = value;
+				_probeSetting = value;
 
 				RaisePropertyChanged(() => ProbeSetting);
 
 			}
 
 		}
-		private torsaTix.Core.ViewModels.SP910.SystemXFViewModel bww;
+		private torsaTix.Core.ViewModels.SP910.SystemXFViewModel _st500System;
 		public torsaTix.Core.ViewModels.SP910.SystemXFViewModel ST500System
 
 		{
@@ -140,7 +140,7 @@ namespace torsaTix.Core.ViewModels
 
 			{
 
-				return bww;
+				return _st500System;
 
 			}
 
@@ -150,7 +150,7 @@ namespace torsaTix.Core.ViewModels
 
 			{
 
-				if (object.Equals(bww, value))
+				if (object.Equals(_st500System, value))
 
 				{
 
@@ -160,7 +160,7 @@ namespace torsaTix.Core.ViewModels
 
 
 
-				bww = value;
+				_st500System = value;
 
 				RaisePropertyChanged(() => ST500System);
 
