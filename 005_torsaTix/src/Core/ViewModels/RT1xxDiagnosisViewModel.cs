@@ -42,10 +42,10 @@ namespace torsaTix.Core.ViewModels
             // Kept for FwVersion and ProductId, which the download and spectrum commands read.
             parameter = name;
         }
-        private string[] cdq;
+        private string[] _diagnosisConditions;
         public string[] DiagnosisConditions
         {
-            get { return cdq; }
+            get { return _diagnosisConditions; }
             protected set
             {
                 // This is a reference comparison, so a new array with the same contents still
@@ -55,459 +55,459 @@ namespace torsaTix.Core.ViewModels
                     return;
                 }
 
-                cdq = value;
+                _diagnosisConditions = value;
                 RaisePropertyChanged(() => DiagnosisConditions);
             }
         }
-        private string cdr;
+        private string _megBias;
         public string MegBias
         {
-            get { return cdr; }
+            get { return _megBias; }
             set
             {
-                if (string.Equals(cdr, value, StringComparison.Ordinal))
+                if (string.Equals(_megBias, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                cdr = value;
+                _megBias = value;
                 RaisePropertyChanged(() => MegBias);
             }
         }
-        private string cds;
+        private string _mpgBias;
         public string MpgBias
         {
-            get { return cds; }
+            get { return _mpgBias; }
             set
             {
-                if (string.Equals(cds, value, StringComparison.Ordinal))
+                if (string.Equals(_mpgBias, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                cds = value;
+                _mpgBias = value;
                 RaisePropertyChanged(() => MpgBias);
             }
         }
-        private string cdt;
+        private string _alvBias;
         public string AlvBias
         {
-            get { return cdt; }
+            get { return _alvBias; }
             set
             {
-                if (string.Equals(cdt, value, StringComparison.Ordinal))
+                if (string.Equals(_alvBias, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                cdt = value;
+                _alvBias = value;
                 RaisePropertyChanged(() => AlvBias);
             }
         }
-        private string cdu;
+        private string _alvPlusBias;
         public string AlvPlusBias
         {
-            get { return cdu; }
+            get { return _alvPlusBias; }
             set
             {
-                if (string.Equals(cdu, value, StringComparison.Ordinal))
+                if (string.Equals(_alvPlusBias, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                cdu = value;
+                _alvPlusBias = value;
                 RaisePropertyChanged(() => AlvPlusBias);
             }
         }
-        private string cdv;
+        private string _brixBias;
         public string BrixBias
         {
-            get { return cdv; }
+            get { return _brixBias; }
             set
             {
-                if (string.Equals(cdv, value, StringComparison.Ordinal))
+                if (string.Equals(_brixBias, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                cdv = value;
+                _brixBias = value;
                 RaisePropertyChanged(() => BrixBias);
             }
         }
-        private string cdw;
+        private string _geoBias;
         public string GeoBias
         {
-            get { return cdw; }
+            get { return _geoBias; }
             set
             {
-                if (string.Equals(cdw, value, StringComparison.Ordinal))
+                if (string.Equals(_geoBias, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                cdw = value;
+                _geoBias = value;
                 RaisePropertyChanged(() => GeoBias);
             }
         }
 
-        private uint cdx;
+        private uint _dataNum;
         public uint DataNum
         {
-            get { return cdx; }
+            get { return _dataNum; }
             set
             {
-                if (cdx == value)
+                if (_dataNum == value)
                 {
                     return;
                 }
-                cdx = value;
+                _dataNum = value;
                 this.RaisePropertyChanged(() => DataNum);
             }
         }
-        private string cdy;
+        private string _edge;
         public string Edge
         {
-            get { return cdy; }
+            get { return _edge; }
             set
             {
-                if (string.Equals(cdy, value, StringComparison.Ordinal))
+                if (string.Equals(_edge, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                cdy = value;
+                _edge = value;
                 RaisePropertyChanged(() => Edge);
             }
         }
-        private string cdz;
+        private string _fistYmax;
         public string FistYmax
         {
-            get { return cdz; }
+            get { return _fistYmax; }
             set
             {
-                if (string.Equals(cdz, value, StringComparison.Ordinal))
+                if (string.Equals(_fistYmax, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                cdz = value;
+                _fistYmax = value;
                 RaisePropertyChanged(() => FistYmax);
             }
         }
-        private string cea;
+        private string _secYmax;
         public string SecYmax
         {
-            get { return cea; }
+            get { return _secYmax; }
             set
             {
-                if (string.Equals(cea, value, StringComparison.Ordinal))
+                if (string.Equals(_secYmax, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                cea = value;
+                _secYmax = value;
                 RaisePropertyChanged(() => SecYmax);
             }
         }
-        private string ceb;
+        private string _specTemp;
         public string SpecTemp
         {
-            get { return ceb; }
+            get { return _specTemp; }
             set
             {
-                if (string.Equals(ceb, value, StringComparison.Ordinal))
+                if (string.Equals(_specTemp, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                ceb = value;
+                _specTemp = value;
                 RaisePropertyChanged(() => SpecTemp);
             }
         }
-        private string cec;
+        private string _firstEdg;
         public string FirstEdg
         {
-            get { return cec; }
+            get { return _firstEdg; }
             set
             {
-                if (string.Equals(cec, value, StringComparison.Ordinal))
+                if (string.Equals(_firstEdg, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                cec = value;
+                _firstEdg = value;
                 RaisePropertyChanged(() => FirstEdg);
             }
         }
-        private string ced;
+        private string _firstBestEdg;
         public string FirstBestEdg
         {
-            get { return ced; }
+            get { return _firstBestEdg; }
             set
             {
-                if (string.Equals(ced, value, StringComparison.Ordinal))
+                if (string.Equals(_firstBestEdg, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                ced = value;
+                _firstBestEdg = value;
                 RaisePropertyChanged(() => FirstBestEdg);
             }
         }
-        private string cee;
+        private string _secEdg;
         public string SecEdg
         {
-            get { return cee; }
+            get { return _secEdg; }
             set
             {
-                if (string.Equals(cee, value, StringComparison.Ordinal))
+                if (string.Equals(_secEdg, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                cee = value;
+                _secEdg = value;
                 RaisePropertyChanged(() => SecEdg);
             }
         }
-        private string cef;
+        private string _peakNum;
         public string PeakNum
         {
-            get { return cef; }
+            get { return _peakNum; }
             set
             {
-                if (string.Equals(cef, value, StringComparison.Ordinal))
+                if (string.Equals(_peakNum, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                cef = value;
+                _peakNum = value;
                 RaisePropertyChanged(() => PeakNum);
             }
         }
-        private string ceg;
+        private string _dysmoothmax;
         public string Dysmoothmax
         {
-            get { return ceg; }
+            get { return _dysmoothmax; }
             set
             {
-                if (string.Equals(ceg, value, StringComparison.Ordinal))
+                if (string.Equals(_dysmoothmax, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                ceg = value;
+                _dysmoothmax = value;
                 RaisePropertyChanged(() => Dysmoothmax);
             }
         }
-        private string ceh;
+        private string _secBestEdg;
         public string SecBestEdg
         {
-            get { return ceh; }
+            get { return _secBestEdg; }
             set
             {
-                if (string.Equals(ceh, value, StringComparison.Ordinal))
+                if (string.Equals(_secBestEdg, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                ceh = value;
+                _secBestEdg = value;
                 RaisePropertyChanged(() => SecBestEdg);
             }
         }
 
-        private string cei;
+        private string _alvMax;
         public string AlvMax
         {
-            get { return cei; }
+            get { return _alvMax; }
             set
             {
-                if (string.Equals(cei, value, StringComparison.Ordinal))
+                if (string.Equals(_alvMax, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                cei = value;
+                _alvMax = value;
                 RaisePropertyChanged(() => AlvMax);
             }
         }
-        private string cej;
+        private string _alvMin;
         public string AlvMin
         {
-            get { return cej; }
+            get { return _alvMin; }
             set
             {
-                if (string.Equals(cej, value, StringComparison.Ordinal))
+                if (string.Equals(_alvMin, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                cej = value;
+                _alvMin = value;
                 RaisePropertyChanged(() => AlvMin);
             }
         }
 
-        private string cek;
+        private string _alvPlusMax;
         public string AlvPlusMax
         {
-            get { return cek; }
+            get { return _alvPlusMax; }
             set
             {
-                if (string.Equals(cek, value, StringComparison.Ordinal))
+                if (string.Equals(_alvPlusMax, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                cek = value;
+                _alvPlusMax = value;
                 RaisePropertyChanged(() => AlvPlusMax);
             }
         }
-        private string cel;
+        private string _alvPlusMin;
         public string AlvPlusMin
         {
-            get { return cel; }
+            get { return _alvPlusMin; }
             set
             {
-                if (string.Equals(cel, value, StringComparison.Ordinal))
+                if (string.Equals(_alvPlusMin, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                cel = value;
+                _alvPlusMin = value;
                 RaisePropertyChanged(() => AlvPlusMin);
             }
         }
-        private string cem;
+        private string _brixMax;
         public string BrixMax
         {
-            get { return cem; }
+            get { return _brixMax; }
             set
             {
-                if (string.Equals(cem, value, StringComparison.Ordinal))
+                if (string.Equals(_brixMax, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                cem = value;
+                _brixMax = value;
                 RaisePropertyChanged(() => BrixMax);
             }
         }
-        private string cen;
+        private string _brixMin;
         public string BrixMin
         {
-            get { return cen; }
+            get { return _brixMin; }
             set
             {
-                if (string.Equals(cen, value, StringComparison.Ordinal))
+                if (string.Equals(_brixMin, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                cen = value;
+                _brixMin = value;
                 RaisePropertyChanged(() => BrixMin);
             }
         }
-        private string ceo;
+        private string _megMax;
         public string MegMax
         {
-            get { return ceo; }
+            get { return _megMax; }
             set
             {
-                if (string.Equals(ceo, value, StringComparison.Ordinal))
+                if (string.Equals(_megMax, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                ceo = value;
+                _megMax = value;
                 RaisePropertyChanged(() => MegMax);
             }
         }
-        private string cep;
+        private string _megMin;
         public string MegMin
         {
-            get { return cep; }
+            get { return _megMin; }
             set
             {
-                if (string.Equals(cep, value, StringComparison.Ordinal))
+                if (string.Equals(_megMin, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                cep = value;
+                _megMin = value;
                 RaisePropertyChanged(() => MegMin);
             }
         }
-        private string ceq;
+        private string _mpgMax;
         public string MpgMax
         {
-            get { return ceq; }
+            get { return _mpgMax; }
             set
             {
-                if (string.Equals(ceq, value, StringComparison.Ordinal))
+                if (string.Equals(_mpgMax, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                ceq = value;
+                _mpgMax = value;
                 RaisePropertyChanged(() => MpgMax);
             }
         }
-        private string cer;
+        private string _mpgMin;
         public string MpgMin
         {
-            get { return cer; }
+            get { return _mpgMin; }
             set
             {
-                if (string.Equals(cer, value, StringComparison.Ordinal))
+                if (string.Equals(_mpgMin, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                cer = value;
+                _mpgMin = value;
                 RaisePropertyChanged(() => MpgMin);
             }
         }
-        private string ces;
+        private string _geoMax;
         public string GeoMax
         {
-            get { return ces; }
+            get { return _geoMax; }
             set
             {
-                if (string.Equals(ces, value, StringComparison.Ordinal))
+                if (string.Equals(_geoMax, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                ces = value;
+                _geoMax = value;
                 RaisePropertyChanged(() => GeoMax);
             }
         }
-        private string cet;
+        private string _geoMin;
         public string GeoMin
         {
-            get { return cet; }
+            get { return _geoMin; }
             set
             {
-                if (string.Equals(cet, value, StringComparison.Ordinal))
+                if (string.Equals(_geoMin, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                cet = value;
+                _geoMin = value;
                 RaisePropertyChanged(() => GeoMin);
             }
         }
-        private string ceu;
+        private string _nDMax;
         public string nDMax
         {
-            get { return ceu; }
+            get { return _nDMax; }
             set
             {
-                if (string.Equals(ceu, value, StringComparison.Ordinal))
+                if (string.Equals(_nDMax, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                ceu = value;
+                _nDMax = value;
                 RaisePropertyChanged(() => nDMax);
             }
         }
@@ -578,186 +578,186 @@ namespace torsaTix.Core.ViewModels
             nDMax = ModbusUtility.GetSingle(nDData[1], nDData[0]).ToString("F2");
         }
         #region Bluetooth
-        private string ccm = FRResources.RT100ClearHistoryData_Success;
+        private string _resetMessage = FRResources.RT100ClearHistoryData_Success;
         public string ResetMessage
         {
-            get { return ccm; }
+            get { return _resetMessage; }
             protected set
             {
-                if (string.Equals(ccm, value, StringComparison.Ordinal))
+                if (string.Equals(_resetMessage, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                ccm = value;
+                _resetMessage = value;
                 RaisePropertyChanged(() => ResetMessage);
             }
         }
-        private string ccn = FRResources.RT100ExportFile_Success;
+        private string _exportFileMessage = FRResources.RT100ExportFile_Success;
         public string ExportFileMessage
         {
-            get { return ccn; }
+            get { return _exportFileMessage; }
             protected set
             {
-                if (string.Equals(ccn, value, StringComparison.Ordinal))
+                if (string.Equals(_exportFileMessage, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                ccn = value;
+                _exportFileMessage = value;
                 RaisePropertyChanged(() => ExportFileMessage);
             }
         }
-        private string cco = "Export File Cancel";
+        private string _exportFileCancelMessage = "Export File Cancel";
         public string ExportFileCancelMessage
         {
-            get { return cco; }
+            get { return _exportFileCancelMessage; }
             protected set
             {
-                if (string.Equals(cco, value, StringComparison.Ordinal))
+                if (string.Equals(_exportFileCancelMessage, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                cco = value;
+                _exportFileCancelMessage = value;
                 RaisePropertyChanged(() => ExportFileCancelMessage);
             }
         }
-        private string ccp = "Export File Error";
+        private string _exportErrorMessage = "Export File Error";
         public string ExportErrorMessage
         {
-            get { return ccp; }
+            get { return _exportErrorMessage; }
             protected set
             {
-                if (string.Equals(ccp, value, StringComparison.Ordinal))
+                if (string.Equals(_exportErrorMessage, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                ccp = value;
+                _exportErrorMessage = value;
                 RaisePropertyChanged(() => ExportErrorMessage);
             }
         }
-        private string ccq = "Loding.....";
+        private string _progressMessage = "Loding.....";
         public string ProgressMessage
         {
-            get { return ccq; }
+            get { return _progressMessage; }
             protected set
             {
-                if (string.Equals(ccq, value, StringComparison.Ordinal))
+                if (string.Equals(_progressMessage, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                ccq = value;
+                _progressMessage = value;
                 RaisePropertyChanged(() => ProgressMessage);
             }
         }
-        private string ccr = FRResources.RT100ClearHistoryData_Success;
+        private string _effectMessage = FRResources.RT100ClearHistoryData_Success;
         public string EffectMessage
         {
-            get { return ccr; }
+            get { return _effectMessage; }
             protected set
             {
-                if (string.Equals(ccr, value, StringComparison.Ordinal))
+                if (string.Equals(_effectMessage, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                ccr = value;
+                _effectMessage = value;
                 RaisePropertyChanged(() => EffectMessage);
             }
         }
-        private string ccs = FRResources.RT100InputPasswordClearDataBase_Text;
+        private string _rt100ClearDataBaseMessage = FRResources.RT100InputPasswordClearDataBase_Text;
         public string RT100ClearDataBaseMessage
         {
-            get { return ccs; }
+            get { return _rt100ClearDataBaseMessage; }
             protected set
             {
-                if (string.Equals(ccs, value, StringComparison.Ordinal))
+                if (string.Equals(_rt100ClearDataBaseMessage, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                ccs = value;
+                _rt100ClearDataBaseMessage = value;
                 RaisePropertyChanged(() => RT100ClearDataBaseMessage);
             }
         }
-        private string cct = FRResources.RT1xxPassword_Dialog_Title;
+        private string _rt100Title = FRResources.RT1xxPassword_Dialog_Title;
         public string RT100Title
         {
-            get { return cct; }
+            get { return _rt100Title; }
             protected set
             {
-                if (string.Equals(cct, value, StringComparison.Ordinal))
+                if (string.Equals(_rt100Title, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                cct = value;
+                _rt100Title = value;
                 RaisePropertyChanged(() => RT100Title);
             }
         }
         protected  global::Modbus.IO.IStreamResource StreamResource { get; }
-        private bool ccu = true;
+        private bool _btnClrState = true;
         public bool BtnClrState
         {
-            get { return ccu; }
+            get { return _btnClrState; }
             set
             {
-                if (ccu==value)
+                if (_btnClrState==value)
                 {
                     return;
                 }
-                ccu = value;
+                _btnClrState = value;
                 RaisePropertyChanged(() => BtnClrState);
             }
         }
-        private bool ccv = true;
+        private bool _btnSetRangeState = true;
         public bool BtnSetRangeState
         {
-            get { return ccv; }
+            get { return _btnSetRangeState; }
             set
             {
-                if (ccv == value)
+                if (_btnSetRangeState == value)
                 {
                     return;
                 }
-                ccv = value;
+                _btnSetRangeState = value;
                 RaisePropertyChanged(() => BtnSetRangeState);
             }
         }
-        private bool ccw = true;
+        private bool _btnHistoryState = true;
         public bool BtnHistoryState
         {
-            get { return ccw; }
+            get { return _btnHistoryState; }
             set
             {
-                if (ccw == value)
+                if (_btnHistoryState == value)
                 {
                     return;
                 }
-                ccw = value;
+                _btnHistoryState = value;
                 RaisePropertyChanged(() => BtnHistoryState);
             }
         }
-        private bool ccx = true;
+        private bool _btnCCDState = true;
         public bool BtnCCDState
         {
-            get { return ccx; }
+            get { return _btnCCDState; }
             set
             {
-                if (ccx == value)
+                if (_btnCCDState == value)
                 {
                     return;
                 }
-                ccx = value;
+                _btnCCDState = value;
                 RaisePropertyChanged(() => BtnCCDState);
             }
         }
-        private int ccy;
+        private int _logProgress;
         public int LogProgress
         {
-            get { return ccy; }
+            get { return _logProgress; }
             set
             {
-                if (ccy == value)
+                if (_logProgress == value)
                 {
                     return;
                 }
-                ccy = value;
+                _logProgress = value;
                 // The percent value depends on LogProgress, so it is notified together with it.
                 this.RaisePropertyChanged(() => LogProgressPercent);
                 this.RaisePropertyChanged(() => LogProgress);
@@ -772,45 +772,45 @@ namespace torsaTix.Core.ViewModels
         /// <summary>
         /// The view reads this as the text "Hidden" or "Visible".
         /// </summary>
-        private string ccz = "Hidden";
+        private string _transmissionTimeVisibility = "Hidden";
         public string TransmissionTimeVisibility
         {
-            get { return ccz; }
+            get { return _transmissionTimeVisibility; }
             set
             {
-                if (string.Equals(ccz, value, StringComparison.Ordinal))
+                if (string.Equals(_transmissionTimeVisibility, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                ccz = value;
+                _transmissionTimeVisibility = value;
                 RaisePropertyChanged(() => TransmissionTimeVisibility);
             }
         }
-        private string cda;
+        private string _transmissionTimeMessage;
         public string TransmissionTimeMessage
         {
-            get { return cda; }
+            get { return _transmissionTimeMessage; }
             set
             {
-                if (string.Equals(cda, value, StringComparison.Ordinal))
+                if (string.Equals(_transmissionTimeMessage, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                cda = value;
+                _transmissionTimeMessage = value;
                 RaisePropertyChanged(() => TransmissionTimeMessage);
             }
         }
-        private int cdb;
+        private int _ccdLogProgress;
         public int CCDLogProgress
         {
-            get { return cdb; }
+            get { return _ccdLogProgress; }
             set
             {
-                if (cdb == value)
+                if (_ccdLogProgress == value)
                 {
                     return;
                 }
-                cdb = value;
+                _ccdLogProgress = value;
                 this.RaisePropertyChanged(() => CCDLogProgressPercent);
                 this.RaisePropertyChanged(() => CCDLogProgress);
             }
@@ -818,86 +818,86 @@ namespace torsaTix.Core.ViewModels
 
         public double CCDLogProgressPercent { get { return (float)CCDLogProgress / 100; } }
 
-        private int cdc;
+        private int _exportItemSelectIndex;
         public int ExportItemSelectIndex
         {
-            get { return cdc; }
+            get { return _exportItemSelectIndex; }
             set
             {
-                if (cdc == value)
+                if (_exportItemSelectIndex == value)
                 {
                     return;
                 }
-                cdc = value;
+                _exportItemSelectIndex = value;
                 RaisePropertyChanged(() => ExportItemSelectIndex);
             }
         }
         /// <summary>
         /// The default matches the first branch of ReceiveDataMobileCommand.
         /// </summary>
-        private string cdd = "Hour";
+        private string _exportItemSelected = "Hour";
         public string ExportItemSelected
         {
-            get { return cdd; }
+            get { return _exportItemSelected; }
             set
             {
-                if (string.Equals(cdd, value, StringComparison.Ordinal))
+                if (string.Equals(_exportItemSelected, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                cdd = value;
+                _exportItemSelected = value;
                 RaisePropertyChanged(() => ExportItemSelected);
             }
         }
-        private int cde;
+        private int _parameterItemSelectIndex;
         public int ParameterItemSelectIndex
         {
-            get { return cde; }
+            get { return _parameterItemSelectIndex; }
             set
             {
-                if (cde == value)
+                if (_parameterItemSelectIndex == value)
                 {
                     return;
                 }
-                cde = value;
+                _parameterItemSelectIndex = value;
                 RaisePropertyChanged(() => ParameterItemSelectIndex);
             }
         }
         private string CustomName = "";
-        private string cdf = "";
+        private string _estimatedTimeStr = "";
         public string EstimatedTimeStr
         {
-            get { return cdf; }
+            get { return _estimatedTimeStr; }
             set
             {
-                if (string.Equals(cdf, value, StringComparison.Ordinal))
+                if (string.Equals(_estimatedTimeStr, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                cdf = value;
+                _estimatedTimeStr = value;
                 RaisePropertyChanged(() => EstimatedTimeStr);
             }
         }
-        string[] cdg = new string[] { FRResources.G_Hour, FRResources.G_Day, FRResources.G_Week, FRResources.G_Half_Month, FRResources.G_Month, FRResources.G_AllLog };
+        string[] _exportItems = new string[] { FRResources.G_Hour, FRResources.G_Day, FRResources.G_Week, FRResources.G_Half_Month, FRResources.G_Month, FRResources.G_AllLog };
         public string[] ExportItems
         {
-            get { return cdg; }
+            get { return _exportItems; }
             set
             {
                 if (Equals(ExportItems, value))
                 {
                     return;
                 }
-                cdg = value;
+                _exportItems = value;
                 RaisePropertyChanged(() => ExportItems);
             }
         }
-        string[] cdh = new string[] { FRResources.G_Alv, FRResources.G_AlvPlus, FRResources.G_Brix, FRResources.G_Meg, FRResources.G_Mpg, FRResources.G_Refractometer };
+        string[] _parameterItems = new string[] { FRResources.G_Alv, FRResources.G_AlvPlus, FRResources.G_Brix, FRResources.G_Meg, FRResources.G_Mpg, FRResources.G_Refractometer };
         public string[] ParameterItems
         {
-            get { return cdh; }
+            get { return _parameterItems; }
             protected set
             {
                 if (Equals(ParameterItems, value))
@@ -905,7 +905,7 @@ namespace torsaTix.Core.ViewModels
                     return;
                 }
 
-                cdh = value;
+                _parameterItems = value;
                 RaisePropertyChanged(() => ParameterItems);
             }
         }
@@ -941,125 +941,125 @@ namespace torsaTix.Core.ViewModels
                 RaisePropertyChanged(() => Visibility);
             }
         }
-        private ReactiveCommand cdi;
+        private ReactiveCommand _shareCommand;
         public ReactiveCommand ShareCommand
         {
-            get { return cdi; }
+            get { return _shareCommand; }
             set
             {
-                if (Equals(cdi, value))
+                if (Equals(_shareCommand, value))
                 {
                     return;
                 }
 
-                cdi = value;
+                _shareCommand = value;
                 RaisePropertyChanged(() => ShareCommand);
             }
         }
-        private ReactiveCommand cdj;
+        private ReactiveCommand _ccdShareCommand;
         public ReactiveCommand CCDShareCommand
         {
-            get { return cdj; }
+            get { return _ccdShareCommand; }
             set
             {
-                if (Equals(cdj, value))
+                if (Equals(_ccdShareCommand, value))
                 {
                     return;
                 }
 
-                cdj = value;
+                _ccdShareCommand = value;
                 RaisePropertyChanged(() => CCDShareCommand);
             }
         }
         private string AirCCDstr = "";
         private string LiveCCDstr = "";
 
-        private string cdk;
+        private string _nativePathName;
         public string NativePathName
         {
-            get { return cdk; }
+            get { return _nativePathName; }
             protected set
             {
-                if (string.Equals(cdk, value, StringComparison.Ordinal))
+                if (string.Equals(_nativePathName, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                cdk = value;
+                _nativePathName = value;
                 RaisePropertyChanged(() => NativePathName);
             }
         }
 
-        private string cdl;
+        private string _shareTitle;
         public string ShareTitle
         {
-            get { return cdl; }
+            get { return _shareTitle; }
             protected set
             {
-                if (string.Equals(cdl, value, StringComparison.Ordinal))
+                if (string.Equals(_shareTitle, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                cdl = value;
+                _shareTitle = value;
                 RaisePropertyChanged(() => ShareTitle);
             }
         }
 
-        private bool cdm;
+        private bool _ccdShareEnabled;
 
         public bool CCDShareEnabled
         {
-            get { return cdm; }
+            get { return _ccdShareEnabled; }
             set
             {
-                if (cdm == value)
+                if (_ccdShareEnabled == value)
                 {
                     return;
                 }
 
-                cdm = value;
+                _ccdShareEnabled = value;
                 RaisePropertyChanged(() => CCDShareEnabled);
             }
         }
-        private bool cdn = true;
+        private bool _clearHistoryDataEnabled = true;
         public bool ClearHistoryDataEnabled
         {
-            get { return cdn; }
+            get { return _clearHistoryDataEnabled; }
             set
             {
-                if (cdn == value)
+                if (_clearHistoryDataEnabled == value)
                 {
                     return;
                 }
-                cdn = value;
+                _clearHistoryDataEnabled = value;
                 RaisePropertyChanged(() => ClearHistoryDataEnabled);
             }
         }
-        private bool cdo;
+        private bool _historyShareEnabled;
         public bool HistoryShareEnabled
         {
-            get { return cdo; }
+            get { return _historyShareEnabled; }
             set
             {
-                if (cdo == value)
+                if (_historyShareEnabled == value)
                 {
                     return;
                 }
-                cdo = value;
+                _historyShareEnabled = value;
                 RaisePropertyChanged(() => HistoryShareEnabled);
             }
         }
-        private int cdp;
+        private int _clearDataBaseProgress;
         public int ClearDataBaseProgress
         {
-            get { return cdp; }
+            get { return _clearDataBaseProgress; }
             protected set
             {
-                if (cdp == value)
+                if (_clearDataBaseProgress == value)
                 {
                     return;
                 }
 
-                cdp = value;
+                _clearDataBaseProgress = value;
                 this.RaisePropertyChanged(() => ClearDataBaseProgressPercent);
                 this.RaisePropertyChanged(() => ClearDataBaseProgress);
             }
