@@ -19,11 +19,11 @@ namespace torsaTix.Core.ViewModels
     [Preserve(AllMembers = true)]
     public class ST530Calibration : ProbeCalibration
     {
-        private string crs;
+        private string _readingStr;
         private LinearAxis Axis;
         private LineSeries Series;
         private ObservableCollection<ReadingPoint> Readings;
-        private bool crt = true;
+        private bool _restoreFatcoryButtonVisible = true;
 
         /// <summary>
         /// Calibration page for the nitrite probe; every action pauses live reading, talks to the
@@ -44,17 +44,17 @@ namespace torsaTix.Core.ViewModels
         {
             get
             {
-                return crs;
+                return _readingStr;
             }
 
             set
             {
-                if (string.Equals(crs, value, StringComparison.Ordinal))
+                if (string.Equals(_readingStr, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                crs = value;
+                _readingStr = value;
                 RaisePropertyChanged(() => ReadingStr);
             }
         }
@@ -63,17 +63,17 @@ namespace torsaTix.Core.ViewModels
         {
             get
             {
-                return crt;
+                return _restoreFatcoryButtonVisible;
             }
 
             set
             {
-                if (crt == value)
+                if (_restoreFatcoryButtonVisible == value)
                 {
                     return;
                 }
 
-                crt = value;
+                _restoreFatcoryButtonVisible = value;
                 RaisePropertyChanged(() => RestoreFatcoryButtonVisible);
             }
         }
