@@ -40,91 +40,91 @@ namespace torsaTix.Core.ViewModels
         private ObservableCollection<ReadingPoint> TAGReadings;
         private ObservableCollection<ReadingPoint> PTSAReadings;
 
-        private String cya;
+        private String _ptsaReadingStr;
         public String PTSAReadingStr
         {
-            get { return cya; }
+            get { return _ptsaReadingStr; }
             set
             {
                 // The ordinal comparison skips the change notification when the text is unchanged.
-                if (String.Equals(cya, value, StringComparison.Ordinal)) return;
-                cya = value;
+                if (String.Equals(_ptsaReadingStr, value, StringComparison.Ordinal)) return;
+                _ptsaReadingStr = value;
                 RaisePropertyChanged(() => PTSAReadingStr);
             }
         }
-        private String cyb;
+        private String _tagReadingStr;
         public String TAGReadingStr
         {
-            get { return cyb; }
+            get { return _tagReadingStr; }
             set
             {
-                if (String.Equals(cyb, value, StringComparison.Ordinal)) return;
-                cyb = value;
+                if (String.Equals(_tagReadingStr, value, StringComparison.Ordinal)) return;
+                _tagReadingStr = value;
                 RaisePropertyChanged(() => TAGReadingStr);
             }
         }
-        private String cyc = G_ppb;
+        private String _readingUnit_1 = G_ppb;
         public String ReadingUnit_1
         {
-            get { return cyc; }
+            get { return _readingUnit_1; }
             set
             {
-                if (string.Equals(cyc, value, StringComparison.Ordinal))
+                if (string.Equals(_readingUnit_1, value, StringComparison.Ordinal))
                     return;
 
-                cyc = value;
+                _readingUnit_1 = value;
                 RaisePropertyChanged(() => ReadingUnit_1);
             }
         }
-        private String cyd = G_ppm;
+        private String _readingUnit_2 = G_ppm;
         public String ReadingUnit_2
         {
-            get { return cyd; }
+            get { return _readingUnit_2; }
             set
             {
-                if (string.Equals(cyd, value, StringComparison.Ordinal))
+                if (string.Equals(_readingUnit_2, value, StringComparison.Ordinal))
                     return;
 
-                cyd = value;
+                _readingUnit_2 = value;
                 RaisePropertyChanged(() => ReadingUnit_2);
             }
         }
-        private bool cye;
+        private bool _restoreFatcoryButtonVisible;
         public bool RestoreFatcoryButtonVisible
         {
-            get { return cye; }
+            get { return _restoreFatcoryButtonVisible; }
             set
             {
-                if (cye == value)
+                if (_restoreFatcoryButtonVisible == value)
                     return;
 
-                cye = value;
+                _restoreFatcoryButtonVisible = value;
                 RaisePropertyChanged(() => RestoreFatcoryButtonVisible);
             }
         }
-        private string cyf = G_PTSA;
+        private string _measuredName_1 = G_PTSA;
         public string MeasuredName_1
         {
-            get { return cyf; }
+            get { return _measuredName_1; }
             set
             {
-                if (string.Equals(cyf, value, StringComparison.Ordinal))
+                if (string.Equals(_measuredName_1, value, StringComparison.Ordinal))
                     return;
 
-                cyf = value;
+                _measuredName_1 = value;
                 RaisePropertyChanged(() => MeasuredName_1);
             }
         }
-        private string cyg = G_Fluorescent_Polymer;
+        private string _measuredName_2 = G_Fluorescent_Polymer;
         public string MeasuredName_2
         {
-            get { return cyg; }
+            get { return _measuredName_2; }
             set
             {
-                if (string.Equals(cyg, value, StringComparison.Ordinal))
+                if (string.Equals(_measuredName_2, value, StringComparison.Ordinal))
                     return;
 
-                cyg = value;
+                _measuredName_2 = value;
                 RaisePropertyChanged(() => MeasuredName_2);
             }
         }
