@@ -22,7 +22,7 @@ namespace torsaTix.PC.ViewModels
     public class SP360FactoryViewModel : ModbusDeviceTabViewModel
     {
         SP360ModbusRtuMaster _sfcMaster;
-        FileBootViewModel fcw;
+        FileBootViewModel bootViewModel;
         public SP360FactoryViewModel(ModbusRtuDevice modbusDevice, ProductId id)
             : base("Factory", modbusDevice, id)
         {
@@ -145,16 +145,16 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public FileBootViewModel BootViewModel
         {
-            get { return fcw; }
+            get { return bootViewModel; }
             set
             {
                 // The equality check skips the change notification when the same view model is
                 // assigned again.
-                if (object.Equals(fcw, value))
+                if (object.Equals(bootViewModel, value))
                 {
                     return;
                 }
-                fcw = value;
+                bootViewModel = value;
                 this.RaisePropertyChanged(PropertyNames.BootViewModel);
             }
         }
