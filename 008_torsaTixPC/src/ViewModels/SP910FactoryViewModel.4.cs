@@ -18,25 +18,25 @@ namespace torsaTix.PC.ViewModels
     partial class SP910FactoryViewModel : ModebusDeviceTabCsvViewModel
     {
         #region commad: color
-        public ReactiveCommand ColorAutoCurrentCommand { get { return off; } set { if (Equals(off, value)) return; off = value; RaisePropertyChanged(nameof(ColorAutoCurrentCommand)); } }
-        public ReactiveCommand ColorReadADCommand { get { return ofg; } set { if (Equals(ofg, value)) return; ofg = value; RaisePropertyChanged(nameof(ColorReadADCommand)); } }
-        public UInt16 ColorCurMethodID { get { return ofh; } set { if (ofh == value) return; ofh = value; RaisePropertyChanged(nameof(ColorCurMethodID)); } }
-        public float ColorCalSampleValue { get { return ofi; } set { if (ofi == value) return; ofi = value; RaisePropertyChanged(nameof(ColorCalSampleValue)); } }
+        public ReactiveCommand ColorAutoCurrentCommand { get { return colorAutoCurrentCommand; } set { if (Equals(colorAutoCurrentCommand, value)) return; colorAutoCurrentCommand = value; RaisePropertyChanged(nameof(ColorAutoCurrentCommand)); } }
+        public ReactiveCommand ColorReadADCommand { get { return colorReadADCommand; } set { if (Equals(colorReadADCommand, value)) return; colorReadADCommand = value; RaisePropertyChanged(nameof(ColorReadADCommand)); } }
+        public UInt16 ColorCurMethodID { get { return colorCurMethodID; } set { if (colorCurMethodID == value) return; colorCurMethodID = value; RaisePropertyChanged(nameof(ColorCurMethodID)); } }
+        public float ColorCalSampleValue { get { return colorCalSampleValue; } set { if (colorCalSampleValue == value) return; colorCalSampleValue = value; RaisePropertyChanged(nameof(ColorCalSampleValue)); } }
         #endregion
 
         #region commad: coloration LED num = 2
-        public ReactiveList<Sp910ColorMethod_2LED> ColorDoubleMethodList {get{return ofj;}set {if (Equals(ofj, value)) return; ofj = value; RaisePropertyChanged(nameof(ColorDoubleMethodList));}}
+        public ReactiveList<Sp910ColorMethod_2LED> ColorDoubleMethodList {get{return colorDoubleMethodList;}set {if (Equals(colorDoubleMethodList, value)) return; colorDoubleMethodList = value; RaisePropertyChanged(nameof(ColorDoubleMethodList));}}
 
-        public ReactiveCommand ReadDColorMethodCommad { get { return ofk; } set { if (Equals(ofk, value)) return; ofk = value; RaisePropertyChanged(nameof(ReadDColorMethodCommad)); } }
+        public ReactiveCommand ReadDColorMethodCommad { get { return readDColorMethodCommad; } set { if (Equals(readDColorMethodCommad, value)) return; readDColorMethodCommad = value; RaisePropertyChanged(nameof(ReadDColorMethodCommad)); } }
 
-        public ReactiveCommand WriteDColorMethodCommad { get { return ofl; } set { if (Equals(ofl, value)) return; ofl = value; RaisePropertyChanged(nameof(WriteDColorMethodCommad)); } }
+        public ReactiveCommand WriteDColorMethodCommad { get { return writeDColorMethodCommad; } set { if (Equals(writeDColorMethodCommad, value)) return; writeDColorMethodCommad = value; RaisePropertyChanged(nameof(WriteDColorMethodCommad)); } }
         #endregion
         #region commad: coloration LED num = 3
-        public ReactiveList<Sp910ColorMethod_3LED> ColorTMethodList { get { return ofm; } set { if (Equals(ofm, value)) return; ofm = value; RaisePropertyChanged(nameof(ColorTMethodList)); } }
+        public ReactiveList<Sp910ColorMethod_3LED> ColorTMethodList { get { return colorTMethodList; } set { if (Equals(colorTMethodList, value)) return; colorTMethodList = value; RaisePropertyChanged(nameof(ColorTMethodList)); } }
 
-        public ReactiveCommand ReadTColorMethodCommad { get { return ofn; } set { if (Equals(ofn, value)) return; ofn = value; RaisePropertyChanged(nameof(ReadTColorMethodCommad)); } }
+        public ReactiveCommand ReadTColorMethodCommad { get { return readTColorMethodCommad; } set { if (Equals(readTColorMethodCommad, value)) return; readTColorMethodCommad = value; RaisePropertyChanged(nameof(ReadTColorMethodCommad)); } }
 
-        public ReactiveCommand WriteTColorMethodCommad { get { return ofo; } set { if (Equals(ofo, value)) return; ofo = value; RaisePropertyChanged(nameof(WriteTColorMethodCommad)); } }
+        public ReactiveCommand WriteTColorMethodCommad { get { return writeTColorMethodCommad; } set { if (Equals(writeTColorMethodCommad, value)) return; writeTColorMethodCommad = value; RaisePropertyChanged(nameof(WriteTColorMethodCommad)); } }
         #endregion
 
         #region commad: Test 16mm pipe
@@ -183,17 +183,17 @@ namespace torsaTix.PC.ViewModels
             Message += Environment.NewLine + "Finished!";
         }
 
-        public int Color16mmNum { get { return ofp; } set { if (ofp == value) return; ofp = value; RaisePropertyChanged(nameof(Color16mmNum)); } }
+        public int Color16mmNum { get { return color16mmNum; } set { if (color16mmNum == value) return; color16mmNum = value; RaisePropertyChanged(nameof(Color16mmNum)); } }
 
-        public ReactiveCommand Color16mmTestCommand { get { return ofq; } set { if (Equals(ofq, value)) return; ofq = value; RaisePropertyChanged(nameof(Color16mmTestCommand)); } }
+        public ReactiveCommand Color16mmTestCommand { get { return color16mmTestCommand; } set { if (Equals(color16mmTestCommand, value)) return; color16mmTestCommand = value; RaisePropertyChanged(nameof(Color16mmTestCommand)); } }
 
-        public ReactiveCommand Color16mmShowAllCommand { get { return ofr; } set { if (Equals(ofr, value)) return; ofr = value; RaisePropertyChanged(nameof(Color16mmShowAllCommand)); } }
+        public ReactiveCommand Color16mmShowAllCommand { get { return color16mmShowAllCommand; } set { if (Equals(color16mmShowAllCommand, value)) return; color16mmShowAllCommand = value; RaisePropertyChanged(nameof(Color16mmShowAllCommand)); } }
 
-        public ReactiveCommand Color16mmSaveExcelCommand { get { return ofs; } set { if (Equals(ofs, value)) return; ofs = value; RaisePropertyChanged(nameof(Color16mmSaveExcelCommand)); } }
+        public ReactiveCommand Color16mmSaveExcelCommand { get { return color16mmSaveExcelCommand; } set { if (Equals(color16mmSaveExcelCommand, value)) return; color16mmSaveExcelCommand = value; RaisePropertyChanged(nameof(Color16mmSaveExcelCommand)); } }
         #endregion
 
 
-        public Visibility IsSupportUprage { get { return oft; } set { if (oft == value) return; oft = value; RaisePropertyChanged(nameof(IsSupportUprage)); } }
+        public Visibility IsSupportUprage { get { return isSupportUprage; } set { if (isSupportUprage == value) return; isSupportUprage = value; RaisePropertyChanged(nameof(IsSupportUprage)); } }
     }
 
     /// <summary>

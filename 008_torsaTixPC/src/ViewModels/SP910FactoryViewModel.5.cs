@@ -11,16 +11,16 @@ namespace torsaTix.PC.ViewModels
     // The backing fields, constructor and members no other piece of this class holds.
     partial class SP910FactoryViewModel
     {
-        private ReactiveCommand off, ofg, ofk, ofl, ofn, ofo, ofq, ofr, ofs, nxt, nxu, nxw, nxx, nxy, nxz, nya, nyb, nyc, nyd, nye, nyf, nyg, nyh, nyi, nyj, nyk, nyl, nym, nyn, nyo;
-        private UInt16 ofh;
-        private float ofi;
-        private ReactiveList<Sp910ColorMethod_2LED> ofj;
-        private ReactiveList<Sp910ColorMethod_3LED> ofm;
-        private int ofp, nyv;
-        private Visibility oft;
-        private string nxs, nxv, nyq, nyr, nys, nyt, nyw, nyz, nza, nzb, nzc, nzd, nze, nzf, nzg;
-        private uint nyp;
-        private ushort nyu, nyx, nyy;
+        private ReactiveCommand colorAutoCurrentCommand, colorReadADCommand, readDColorMethodCommad, writeDColorMethodCommad, readTColorMethodCommad, writeTColorMethodCommad, color16mmTestCommand, color16mmShowAllCommand, color16mmSaveExcelCommand, rebootBTLECommand, sp910ParaSaveCommand, setWorkStatusCommand, getWorkStatusCommand, setChinaParaCommand, setForeignParaCommand, sysSetSerialCommand, sysSetHardVersionCommand, sysSetDeviceNameCommand, sysSetBrareliaFlagCommand, sysSetScreenOffTimeCommand, sysSetPowerOffTimeCommand, sysSetPNCommand, sysReadCommand, sysFactoryDefaultCommand, sysSetSP910Command, sysSetSP910CTCommand, sysSetSP910DRASANIXCommand, sysSetSP910CRESTCommand, sysSetSP910USCommand, sysSetDeviceTypeCommand;
+        private UInt16 colorCurMethodID;
+        private float colorCalSampleValue;
+        private ReactiveList<Sp910ColorMethod_2LED> colorDoubleMethodList;
+        private ReactiveList<Sp910ColorMethod_3LED> colorTMethodList;
+        private int color16mmNum, sysDeviceTypeIndex;
+        private Visibility isSupportUprage;
+        private string message, workStatus, sysDeviceName, sysSerial, sysHardVersion, sysSoftVersion, sysParaVersion, deskMenuPtsaName, deskMenuFlcnName, deskMenuColorName, deskMenuTurbName, deskMenuPowerName, deskMenuAbsbName, deskMenuCalName, deskMenuSysName;
+        private uint sysProductNumber;
+        private ushort sysDeviceType, sysScreenOffTime, sysPowerOffTime;
         private SP910ModbusRtuMaster _sfcMaster;
         private bool _loaded = false;
         private ushort sysIsBrarelia;

@@ -26,24 +26,24 @@ namespace torsaTix.PC.ViewModels
 
         public string Message
         {
-            get => nxs;
+            get => message;
             set
             {
-                if (string.Equals(nxs, value))
+                if (string.Equals(message, value))
                     return;
-                nxs = value;
+                message = value;
                 RaisePropertyChanged(nameof(Message));
             }
         }
 
         public ReactiveCommand RebootBTLECommand
         {
-            get => nxt;
+            get => rebootBTLECommand;
             set
             {
-                if (Equals(nxt, value))
+                if (Equals(rebootBTLECommand, value))
                     return;
-                nxt = value;
+                rebootBTLECommand = value;
                 RaisePropertyChanged(nameof(RebootBTLECommand));
             }
         }
@@ -51,72 +51,72 @@ namespace torsaTix.PC.ViewModels
 
         public ReactiveCommand SP910ParaSaveCommand
         {
-            get => nxu;
+            get => sp910ParaSaveCommand;
             set
             {
-                if (Equals(nxu, value))
+                if (Equals(sp910ParaSaveCommand, value))
                     return;
-                nxu = value;
+                sp910ParaSaveCommand = value;
                 RaisePropertyChanged(nameof(SP910ParaSaveCommand));
             }
         }
         #region WorkStatus
         public string WorkStatus
         {
-            get => nxv;
+            get => workStatus;
             set
             {
-                if (string.Equals(nxv, value))
+                if (string.Equals(workStatus, value))
                     return;
-                nxv = value;
+                workStatus = value;
                 RaisePropertyChanged(nameof(WorkStatus));
             }
         }
 
         public ReactiveCommand SetWorkStatusCommand
         {
-            get => nxw;
+            get => setWorkStatusCommand;
             set
             {
-                if (Equals(nxw, value))
+                if (Equals(setWorkStatusCommand, value))
                     return;
-                nxw = value;
+                setWorkStatusCommand = value;
                 RaisePropertyChanged(nameof(SetWorkStatusCommand));
             }
         }
 
         public ReactiveCommand GetWorkStatusCommand
         {
-            get => nxx;
+            get => getWorkStatusCommand;
             set
             {
-                if (Equals(nxx, value))
+                if (Equals(getWorkStatusCommand, value))
                     return;
-                nxx = value;
+                getWorkStatusCommand = value;
                 RaisePropertyChanged(nameof(GetWorkStatusCommand));
             }
         }
 
         public ReactiveCommand SetChinaParaCommand
         {
-            get => nxy;
+            get => setChinaParaCommand;
             set
             {
-                if (Equals(nxy, value))
+                if (Equals(setChinaParaCommand, value))
                     return;
-                nxy = value;
+                setChinaParaCommand = value;
                 RaisePropertyChanged(nameof(SetChinaParaCommand));
             }
         }
 
         public ReactiveCommand SetForeignParaCommand
         {
-            get => nxz;
+            get => setForeignParaCommand;
             set
             {
-                if (Equals(nxz, value))
+                if (Equals(setForeignParaCommand, value))
                     return;
-                nxz = value;
+                setForeignParaCommand = value;
                 RaisePropertyChanged(nameof(SetForeignParaCommand));
             }
         }
@@ -126,120 +126,120 @@ namespace torsaTix.PC.ViewModels
 
         public ReactiveCommand SysSetSerialCommand
         {
-            get => nya;
+            get => sysSetSerialCommand;
             set
             {
-                if (Equals(nya, value))
+                if (Equals(sysSetSerialCommand, value))
                     return;
-                nya = value;
+                sysSetSerialCommand = value;
                 RaisePropertyChanged(nameof(SysSetSerialCommand));
             }
         }
 
         public ReactiveCommand SysSetHardVersionCommand
         {
-            get => nyb;
+            get => sysSetHardVersionCommand;
             set
             {
-                if (Equals(nyb, value))
+                if (Equals(sysSetHardVersionCommand, value))
                     return;
-                nyb = value;
+                sysSetHardVersionCommand = value;
                 RaisePropertyChanged(nameof(SysSetHardVersionCommand));
             }
         }
 
         public ReactiveCommand SysSetDeviceNameCommand
         {
-            get => nyc;
+            get => sysSetDeviceNameCommand;
             set
             {
-                if (Equals(nyc, value))
+                if (Equals(sysSetDeviceNameCommand, value))
                     return;
-                nyc = value;
+                sysSetDeviceNameCommand = value;
                 RaisePropertyChanged(nameof(SysSetDeviceNameCommand));
             }
         }
 
         public ReactiveCommand SysSetBrareliaFlagCommand
         {
-            get => nyd;
+            get => sysSetBrareliaFlagCommand;
             set
             {
-                if (Equals(nyd, value))
+                if (Equals(sysSetBrareliaFlagCommand, value))
                     return;
-                nyd = value;
+                sysSetBrareliaFlagCommand = value;
                 RaisePropertyChanged(nameof(SysSetBrareliaFlagCommand));
             }
         }
 
         public ReactiveCommand SysSetScreenOffTimeCommand
         {
-            get => nye;
+            get => sysSetScreenOffTimeCommand;
             set
             {
-                if (Equals(nye, value))
+                if (Equals(sysSetScreenOffTimeCommand, value))
                     return;
-                nye = value;
+                sysSetScreenOffTimeCommand = value;
                 RaisePropertyChanged(nameof(SysSetScreenOffTimeCommand));
             }
         }
 
         public ReactiveCommand SysSetPowerOffTimeCommand
         {
-            get => nyf;
+            get => sysSetPowerOffTimeCommand;
             set
             {
-                if (Equals(nyf, value))
+                if (Equals(sysSetPowerOffTimeCommand, value))
                     return;
-                nyf = value;
+                sysSetPowerOffTimeCommand = value;
                 RaisePropertyChanged(nameof(SysSetPowerOffTimeCommand));
             }
         }
 
         public ReactiveCommand SysSetPNCommand
         {
-            get => nyg;
+            get => sysSetPNCommand;
             set
             {
-                if (Equals(nyg, value))
+                if (Equals(sysSetPNCommand, value))
                     return;
-                nyg = value;
+                sysSetPNCommand = value;
                 RaisePropertyChanged(nameof(SysSetPNCommand));
             }
         }
 
         public ReactiveCommand SysReadCommand
         {
-            get => nyh;
+            get => sysReadCommand;
             set
             {
-                if (Equals(nyh, value))
+                if (Equals(sysReadCommand, value))
                     return;
-                nyh = value;
+                sysReadCommand = value;
                 RaisePropertyChanged(nameof(SysReadCommand));
             }
         }
 
         public ReactiveCommand SysFactoryDefaultCommand
         {
-            get => nyi;
+            get => sysFactoryDefaultCommand;
             set
             {
-                if (Equals(nyi, value))
+                if (Equals(sysFactoryDefaultCommand, value))
                     return;
-                nyi = value;
+                sysFactoryDefaultCommand = value;
                 RaisePropertyChanged(nameof(SysFactoryDefaultCommand));
             }
         }
 
         public ReactiveCommand SysSetSP910Command
         {
-            get => nyj;
+            get => sysSetSP910Command;
             set
             {
-                if (Equals(nyj, value))
+                if (Equals(sysSetSP910Command, value))
                     return;
-                nyj = value;
+                sysSetSP910Command = value;
                 RaisePropertyChanged(nameof(SysSetSP910Command));
             }
         }
@@ -249,13 +249,13 @@ namespace torsaTix.PC.ViewModels
         {
             get
             {
-                return nyk;
+                return sysSetSP910CTCommand;
             }
             set
             {
-                if (Equals(nyk, value))
+                if (Equals(sysSetSP910CTCommand, value))
                     return;
-                nyk = value;
+                sysSetSP910CTCommand = value;
                 RaisePropertyChanged(nameof(SysSetSP910CTCommand));
             }
         }
@@ -264,13 +264,13 @@ namespace torsaTix.PC.ViewModels
         {
             get
             {
-                return nyl;
+                return sysSetSP910DRASANIXCommand;
             }
             set
             {
-                if (Equals(nyl, value))
+                if (Equals(sysSetSP910DRASANIXCommand, value))
                     return;
-                nyl = value;
+                sysSetSP910DRASANIXCommand = value;
                 RaisePropertyChanged(nameof(SysSetSP910DRASANIXCommand));
             }
         }
@@ -280,13 +280,13 @@ namespace torsaTix.PC.ViewModels
         {
             get
             {
-                return nym;
+                return sysSetSP910CRESTCommand;
             }
             set
             {
-                if (Equals(nym, value))
+                if (Equals(sysSetSP910CRESTCommand, value))
                     return;
-                nym = value;
+                sysSetSP910CRESTCommand = value;
                 RaisePropertyChanged(nameof(SysSetSP910CRESTCommand));
             }
         }
@@ -296,13 +296,13 @@ namespace torsaTix.PC.ViewModels
         {
             get
             {
-                return nyn;
+                return sysSetSP910USCommand;
             }
             set
             {
-                if (Equals(nyn, value))
+                if (Equals(sysSetSP910USCommand, value))
                     return;
-                nyn = value;
+                sysSetSP910USCommand = value;
                 RaisePropertyChanged(nameof(SysSetSP910USCommand));
             }
         }
@@ -311,13 +311,13 @@ namespace torsaTix.PC.ViewModels
         {
             get
             {
-                return nyo;
+                return sysSetDeviceTypeCommand;
             }
             set
             {
-                if (Equals(nyo, value))
+                if (Equals(sysSetDeviceTypeCommand, value))
                     return;
-                nyo = value;
+                sysSetDeviceTypeCommand = value;
                 RaisePropertyChanged(nameof(SysSetDeviceTypeCommand));
             }
         }
@@ -328,216 +328,216 @@ namespace torsaTix.PC.ViewModels
 
         public uint SysProductNumber
         {
-            get { return nyp; }
+            get { return sysProductNumber; }
             set
             {
-                if (nyp == value)
+                if (sysProductNumber == value)
                     return;
-                nyp = value;
+                sysProductNumber = value;
                 RaisePropertyChanged(nameof(SysProductNumber));
             }
         }
 
         public string SysDeviceName
         {
-            get { return nyq; }
+            get { return sysDeviceName; }
             set
             {
-                if (string.Equals(nyq, value))
+                if (string.Equals(sysDeviceName, value))
                     return;
-                nyq = value;
+                sysDeviceName = value;
                 RaisePropertyChanged(nameof(SysDeviceName));
             }
         }
 
         public string SysSerial
         {
-            get { return nyr; }
+            get { return sysSerial; }
             set
             {
-                if (string.Equals(nyr, value))
+                if (string.Equals(sysSerial, value))
                     return;
-                nyr = value;
+                sysSerial = value;
                 RaisePropertyChanged(nameof(SysSerial));
             }
         }
 
         public string SysHardVersion
         {
-            get { return nys; }
+            get { return sysHardVersion; }
             set
             {
-                if (string.Equals(nys, value))
+                if (string.Equals(sysHardVersion, value))
                     return;
-                nys = value;
+                sysHardVersion = value;
                 RaisePropertyChanged(nameof(SysHardVersion));
             }
         }
 
         public string SysSoftVersion
         {
-            get { return nyt; }
+            get { return sysSoftVersion; }
             set
             {
-                if (string.Equals(nyt, value))
+                if (string.Equals(sysSoftVersion, value))
                     return;
-                nyt = value;
+                sysSoftVersion = value;
                 RaisePropertyChanged(nameof(SysSoftVersion));
             }
         }
 
         public ushort SysDeviceType
         {
-            get { return nyu; }
+            get { return sysDeviceType; }
             set
             {
-                if (nyu == value)
+                if (sysDeviceType == value)
                     return;
-                nyu = value;
+                sysDeviceType = value;
                 RaisePropertyChanged(nameof(SysDeviceType));
             }
         }
 
         public int SysDeviceTypeIndex
         {
-            get { return nyv; }
+            get { return sysDeviceTypeIndex; }
             set
             {
-                if (nyv == value)
+                if (sysDeviceTypeIndex == value)
                     return;
-                nyv = value;
+                sysDeviceTypeIndex = value;
                 RaisePropertyChanged(nameof(SysDeviceTypeIndex));
             }
         }
 
         public string SysParaVersion
         {
-            get { return nyw; }
+            get { return sysParaVersion; }
             set
             {
-                if (string.Equals(nyw, value))
+                if (string.Equals(sysParaVersion, value))
                     return;
-                nyw = value;
+                sysParaVersion = value;
                 RaisePropertyChanged(nameof(SysParaVersion));
             }
         }
 
         public ushort SysScreenOffTime
         {
-            get { return nyx; }
+            get { return sysScreenOffTime; }
             set
             {
-                if (nyx == value)
+                if (sysScreenOffTime == value)
                     return;
-                nyx = value;
+                sysScreenOffTime = value;
                 RaisePropertyChanged(nameof(SysScreenOffTime));
             }
         }
 
         public ushort SysPowerOffTime
         {
-            get { return nyy; }
+            get { return sysPowerOffTime; }
             set
             {
-                if (nyy == value)
+                if (sysPowerOffTime == value)
                     return;
-                nyy = value;
+                sysPowerOffTime = value;
                 RaisePropertyChanged(nameof(SysPowerOffTime));
             }
         }
 
         public string DeskMenuPtsaName
         {
-            get { return nyz; }
+            get { return deskMenuPtsaName; }
             set
             {
-                if (string.Equals(nyz, value))
+                if (string.Equals(deskMenuPtsaName, value))
                     return;
-                nyz = value;
+                deskMenuPtsaName = value;
                 RaisePropertyChanged(nameof(DeskMenuPtsaName));
             }
         }
 
         public string DeskMenuFlcnName
         {
-            get { return nza; }
+            get { return deskMenuFlcnName; }
             set
             {
-                if (string.Equals(nza, value))
+                if (string.Equals(deskMenuFlcnName, value))
                     return;
-                nza = value;
+                deskMenuFlcnName = value;
                 RaisePropertyChanged(nameof(DeskMenuFlcnName));
             }
         }
 
         public string DeskMenuColorName
         {
-            get { return nzb; }
+            get { return deskMenuColorName; }
             set
             {
-                if (string.Equals(nzb, value))
+                if (string.Equals(deskMenuColorName, value))
                     return;
-                nzb = value;
+                deskMenuColorName = value;
                 RaisePropertyChanged(nameof(DeskMenuColorName));
             }
         }
 
         public string DeskMenuTurbName
         {
-            get { return nzc; }
+            get { return deskMenuTurbName; }
             set
             {
-                if (string.Equals(nzc, value))
+                if (string.Equals(deskMenuTurbName, value))
                     return;
-                nzc = value;
+                deskMenuTurbName = value;
                 RaisePropertyChanged(nameof(DeskMenuTurbName));
             }
         }
 
         public string DeskMenuPowerName
         {
-            get { return nzd; }
+            get { return deskMenuPowerName; }
             set
             {
-                if (string.Equals(nzd, value))
+                if (string.Equals(deskMenuPowerName, value))
                     return;
-                nzd = value;
+                deskMenuPowerName = value;
                 RaisePropertyChanged(nameof(DeskMenuPowerName));
             }
         }
 
         public string DeskMenuAbsbName
         {
-            get { return nze; }
+            get { return deskMenuAbsbName; }
             set
             {
-                if (string.Equals(nze, value))
+                if (string.Equals(deskMenuAbsbName, value))
                     return;
-                nze = value;
+                deskMenuAbsbName = value;
                 RaisePropertyChanged(nameof(DeskMenuAbsbName));
             }
         }
 
         public string DeskMenuCalName
         {
-            get { return nzf; }
+            get { return deskMenuCalName; }
             set
             {
-                if (string.Equals(nzf, value))
+                if (string.Equals(deskMenuCalName, value))
                     return;
-                nzf = value;
+                deskMenuCalName = value;
                 RaisePropertyChanged(nameof(DeskMenuCalName));
             }
         }
 
         public string DeskMenuSysName
         {
-            get { return nzg; }
+            get { return deskMenuSysName; }
             set
             {
-                if (string.Equals(nzg, value))
+                if (string.Equals(deskMenuSysName, value))
                     return;
-                nzg = value;
+                deskMenuSysName = value;
                 RaisePropertyChanged(nameof(DeskMenuSysName));
             }
         }
