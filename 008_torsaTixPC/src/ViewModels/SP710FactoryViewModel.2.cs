@@ -14,15 +14,15 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public string SysSerial
         {
-            get { return hfl; }
+            get { return sysSerial; }
             set
             {
                 // Ordinal comparison matches exact characters with no culture or case folding, so
                 // "a1" and "A1" count as different and both raise a notice. Two nulls count as
                 // equal and return early, but null and an empty string differ, so clearing a text
                 // box that held null raises one notice.
-                if (String.Equals(hfl, value, StringComparison.Ordinal)) return;
-                hfl = value;
+                if (String.Equals(sysSerial, value, StringComparison.Ordinal)) return;
+                sysSerial = value;
                 // The name in the change notice comes from the lambda, not from a string. Renaming
                 // the property with a refactoring tool keeps the notice and the binding path in
                 // step, while a bare string would silently stop updating the screen.
@@ -32,22 +32,22 @@ namespace torsaTix.PC.ViewModels
 
         public string SysHardVersion
         {
-            get { return hfm; }
+            get { return sysHardVersion; }
             set
             {
-                if (String.Equals(hfm, value, StringComparison.Ordinal)) return;
-                hfm = value;
+                if (String.Equals(sysHardVersion, value, StringComparison.Ordinal)) return;
+                sysHardVersion = value;
                 RaisePropertyChanged(() => SysHardVersion);
             }
         }
 
         public string SysSoftVersion
         {
-            get { return hfn; }
+            get { return sysSoftVersion; }
             set
             {
-                if (String.Equals(hfn, value, StringComparison.Ordinal)) return;
-                hfn = value;
+                if (String.Equals(sysSoftVersion, value, StringComparison.Ordinal)) return;
+                sysSoftVersion = value;
                 RaisePropertyChanged(() => SysSoftVersion);
             }
         }
@@ -59,56 +59,56 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public ushort PowerOffTime
         {
-            get { return hfo; }
+            get { return powerOffTime; }
             set
             {
                 // Integer equality is exact, so every distinct value raises exactly one notice.
-                if (hfo == value) return;
-                hfo = value;
+                if (powerOffTime == value) return;
+                powerOffTime = value;
                 RaisePropertyChanged(() => PowerOffTime);
             }
         }
 
         public ushort ScreenOffTime
         {
-            get { return hfp; }
+            get { return screenOffTime; }
             set
             {
-                if (hfp == value) return;
-                hfp = value;
+                if (screenOffTime == value) return;
+                screenOffTime = value;
                 RaisePropertyChanged(() => ScreenOffTime);
             }
         }
 
         public bool IsSP700Enable
         {
-            get { return hfq; }
+            get { return isSP700Enable; }
             set
             {
-                if (hfq == value) return;
-                hfq = value;
+                if (isSP700Enable == value) return;
+                isSP700Enable = value;
                 RaisePropertyChanged(() => IsSP700Enable);
             }
         }
 
         public bool IsSP700BEnable
         {
-            get { return hfr; }
+            get { return isSP700BEnable; }
             set
             {
-                if (hfr == value) return;
-                hfr = value;
+                if (isSP700BEnable == value) return;
+                isSP700BEnable = value;
                 RaisePropertyChanged(() => IsSP700BEnable);
             }
         }
 
         public string FluoresceinStatus
         {
-            get { return hfs; }
+            get { return fluoresceinStatus; }
             set
             {
-                if (String.Equals(hfs, value, StringComparison.Ordinal)) return;
-                hfs = value;
+                if (String.Equals(fluoresceinStatus, value, StringComparison.Ordinal)) return;
+                fluoresceinStatus = value;
                 RaisePropertyChanged(() => FluoresceinStatus);
             }
         }
@@ -118,26 +118,26 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public int PNIndex
         {
-            get { return hft; }
+            get { return pnIndex; }
             set
             {
-                if (hft == value) return;
-                hft = value;
+                if (pnIndex == value) return;
+                pnIndex = value;
                 RaisePropertyChanged(() => PNIndex);
             }
         }
 
         public ReactiveCommand ParametersSaveCommand
         {
-            get { return hfu; }
+            get { return parametersSaveCommand; }
             set
             {
                 // The static object.Equals returns true when both commands are null and never
                 // throws when only one is null. In every other case it defers to the command's own
                 // Equals. Replacing a command with a different instance raises a notice so the
                 // bound control re-wires to the new one.
-                if (Equals(hfu, value)) return;
-                hfu = value;
+                if (Equals(parametersSaveCommand, value)) return;
+                parametersSaveCommand = value;
                 RaisePropertyChanged(() => ParametersSaveCommand);
             }
         }
@@ -152,222 +152,222 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public float Ptsat1Start
         {
-            get { return hfv; }
+            get { return ptsat1Start; }
             set
             {
                 // Comparison is exact, not within a tolerance, so 0.1f and a value that differs
                 // only in the last bit both count as changes and each raises a notice.
-                if (hfv == value) return;
-                hfv = value;
+                if (ptsat1Start == value) return;
+                ptsat1Start = value;
                 RaisePropertyChanged(() => Ptsat1Start);
             }
         }
 
         public float Ptsat1Step
         {
-            get { return hfw; }
+            get { return ptsat1Step; }
             set
             {
-                if (hfw == value) return;
-                hfw = value;
+                if (ptsat1Step == value) return;
+                ptsat1Step = value;
                 RaisePropertyChanged(() => Ptsat1Step);
             }
         }
 
         public float Ptsat1Max
         {
-            get { return hfx; }
+            get { return ptsat1Max; }
             set
             {
-                if (hfx == value) return;
-                hfx = value;
+                if (ptsat1Max == value) return;
+                ptsat1Max = value;
                 RaisePropertyChanged(() => Ptsat1Max);
             }
         }
 
         public float Ptsat1Min
         {
-            get { return hfy; }
+            get { return ptsat1Min; }
             set
             {
-                if (hfy == value) return;
-                hfy = value;
+                if (ptsat1Min == value) return;
+                ptsat1Min = value;
                 RaisePropertyChanged(() => Ptsat1Min);
             }
         }
 
         public float PtsaEndPointMax
         {
-            get { return hfz; }
+            get { return ptsaEndPointMax; }
             set
             {
-                if (hfz == value) return;
-                hfz = value;
+                if (ptsaEndPointMax == value) return;
+                ptsaEndPointMax = value;
                 RaisePropertyChanged(() => PtsaEndPointMax);
             }
         }
 
         public float PtsaEndPointMin
         {
-            get { return hga; }
+            get { return ptsaEndPointMin; }
             set
             {
-                if (hga == value) return;
-                hga = value;
+                if (ptsaEndPointMin == value) return;
+                ptsaEndPointMin = value;
                 RaisePropertyChanged(() => PtsaEndPointMin);
             }
         }
 
         public ReactiveCommand PtsaT1AutoSetCommand
         {
-            get { return hgb; }
+            get { return ptsaT1AutoSetCommand; }
             set
             {
-                if (Equals(hgb, value)) return;
-                hgb = value;
+                if (Equals(ptsaT1AutoSetCommand, value)) return;
+                ptsaT1AutoSetCommand = value;
                 RaisePropertyChanged(() => PtsaT1AutoSetCommand);
             }
         }
 
         public ReactiveCommand PtsaReadCommand
         {
-            get { return hgc; }
+            get { return ptsaReadCommand; }
             set
             {
-                if (Equals(hgc, value)) return;
-                hgc = value;
+                if (Equals(ptsaReadCommand, value)) return;
+                ptsaReadCommand = value;
                 RaisePropertyChanged(() => PtsaReadCommand);
             }
         }
 
         public ReactiveCommand PtsaWriteCommand
         {
-            get { return hgd; }
+            get { return ptsaWriteCommand; }
             set
             {
-                if (Equals(hgd, value)) return;
-                hgd = value;
+                if (Equals(ptsaWriteCommand, value)) return;
+                ptsaWriteCommand = value;
                 RaisePropertyChanged(() => PtsaWriteCommand);
             }
         }
 
         public ReactiveCommand PtsaAutoCurrentCommand
         {
-            get { return hge; }
+            get { return ptsaAutoCurrentCommand; }
             set
             {
-                if (Equals(hge, value)) return;
-                hge = value;
+                if (Equals(ptsaAutoCurrentCommand, value)) return;
+                ptsaAutoCurrentCommand = value;
                 RaisePropertyChanged(() => PtsaAutoCurrentCommand);
             }
         }
 
         public ReactiveCommand PtsaReadAdCommand
         {
-            get { return hgf; }
+            get { return ptsaReadAdCommand; }
             set
             {
-                if (Equals(hgf, value)) return;
-                hgf = value;
+                if (Equals(ptsaReadAdCommand, value)) return;
+                ptsaReadAdCommand = value;
                 RaisePropertyChanged(() => PtsaReadAdCommand);
             }
         }
 
         public ReactiveCommand PtsaAdvCalCommand
         {
-            get { return hgg; }
+            get { return ptsaAdvCalCommand; }
             set
             {
-                if (Equals(hgg, value)) return;
-                hgg = value;
+                if (Equals(ptsaAdvCalCommand, value)) return;
+                ptsaAdvCalCommand = value;
                 RaisePropertyChanged(() => PtsaAdvCalCommand);
             }
         }
 
         public ReactiveCommand PtsaAdvCalReadCommand
         {
-            get { return hgh; }
+            get { return ptsaAdvCalReadCommand; }
             set
             {
-                if (Equals(hgh, value)) return;
-                hgh = value;
+                if (Equals(ptsaAdvCalReadCommand, value)) return;
+                ptsaAdvCalReadCommand = value;
                 RaisePropertyChanged(() => PtsaAdvCalReadCommand);
             }
         }
 
         public ReactiveCommand PtsaAdvCaculateCommand
         {
-            get { return hgi; }
+            get { return ptsaAdvCaculateCommand; }
             set
             {
-                if (Equals(hgi, value)) return;
-                hgi = value;
+                if (Equals(ptsaAdvCaculateCommand, value)) return;
+                ptsaAdvCaculateCommand = value;
                 RaisePropertyChanged(() => PtsaAdvCaculateCommand);
             }
         }
 
         public ReactiveCommand PtsaAdvCaculateNewCommand
         {
-            get { return hgj; }
+            get { return ptsaAdvCaculateNewCommand; }
             set
             {
-                if (Equals(hgj, value)) return;
-                hgj = value;
+                if (Equals(ptsaAdvCaculateNewCommand, value)) return;
+                ptsaAdvCaculateNewCommand = value;
                 RaisePropertyChanged(() => PtsaAdvCaculateNewCommand);
             }
         }
 
         public ReactiveCommand PtsaAdvCalWriteCommand
         {
-            get { return hgk; }
+            get { return ptsaAdvCalWriteCommand; }
             set
             {
-                if (Equals(hgk, value)) return;
-                hgk = value;
+                if (Equals(ptsaAdvCalWriteCommand, value)) return;
+                ptsaAdvCalWriteCommand = value;
                 RaisePropertyChanged(() => PtsaAdvCalWriteCommand);
             }
         }
 
         public ReactiveCommand PtsaRereadCommand
         {
-            get { return hgl; }
+            get { return ptsaRereadCommand; }
             set
             {
-                if (Equals(hgl, value)) return;
-                hgl = value;
+                if (Equals(ptsaRereadCommand, value)) return;
+                ptsaRereadCommand = value;
                 RaisePropertyChanged(() => PtsaRereadCommand);
             }
         }
 
         public ReactiveCommand PtsaShowRereadValueCommand
         {
-            get { return hgm; }
+            get { return ptsaShowRereadValueCommand; }
             set
             {
-                if (Equals(hgm, value)) return;
-                hgm = value;
+                if (Equals(ptsaShowRereadValueCommand, value)) return;
+                ptsaShowRereadValueCommand = value;
                 RaisePropertyChanged(() => PtsaShowRereadValueCommand);
             }
         }
 
         public ReactiveCommand Ptsa2ReadCommand
         {
-            get { return hgn; }
+            get { return ptsa2ReadCommand; }
             set
             {
-                if (Equals(hgn, value)) return;
-                hgn = value;
+                if (Equals(ptsa2ReadCommand, value)) return;
+                ptsa2ReadCommand = value;
                 RaisePropertyChanged(() => Ptsa2ReadCommand);
             }
         }
 
         public ReactiveCommand Ptsa2WriteCommand
         {
-            get { return hgo; }
+            get { return ptsa2WriteCommand; }
             set
             {
-                if (Equals(hgo, value)) return;
-                hgo = value;
+                if (Equals(ptsa2WriteCommand, value)) return;
+                ptsa2WriteCommand = value;
                 RaisePropertyChanged(() => Ptsa2WriteCommand);
             }
         }
@@ -378,22 +378,22 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public ushort PtsaAdvCalNum
         {
-            get { return hgp; }
+            get { return ptsaAdvCalNum; }
             set
             {
-                if (hgp == value) return;
-                hgp = value;
+                if (ptsaAdvCalNum == value) return;
+                ptsaAdvCalNum = value;
                 RaisePropertyChanged(() => PtsaAdvCalNum);
             }
         }
 
         public bool PtsaAdvWriteEnable
         {
-            get { return hgq; }
+            get { return ptsaAdvWriteEnable; }
             set
             {
-                if (hgq == value) return;
-                hgq = value;
+                if (ptsaAdvWriteEnable == value) return;
+                ptsaAdvWriteEnable = value;
                 RaisePropertyChanged(() => PtsaAdvWriteEnable);
             }
         }
@@ -404,44 +404,44 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public ushort PtsaRereadNum
         {
-            get { return hgr; }
+            get { return ptsaRereadNum; }
             set
             {
-                if (hgr == value) return;
-                hgr = value;
+                if (ptsaRereadNum == value) return;
+                ptsaRereadNum = value;
                 RaisePropertyChanged(() => PtsaRereadNum);
             }
         }
 
         public float PtsaSlope
         {
-            get { return hgs; }
+            get { return ptsaSlope; }
             set
             {
-                if (hgs == value) return;
-                hgs = value;
+                if (ptsaSlope == value) return;
+                ptsaSlope = value;
                 RaisePropertyChanged(() => PtsaSlope);
             }
         }
 
         public float PtsaT1
         {
-            get { return hgt; }
+            get { return ptsaT1; }
             set
             {
-                if (hgt == value) return;
-                hgt = value;
+                if (ptsaT1 == value) return;
+                ptsaT1 = value;
                 RaisePropertyChanged(() => PtsaT1);
             }
         }
 
         public float PtsaT2
         {
-            get { return hgu; }
+            get { return ptsaT2; }
             set
             {
-                if (hgu == value) return;
-                hgu = value;
+                if (ptsaT2 == value) return;
+                ptsaT2 = value;
                 RaisePropertyChanged(() => PtsaT2);
             }
         }
@@ -452,187 +452,187 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public ushort Ptsat365d
         {
-            get { return hgv; }
+            get { return ptsat365d; }
             set
             {
-                if (hgv == value) return;
-                hgv = value;
+                if (ptsat365d == value) return;
+                ptsat365d = value;
                 RaisePropertyChanged(() => Ptsat365d);
             }
         }
 
         public ushort Ptsas365d
         {
-            get { return hgw; }
+            get { return ptsas365d; }
             set
             {
-                if (hgw == value) return;
-                hgw = value;
+                if (ptsas365d == value) return;
+                ptsas365d = value;
                 RaisePropertyChanged(() => Ptsas365d);
             }
         }
 
         public ushort Ptsat420d
         {
-            get { return hgx; }
+            get { return ptsat420d; }
             set
             {
-                if (hgx == value) return;
-                hgx = value;
+                if (ptsat420d == value) return;
+                ptsat420d = value;
                 RaisePropertyChanged(() => Ptsat420d);
             }
         }
 
         public ushort Ptsas420d
         {
-            get { return hgy; }
+            get { return ptsas420d; }
             set
             {
-                if (hgy == value) return;
-                hgy = value;
+                if (ptsas420d == value) return;
+                ptsas420d = value;
                 RaisePropertyChanged(() => Ptsas420d);
             }
         }
 
         public ushort PtsaT365Di
         {
-            get { return hgz; }
+            get { return ptsaT365Di; }
             set
             {
-                if (hgz == value) return;
-                hgz = value;
+                if (ptsaT365Di == value) return;
+                ptsaT365Di = value;
                 RaisePropertyChanged(() => PtsaT365Di);
             }
         }
 
         public ushort PtsaS365Di
         {
-            get { return hha; }
+            get { return ptsaS365Di; }
             set
             {
-                if (hha == value) return;
-                hha = value;
+                if (ptsaS365Di == value) return;
+                ptsaS365Di = value;
                 RaisePropertyChanged(() => PtsaS365Di);
             }
         }
 
         public ushort PtsaT420Di
         {
-            get { return hhb; }
+            get { return ptsaT420Di; }
             set
             {
-                if (hhb == value) return;
-                hhb = value;
+                if (ptsaT420Di == value) return;
+                ptsaT420Di = value;
                 RaisePropertyChanged(() => PtsaT420Di);
             }
         }
 
         public ushort PtsaS420Di
         {
-            get { return hhc; }
+            get { return ptsaS420Di; }
             set
             {
-                if (hhc == value) return;
-                hhc = value;
+                if (ptsaS420Di == value) return;
+                ptsaS420Di = value;
                 RaisePropertyChanged(() => PtsaS420Di);
             }
         }
 
         public ushort PtsacT365
         {
-            get { return hhd; }
+            get { return ptsacT365; }
             set
             {
-                if (hhd == value) return;
-                hhd = value;
+                if (ptsacT365 == value) return;
+                ptsacT365 = value;
                 RaisePropertyChanged(() => PtsacT365);
             }
         }
 
         public ushort PtsacS365
         {
-            get { return hhe; }
+            get { return ptsacS365; }
             set
             {
-                if (hhe == value) return;
-                hhe = value;
+                if (ptsacS365 == value) return;
+                ptsacS365 = value;
                 RaisePropertyChanged(() => PtsacS365);
             }
         }
 
         public ushort PtsacT420
         {
-            get { return hhf; }
+            get { return ptsacT420; }
             set
             {
-                if (hhf == value) return;
-                hhf = value;
+                if (ptsacT420 == value) return;
+                ptsacT420 = value;
                 RaisePropertyChanged(() => PtsacT420);
             }
         }
 
         public ushort PtsacS420
         {
-            get { return hhg; }
+            get { return ptsacS420; }
             set
             {
-                if (hhg == value) return;
-                hhg = value;
+                if (ptsacS420 == value) return;
+                ptsacS420 = value;
                 RaisePropertyChanged(() => PtsacS420);
             }
         }
 
         public ushort PtsaSolution
         {
-            get { return hhh; }
+            get { return ptsaSolution; }
             set
             {
-                if (hhh == value) return;
-                hhh = value;
+                if (ptsaSolution == value) return;
+                ptsaSolution = value;
                 RaisePropertyChanged(() => PtsaSolution);
             }
         }
 
         public float PtsaMinValue
         {
-            get { return hhi; }
+            get { return ptsaMinValue; }
             set
             {
-                if (hhi == value) return;
-                hhi = value;
+                if (ptsaMinValue == value) return;
+                ptsaMinValue = value;
                 RaisePropertyChanged(() => PtsaMinValue);
             }
         }
 
         public float PtsaMaxValue
         {
-            get { return hhj; }
+            get { return ptsaMaxValue; }
             set
             {
-                if (hhj == value) return;
-                hhj = value;
+                if (ptsaMaxValue == value) return;
+                ptsaMaxValue = value;
                 RaisePropertyChanged(() => PtsaMaxValue);
             }
         }
 
         public float PtsaColorThreshold
         {
-            get { return hhk; }
+            get { return ptsaColorThreshold; }
             set
             {
-                if (hhk == value) return;
-                hhk = value;
+                if (ptsaColorThreshold == value) return;
+                ptsaColorThreshold = value;
                 RaisePropertyChanged(() => PtsaColorThreshold);
             }
         }
 
         public float PtsaTurbThreshold
         {
-            get { return hhl; }
+            get { return ptsaTurbThreshold; }
             set
             {
-                if (hhl == value) return;
-                hhl = value;
+                if (ptsaTurbThreshold == value) return;
+                ptsaTurbThreshold = value;
                 RaisePropertyChanged(() => PtsaTurbThreshold);
             }
         }
@@ -643,22 +643,22 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public string PtsaProductName
         {
-            get { return hhm; }
+            get { return ptsaProductName; }
             set
             {
-                if (String.Equals(hhm, value, StringComparison.Ordinal)) return;
-                hhm = value;
+                if (String.Equals(ptsaProductName, value, StringComparison.Ordinal)) return;
+                ptsaProductName = value;
                 RaisePropertyChanged(() => PtsaProductName);
             }
         }
 
         public float PtsaProductFactor
         {
-            get { return hhn; }
+            get { return ptsaProductFactor; }
             set
             {
-                if (hhn == value) return;
-                hhn = value;
+                if (ptsaProductFactor == value) return;
+                ptsaProductFactor = value;
                 RaisePropertyChanged(() => PtsaProductFactor);
             }
         }
@@ -668,11 +668,11 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public ushort PtsaCalResult
         {
-            get { return hho; }
+            get { return ptsaCalResult; }
             set
             {
-                if (hho == value) return;
-                hho = value;
+                if (ptsaCalResult == value) return;
+                ptsaCalResult = value;
                 RaisePropertyChanged(() => PtsaCalResult);
             }
         }
@@ -683,22 +683,22 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public ushort PtsaS365SwitchGate
         {
-            get { return hhp; }
+            get { return ptsaS365SwitchGate; }
             set
             {
-                if (hhp == value) return;
-                hhp = value;
+                if (ptsaS365SwitchGate == value) return;
+                ptsaS365SwitchGate = value;
                 RaisePropertyChanged(() => PtsaS365SwitchGate);
             }
         }
 
         public ushort PtsaGateHys
         {
-            get { return hhq; }
+            get { return ptsaGateHys; }
             set
             {
-                if (hhq == value) return;
-                hhq = value;
+                if (ptsaGateHys == value) return;
+                ptsaGateHys = value;
                 RaisePropertyChanged(() => PtsaGateHys);
             }
         }
@@ -710,88 +710,88 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public float originScmp0
         {
-            get { return hhr; }
+            get { return _originScmp0; }
             set
             {
-                if (hhr == value) return;
-                hhr = value;
+                if (_originScmp0 == value) return;
+                _originScmp0 = value;
                 RaisePropertyChanged(() => originScmp0);
             }
         }
 
         public float originScmp1
         {
-            get { return hhs; }
+            get { return _originScmp1; }
             set
             {
-                if (hhs == value) return;
-                hhs = value;
+                if (_originScmp1 == value) return;
+                _originScmp1 = value;
                 RaisePropertyChanged(() => originScmp1);
             }
         }
 
         public float originScmp2
         {
-            get { return hht; }
+            get { return _originScmp2; }
             set
             {
-                if (hht == value) return;
-                hht = value;
+                if (_originScmp2 == value) return;
+                _originScmp2 = value;
                 RaisePropertyChanged(() => originScmp2);
             }
         }
 
         public float originScmp3
         {
-            get { return hhu; }
+            get { return _originScmp3; }
             set
             {
-                if (hhu == value) return;
-                hhu = value;
+                if (_originScmp3 == value) return;
+                _originScmp3 = value;
                 RaisePropertyChanged(() => originScmp3);
             }
         }
 
         public float originScmp4
         {
-            get { return hhv; }
+            get { return _originScmp4; }
             set
             {
-                if (hhv == value) return;
-                hhv = value;
+                if (_originScmp4 == value) return;
+                _originScmp4 = value;
                 RaisePropertyChanged(() => originScmp4);
             }
         }
 
         public float originScmp5
         {
-            get { return hhw; }
+            get { return _originScmp5; }
             set
             {
-                if (hhw == value) return;
-                hhw = value;
+                if (_originScmp5 == value) return;
+                _originScmp5 = value;
                 RaisePropertyChanged(() => originScmp5);
             }
         }
 
         public float originScmp6
         {
-            get { return hhx; }
+            get { return _originScmp6; }
             set
             {
-                if (hhx == value) return;
-                hhx = value;
+                if (_originScmp6 == value) return;
+                _originScmp6 = value;
                 RaisePropertyChanged(() => originScmp6);
             }
         }
 
         public float originScmp7
         {
-            get { return hhy; }
+            get { return _originScmp7; }
             set
             {
-                if (hhy == value) return;
-                hhy = value;
+                if (_originScmp7 == value) return;
+                _originScmp7 = value;
                 RaisePropertyChanged(() => originScmp7);
             }
         }
@@ -802,143 +802,143 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public float gainIndexV0
         {
-            get { return hhz; }
+            get { return _gainIndexV0; }
             set
             {
-                if (hhz == value) return;
-                hhz = value;
+                if (_gainIndexV0 == value) return;
+                _gainIndexV0 = value;
                 RaisePropertyChanged(() => gainIndexV0);
             }
         }
 
         public float gainIndexV1
         {
-            get { return hia; }
+            get { return _gainIndexV1; }
             set
             {
-                if (hia == value) return;
-                hia = value;
+                if (_gainIndexV1 == value) return;
+                _gainIndexV1 = value;
                 RaisePropertyChanged(() => gainIndexV1);
             }
         }
 
         public float gainIndexV2
         {
-            get { return hib; }
+            get { return _gainIndexV2; }
             set
             {
-                if (hib == value) return;
-                hib = value;
+                if (_gainIndexV2 == value) return;
+                _gainIndexV2 = value;
                 RaisePropertyChanged(() => gainIndexV2);
             }
         }
 
         public float gainIndexV3
         {
-            get { return hic; }
+            get { return _gainIndexV3; }
             set
             {
-                if (hic == value) return;
-                hic = value;
+                if (_gainIndexV3 == value) return;
+                _gainIndexV3 = value;
                 RaisePropertyChanged(() => gainIndexV3);
             }
         }
 
         public float gainIndexV4
         {
-            get { return hid; }
+            get { return _gainIndexV4; }
             set
             {
-                if (hid == value) return;
-                hid = value;
+                if (_gainIndexV4 == value) return;
+                _gainIndexV4 = value;
                 RaisePropertyChanged(() => gainIndexV4);
             }
         }
 
         public float gainIndexV5
         {
-            get { return hie; }
+            get { return _gainIndexV5; }
             set
             {
-                if (hie == value) return;
-                hie = value;
+                if (_gainIndexV5 == value) return;
+                _gainIndexV5 = value;
                 RaisePropertyChanged(() => gainIndexV5);
             }
         }
 
         public float gainIndexV6
         {
-            get { return hif; }
+            get { return _gainIndexV6; }
             set
             {
-                if (hif == value) return;
-                hif = value;
+                if (_gainIndexV6 == value) return;
+                _gainIndexV6 = value;
                 RaisePropertyChanged(() => gainIndexV6);
             }
         }
 
         public float gainIndexV7
         {
-            get { return hig; }
+            get { return _gainIndexV7; }
             set
             {
-                if (hig == value) return;
-                hig = value;
+                if (_gainIndexV7 == value) return;
+                _gainIndexV7 = value;
                 RaisePropertyChanged(() => gainIndexV7);
             }
         }
 
         public ReactiveCommand PtsaMeasureCommand
         {
-            get { return hih; }
+            get { return ptsaMeasureCommand; }
             set
             {
-                if (Equals(hih, value)) return;
-                hih = value;
+                if (Equals(ptsaMeasureCommand, value)) return;
+                ptsaMeasureCommand = value;
                 RaisePropertyChanged(() => PtsaMeasureCommand);
             }
         }
 
         public ReactiveCommand PtsaCalZeroCommand
         {
-            get { return hii; }
+            get { return ptsaCalZeroCommand; }
             set
             {
-                if (Equals(hii, value)) return;
-                hii = value;
+                if (Equals(ptsaCalZeroCommand, value)) return;
+                ptsaCalZeroCommand = value;
                 RaisePropertyChanged(() => PtsaCalZeroCommand);
             }
         }
 
         public ReactiveCommand PtsaSetCalSolutionCommand
         {
-            get { return hij; }
+            get { return ptsaSetCalSolutionCommand; }
             set
             {
-                if (Equals(hij, value)) return;
-                hij = value;
+                if (Equals(ptsaSetCalSolutionCommand, value)) return;
+                ptsaSetCalSolutionCommand = value;
                 RaisePropertyChanged(() => PtsaSetCalSolutionCommand);
             }
         }
 
         public ReactiveCommand PtsaReadCalSolutionCommand
         {
-            get { return hik; }
+            get { return ptsaReadCalSolutionCommand; }
             set
             {
-                if (Equals(hik, value)) return;
-                hik = value;
+                if (Equals(ptsaReadCalSolutionCommand, value)) return;
+                ptsaReadCalSolutionCommand = value;
                 RaisePropertyChanged(() => PtsaReadCalSolutionCommand);
             }
         }
 
         public ReactiveCommand PtsaParaSaveCommand
         {
-            get { return hil; }
+            get { return ptsaParaSaveCommand; }
             set
             {
-                if (Equals(hil, value)) return;
-                hil = value;
+                if (Equals(ptsaParaSaveCommand, value)) return;
+                ptsaParaSaveCommand = value;
                 RaisePropertyChanged(() => PtsaParaSaveCommand);
             }
         }
@@ -950,11 +950,11 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public float PtsaCalSolution
         {
-            get { return him; }
+            get { return ptsaCalSolution; }
             set
             {
-                if (him == value) return;
-                him = value;
+                if (ptsaCalSolution == value) return;
+                ptsaCalSolution = value;
                 RaisePropertyChanged(() => PtsaCalSolution);
             }
         }
@@ -965,11 +965,11 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public bool IsOldCal
         {
-            get { return hin; }
+            get { return isOldCal; }
             set
             {
-                if (hin == value) return;
-                hin = value;
+                if (isOldCal == value) return;
+                isOldCal = value;
                 RaisePropertyChanged(() => IsOldCal);
             }
         }

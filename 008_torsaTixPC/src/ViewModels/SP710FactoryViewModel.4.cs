@@ -23,15 +23,15 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public ReactiveCommand TemperatureWriteCommand
         {
-            get { return this.hlp; }
+            get { return this.temperatureWriteCommand; }
             set
             {
                 // Object.Equals compares the old and new command by reference unless the command
                 // type overrides Equals. Assigning the same instance again is a no-op, and
                 // assigning null over null raises nothing.
-                if (Object.Equals(this.hlp, value))
+                if (Object.Equals(this.temperatureWriteCommand, value))
                     return;
-                this.hlp = value;
+                this.temperatureWriteCommand = value;
                 // The lambda must name this same property. Pointing it at another member would
                 // notify the wrong binding and leave this one stale.
                 this.RaisePropertyChanged(()=>this.TemperatureWriteCommand);
@@ -44,48 +44,48 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public ReactiveCommand TemperatureCalCommand
         {
-            get { return this.hlq; }
+            get { return this.temperatureCalCommand; }
             set
             {
-                if (Object.Equals(this.hlq, value))
+                if (Object.Equals(this.temperatureCalCommand, value))
                     return;
-                this.hlq = value;
+                this.temperatureCalCommand = value;
                 this.RaisePropertyChanged(()=>this.TemperatureCalCommand);
             }
         }
 
         public ReactiveCommand TemperatureCalCaculateCommand
         {
-            get { return this.hlr; }
+            get { return this.temperatureCalCaculateCommand; }
             set
             {
-                if (Object.Equals(this.hlr, value))
+                if (Object.Equals(this.temperatureCalCaculateCommand, value))
                     return;
-                this.hlr = value;
+                this.temperatureCalCaculateCommand = value;
                 this.RaisePropertyChanged(()=>this.TemperatureCalCaculateCommand);
             }
         }
 
         public ReactiveCommand TemperatureCalResultWriteCommand
         {
-            get { return this.hls; }
+            get { return this.temperatureCalResultWriteCommand; }
             set
             {
-                if (Object.Equals(this.hls, value))
+                if (Object.Equals(this.temperatureCalResultWriteCommand, value))
                     return;
-                this.hls = value;
+                this.temperatureCalResultWriteCommand = value;
                 this.RaisePropertyChanged(()=>this.TemperatureCalResultWriteCommand);
             }
         }
 
         public ReactiveCommand TemperatureCalSaveInfoCommand
         {
-            get { return this.hlt; }
+            get { return this.temperatureCalSaveInfoCommand; }
             set
             {
-                if (Object.Equals(this.hlt, value))
+                if (Object.Equals(this.temperatureCalSaveInfoCommand, value))
                     return;
-                this.hlt = value;
+                this.temperatureCalSaveInfoCommand = value;
                 this.RaisePropertyChanged(()=>this.TemperatureCalSaveInfoCommand);
             }
         }
@@ -97,63 +97,63 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public float TemperatureTempK
         {
-            get { return this.hlu; }
+            get { return this.temperatureTempK; }
             set
             {
                 // This is an exact comparison with no tolerance. 1.0f and 1.0000001f count as
                 // different and notify, so values read back from the device with rounding noise
                 // refresh the view each time.
-                if (this.hlu == value)
+                if (this.temperatureTempK == value)
                     return;
-                this.hlu = value;
+                this.temperatureTempK = value;
                 this.RaisePropertyChanged(()=>this.TemperatureTempK);
             }
         }
 
         public float TemperatureTempB
         {
-            get { return this.hlv; }
+            get { return this.temperatureTempB; }
             set
             {
-                if (this.hlv == value)
+                if (this.temperatureTempB == value)
                     return;
-                this.hlv = value;
+                this.temperatureTempB = value;
                 this.RaisePropertyChanged(()=>this.TemperatureTempB);
             }
         }
 
         public float TemperatureRx
         {
-            get { return this.hlw; }
+            get { return this.temperatureRx; }
             set
             {
-                if (this.hlw == value)
+                if (this.temperatureRx == value)
                     return;
-                this.hlw = value;
+                this.temperatureRx = value;
                 this.RaisePropertyChanged(()=>this.TemperatureRx);
             }
         }
 
         public float TemperatureR0
         {
-            get { return this.hlx; }
+            get { return this.temperatureR0; }
             set
             {
-                if (this.hlx == value)
+                if (this.temperatureR0 == value)
                     return;
-                this.hlx = value;
+                this.temperatureR0 = value;
                 this.RaisePropertyChanged(()=>this.TemperatureR0);
             }
         }
 
         public float TemperatureRtda
         {
-            get { return this.hly; }
+            get { return this.temperatureRtda; }
             set
             {
-                if (this.hly == value)
+                if (this.temperatureRtda == value)
                     return;
-                this.hly = value;
+                this.temperatureRtda = value;
                 this.RaisePropertyChanged(()=>this.TemperatureRtda);
             }
         }
@@ -164,72 +164,72 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public ushort TemperatureUnit
         {
-            get { return this.hlz; }
+            get { return this.temperatureUnit; }
             set
             {
-                if (this.hlz == value)
+                if (this.temperatureUnit == value)
                     return;
-                this.hlz = value;
+                this.temperatureUnit = value;
                 this.RaisePropertyChanged(()=>this.TemperatureUnit);
             }
         }
 
         public float TemperatureFactor
         {
-            get { return this.hma; }
+            get { return this.temperatureFactor; }
             set
             {
-                if (this.hma == value)
+                if (this.temperatureFactor == value)
                     return;
-                this.hma = value;
+                this.temperatureFactor = value;
                 this.RaisePropertyChanged(()=>this.TemperatureFactor);
             }
         }
 
         public float TemperatureCalR0
         {
-            get { return this.hmb; }
+            get { return this.temperatureCalR0; }
             set
             {
-                if (this.hmb == value)
+                if (this.temperatureCalR0 == value)
                     return;
-                this.hmb = value;
+                this.temperatureCalR0 = value;
                 this.RaisePropertyChanged(()=>this.TemperatureCalR0);
             }
         }
 
         public float TemperatureCalR1
         {
-            get { return this.hmc; }
+            get { return this.temperatureCalR1; }
             set
             {
-                if (this.hmc == value)
+                if (this.temperatureCalR1 == value)
                     return;
-                this.hmc = value;
+                this.temperatureCalR1 = value;
                 this.RaisePropertyChanged(()=>this.TemperatureCalR1);
             }
         }
 
         public float TemperatureCalRtda
         {
-            get { return this.hmd; }
+            get { return this.temperatureCalRtda; }
             set
             {
-                if (this.hmd == value)
+                if (this.temperatureCalRtda == value)
                     return;
-                this.hmd = value;
+                this.temperatureCalRtda = value;
                 this.RaisePropertyChanged(()=>this.TemperatureCalRtda);
             }
         }
 
         public float TemperatureCalT1
         {
-            get { return this.hme; }
+            get { return this.temperatureCalT1; }
             set
             {
-                if (this.hme == value)
+                if (this.temperatureCalT1 == value)
                     return;
-                this.hme = value;
+                this.temperatureCalT1 = value;
                 this.RaisePropertyChanged(()=>this.TemperatureCalT1);
             }
         }
@@ -243,60 +243,60 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public ReactiveCommand pHORPReadCommand
         {
-            get { return this.hmf; }
+            get { return this._pHORPReadCommand; }
             set
             {
-                if (Object.Equals(this.hmf, value))
+                if (Object.Equals(this._pHORPReadCommand, value))
                     return;
-                this.hmf = value;
+                this._pHORPReadCommand = value;
                 this.RaisePropertyChanged(()=>this.pHORPReadCommand);
             }
         }
 
         public ReactiveCommand pHORPWriteCommand
         {
-            get { return this.hmg; }
+            get { return this._pHORPWriteCommand; }
             set
             {
-                if (Object.Equals(this.hmg, value))
+                if (Object.Equals(this._pHORPWriteCommand, value))
                     return;
-                this.hmg = value;
+                this._pHORPWriteCommand = value;
                 this.RaisePropertyChanged(()=>this.pHORPWriteCommand);
             }
         }
 
         public ReactiveCommand pHORPRestoreParaCommand
         {
-            get { return this.hmh; }
+            get { return this._pHORPRestoreParaCommand; }
             set
             {
-                if (Object.Equals(this.hmh, value))
+                if (Object.Equals(this._pHORPRestoreParaCommand, value))
                     return;
-                this.hmh = value;
+                this._pHORPRestoreParaCommand = value;
                 this.RaisePropertyChanged(()=>this.pHORPRestoreParaCommand);
             }
         }
 
         public ReactiveCommand pHORPReadTestDataCommand
         {
-            get { return this.hmi; }
+            get { return this._pHORPReadTestDataCommand; }
             set
             {
-                if (Object.Equals(this.hmi, value))
+                if (Object.Equals(this._pHORPReadTestDataCommand, value))
                     return;
-                this.hmi = value;
+                this._pHORPReadTestDataCommand = value;
                 this.RaisePropertyChanged(()=>this.pHORPReadTestDataCommand);
             }
         }
 
         public ReactiveCommand pHORPWritePNCommand
         {
-            get { return this.hmj; }
+            get { return this._pHORPWritePNCommand; }
             set
             {
-                if (Object.Equals(this.hmj, value))
+                if (Object.Equals(this._pHORPWritePNCommand, value))
                     return;
-                this.hmj = value;
+                this._pHORPWritePNCommand = value;
                 this.RaisePropertyChanged(()=>this.pHORPWritePNCommand);
             }
         }
@@ -306,96 +306,96 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public uint pHORModelPN
         {
-            get { return this.hmk; }
+            get { return this._pHORModelPN; }
             set
             {
-                if (this.hmk == value)
+                if (this._pHORModelPN == value)
                     return;
-                this.hmk = value;
+                this._pHORModelPN = value;
                 this.RaisePropertyChanged(()=>this.pHORModelPN);
             }
         }
 
         public float pHAcidSlope
         {
-            get { return this.hml; }
+            get { return this._pHAcidSlope; }
             set
             {
-                if (this.hml == value)
+                if (this._pHAcidSlope == value)
                     return;
-                this.hml = value;
+                this._pHAcidSlope = value;
                 this.RaisePropertyChanged(()=>this.pHAcidSlope);
             }
         }
 
         public float pHAcidIntercept
         {
-            get { return this.hmm; }
+            get { return this._pHAcidIntercept; }
             set
             {
-                if (this.hmm == value)
+                if (this._pHAcidIntercept == value)
                     return;
-                this.hmm = value;
+                this._pHAcidIntercept = value;
                 this.RaisePropertyChanged(()=>this.pHAcidIntercept);
             }
         }
 
         public float pHBaseSlope
         {
-            get { return this.hmn; }
+            get { return this._pHBaseSlope; }
             set
             {
-                if (this.hmn == value)
+                if (this._pHBaseSlope == value)
                     return;
-                this.hmn = value;
+                this._pHBaseSlope = value;
                 this.RaisePropertyChanged(()=>this.pHBaseSlope);
             }
         }
 
         public float pHBaseIntercept
         {
-            get { return this.hmo; }
+            get { return this._pHBaseIntercept; }
             set
             {
-                if (this.hmo == value)
+                if (this._pHBaseIntercept == value)
                     return;
-                this.hmo = value;
+                this._pHBaseIntercept = value;
                 this.RaisePropertyChanged(()=>this.pHBaseIntercept);
             }
         }
 
         public float OrpSlope
         {
-            get { return this.hmp; }
+            get { return this.orpSlope; }
             set
             {
-                if (this.hmp == value)
+                if (this.orpSlope == value)
                     return;
-                this.hmp = value;
+                this.orpSlope = value;
                 this.RaisePropertyChanged(()=>this.OrpSlope);
             }
         }
 
         public float OrpSolution
         {
-            get { return this.hmq; }
+            get { return this.orpSolution; }
             set
             {
-                if (this.hmq == value)
+                if (this.orpSolution == value)
                     return;
-                this.hmq = value;
+                this.orpSolution = value;
                 this.RaisePropertyChanged(()=>this.OrpSolution);
             }
         }
 
         public float pH7Voltage
         {
-            get { return this.hmr; }
+            get { return this._pH7Voltage; }
             set
             {
-                if (this.hmr == value)
+                if (this._pH7Voltage == value)
                     return;
-                this.hmr = value;
+                this._pH7Voltage = value;
                 this.RaisePropertyChanged(()=>this.pH7Voltage);
             }
         }
@@ -406,14 +406,14 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public string pHORPSerial
         {
-            get { return this.hms; }
+            get { return this._pHORPSerial; }
             set
             {
                 // string.Equals with StringComparison.Ordinal accepts null on either side, so this
                 // guard does not throw when the field is still unset.
-                if (string.Equals(this.hms, value, StringComparison.Ordinal))
+                if (string.Equals(this._pHORPSerial, value, StringComparison.Ordinal))
                     return;
-                this.hms = value;
+                this._pHORPSerial = value;
                 this.RaisePropertyChanged(()=>this.pHORPSerial);
             }
         }
@@ -423,12 +423,12 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public string WirelessBaundMac
         {
-            get { return this.hmt; }
+            get { return this.wirelessBaundMac; }
             set
             {
-                if (string.Equals(this.hmt, value, StringComparison.Ordinal))
+                if (string.Equals(this.wirelessBaundMac, value, StringComparison.Ordinal))
                     return;
-                this.hmt = value;
+                this.wirelessBaundMac = value;
                 this.RaisePropertyChanged(()=>this.WirelessBaundMac);
             }
         }
@@ -438,36 +438,36 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public float pHStableLimit
         {
-            get { return this.hmu; }
+            get { return this._pHStableLimit; }
             set
             {
-                if (this.hmu == value)
+                if (this._pHStableLimit == value)
                     return;
-                this.hmu = value;
+                this._pHStableLimit = value;
                 this.RaisePropertyChanged(()=>this.pHStableLimit);
             }
         }
 
         public ReactiveCommand CalibratepHCommand
         {
-            get { return this.hmv; }
+            get { return this.calibratepHCommand; }
             set
             {
-                if (Object.Equals(this.hmv, value))
+                if (Object.Equals(this.calibratepHCommand, value))
                     return;
-                this.hmv = value;
+                this.calibratepHCommand = value;
                 this.RaisePropertyChanged(()=>this.CalibratepHCommand);
             }
         }
 
         public ReactiveCommand MeasurepHCommand
         {
-            get { return this.hmw; }
+            get { return this.measurepHCommand; }
             set
             {
-                if (Object.Equals(this.hmw, value))
+                if (Object.Equals(this.measurepHCommand, value))
                     return;
-                this.hmw = value;
+                this.measurepHCommand = value;
                 this.RaisePropertyChanged(()=>this.MeasurepHCommand);
             }
         }
@@ -477,48 +477,48 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public ushort OrpCalibSolution
         {
-            get { return this.hmx; }
+            get { return this.orpCalibSolution; }
             set
             {
-                if (this.hmx == value)
+                if (this.orpCalibSolution == value)
                     return;
-                this.hmx = value;
+                this.orpCalibSolution = value;
                 this.RaisePropertyChanged(()=>this.OrpCalibSolution);
             }
         }
 
         public ReactiveCommand SetOrpCalSolutionCommand
         {
-            get { return this.hmy; }
+            get { return this.setOrpCalSolutionCommand; }
             set
             {
-                if (Object.Equals(this.hmy, value))
+                if (Object.Equals(this.setOrpCalSolutionCommand, value))
                     return;
-                this.hmy = value;
+                this.setOrpCalSolutionCommand = value;
                 this.RaisePropertyChanged(()=>this.SetOrpCalSolutionCommand);
             }
         }
 
         public ReactiveCommand CalibrateORPCommand
         {
-            get { return this.hmz; }
+            get { return this.calibrateORPCommand; }
             set
             {
-                if (Object.Equals(this.hmz, value))
+                if (Object.Equals(this.calibrateORPCommand, value))
                     return;
-                this.hmz = value;
+                this.calibrateORPCommand = value;
                 this.RaisePropertyChanged(()=>this.CalibrateORPCommand);
             }
         }
 
         public ReactiveCommand MeasureORPCommand
         {
-            get { return this.hna; }
+            get { return this.measureORPCommand; }
             set
             {
-                if (Object.Equals(this.hna, value))
+                if (Object.Equals(this.measureORPCommand, value))
                     return;
-                this.hna = value;
+                this.measureORPCommand = value;
                 this.RaisePropertyChanged(()=>this.MeasureORPCommand);
             }
         }
@@ -528,12 +528,12 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public uint pHModuleSysProductNumber
         {
-            get { return this.hnb; }
+            get { return this._pHModuleSysProductNumber; }
             set
             {
-                if (this.hnb == value)
+                if (this._pHModuleSysProductNumber == value)
                     return;
-                this.hnb = value;
+                this._pHModuleSysProductNumber = value;
                 this.RaisePropertyChanged(()=>this.pHModuleSysProductNumber);
             }
         }
@@ -544,168 +544,168 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public string pHModuleSysDeviceName
         {
-            get { return this.hnc; }
+            get { return this._pHModuleSysDeviceName; }
             set
             {
-                if (string.Equals(this.hnc, value, StringComparison.Ordinal))
+                if (string.Equals(this._pHModuleSysDeviceName, value, StringComparison.Ordinal))
                     return;
-                this.hnc = value;
+                this._pHModuleSysDeviceName = value;
                 this.RaisePropertyChanged(()=>this.pHModuleSysDeviceName);
             }
         }
 
         public string pHModuleSysSerial
         {
-            get { return this.hnd; }
+            get { return this._pHModuleSysSerial; }
             set
             {
-                if (string.Equals(this.hnd, value, StringComparison.Ordinal))
+                if (string.Equals(this._pHModuleSysSerial, value, StringComparison.Ordinal))
                     return;
-                this.hnd = value;
+                this._pHModuleSysSerial = value;
                 this.RaisePropertyChanged(()=>this.pHModuleSysSerial);
             }
         }
 
         public string pHModuleSysHardVersion
         {
-            get { return this.hne; }
+            get { return this._pHModuleSysHardVersion; }
             set
             {
-                if (string.Equals(this.hne, value, StringComparison.Ordinal))
+                if (string.Equals(this._pHModuleSysHardVersion, value, StringComparison.Ordinal))
                     return;
-                this.hne = value;
+                this._pHModuleSysHardVersion = value;
                 this.RaisePropertyChanged(()=>this.pHModuleSysHardVersion);
             }
         }
 
         public string pHModuleSysSoftVersion
         {
-            get { return this.hnf; }
+            get { return this._pHModuleSysSoftVersion; }
             set
             {
-                if (string.Equals(this.hnf, value, StringComparison.Ordinal))
+                if (string.Equals(this._pHModuleSysSoftVersion, value, StringComparison.Ordinal))
                     return;
-                this.hnf = value;
+                this._pHModuleSysSoftVersion = value;
                 this.RaisePropertyChanged(()=>this.pHModuleSysSoftVersion);
             }
         }
 
         public float pHModulepHAcidSlope
         {
-            get { return this.hng; }
+            get { return this._pHModulepHAcidSlope; }
             set
             {
-                if (this.hng == value)
+                if (this._pHModulepHAcidSlope == value)
                     return;
-                this.hng = value;
+                this._pHModulepHAcidSlope = value;
                 this.RaisePropertyChanged(()=>this.pHModulepHAcidSlope);
             }
         }
 
         public float pHModulepHAcidIntercept
         {
-            get { return this.hnh; }
+            get { return this._pHModulepHAcidIntercept; }
             set
             {
-                if (this.hnh == value)
+                if (this._pHModulepHAcidIntercept == value)
                     return;
-                this.hnh = value;
+                this._pHModulepHAcidIntercept = value;
                 this.RaisePropertyChanged(()=>this.pHModulepHAcidIntercept);
             }
         }
 
         public float pHModulepHBaseSlope
         {
-            get { return this.hni; }
+            get { return this._pHModulepHBaseSlope; }
             set
             {
-                if (this.hni == value)
+                if (this._pHModulepHBaseSlope == value)
                     return;
-                this.hni = value;
+                this._pHModulepHBaseSlope = value;
                 this.RaisePropertyChanged(()=>this.pHModulepHBaseSlope);
             }
         }
 
         public float pHModulepHBaseIntercept
         {
-            get { return this.hnj; }
+            get { return this._pHModulepHBaseIntercept; }
             set
             {
-                if (this.hnj == value)
+                if (this._pHModulepHBaseIntercept == value)
                     return;
-                this.hnj = value;
+                this._pHModulepHBaseIntercept = value;
                 this.RaisePropertyChanged(()=>this.pHModulepHBaseIntercept);
             }
         }
 
         public float pHModuleOrpSlope
         {
-            get { return this.hnk; }
+            get { return this._pHModuleOrpSlope; }
             set
             {
-                if (this.hnk == value)
+                if (this._pHModuleOrpSlope == value)
                     return;
-                this.hnk = value;
+                this._pHModuleOrpSlope = value;
                 this.RaisePropertyChanged(()=>this.pHModuleOrpSlope);
             }
         }
 
         public float pHModuleOrpSolution
         {
-            get { return this.hnl; }
+            get { return this._pHModuleOrpSolution; }
             set
             {
-                if (this.hnl == value)
+                if (this._pHModuleOrpSolution == value)
                     return;
-                this.hnl = value;
+                this._pHModuleOrpSolution = value;
                 this.RaisePropertyChanged(()=>this.pHModuleOrpSolution);
             }
         }
 
         public float pHModulepH7Voltage
         {
-            get { return this.hnm; }
+            get { return this._pHModulepH7Voltage; }
             set
             {
-                if (this.hnm == value)
+                if (this._pHModulepH7Voltage == value)
                     return;
-                this.hnm = value;
+                this._pHModulepH7Voltage = value;
                 this.RaisePropertyChanged(()=>this.pHModulepH7Voltage);
             }
         }
 
         public float pHModulepH7CalibVoltage
         {
-            get { return this.hnn; }
+            get { return this._pHModulepH7CalibVoltage; }
             set
             {
-                if (this.hnn == value)
+                if (this._pHModulepH7CalibVoltage == value)
                     return;
-                this.hnn = value;
+                this._pHModulepH7CalibVoltage = value;
                 this.RaisePropertyChanged(()=>this.pHModulepH7CalibVoltage);
             }
         }
 
         public float pHModulepH4CalibVoltage
         {
-            get { return this.hno; }
+            get { return this._pHModulepH4CalibVoltage; }
             set
             {
-                if (this.hno == value)
+                if (this._pHModulepH4CalibVoltage == value)
                     return;
-                this.hno = value;
+                this._pHModulepH4CalibVoltage = value;
                 this.RaisePropertyChanged(()=>this.pHModulepH4CalibVoltage);
             }
         }
 
         public float pHModulepH10CalibVoltage
         {
-            get { return this.hnp; }
+            get { return this._pHModulepH10CalibVoltage; }
             set
             {
-                if (this.hnp == value)
+                if (this._pHModulepH10CalibVoltage == value)
                     return;
-                this.hnp = value;
+                this._pHModulepH10CalibVoltage = value;
                 this.RaisePropertyChanged(()=>this.pHModulepH10CalibVoltage);
             }
         }
@@ -716,12 +716,12 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public ushort pHModuleBTLEConfigFlag
         {
-            get { return this.hnq; }
+            get { return this._pHModuleBTLEConfigFlag; }
             set
             {
-                if (this.hnq == value)
+                if (this._pHModuleBTLEConfigFlag == value)
                     return;
-                this.hnq = value;
+                this._pHModuleBTLEConfigFlag = value;
                 this.RaisePropertyChanged(()=>this.pHModuleBTLEConfigFlag);
             }
         }
@@ -731,48 +731,48 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public ushort pHModuleBatteryLowVoltage10
         {
-            get { return this.hnr; }
+            get { return this._pHModuleBatteryLowVoltage10; }
             set
             {
-                if (this.hnr == value)
+                if (this._pHModuleBatteryLowVoltage10 == value)
                     return;
-                this.hnr = value;
+                this._pHModuleBatteryLowVoltage10 = value;
                 this.RaisePropertyChanged(()=>this.pHModuleBatteryLowVoltage10);
             }
         }
 
         public float pHModuleTempRtdCurrent
         {
-            get { return this.hns; }
+            get { return this._pHModuleTempRtdCurrent; }
             set
             {
-                if (this.hns == value)
+                if (this._pHModuleTempRtdCurrent == value)
                     return;
-                this.hns = value;
+                this._pHModuleTempRtdCurrent = value;
                 this.RaisePropertyChanged(()=>this.pHModuleTempRtdCurrent);
             }
         }
 
         public float pHModuleTempR0
         {
-            get { return this.hnt; }
+            get { return this._pHModuleTempR0; }
             set
             {
-                if (this.hnt == value)
+                if (this._pHModuleTempR0 == value)
                     return;
-                this.hnt = value;
+                this._pHModuleTempR0 = value;
                 this.RaisePropertyChanged(()=>this.pHModuleTempR0);
             }
         }
 
         public float pHModuleTempRtda
         {
-            get { return this.hnu; }
+            get { return this._pHModuleTempRtda; }
             set
             {
-                if (this.hnu == value)
+                if (this._pHModuleTempRtda == value)
                     return;
-                this.hnu = value;
+                this._pHModuleTempRtda = value;
                 this.RaisePropertyChanged(()=>this.pHModuleTempRtda);
             }
         }
@@ -782,12 +782,12 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public ushort pHModuleBatteryVoltage
         {
-            get { return this.hnv; }
+            get { return this._pHModuleBatteryVoltage; }
             set
             {
-                if (this.hnv == value)
+                if (this._pHModuleBatteryVoltage == value)
                     return;
-                this.hnv = value;
+                this._pHModuleBatteryVoltage = value;
                 this.RaisePropertyChanged(()=>this.pHModuleBatteryVoltage);
             }
         }
@@ -798,12 +798,12 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public uint pHModuleRunTimeSec
         {
-            get { return this.hnw; }
+            get { return this._pHModuleRunTimeSec; }
             set
             {
-                if (this.hnw == value)
+                if (this._pHModuleRunTimeSec == value)
                     return;
-                this.hnw = value;
+                this._pHModuleRunTimeSec = value;
                 this.RaisePropertyChanged(()=>this.pHModuleRunTimeSec);
             }
         }
@@ -813,36 +813,36 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public float pHModuleBattery
         {
-            get { return this.hnx; }
+            get { return this._pHModuleBattery; }
             set
             {
-                if (this.hnx == value)
+                if (this._pHModuleBattery == value)
                     return;
-                this.hnx = value;
+                this._pHModuleBattery = value;
                 this.RaisePropertyChanged(()=>this.pHModuleBattery);
             }
         }
 
         public ReactiveCommand pHModuleSysReadCommand
         {
-            get { return this.hny; }
+            get { return this._pHModuleSysReadCommand; }
             set
             {
-                if (Object.Equals(this.hny, value))
+                if (Object.Equals(this._pHModuleSysReadCommand, value))
                     return;
-                this.hny = value;
+                this._pHModuleSysReadCommand = value;
                 this.RaisePropertyChanged(()=>this.pHModuleSysReadCommand);
             }
         }
 
         public ReactiveCommand pHModuleParaReadCommand
         {
-            get { return this.hnz; }
+            get { return this._pHModuleParaReadCommand; }
             set
             {
-                if (Object.Equals(this.hnz, value))
+                if (Object.Equals(this._pHModuleParaReadCommand, value))
                     return;
-                this.hnz = value;
+                this._pHModuleParaReadCommand = value;
                 this.RaisePropertyChanged(()=>this.pHModuleParaReadCommand);
             }
         }
@@ -857,60 +857,60 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public ReactiveCommand FluoresceinReadCommand
         {
-            get { return this.hoa; }
+            get { return this.fluoresceinReadCommand; }
             set
             {
-                if (Object.Equals(this.hoa, value))
+                if (Object.Equals(this.fluoresceinReadCommand, value))
                     return;
-                this.hoa = value;
+                this.fluoresceinReadCommand = value;
                 this.RaisePropertyChanged(()=>this.FluoresceinReadCommand);
             }
         }
 
         public ReactiveCommand FluoresceinWriteCommand
         {
-            get { return this.hob; }
+            get { return this.fluoresceinWriteCommand; }
             set
             {
-                if (Object.Equals(this.hob, value))
+                if (Object.Equals(this.fluoresceinWriteCommand, value))
                     return;
-                this.hob = value;
+                this.fluoresceinWriteCommand = value;
                 this.RaisePropertyChanged(()=>this.FluoresceinWriteCommand);
             }
         }
 
         public ReactiveCommand FluoresceinReadAdCommand
         {
-            get { return this.hoc; }
+            get { return this.fluoresceinReadAdCommand; }
             set
             {
-                if (Object.Equals(this.hoc, value))
+                if (Object.Equals(this.fluoresceinReadAdCommand, value))
                     return;
-                this.hoc = value;
+                this.fluoresceinReadAdCommand = value;
                 this.RaisePropertyChanged(()=>this.FluoresceinReadAdCommand);
             }
         }
 
         public ReactiveCommand FluoresceinAutoCurrentCommand
         {
-            get { return this.hod; }
+            get { return this.fluoresceinAutoCurrentCommand; }
             set
             {
-                if (Object.Equals(this.hod, value))
+                if (Object.Equals(this.fluoresceinAutoCurrentCommand, value))
                     return;
-                this.hod = value;
+                this.fluoresceinAutoCurrentCommand = value;
                 this.RaisePropertyChanged(()=>this.FluoresceinAutoCurrentCommand);
             }
         }
 
         public ReactiveCommand FlouoresceinReadSampleCommand
         {
-            get { return this.hoe; }
+            get { return this.flouoresceinReadSampleCommand; }
             set
             {
-                if (Object.Equals(this.hoe, value))
+                if (Object.Equals(this.flouoresceinReadSampleCommand, value))
                     return;
-                this.hoe = value;
+                this.flouoresceinReadSampleCommand = value;
                 this.RaisePropertyChanged(()=>this.FlouoresceinReadSampleCommand);
             }
         }
@@ -920,12 +920,12 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public string FluoresceinName
         {
-            get { return this.hof; }
+            get { return this.fluoresceinName; }
             set
             {
-                if (string.Equals(this.hof, value, StringComparison.Ordinal))
+                if (string.Equals(this.fluoresceinName, value, StringComparison.Ordinal))
                     return;
-                this.hof = value;
+                this.fluoresceinName = value;
                 this.RaisePropertyChanged(() => this.FluoresceinName);
             }
         }
@@ -935,12 +935,12 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public float FluoresceinRatio
         {
-            get { return this.hog; }
+            get { return this.fluoresceinRatio; }
             set
             {
-                if (this.hog == value)
+                if (this.fluoresceinRatio == value)
                     return;
-                this.hog = value;
+                this.fluoresceinRatio = value;
                 this.RaisePropertyChanged(() => this.FluoresceinRatio);
             }
         }
@@ -951,72 +951,72 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public float FluoresceinSlope0
         {
-            get { return this.hoh; }
+            get { return this.fluoresceinSlope0; }
             set
             {
-                if (this.hoh == value)
+                if (this.fluoresceinSlope0 == value)
                     return;
-                this.hoh = value;
+                this.fluoresceinSlope0 = value;
                 this.RaisePropertyChanged(() => this.FluoresceinSlope0);
             }
         }
 
         public float FluoresceinSlope1
         {
-            get { return this.hoi; }
+            get { return this.fluoresceinSlope1; }
             set
             {
-                if (this.hoi == value)
+                if (this.fluoresceinSlope1 == value)
                     return;
-                this.hoi = value;
+                this.fluoresceinSlope1 = value;
                 this.RaisePropertyChanged(() => this.FluoresceinSlope1);
             }
         }
 
         public float FluoresceinSlope2
         {
-            get { return this.hoj; }
+            get { return this.fluoresceinSlope2; }
             set
             {
-                if (this.hoj == value)
+                if (this.fluoresceinSlope2 == value)
                     return;
-                this.hoj = value;
+                this.fluoresceinSlope2 = value;
                 this.RaisePropertyChanged(() => this.FluoresceinSlope2);
             }
         }
 
         public float FluoresceinOffset0
         {
-            get { return this.hok; }
+            get { return this.fluoresceinOffset0; }
             set
             {
-                if (this.hok == value)
+                if (this.fluoresceinOffset0 == value)
                     return;
-                this.hok = value;
+                this.fluoresceinOffset0 = value;
                 this.RaisePropertyChanged(() => this.FluoresceinOffset0);
             }
         }
 
         public float FluoresceinOffset1
         {
-            get { return this.hol; }
+            get { return this.fluoresceinOffset1; }
             set
             {
-                if (this.hol == value)
+                if (this.fluoresceinOffset1 == value)
                     return;
-                this.hol = value;
+                this.fluoresceinOffset1 = value;
                 this.RaisePropertyChanged(() => this.FluoresceinOffset1);
             }
         }
 
         public float FluoresceinOffset2
         {
-            get { return this.hom; }
+            get { return this.fluoresceinOffset2; }
             set
             {
-                if (this.hom == value)
+                if (this.fluoresceinOffset2 == value)
                     return;
-                this.hom = value;
+                this.fluoresceinOffset2 = value;
                 this.RaisePropertyChanged(() => this.FluoresceinOffset2);
             }
         }
@@ -1027,36 +1027,36 @@ namespace torsaTix.PC.ViewModels
         /// </summary>
         public ushort Fluoresceins470Di0
         {
-            get { return this.hon; }
+            get { return this.fluoresceins470Di0; }
             set
             {
-                if (this.hon == value)
+                if (this.fluoresceins470Di0 == value)
                     return;
-                this.hon = value;
+                this.fluoresceins470Di0 = value;
                 this.RaisePropertyChanged(() => this.Fluoresceins470Di0);
             }
         }
 
         public ushort Fluoresceins470Di1
         {
-            get { return this.hoo; }
+            get { return this.fluoresceins470Di1; }
             set
             {
-                if (this.hoo == value)
+                if (this.fluoresceins470Di1 == value)
                     return;
-                this.hoo = value;
+                this.fluoresceins470Di1 = value;
                 this.RaisePropertyChanged(() => this.Fluoresceins470Di1);
             }
         }
 
         public ushort Fluoresceins470Di2
         {
-            get { return this.hop; }
+            get { return this.fluoresceins470Di2; }
             set
             {
-                if (this.hop == value)
+                if (this.fluoresceins470Di2 == value)
                     return;
-                this.hop = value;
+                this.fluoresceins470Di2 = value;
                 this.RaisePropertyChanged(() => this.Fluoresceins470Di2);
             }
         }
