@@ -26,7 +26,7 @@ namespace torsaTix.Core.ViewModels
                     return;
                 }
                 this._hasPassword = value;
-                this.RaisePropertyChanged(tx.HasPassword);
+                this.RaisePropertyChanged(PropertyChangedEventArgsCache.HasPassword);
             }
         }
         private bool _hasPassword;
@@ -45,7 +45,7 @@ namespace torsaTix.Core.ViewModels
                     return;
                 }
                 this._enterPasswordCommand = value;
-                this.RaisePropertyChanged(tx.EnterPasswordCommand);
+                this.RaisePropertyChanged(PropertyChangedEventArgsCache.EnterPasswordCommand);
             }
         }
         private MvvmCross.Commands.MvxAsyncCommand _enterPasswordCommand;

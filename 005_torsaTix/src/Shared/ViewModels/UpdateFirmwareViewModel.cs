@@ -73,7 +73,7 @@ namespace torsaTix.Shared.ViewModels
             {
                 if (_progress == value) return;
                 _progress = value;
-                this.RaisePropertyChanged(tx.Progress);
+                this.RaisePropertyChanged(PropertyChangedEventArgsCache.Progress);
             }
         }
 
@@ -85,7 +85,7 @@ namespace torsaTix.Shared.ViewModels
             {
                 if (String.Equals(_latestSwVersion, value, StringComparison.Ordinal)) return;
                 _latestSwVersion = value;
-                this.RaisePropertyChanged(tx.LatestSwVersion);
+                this.RaisePropertyChanged(PropertyChangedEventArgsCache.LatestSwVersion);
             }
         }
         public int index;
@@ -98,7 +98,7 @@ namespace torsaTix.Shared.ViewModels
             {
                 if (String.Equals(_binName, value, StringComparison.Ordinal)) return;
                 _binName = value;
-                this.RaisePropertyChanged(tx.BinName);
+                this.RaisePropertyChanged(PropertyChangedEventArgsCache.BinName);
             }
         }
 
@@ -110,7 +110,7 @@ namespace torsaTix.Shared.ViewModels
             {
                 if (_binNameVisible == value) return;
                 _binNameVisible = value;
-                this.RaisePropertyChanged(tx.BinNameVisible);
+                this.RaisePropertyChanged(PropertyChangedEventArgsCache.BinNameVisible);
             }
         }
 
@@ -122,7 +122,7 @@ namespace torsaTix.Shared.ViewModels
             {
                 if (_lastedSwVersionVisible == value) return;
                 _lastedSwVersionVisible = value;
-                this.RaisePropertyChanged(tx.LastedSwVersionVisible);
+                this.RaisePropertyChanged(PropertyChangedEventArgsCache.LastedSwVersionVisible);
             }
         }
 
@@ -134,7 +134,7 @@ namespace torsaTix.Shared.ViewModels
             {
                 if (_isLoading == value) return;
                 _isLoading = value;
-                this.RaisePropertyChanged(tx.IsLoading);
+                this.RaisePropertyChanged(PropertyChangedEventArgsCache.IsLoading);
             }
         }
 
@@ -146,7 +146,7 @@ namespace torsaTix.Shared.ViewModels
             {
                 if (_doubleProgress == value) return;
                 _doubleProgress = value;
-                this.RaisePropertyChanged(tx.DoubleProgress);
+                this.RaisePropertyChanged(PropertyChangedEventArgsCache.DoubleProgress);
             }
         }
 
@@ -158,7 +158,7 @@ namespace torsaTix.Shared.ViewModels
             {
                 if (object.Equals(_checkUpdateCommand, value)) return;
                 _checkUpdateCommand = value;
-                this.RaisePropertyChanged(tx.CheckUpdateCommand);
+                this.RaisePropertyChanged(PropertyChangedEventArgsCache.CheckUpdateCommand);
             }
         }
 
@@ -336,7 +336,7 @@ namespace torsaTix.Shared.ViewModels
             {
                 if (object.Equals(_downloadCommand, value)) return;
                 _downloadCommand = value;
-                this.RaisePropertyChanged(tx.DownloadCommand);
+                this.RaisePropertyChanged(PropertyChangedEventArgsCache.DownloadCommand);
             }
         }
 
@@ -368,7 +368,7 @@ namespace torsaTix.Shared.ViewModels
             {
                 if (object.Equals(_upgradeFirmwareCommand, value)) return;
                 _upgradeFirmwareCommand = value;
-                this.RaisePropertyChanged(tx.UpgradeFirmwareCommand);
+                this.RaisePropertyChanged(PropertyChangedEventArgsCache.UpgradeFirmwareCommand);
             }
         }
 

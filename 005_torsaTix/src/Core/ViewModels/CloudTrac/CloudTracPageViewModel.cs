@@ -20,7 +20,7 @@ namespace torsaTix.Core.ViewModels.CloudTrac
                     return;
                 }
                 this._url = value;
-                this.RaisePropertyChanged(tx.Url);
+                this.RaisePropertyChanged(PropertyChangedEventArgsCache.Url);
             }
         }
         private string _url;

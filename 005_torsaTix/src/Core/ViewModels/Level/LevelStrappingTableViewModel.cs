@@ -26,7 +26,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _pruductType=value;
-                RaisePropertyChanged(tx.PruductType);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.PruductType);
             }
         }
         private string _pruductType;
@@ -40,7 +40,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _serialNumber=value;
-                RaisePropertyChanged(tx.SerialNumber);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.SerialNumber);
             }
         }
         private ProductId Id;
@@ -55,7 +55,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _heightHeader=value;
-                RaisePropertyChanged(tx.HeightHeader);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.HeightHeader);
             }
         }
         private string _heightHeader;
@@ -69,7 +69,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _volumeHeader=value;
-                RaisePropertyChanged(tx.VolumeHeader);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.VolumeHeader);
             }
         }
         private string _volumeHeader;
@@ -83,7 +83,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _strappingTableEnabled=value;
-                RaisePropertyChanged(tx.StrappingTableEnabled);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.StrappingTableEnabled);
             }
         }
         private bool _strappingTableEnabled;
@@ -101,7 +101,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _setCommand=value;
-                RaisePropertyChanged(tx.SetCommand);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.SetCommand);
             }
         }
         private ReactiveCommand _setCommand;
@@ -213,7 +213,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _firstItem=value;
-                RaisePropertyChanged(tx.firstItem);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.firstItem);
             }
         }
         private torsaTix.Model.StrappingTableItem _firstItem;
@@ -228,7 +228,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _height1=value;
-                RaisePropertyChanged(tx.Height1);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Height1);
             }
         }
         private string _height1;
@@ -242,7 +242,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _height2=value;
-                RaisePropertyChanged(tx.Height2);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Height2);
             }
         }
         private string _height2;
@@ -256,7 +256,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _height3=value;
-                RaisePropertyChanged(tx.Height3);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Height3);
             }
         }
         private string _height3;
@@ -270,7 +270,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _height4=value;
-                RaisePropertyChanged(tx.Height4);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Height4);
             }
         }
         private string _height4;
@@ -284,7 +284,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _height5=value;
-                RaisePropertyChanged(tx.Height5);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Height5);
             }
         }
         private string _height5;
@@ -298,7 +298,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _height6=value;
-                RaisePropertyChanged(tx.Height6);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Height6);
             }
         }
         private string _height6;
@@ -312,7 +312,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _height7=value;
-                RaisePropertyChanged(tx.Height7);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Height7);
             }
         }
         private string _height7;
@@ -326,7 +326,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _height8=value;
-                RaisePropertyChanged(tx.Height8);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Height8);
             }
         }
         private string _height8;
@@ -340,7 +340,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _height9=value;
-                RaisePropertyChanged(tx.Height9);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Height9);
             }
         }
         private string _height9;
@@ -354,7 +354,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _height10=value;
-                RaisePropertyChanged(tx.Height10);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Height10);
             }
         }
         private string _height10;
@@ -368,7 +368,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _height11=value;
-                RaisePropertyChanged(tx.Height11);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Height11);
             }
         }
         private string _height11;
@@ -382,7 +382,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _height12=value;
-                RaisePropertyChanged(tx.Height12);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Height12);
             }
         }
         private string _height12;
@@ -396,7 +396,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _height13=value;
-                RaisePropertyChanged(tx.Height13);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Height13);
             }
         }
         private string _height13;
@@ -410,7 +410,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _height14=value;
-                RaisePropertyChanged(tx.Height14);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Height14);
             }
         }
         private string _height14;
@@ -424,7 +424,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _height15=value;
-                RaisePropertyChanged(tx.Height15);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Height15);
             }
         }
         private string _height15;
@@ -438,7 +438,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _height16=value;
-                RaisePropertyChanged(tx.Height16);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Height16);
             }
         }
         private string _height16;
@@ -452,7 +452,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _volume1=value;
-                RaisePropertyChanged(tx.Volume1);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Volume1);
             }
         }
         private string _volume1;
@@ -466,7 +466,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _volume2=value;
-                RaisePropertyChanged(tx.Volume2);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Volume2);
             }
         }
         private string _volume2;
@@ -480,7 +480,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _volume3=value;
-                RaisePropertyChanged(tx.Volume3);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Volume3);
             }
         }
         private string _volume3;
@@ -494,7 +494,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _volume4=value;
-                RaisePropertyChanged(tx.Volume4);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Volume4);
             }
         }
         private string _volume4;
@@ -508,7 +508,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _volume5=value;
-                RaisePropertyChanged(tx.Volume5);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Volume5);
             }
         }
         private string _volume5;
@@ -522,7 +522,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _volume6=value;
-                RaisePropertyChanged(tx.Volume6);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Volume6);
             }
         }
         private string _volume6;
@@ -536,7 +536,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _volume7=value;
-                RaisePropertyChanged(tx.Volume7);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Volume7);
             }
         }
         private string _volume7;
@@ -550,7 +550,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _volume8=value;
-                RaisePropertyChanged(tx.Volume8);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Volume8);
             }
         }
         private string _volume8;
@@ -564,7 +564,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _volume9=value;
-                RaisePropertyChanged(tx.Volume9);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Volume9);
             }
         }
         private string _volume9;
@@ -578,7 +578,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _volume10=value;
-                RaisePropertyChanged(tx.Volume10);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Volume10);
             }
         }
         private string _volume10;
@@ -592,7 +592,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _volume11=value;
-                RaisePropertyChanged(tx.Volume11);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Volume11);
             }
         }
         private string _volume11;
@@ -606,7 +606,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _volume12=value;
-                RaisePropertyChanged(tx.Volume12);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Volume12);
             }
         }
         private string _volume12;
@@ -620,7 +620,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _volume13=value;
-                RaisePropertyChanged(tx.Volume13);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Volume13);
             }
         }
         private string _volume13;
@@ -634,7 +634,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _volume14=value;
-                RaisePropertyChanged(tx.Volume14);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Volume14);
             }
         }
         private string _volume14;
@@ -648,7 +648,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _volume15=value;
-                RaisePropertyChanged(tx.Volume15);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Volume15);
             }
         }
         private string _volume15;
@@ -662,7 +662,7 @@ namespace torsaTix.Core.ViewModels.Level
                     return;
                 }
                 _volume16=value;
-                RaisePropertyChanged(tx.Volume16);
+                RaisePropertyChanged(PropertyChangedEventArgsCache.Volume16);
             }
         }
         private string _volume16;

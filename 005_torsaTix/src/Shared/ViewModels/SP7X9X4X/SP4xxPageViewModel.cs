@@ -28,7 +28,7 @@ namespace torsaTix.Shared.ViewModels.SP7X9X4X
             {
                 if (object.Equals(_datalogViewModel, value)) return;
                 _datalogViewModel = value;
-                this.RaisePropertyChanged(tx.DatalogViewModel);
+                this.RaisePropertyChanged(PropertyChangedEventArgsCache.DatalogViewModel);
             }
         }
 

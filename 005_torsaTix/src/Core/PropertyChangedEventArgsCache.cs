@@ -1,9 +1,9 @@
 using System.ComponentModel;
 
-namespace torsaTix
+namespace torsaTix.Core
 {
     /// <summary>Cached PropertyChanged arguments, one per property raised through it.</summary>
-    internal static class tx
+    internal static class PropertyChangedEventArgsCache
     {
         public static readonly PropertyChangedEventArgs BinName = new PropertyChangedEventArgs(nameof(BinName));
         public static readonly PropertyChangedEventArgs BinNameVisible = new PropertyChangedEventArgs(nameof(BinNameVisible));
