@@ -502,18 +502,18 @@ namespace torsaTix.PC.ViewModels
         }
 
         /// <summary>
-        /// This field backs SysSetSerialCommand, whatever its name suggests.
+        /// This field backs SysSetSerialCommand.
         /// </summary>
-        private ReactiveCommand _productNumberSetCommand;
+        private ReactiveCommand _sysSetSerialCommand;
 
         public ReactiveCommand SysSetSerialCommand
         {
-            get => _productNumberSetCommand;
+            get => _sysSetSerialCommand;
             set
             {
-                if (Equals(_productNumberSetCommand, value))
+                if (Equals(_sysSetSerialCommand, value))
                     return;
-                _productNumberSetCommand = value;
+                _sysSetSerialCommand = value;
 
                 RaisePropertyChanged(nameof(SysSetSerialCommand));
             }
@@ -522,16 +522,16 @@ namespace torsaTix.PC.ViewModels
         /// <summary>
         /// This field backs SysSetHardVersionCommand.
         /// </summary>
-        private ReactiveCommand _productVersionSetCommand;
+        private ReactiveCommand _sysSetHardVersionCommand;
 
         public ReactiveCommand SysSetHardVersionCommand
         {
-            get => _productVersionSetCommand;
+            get => _sysSetHardVersionCommand;
             set
             {
-                if (Equals(_productVersionSetCommand, value))
+                if (Equals(_sysSetHardVersionCommand, value))
                     return;
-                _productVersionSetCommand = value;
+                _sysSetHardVersionCommand = value;
 
                 RaisePropertyChanged(nameof(SysSetHardVersionCommand));
             }

@@ -20,8 +20,8 @@ namespace torsaTix.PC.ViewModels
         private bool? _dialogResult;
         private bool okButtonEnable;
         private ReactiveCommand _okCommand;
-        private ReactiveCommand _loginCommand;
-        private ReactiveCommand passwordCommand;
+        private ReactiveCommand _loginPlaceholderChangedCommand;
+        private ReactiveCommand _passwordPlaceholderChangedCommand;
 
         public WpfUserDialogsLoginViewModel(LoginConfig config)
         {
@@ -204,23 +204,23 @@ namespace torsaTix.PC.ViewModels
 
         public ReactiveCommand LoginPlaceholderChangedCommand
         {
-            get => _loginCommand;
+            get => _loginPlaceholderChangedCommand;
             protected set
             {
-                if (Equals(_loginCommand, value))
+                if (Equals(_loginPlaceholderChangedCommand, value))
                     return;
-                _loginCommand = value;
+                _loginPlaceholderChangedCommand = value;
                 RaisePropertyChanged(() => LoginPlaceholderChangedCommand);
             }
         }
         public ReactiveCommand PasswordPlaceholderChangedCommand
         {
-            get => passwordCommand;
+            get => _passwordPlaceholderChangedCommand;
             protected set
             {
-                if (Equals(passwordCommand, value))
+                if (Equals(_passwordPlaceholderChangedCommand, value))
                     return;
-                passwordCommand = value;
+                _passwordPlaceholderChangedCommand = value;
                 RaisePropertyChanged(() => PasswordPlaceholderChangedCommand);
             }
         }

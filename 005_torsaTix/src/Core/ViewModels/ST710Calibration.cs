@@ -48,27 +48,27 @@ namespace torsaTix.Core.ViewModels
             }
         }
 
-        string btnBlank = "7pH";
+        string _btnTitle = "7pH";
         public string btnTitle
         {
-            get => btnBlank; set
+            get => _btnTitle; set
             {
-                if (string.Equals(btnBlank, value, StringComparison.Ordinal)) return;
-                btnBlank = value;
+                if (string.Equals(_btnTitle, value, StringComparison.Ordinal)) return;
+                _btnTitle = value;
                 RaisePropertyChanged(() => btnTitle);
 
             }
 
         }
 
-        bool isClick;
+        bool _ifClick;
         public bool ifClick
         {
-            get => isClick; set
+            get => _ifClick; set
             {
-                if (isClick != value)
+                if (_ifClick != value)
                 {
-                    isClick = value;
+                    _ifClick = value;
                     RaisePropertyChanged(() => ifClick);
                 }
 

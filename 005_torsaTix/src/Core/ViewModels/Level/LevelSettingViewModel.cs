@@ -271,14 +271,14 @@ namespace torsaTix.Core.ViewModels.Level
             }
         }
 
-        private string _dencityString;
+        private string _densityString;
         public string DensityString
         {
-            get => _dencityString;
+            get => _densityString;
             set
             {
-                if (string.Equals(_dencityString, value, StringComparison.Ordinal)) return;
-                _dencityString = value;
+                if (string.Equals(_densityString, value, StringComparison.Ordinal)) return;
+                _densityString = value;
                 RaisePropertyChanged(() => DensityString);
             }
         }

@@ -41,7 +41,7 @@ namespace torsaTix.Core.ViewModels.SP7X9X4X
         private string selectedConductivityString;
         private string selectedColorimetryUnitString;
         private ReactiveCommand _fnSetCondUnit;
-        private ReactiveCommand _fnSetAllScreen;
+        private ReactiveCommand _fnSetAllUnit;
 
         //保存设置
         public ReactiveCommand SetSysOffTimeCommand
@@ -881,15 +881,15 @@ namespace torsaTix.Core.ViewModels.SP7X9X4X
 
         public ReactiveCommand SetAllUnitCommand
         {
-            get => _fnSetAllScreen;
+            get => _fnSetAllUnit;
             set
             {
-                if (Equals(_fnSetAllScreen, value))
+                if (Equals(_fnSetAllUnit, value))
                 {
                     return;
                 }
 
-                _fnSetAllScreen = value;
+                _fnSetAllUnit = value;
                 RaisePropertyChanged();
             }
         }
