@@ -1594,7 +1594,7 @@ namespace torsaTix.Modbus
         /// </summary>
         public async Task<Tuple<float, float, float>> GetBucket()
         {
-            Tuple<float, float, float> irt = new Tuple<float, float, float>(0.0F, 0.0F, 0.0F);
+            Tuple<float, float, float> bucket = new Tuple<float, float, float>(0.0F, 0.0F, 0.0F);
             try
             {
                 if (isLSP100())
@@ -1610,11 +1610,11 @@ namespace torsaTix.Modbus
                 else
                 {
                     float[] uints = await ReadMultipleFloats(0xA7FA, 3);
-                    irt = new Tuple<float, float, float>(uints[2], uints[1], uints[0]);
+                    bucket = new Tuple<float, float, float>(uints[2], uints[1], uints[0]);
                 }
             }
             catch (TaskCanceledException) { }
-            return irt;
+            return bucket;
         }
  
         /// <summary>

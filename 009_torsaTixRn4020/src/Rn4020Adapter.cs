@@ -191,14 +191,14 @@ namespace torsaTix.Rn4020
             {
                 return null;
             }
-            var rlt = Encoding.UTF8.GetString(data).Split(Separators, StringSplitOptions.RemoveEmptyEntries);
+            var replyLines = Encoding.UTF8.GetString(data).Split(Separators, StringSplitOptions.RemoveEmptyEntries);
             // A lone ERR gives null. Otherwise the first line, the echo or prompt, is dropped.
-            if(rlt.Length==1 && rlt[0]==Error)//change mode req Err
+            if(replyLines.Length==1 && replyLines[0]==Error)//change mode req Err
             {
-                LogUtil.Info(rlt[0]);
+                LogUtil.Info(replyLines[0]);
                 return null;
             }
-            return rlt.Skip(1).ToArray();
+            return replyLines.Skip(1).ToArray();
         }
 
         private async Task<bool> PostCmdAsync(string cmd, int response = 256, int timeout = 40)

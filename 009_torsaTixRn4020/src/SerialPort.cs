@@ -40,10 +40,10 @@ namespace torsaTix.Rn4020
                         Array.Copy(bytes, dd, read);
                         bytes = dd;
                     }
-                    byte[] dd1 = new byte[read1];
+                    byte[] chunk = new byte[read1];
 
-                    ReadBuff(ref dd1);//wait data into buffer
-                    Array.Copy(dd1, 0, bytes, read, read1);
+                    ReadBuff(ref chunk);//wait data into buffer
+                    Array.Copy(chunk, 0, bytes, read, read1);
                     read += read1;
                 }
 

@@ -619,21 +619,21 @@ namespace torsaTix.PC.ViewModels
             // the first '\0' so the bound text boxes and the CSV hold only the visible text. For
             // example, "SP\0\0\0" becomes "SP". A buffer with no NUL is kept at its full length.
             SysDeviceName = new string(sysParameter.DeviceName);
-            int rrr = SysDeviceName.IndexOf('\0');
-            if (rrr != -1)
-                SysDeviceName = SysDeviceName.Substring(0, rrr);
+            int nulIndex = SysDeviceName.IndexOf('\0');
+            if (nulIndex != -1)
+                SysDeviceName = SysDeviceName.Substring(0, nulIndex);
             SysSerial = new string(sysParameter.Serial);
-            rrr = SysSerial.IndexOf('\0');
-            if (rrr != -1)
-                SysSerial = SysSerial.Substring(0, rrr);
+            nulIndex = SysSerial.IndexOf('\0');
+            if (nulIndex != -1)
+                SysSerial = SysSerial.Substring(0, nulIndex);
             SysHardVersion = new string(sysParameter.HardVersion);
-            rrr = SysHardVersion.IndexOf('\0');
-            if (rrr != -1)
-                SysHardVersion = SysHardVersion.Substring(0, rrr);
+            nulIndex = SysHardVersion.IndexOf('\0');
+            if (nulIndex != -1)
+                SysHardVersion = SysHardVersion.Substring(0, nulIndex);
             SysSoftVersion = new string(sysParameter.SoftVersion);
-            rrr = SysSoftVersion.IndexOf('\0');
-            if (rrr != -1)
-                SysSoftVersion = SysSoftVersion.Substring(0, rrr);
+            nulIndex = SysSoftVersion.IndexOf('\0');
+            if (nulIndex != -1)
+                SysSoftVersion = SysSoftVersion.Substring(0, nulIndex);
 
 
             // The copy follows the length of the device array. SysRsv holds seven entries.

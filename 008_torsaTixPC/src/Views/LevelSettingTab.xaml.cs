@@ -47,11 +47,11 @@ namespace torsaTix.PC.Views
 
 		private void ButtonWriteModebus_OnClick(object sender, RoutedEventArgs e)
 		{
-			var wcd = ProgressDialog.Show(ViewModel.CommSettingsTask, Properties.Resources.ProbeSettingControl_Str_38_0_0, "", this, "Hidden");
+			var progressDialog = ProgressDialog.Show(ViewModel.CommSettingsTask, Properties.Resources.ProbeSettingControl_Str_38_0_0, "", this, "Hidden");
 
 			// Progress of 99 percent or more shows the reset message. Anything less shows the
 			// effect message.
-			if(wcd.PercentComplete >= 99)
+			if(progressDialog.PercentComplete >= 99)
 			{
 				MessageBox.Show(ViewModel.ResetMessage, Properties.Resources.LevelDatalogTab_Str_33_0_0,
 								MessageBoxButton.OK, MessageBoxImage.Information);

@@ -715,19 +715,19 @@ namespace torsaTix.Core.ViewModels
             // than widening that block.
             var cs365Low = await this.ModbusRtuMaster.ReadMultipleRegisters(48014, 1);
             this.cs365Low = cs365Low[0].ToString();
-            var otr = await this.ModbusRtuMaster.ReadMultipleRegisters(43032, 1);
-            this.Operation_mode = otr[0].ToString();
+            var operationModeRegs = await this.ModbusRtuMaster.ReadMultipleRegisters(43032, 1);
+            this.Operation_mode = operationModeRegs[0].ToString();
             // Float reads return one value per requested count. The register span each float
             // covers is set by ReadMultipleFloats, so the spacing between 43032 and 43033 depends
             // on it.
-            var sdo = await this.ModbusRtuMaster.ReadMultipleFloats(43033, 1);
-            this.s365dataoffset = sdo[0].ToString("F2");
+            var s365DataOffsetRegs = await this.ModbusRtuMaster.ReadMultipleFloats(43033, 1);
+            this.s365dataoffset = s365DataOffsetRegs[0].ToString("F2");
             // Smoothing factor and low range are read separately from the 43032 to 43033 group and
             // shown with two decimals.
-            var Sf = await this.ModbusRtuMaster.ReadMultipleFloats(43003, 1);
-            this.Smoothingfactor = Sf[0].ToString("F2");
-            var Rl = await this.ModbusRtuMaster.ReadMultipleFloats(43006, 1);
-            this.Range_low = Rl[0].ToString("F2");
+            var smoothingFactorRegs = await this.ModbusRtuMaster.ReadMultipleFloats(43003, 1);
+            this.Smoothingfactor = smoothingFactorRegs[0].ToString("F2");
+            var rangeLowRegs = await this.ModbusRtuMaster.ReadMultipleFloats(43006, 1);
+            this.Range_low = rangeLowRegs[0].ToString("F2");
             // One 15-register request covers the brush settings and two further values. Index n is
             // register 48032 + n, so brushError is 48040, brushErrorT is 48041, CS850Low is 48042
             // and s850Low is 48046.

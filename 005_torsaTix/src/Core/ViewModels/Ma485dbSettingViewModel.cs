@@ -578,16 +578,16 @@ namespace torsaTix.Core.ViewModels
             {
                 bool is1pkgrcvdone = false;
                 int rcvRetries = 5;
-                List<byte> pag = new List<byte>();
+                List<byte> packet = new List<byte>();
                 while (!is1pkgrcvdone && rcvRetries-- > 0)
                 {
                     byte[] ret = await this.ModbusRtuMaster.StreamResource.WriteReadAsyncNoCheckEnding(null, pkglen, 0);
                     if (ret != null)
                     {
-                        pag.AddRange(ret);
+                        packet.AddRange(ret);
                         LogUtil.Info(string.Format("rcv len:{0:D}", ret.Length));
                     }
-                    if (pag.Count == pkglen)
+                    if (packet.Count == pkglen)
                     {
                         is1pkgrcvdone = true;
                     }
@@ -606,7 +606,7 @@ namespace torsaTix.Core.ViewModels
                 LogUtil.Info(string.Format("pkg Index:{0:D}", index));
 
 
-                Point onerecord = (Point)BytesToStuct(pag.ToArray(), typeof(Point));
+                Point onerecord = (Point)BytesToStuct(packet.ToArray(), typeof(Point));
 
                 Points.Add(onerecord);
                 this.ModbusRtuMaster.StreamResource.DiscardInBuffer();

@@ -1135,7 +1135,7 @@ namespace torsaTix.Core.ViewModels
                                 {
                                     for (int j = 0; j < PollTime; j++)
                                     {
-                                        var his = History_Buff.ToArray();
+                                        var historyBytes = History_Buff.ToArray();
                                         // Each record is stamped i*PollTime+j minutes after a
                                         // fixed base date, so with four records per packet, packet
                                         // 2 yields minutes 8 to 11. The column is a minute index,
@@ -1146,13 +1146,13 @@ namespace torsaTix.Core.ViewModels
                                         // Fields sit at fixed offsets inside each 44-byte record:
                                         // 6, 10, 14, 26 and, when the custom column is on, 42.
                                         // BitConverter reads them in the platform byte order.
-                                        received_buff.Add((BitConverter.ToSingle(his, singlePkglen * j + 6)).ToString() + ",");                                    
-                                        received_buff.Add((BitConverter.ToSingle(his, singlePkglen * j + 10)).ToString() + ",");  
-                                        received_buff.Add((BitConverter.ToSingle(his, singlePkglen * j + 14)).ToString() + ",");
-                                        received_buff.Add((BitConverter.ToSingle(his, singlePkglen * j + 26)).ToString() + ","); 
+                                        received_buff.Add((BitConverter.ToSingle(historyBytes, singlePkglen * j + 6)).ToString() + ",");                                    
+                                        received_buff.Add((BitConverter.ToSingle(historyBytes, singlePkglen * j + 10)).ToString() + ",");  
+                                        received_buff.Add((BitConverter.ToSingle(historyBytes, singlePkglen * j + 14)).ToString() + ",");
+                                        received_buff.Add((BitConverter.ToSingle(historyBytes, singlePkglen * j + 26)).ToString() + ","); 
                                         if (CustomName != "")
                                         {
-                                            received_buff.Add(BitConverter.ToSingle(his, singlePkglen * j + 42)
+                                            received_buff.Add(BitConverter.ToSingle(historyBytes, singlePkglen * j + 42)
                                                 .ToString());
                                         }
                                         foreach (String element in received_buff)

@@ -286,8 +286,8 @@ namespace torsaTix.Core.ViewModels.Level
                 }
                 var endIndex = await LevelMaster.ReadMultipleRegisters(43083, 1);
                 EndIndexPower = endIndex[0].ToString();
-                var isD2 = await LevelMaster.ReadMultipleRegisters(43088, 1);
-                IsDivede2 = isD2[0].ToString();
+                var isDivide2Regs = await LevelMaster.ReadMultipleRegisters(43088, 1);
+                IsDivede2 = isDivide2Regs[0].ToString();
                 var fusioncm = await LevelMaster.ReadMultipleFloats(43091, 1);
                 Fusion_CM = fusioncm[0].ToString("F1");
                 var errors = await LevelMaster.ReadMultipleRegisters(43095, 4);

@@ -66,10 +66,10 @@ namespace torsaTix.Core.ViewModels.Level
                 this.ReadingNotice = Resources.Resources.LevelReadingViewModel_ReadingNotice;
                 if (this.ProbeReadings == null)
                 {
-                    var dis = MvvmCross.Mvx.Resolve<IBleDeviceService>();
+                    var bleDeviceService = MvvmCross.Mvx.Resolve<IBleDeviceService>();
                     try
                     {
-                        this.ProbeReadings = dis.ProbeReadings[ProductId.ToText() + SerialNum];
+                        this.ProbeReadings = bleDeviceService.ProbeReadings[ProductId.ToText() + SerialNum];
                         LogUtil.Info(Resources.Resources.BeaconItemViewModel_Debug_ReadingAlreadyExist);
                     }
                     catch (KeyNotFoundException)

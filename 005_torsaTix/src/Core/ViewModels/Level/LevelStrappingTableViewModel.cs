@@ -678,7 +678,7 @@ namespace torsaTix.Core.ViewModels.Level
                         settings.Enabled = StrappingTableEnabled;
                         if (StrappingTableEnabled)
                         {
-                            var shs = new System.Collections.Generic.List<StrappingTableItem>();
+                            var strappingItems = new System.Collections.Generic.List<StrappingTableItem>();
                             for (int i = 1; i <= 16; i++)
                             {
                                 try
@@ -695,9 +695,9 @@ namespace torsaTix.Core.ViewModels.Level
                                             v1 = Metrics.Inch2Mm(v1) / 1000f;
                                             v2 = Metrics.GallonM3(v2)* 1000f;
                                         }
-                                        shs.Add(new StrappingTableItem()
+                                        strappingItems.Add(new StrappingTableItem()
                                         {
-                                            ID = shs.Count + 1,
+                                            ID = strappingItems.Count + 1,
                                             Height = v1,
                                             Volume = v2
                                         });
@@ -709,8 +709,8 @@ namespace torsaTix.Core.ViewModels.Level
                                 }
                             }
 
-                            settings.Items = shs;
-                            settings.ItemNum = (ushort)shs.Count;
+                            settings.Items = strappingItems;
+                            settings.ItemNum = (ushort)strappingItems.Count;
                         }
                         else
                         {
