@@ -13,9 +13,9 @@ namespace torsaTix.Shared {
 	/// reference types that are created by reflection.
 	/// </summary>
 	[Preserve(AllMembers = true)]
-	public class LInkerPleaseInclude
+	public class LinkerPleaseInclude
 	{
-		public LInkerPleaseInclude()
+		public LinkerPleaseInclude()
 		{
 		}
 
