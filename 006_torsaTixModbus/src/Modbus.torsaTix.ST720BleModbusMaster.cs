@@ -127,7 +127,7 @@ namespace torsaTix.Modbus
             try
             {
                 // Writes the float as two registers starting at 48022; the ORP output uses 48026.
-                await this.WriteMultipleRegisters(48022, (float)data);
+                await this.WriteMultipleRegisters(48022, data);
             }
             catch (Exception e)
             {
@@ -140,7 +140,7 @@ namespace torsaTix.Modbus
         {
             try
             {
-                await this.WriteMultipleRegisters(48026, (float)data);
+                await this.WriteMultipleRegisters(48026, data);
             }
             catch (Exception e)
             {

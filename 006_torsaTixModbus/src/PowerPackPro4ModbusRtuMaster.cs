@@ -227,7 +227,7 @@ namespace torsaTix.Modbus
                             if (data != 0)
                             {
                                 ProductId id = (ProductId)data;                                
-                                PowerPackPro4Devices.Add(new PowerPackPro4Device(id, (byte)addr));
+                                PowerPackPro4Devices.Add(new PowerPackPro4Device(id, addr));
                             }
                         }
                         return PPP4StatusResult.DeviceExit;

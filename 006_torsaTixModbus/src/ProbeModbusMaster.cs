@@ -233,7 +233,7 @@ namespace torsaTix.Modbus
 
             try
             {
-               ushort[] PN = await ReadMultipleRegisters((ushort)startAddr, (ushort)Num);
+               ushort[] PN = await ReadMultipleRegisters(startAddr, Num);
                 if (PN != null && PN.Length == Num)
                 {
                     // The two registers at 41004 are combined with the second one as the high
@@ -257,7 +257,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                ushort[] _500Valuge = await ReadMultipleRegisters((ushort)startAddr, (ushort)Num);
+                ushort[] _500Valuge = await ReadMultipleRegisters(startAddr, Num);
                 if (_500Valuge != null && _500Valuge.Length == Num)
                 {
                     // A register value of 0 means an extension probe is present. Any non-zero
@@ -288,7 +288,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                ushort[] SN = await ReadMultipleRegisters((ushort)startAddr, (ushort)Num);
+                ushort[] SN = await ReadMultipleRegisters(startAddr, Num);
                 if (SN != null && SN.Length == Num)
                 {
                     // Converts 8 registers into 16 ASCII bytes and then into a string. A failed or
@@ -342,7 +342,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                await WriteMultipleRegisters((ushort)startAddr, sn);
+                await WriteMultipleRegisters(startAddr, sn);
                 return true;
             }
             catch (Exception e)
@@ -360,7 +360,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                ushort[] HardVer = await ReadMultipleRegisters((ushort)startAddr, (ushort)Num);
+                ushort[] HardVer = await ReadMultipleRegisters(startAddr, Num);
                 if (HardVer != null && HardVer.Length == Num)
                 {
                     byte[] bsNameVer = ModbusUtility.GetAsciiBytes(HardVer, (ushort)0, (ushort)HardVer.Length);
@@ -409,7 +409,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                await WriteMultipleRegisters((ushort)startAddr, hardVer);
+                await WriteMultipleRegisters(startAddr, hardVer);
                 return true;
             }
             catch (Exception e)
@@ -428,7 +428,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                ushort[] SoftVer = await ReadMultipleRegisters((ushort)startAddr, (ushort)Num);
+                ushort[] SoftVer = await ReadMultipleRegisters(startAddr, Num);
                 if (SoftVer != null && SoftVer.Length == Num)
                 {
                     byte[] bsNameVer = ModbusUtility.GetAsciiBytes(SoftVer, (ushort)0, (ushort)SoftVer.Length);
@@ -457,7 +457,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                ushort[] maxValue = await ReadMultipleRegisters((ushort)startAddr, (ushort)Num);
+                ushort[] maxValue = await ReadMultipleRegisters(startAddr, Num);
                 if (maxValue != null && maxValue.Length == Num)
                 {
                     return maxValue;
@@ -480,7 +480,7 @@ namespace torsaTix.Modbus
             maxValue[0] = MaxValue;
             try
             {
-                await WriteMultipleRegisters((ushort)startAddr, maxValue);
+                await WriteMultipleRegisters(startAddr, maxValue);
                 return true;
             }
             catch (Exception e)
@@ -499,7 +499,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                ushort[] _500Valuge = await ReadMultipleRegisters((ushort)startAddr, (ushort)Num);
+                ushort[] _500Valuge = await ReadMultipleRegisters(startAddr, Num);
                 if (_500Valuge != null && _500Valuge.Length == Num)
                 {
                     return new float[] { ModbusUtility.GetSingle(_500Valuge[1], _500Valuge[0]) };
@@ -521,7 +521,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                ushort[] currents = await ReadMultipleRegisters((ushort)startAddr, (ushort)Num);
+                ushort[] currents = await ReadMultipleRegisters(startAddr, Num);
                 if (currents != null && currents.Length == Num)
                 {
                     return new float[] { ModbusUtility.GetSingle(currents[1], currents[0]) };
@@ -543,7 +543,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                ushort[] paras = await ReadMultipleRegisters((ushort)startAddr, (ushort)Num);
+                ushort[] paras = await ReadMultipleRegisters(startAddr, Num);
                 if (paras != null && paras.Length == Num)
                 {
                     return paras;
@@ -579,7 +579,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                await WriteMultipleRegisters((ushort)startAddr, paras);
+                await WriteMultipleRegisters(startAddr, paras);
                 return true;
             }
             catch (Exception e)
@@ -598,7 +598,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                ushort[] paras = await ReadMultipleRegisters((ushort)startAddr, (ushort)Num);
+                ushort[] paras = await ReadMultipleRegisters(startAddr, Num);
                 if (paras != null && paras.Length == Num)
                 {
                     // The 8 registers give four floats, with the low word in each even register.
@@ -645,7 +645,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                await WriteMultipleRegisters((ushort)startAddr, paras);
+                await WriteMultipleRegisters(startAddr, paras);
                 return true;
             }
             catch (Exception e)
@@ -664,7 +664,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                ushort[] _500Valuge = await ReadMultipleRegisters((ushort)startAddr, (ushort)Num);
+                ushort[] _500Valuge = await ReadMultipleRegisters(startAddr, Num);
                 if (_500Valuge != null && _500Valuge.Length == Num)
                 {
                     string sResult = "success";
@@ -704,7 +704,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                await WriteMultipleRegisters((ushort)startAddr, cmd);
+                await WriteMultipleRegisters(startAddr, cmd);
                 return true;
             }
             catch (Exception e)
@@ -727,7 +727,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                await WriteMultipleRegisters((ushort)startAddr, solution);
+                await WriteMultipleRegisters(startAddr, solution);
                 return true;
             }
             catch (Exception e)
@@ -748,7 +748,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                await WriteMultipleRegisters((ushort)startAddr, cmd);
+                await WriteMultipleRegisters(startAddr, cmd);
                 return true;
             }
             catch (Exception e)
@@ -767,7 +767,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                ushort[] paras = await ReadMultipleRegisters((ushort)startAddr, (ushort)Num);
+                ushort[] paras = await ReadMultipleRegisters(startAddr, Num);
                 if (paras != null && paras.Length == Num)
                 {
                     return paras;
@@ -790,7 +790,7 @@ namespace torsaTix.Modbus
             paras[0] = MaxValue;
             try
             {
-                await WriteMultipleRegisters((ushort)startAddr, paras);
+                await WriteMultipleRegisters(startAddr, paras);
                 return true;
             }
             catch (Exception e)
@@ -809,7 +809,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                ushort[] dark = await ReadMultipleRegisters((ushort)startAddr, (ushort)Num);
+                ushort[] dark = await ReadMultipleRegisters(startAddr, Num);
                 if (dark != null && dark.Length == Num)
                 {
                     return dark;
@@ -831,7 +831,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                ushort[] _500Valuge = await ReadMultipleRegisters((ushort)startAddr, (ushort)Num);
+                ushort[] _500Valuge = await ReadMultipleRegisters(startAddr, Num);
                 if (_500Valuge != null && _500Valuge.Length == Num)
                 {
                     return new float[] { ModbusUtility.GetSingle(_500Valuge[1], _500Valuge[0]) };
@@ -853,7 +853,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                ushort[] current = await ReadMultipleRegisters((ushort)startAddr, (ushort)Num);
+                ushort[] current = await ReadMultipleRegisters(startAddr, Num);
                 if (current != null && current.Length == Num)
                 {
                     return new float[] { ModbusUtility.GetSingle(current[1], current[0]) };
@@ -875,7 +875,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                ushort[] paras = await ReadMultipleRegisters((ushort)startAddr, (ushort)Num);
+                ushort[] paras = await ReadMultipleRegisters(startAddr, Num);
                 if (paras != null && paras.Length == Num)
                 {
                     return paras;
@@ -897,7 +897,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                ushort[] currents = await ReadMultipleRegisters((ushort)startAddr, (ushort)Num);
+                ushort[] currents = await ReadMultipleRegisters(startAddr, Num);
                 if (currents != null && currents.Length == Num)
                 {
                     return currents;
@@ -921,7 +921,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                ushort[] currents = await ReadMultipleRegisters((ushort)startAddr, (ushort)Num);
+                ushort[] currents = await ReadMultipleRegisters(startAddr, Num);
                 if (currents != null && currents.Length == Num)
                 {
                     return currents;
@@ -953,7 +953,7 @@ namespace torsaTix.Modbus
             bool bResult = false;
             try
             {
-                await WriteMultipleRegisters((ushort)startAddr, currents);
+                await WriteMultipleRegisters(startAddr, currents);
                 bResult = true;
             }
             catch (Exception e)
@@ -995,7 +995,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                ushort[] paras = await ReadMultipleRegisters((ushort)startAddr, (ushort)Num);
+                ushort[] paras = await ReadMultipleRegisters(startAddr, Num);
                 if (paras != null && paras.Length == Num)
                 {
                     // Slot 0 comes from registers 44014–44015, and slots 1 and 2 come from
@@ -1042,7 +1042,7 @@ namespace torsaTix.Modbus
             }
             try
             {
-                await WriteMultipleRegisters((ushort)startAddr, paras);
+                await WriteMultipleRegisters(startAddr, paras);
                 bResult = true;
             }
             catch (Exception e)
@@ -1066,7 +1066,7 @@ namespace torsaTix.Modbus
                 bResult = false;
                 try
                 {
-                    await WriteMultipleRegisters((ushort)startAddr1, paras);
+                    await WriteMultipleRegisters(startAddr1, paras);
                     bResult = true;
                 }
                 catch (Exception e)
@@ -1088,7 +1088,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                await WriteMultipleRegisters((ushort)startAddr, cmd);
+                await WriteMultipleRegisters(startAddr, cmd);
                 return true;
             }
             catch (Exception e)
@@ -1111,7 +1111,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                await WriteMultipleRegisters((ushort)startAddr, solution);
+                await WriteMultipleRegisters(startAddr, solution);
                 return true;
             }
             catch (Exception e)
@@ -1132,7 +1132,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                await WriteMultipleRegisters((ushort)startAddr, cmd);
+                await WriteMultipleRegisters(startAddr, cmd);
                 return true;
             }
             catch (Exception e)
@@ -1151,7 +1151,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                ushort[] _500Valuge = await ReadMultipleRegisters((ushort)startAddr, (ushort)Num);
+                ushort[] _500Valuge = await ReadMultipleRegisters(startAddr, Num);
                 if (_500Valuge != null && _500Valuge.Length == Num)
                 {
                     string sResult = "success";
@@ -1192,7 +1192,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                await WriteMultipleRegisters((ushort)startAddr, paras);
+                await WriteMultipleRegisters(startAddr, paras);
                 return true;
             }
             catch (Exception e)

@@ -50,7 +50,7 @@ namespace torsaTix.Model
 
         public static int GetLogLength()
         {
-            return (int)32;
+            return 32;
         }
     }
 
@@ -126,7 +126,7 @@ namespace torsaTix.Model
 
         public static int GetLogLength()
         {
-            return (int)32;
+            return 32;
         }
     }
 
@@ -187,7 +187,7 @@ namespace torsaTix.Model
 
         public static int GetLogLength()
         {
-            return (int)32;
+            return 32;
         }
     }
 

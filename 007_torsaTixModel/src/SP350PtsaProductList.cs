@@ -55,8 +55,8 @@ namespace torsaTix.Model
 
             byte[] bytes = BitConverter.GetBytes(Factor);
 
-            response[(int)iIndex++] = (ushort)((bytes[1] << 8) + bytes[0]);
-            response[(int)iIndex++] = (ushort)((bytes[3] << 8) + bytes[2]);
+            response[iIndex++] = (ushort)((bytes[1] << 8) + bytes[0]);
+            response[iIndex++] = (ushort)((bytes[3] << 8) + bytes[2]);
 
             return response;
         }

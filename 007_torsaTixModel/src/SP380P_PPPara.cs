@@ -272,10 +272,10 @@ namespace torsaTix.Model
             tmpB = BitConverter.GetBytes(t2);
             response[4] = (ushort)((tmpB[1] << 8) | tmpB[0]);
             response[5] = (ushort)((tmpB[3] << 8) | tmpB[2]);
-            response[6] = (ushort)t365dDI;
-            response[7] = (ushort)s365dDI;
-            response[8] = (ushort)s410dDI;
-            response[9] = (ushort)s470dDI;
+            response[6] = t365dDI;
+            response[7] = s365dDI;
+            response[8] = s410dDI;
+            response[9] = s470dDI;
             response[10] = cT365;
             response[11] = cS365;
             response[12] = cS410;
@@ -310,12 +310,12 @@ namespace torsaTix.Model
             tmpB = BitConverter.GetBytes(Factor);
             response[36] = (ushort)((tmpB[1] << 8) | tmpB[0]);
             response[37] = (ushort)((tmpB[3] << 8) | tmpB[2]);
-            response[38] = (ushort)CalibResult;
-            response[39] = (ushort)S365SwitchGate;
-            response[40] = (ushort)t365d;
-            response[41] = (ushort)s365d;
-            response[42] = (ushort)s410d;
-            response[43] = (ushort)s470d;
+            response[38] = CalibResult;
+            response[39] = S365SwitchGate;
+            response[40] = t365d;
+            response[41] = s365d;
+            response[42] = s410d;
+            response[43] = s470d;
             for (int i = 0; i < originScmp.Length; ++i)
             {
                 tmpB = BitConverter.GetBytes(originScmp[i]);

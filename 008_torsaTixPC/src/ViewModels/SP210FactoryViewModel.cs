@@ -1735,7 +1735,7 @@ namespace torsaTix.PC.ViewModels
             if (0 != R0)
             {
                 CMin cmin = new CMin();
-                double Rtda = cmin.resolve_Ra((double)R0, (double)R1, (double)T1, (double)Tcr);
+                double Rtda = cmin.resolve_Ra(R0, R1, T1, Tcr);
                 TemperatureCalRtda = (float)Rtda;
                 Message += Environment.NewLine + "R0:" + TemperatureCalR0 + "\tRtda:" + Rtda;
             }

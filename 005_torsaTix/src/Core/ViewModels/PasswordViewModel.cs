@@ -123,7 +123,7 @@ namespace torsaTix.Core.ViewModels
                 {
                     NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore,
                 });
-                var cancellationToken = new CancellationTokenSource((int)10000);
+                var cancellationToken = new CancellationTokenSource(10000);
                 using (_dialogs.Loading(Resources.Resources.PasswordViewModel_Dialog_CommServerLoadingText, () => cancellationToken.Cancel()))
                 {
                     var uploadService = new UploadService();

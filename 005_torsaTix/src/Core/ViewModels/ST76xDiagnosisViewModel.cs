@@ -423,7 +423,7 @@ namespace torsaTix.Core.ViewModels
                 // finish before the next starts. A failed read throws out of this method and
                 // leaves the fields set so far with their new text while the rest keep their old
                 // values.
-                var data = await ModbusRtuMaster.ReadMultipleFloats((ushort)46000, 5);
+                var data = await ModbusRtuMaster.ReadMultipleFloats(46000, 5);
                 // "F2" rounds to two decimals in the current culture, so 7.0349 becomes "7.03",
                 // and the decimal separator can be a comma on some devices.
                 Ph_mV = data[0].ToString("F2");
@@ -432,7 +432,7 @@ namespace torsaTix.Core.ViewModels
                 Temp_Sensor_resistance = data[4].ToString("F2");
 
                 // Seven floats from 46022. Index 2 is read but not shown.
-                data = await ModbusRtuMaster.ReadMultipleFloats((ushort)46022, 7);
+                data = await ModbusRtuMaster.ReadMultipleFloats(46022, 7);
                 Work_nA = data[0].ToString("F2");
                 MainReading = data[1].ToString("F2");
                 Work_nA_SO3 = data[3].ToString("F2");
@@ -441,10 +441,10 @@ namespace torsaTix.Core.ViewModels
                 SO3_mA = data[6].ToString("F2");
 
                 // The single-float reads fetch values kept outside the main block, one at a time.
-                data = await ModbusRtuMaster.ReadMultipleFloats((ushort)45018, 1);
+                data = await ModbusRtuMaster.ReadMultipleFloats(45018, 1);
                 ClOffset_nA = data[0].ToString("F2");
 
-                data = await ModbusRtuMaster.ReadMultipleFloats((ushort)45032, 1);
+                data = await ModbusRtuMaster.ReadMultipleFloats(45032, 1);
                 offset_nA_SO3 = data[0].ToString("F2");
             }
             else
@@ -452,7 +452,7 @@ namespace torsaTix.Core.ViewModels
                 // Other products pack all seven diagnosis values into one block starting at 46000,
                 // in this order: work current, reading, pH mV, pH, temperature, output current,
                 // RTD resistance.
-                var data = await ModbusRtuMaster.ReadMultipleFloats((ushort)46000, 7);
+                var data = await ModbusRtuMaster.ReadMultipleFloats(46000, 7);
                 Work_nA = data[0].ToString("F2");
                 MainReading = data[1].ToString("F2");
                 Ph_mV = data[2].ToString("F2");
@@ -463,7 +463,7 @@ namespace torsaTix.Core.ViewModels
 
                 // The chlorine offset sits at a different address for these products than for the
                 // product handled in the branch above.
-                data = await ModbusRtuMaster.ReadMultipleFloats((ushort)44010, 1);
+                data = await ModbusRtuMaster.ReadMultipleFloats(44010, 1);
                 ClOffset_nA = data[0].ToString("F2");
             }
         }

@@ -570,7 +570,7 @@ namespace torsaTix.Core.ViewModels
                 }
                 string CalFailMsg = "";
 
-                var result = await master.pHOrpModuleCalibORP((float)ORP);
+                var result = await master.pHOrpModuleCalibORP(ORP);
                 if (result != null)
                 {
                     if (result[0] == 0)

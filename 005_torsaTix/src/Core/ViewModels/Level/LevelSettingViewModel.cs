@@ -916,7 +916,7 @@ namespace torsaTix.Core.ViewModels.Level
                     {
                         // Sampling mode is read from register 43012 and display mode from 43014. A
                         // value that is not in the table leaves the selection unchanged.
-                        var mode = await ModbusRtuMaster.ReadSingleRegister((ushort)43012); //采样模式
+                        var mode = await ModbusRtuMaster.ReadSingleRegister(43012); //采样模式
                         foreach (var kv in _samplingMode)
                         {
                             if (kv.Value == mode)
@@ -926,7 +926,7 @@ namespace torsaTix.Core.ViewModels.Level
                             }
                         }
 
-                        var display = await ModbusRtuMaster.ReadSingleRegister((ushort)43014); //显示模式
+                        var display = await ModbusRtuMaster.ReadSingleRegister(43014); //显示模式
                         foreach (var kv in _display)
                         {
                             if (kv.Value == display)
@@ -941,7 +941,7 @@ namespace torsaTix.Core.ViewModels.Level
                         {
                             _installationHeightInches = Metrics.Mm2Inch(bucket.Item2 * 1000);
                             _maxHeightInches = Metrics.Mm2Inch(bucket.Item1 * 1000);
-                            var volumeResult = await _levelRtuMaster.ReadMultipleFloats((ushort)43020, 1);
+                            var volumeResult = await _levelRtuMaster.ReadMultipleFloats(43020, 1);
                             // Reading the radar bucket: Item1 is the max height and Item2 is the
                             // installation height, both in metres. Register 43020 holds the area.
                             // Item2 - (Item2 - Item1) reduces to Item1, so volume = area × max

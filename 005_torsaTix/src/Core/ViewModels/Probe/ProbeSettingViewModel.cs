@@ -1110,7 +1110,7 @@ namespace torsaTix.Core.ViewModels.Probe
             try
             {
                 // Writes 0x0020 to register 43005 to trigger a single brush run.
-                await ModbusRtuMaster.WritSingleRegister((ushort) (43000 + 5), (ushort) 0x0020);
+                await ModbusRtuMaster.WritSingleRegister(43000 + 5, 0x0020);
                 await userDialogs.AlertAsync(Resources.Resources.ProbeSettingViewModel_BrushMessage_Success,
                     Resources.Resources.ProbeSettingViewModel_BrushMessage);
             }
@@ -1142,16 +1142,16 @@ namespace torsaTix.Core.ViewModels.Probe
                 if (cycle < 60) return;
                 if (EnableBrush)
                 {
-                    await ModbusRtuMaster.WritSingleRegister((ushort) (48032),
-                        (ushort) 0x0001);
+                    await ModbusRtuMaster.WritSingleRegister(48032,
+                        0x0001);
                     // Each write is followed by a one-second pause before the next register is
                     // written. The progress value shown is set after each step.
                     await Task.Delay(1000);
                 }
                 else
                 {
-                    await ModbusRtuMaster.WritSingleRegister((ushort) (48032),
-                        (ushort) 0x0000);
+                    await ModbusRtuMaster.WritSingleRegister(48032,
+                        0x0000);
                     await Task.Delay(1000);
                 }
 
@@ -1162,7 +1162,7 @@ namespace torsaTix.Core.ViewModels.Probe
                 // current value.
                 if (ushort.TryParse(BrushTimes, out temp) && temp >= 1)
                 {
-                    await ModbusRtuMaster.WritSingleRegister((ushort) (48033), temp);
+                    await ModbusRtuMaster.WritSingleRegister(48033, temp);
                     await Task.Delay(1000);
                 }
 
@@ -1173,9 +1173,9 @@ namespace torsaTix.Core.ViewModels.Probe
                     // 600. The value is written as a 32-bit pair, low word at 48034 and high word
                     // at 48035.
                     uint cycleTenths = cycle * 10u; // 0.1s
-                    await ModbusRtuMaster.WritSingleRegister((ushort) (48034), (ushort) (cycleTenths & 0xFFFF));
+                    await ModbusRtuMaster.WritSingleRegister(48034, (ushort) (cycleTenths & 0xFFFF));
                     await Task.Delay(1000);
-                    await ModbusRtuMaster.WritSingleRegister((ushort) (48035), (ushort) (cycleTenths >> 16));
+                    await ModbusRtuMaster.WritSingleRegister(48035, (ushort) (cycleTenths >> 16));
                     await Task.Delay(1000);
                 }
 
@@ -1183,7 +1183,7 @@ namespace torsaTix.Core.ViewModels.Probe
                 float angle;
                 if (float.TryParse(BrushStartingAngle, out angle))
                 {
-                    await ModbusRtuMaster.WriteMultipleRegisters((ushort) (48036), angle);
+                    await ModbusRtuMaster.WriteMultipleRegisters(48036, angle);
                     await Task.Delay(1000);
                 }
 
@@ -1191,7 +1191,7 @@ namespace torsaTix.Core.ViewModels.Probe
                 float visualAngle;
                 if (float.TryParse(BrushAngle, out visualAngle))
                 {
-                    await ModbusRtuMaster.WriteMultipleRegisters((ushort) (48038), visualAngle);
+                    await ModbusRtuMaster.WriteMultipleRegisters(48038, visualAngle);
                     await Task.Delay(1000);
                 }
 
@@ -1291,9 +1291,9 @@ namespace torsaTix.Core.ViewModels.Probe
             if (ProductId.Is500TO588Platform() && Is588Platform)
             {
                 vm.PercentComplete = 33;
-                await ModbusRtuMaster.WritSingleRegister((ushort) 1036, (ushort) address);
+                await ModbusRtuMaster.WritSingleRegister(1036, (ushort) address);
                 vm.PercentComplete = 66;
-                await ModbusRtuMaster.WritSingleRegister((ushort) 1043, 2);
+                await ModbusRtuMaster.WritSingleRegister(1043, 2);
                 vm.PercentComplete = 99;
             }
 
@@ -1305,12 +1305,12 @@ namespace torsaTix.Core.ViewModels.Probe
                 (int) ProductId == 53251 || ProductId.IsSt525X() || (int) ProductId == 100000010)
             {
                 vm.PercentComplete = 50;
-                await ModbusRtuMaster.WritSingleRegister((ushort) (42000),
+                await ModbusRtuMaster.WritSingleRegister(42000,
                     (ushort) address);
                 if (ProductId.IsSt77x())
                 {
                     // ST77x also needs the value 5 written to 43005 after the address write.
-                    await ModbusRtuMaster.WritSingleRegister((ushort) (43005),
+                    await ModbusRtuMaster.WritSingleRegister(43005,
                         5);
                 }
 
@@ -1324,7 +1324,7 @@ namespace torsaTix.Core.ViewModels.Probe
                     try
                     {
                         vm.PercentComplete = 75;
-                        var ret = await ModbusRtuMaster.ReadSingleRegister((ushort) (42000));
+                        var ret = await ModbusRtuMaster.ReadSingleRegister(42000);
                         vm.PercentComplete = 100;
                     }
                     catch (Exception)
@@ -1341,12 +1341,12 @@ namespace torsaTix.Core.ViewModels.Probe
             if (ProductId.IsST76x())
             {
                 vm.PercentComplete = 50;
-                await ModbusRtuMaster.WritSingleRegister((ushort) (42000),
+                await ModbusRtuMaster.WritSingleRegister(42000,
                     (ushort) address);
                 vm.PercentComplete = 75;
                 // ST76x follows the address write with the value 5 to 43035. Progress ends at 99,
                 // so the caller shows ResetMessage.
-                await ModbusRtuMaster.WritSingleRegister((ushort) (43035),
+                await ModbusRtuMaster.WritSingleRegister(43035,
                     5);
 
                 ModbusRtuMaster.SetSlaveAddress(address);
@@ -1357,11 +1357,11 @@ namespace torsaTix.Core.ViewModels.Probe
             if (ProductId.IsRt1xx())
             {
                 vm.PercentComplete = 50;
-                await ModbusRtuMaster.WritSingleRegister((ushort) (42000),
+                await ModbusRtuMaster.WritSingleRegister(42000,
                     (ushort) address);
                 vm.PercentComplete = 75;
                 // RT1xx follows the address write with the value 7 to 43000.
-                await ModbusRtuMaster.WritSingleRegister((ushort) (43000),
+                await ModbusRtuMaster.WritSingleRegister(43000,
                     7);
 
                 ModbusRtuMaster.SetSlaveAddress(address);
@@ -1372,16 +1372,16 @@ namespace torsaTix.Core.ViewModels.Probe
                 vm.PercentComplete = 50;
                 // Product 50709 only writes the address. It does not switch the master to the new
                 // address, so later requests still use the old one.
-                await ModbusRtuMaster.WritSingleRegister((ushort) (42000),
+                await ModbusRtuMaster.WritSingleRegister(42000,
                     (ushort) address);
                 vm.PercentComplete = 99;
             }
             else if (ProductId.IsST500xx() && Is588Platform == false)
             {
                 vm.PercentComplete = 33;
-                await ModbusRtuMaster.WritSingleRegister((ushort) 1036, (ushort) address);
+                await ModbusRtuMaster.WritSingleRegister(1036, (ushort) address);
                 vm.PercentComplete = 66;
-                await ModbusRtuMaster.WritSingleRegister((ushort) 1043, 2);
+                await ModbusRtuMaster.WritSingleRegister(1043, 2);
                 vm.PercentComplete = 99;
             }
 
@@ -1421,7 +1421,7 @@ namespace torsaTix.Core.ViewModels.Probe
             progress.PercentComplete = 66;
             try
             {
-                await ModbusRtuMaster.WritSingleRegister((ushort) (41041), (ushort) (status ? 1 : 0));
+                await ModbusRtuMaster.WritSingleRegister(41041, (ushort) (status ? 1 : 0));
             }
             catch (Exception)
             {
@@ -1449,7 +1449,7 @@ namespace torsaTix.Core.ViewModels.Probe
         /// </summary>
         public async Task<bool> GetBluetoothStatus()
         {
-            var ret = await ModbusRtuMaster.ReadSingleRegister((ushort) (41042));
+            var ret = await ModbusRtuMaster.ReadSingleRegister(41042);
             // Only the value 1 counts as on. Any other register value is shown as OFF.
             BluetoothStatus = ret == 1 ? "ON" : "OFF";
             return ret == 1;
