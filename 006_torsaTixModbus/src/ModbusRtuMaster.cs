@@ -596,8 +596,7 @@ namespace torsaTix.Modbus
             if (data != null)
                 Array.Copy(data, newArray, Math.Min(data.Length, 10));
 
-            SubFuncCodeResponseData res = await ExecuteSubFuncCodeRequest(cmd, subFuncCode, new SubFuncCodeRequestData(newArray), 10);
-            return res;
+            return await ExecuteSubFuncCodeRequest(cmd, subFuncCode, new SubFuncCodeRequestData(newArray), 10);
         }
         #endregion
 

@@ -86,8 +86,7 @@ namespace torsaTix.Modbus
             {
                 return await ReadSt723();
             }
-            var reading = await RtuReading.RequestReadingAsyc();
-            return reading;
+            return await RtuReading.RequestReadingAsyc();
         }
 
         public virtual ushort GetReading1Reg() { return 0; }
@@ -369,8 +368,7 @@ namespace torsaTix.Modbus
                     {
                         sNameVer[i] = (char)bsNameVer[i];
                     }
-                    string sHardVer = ModbusUtility.ConvertCharToString(sNameVer);
-                    return sHardVer;
+                    return ModbusUtility.ConvertCharToString(sNameVer);
                 }
             }
             catch (Exception e)
@@ -437,8 +435,7 @@ namespace torsaTix.Modbus
                     {
                         sNameVer[i] = (char)bsNameVer[i];
                     }
-                    string sSoftVer = ModbusUtility.ConvertCharToString(sNameVer);
-                    return sSoftVer;
+                    return ModbusUtility.ConvertCharToString(sNameVer);
                 }
             }
             catch (Exception e)

@@ -42,8 +42,7 @@ namespace torsaTix.PC.ViewModels
                 System.IO.Directory.CreateDirectory(dirPath);
             }
 
-            var filePath = System.IO.Path.Combine(dirPath, "CLFile.json");
-            return filePath;
+            return System.IO.Path.Combine(dirPath, "CLFile.json");
         }
     }
 }

@@ -411,8 +411,7 @@ namespace torsaTix.Core.ViewModels
         public static double ConvertDateTimeInt(DateTime time)
         {
             DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-            double t = (time - startTime).TotalSeconds;
-            return t;
+            return (time - startTime).TotalSeconds;
         }
 
         private string Point2CsvString(Point p)

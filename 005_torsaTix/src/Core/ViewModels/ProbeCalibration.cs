@@ -49,8 +49,7 @@ namespace torsaTix.Core.ViewModels
         public async Task<ushort[]> PhMode()
         {
 
-            var phMode = await ModbusRtuMaster.ReadMultipleRegisters(43009, 1);
-            return phMode;
+            return await ModbusRtuMaster.ReadMultipleRegisters(43009, 1);
 
         }
 

@@ -152,8 +152,7 @@ namespace torsaTix.Core.ViewModels.SP7X9X4X
             var dataBytes = new byte[mStream.Length];
             mStream.Position = 0;
             mStream.Read(dataBytes, 0, (int) mStream.Length);
-            var outputString = Encoding.UTF8.GetString(dataBytes);
-            return outputString;
+            return Encoding.UTF8.GetString(dataBytes);
         }
 
         private async Task DoUpload2Server()
@@ -526,8 +525,7 @@ namespace torsaTix.Core.ViewModels.SP7X9X4X
             // Uses the same local-time epoch as ConvertIntDateTime, so the two convert back and
             // forth.
             var startTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-            var t = (time - startTime).TotalSeconds;
-            return t;
+            return (time - startTime).TotalSeconds;
         }
     }
 }
