@@ -141,7 +141,7 @@ namespace torsaTix.Modbus
             // Older register layout, the same block as ParaReg. Submersible units need only 4
             // registers here; the others need 8. Initialize may switch both to the MeasureInfoReg
             // layout once the firmware version is known.
-            reading_reg_address = 0xA7F8;
+            reading_reg_address = ParaReg;
             reading_length = 8;
             if (isLSP100())
             {
@@ -216,7 +216,7 @@ namespace torsaTix.Modbus
             base.Initialize();
             if (isNewModel())
             {
-                reading_reg_address = 0xB3B0;
+                reading_reg_address = MeasureInfoReg;
                 if (ProductId.IsRadarLevelSensor())
                 {
                     // Radar replies carry 16 registers, with level, volume and usage shifted one
@@ -1484,7 +1484,7 @@ namespace torsaTix.Modbus
         /// </summary>
         public async Task<MetricUnit> GetMetricUnit()
         {
-            ushort flag = await ReadSingleRegister(0xA82A);
+            ushort flag = await ReadSingleRegister(SeonsrSetUnitFlagReg);
             if (ProductId.IsRadarLevelSensor())
             { 
                 flag = await ReadSingleRegister(0xA7FE);

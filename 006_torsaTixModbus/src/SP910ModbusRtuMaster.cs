@@ -336,8 +336,8 @@ namespace torsaTix.Modbus
             try
             {
                 var registers = await ReadHoldingRegistersAsync(
-                    SlaveAddress, 43000, 52);
-                if (registers != null && registers.Length == 52)
+                    SlaveAddress, Sp910PtsaReg, Sp910PtsaRegNum);
+                if (registers != null && registers.Length == Sp910PtsaRegNum)
                 {
                     parameter = new SP910PtsaParameter();
                     parameter.Parse(registers);
@@ -356,7 +356,7 @@ namespace torsaTix.Modbus
         //Reg = 43000 偏移量 = 0   
         public async Task<bool> SetPtsaParameters(SP910PtsaParameter parameter)
         {
-            ushort[] registers = new ushort[52];
+            ushort[] registers = new ushort[Sp910PtsaRegNum];
             bool res = false;
 
             // Floats are sent as two registers, low word first, each word built from the
@@ -454,7 +454,7 @@ namespace torsaTix.Modbus
 
             try
             {
-                await WriteMultipleRegisters(SlaveAddress, 43000, registers);
+                await WriteMultipleRegisters(SlaveAddress, Sp910PtsaReg, registers);
                 res = true;
             }
             catch (TaskCanceledException)

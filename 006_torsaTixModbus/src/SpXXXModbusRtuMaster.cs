@@ -82,7 +82,7 @@ namespace torsaTix.Modbus
         {
             try
             {
-                var regs = await ReadHoldingRegistersAsync(this.SlaveAddress, 41006, 0x08);
+                var regs = await ReadHoldingRegistersAsync(this.SlaveAddress, SysDeviceNameReg, SysDeviceNameRegNum);
                 // Returns an empty string on any failure or short reply, so an unnamed device and
                 // a failed read look the same.
                 if (regs != null && regs.Length == 8)
@@ -111,7 +111,7 @@ namespace torsaTix.Modbus
                 // fails after the first succeeds, the device keeps a half-updated name and the
                 // method returns false.
                 ushort[] regPart1 = SubArrayHelper.SubArray(regs, 0, 4);
-                await WriteMultipleRegisters(this.SlaveAddress, 41006, regPart1);
+                await WriteMultipleRegisters(this.SlaveAddress, SysDeviceNameReg, regPart1);
 
                 ushort[] regPart2 = SubArrayHelper.SubArray(regs, 4, 4);
                 await this.WriteMultipleRegisters(this.SlaveAddress, 41010, regPart2);

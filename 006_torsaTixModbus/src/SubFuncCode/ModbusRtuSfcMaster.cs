@@ -15,8 +15,8 @@ namespace torsaTix.Modbus.SubFuncCode
         public const ushort WorkStatusReg = 49000;
         private const ushort SysPNReg = 41004;
         private const ushort SysPNRegNum = 2;
-        private const ushort SysDeviceNameReg = 41006;
-        private const ushort SysDeviceNameRegNum = 8;
+        protected const ushort SysDeviceNameReg = 41006;
+        protected const ushort SysDeviceNameRegNum = 8;
         private const ushort SysSerialReg = 41014;
         private const ushort SysSerialRegNum = 8;
         private const ushort SysHardvesionReg = 41022;

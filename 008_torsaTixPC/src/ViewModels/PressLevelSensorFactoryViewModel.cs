@@ -592,11 +592,11 @@ namespace torsaTix.PC.ViewModels
                 // Raw unit codes map to list positions: 17 (0x11, m/L) → 1, 18 (0x12, cm/L) → 2,
                 // and anything else, including 16 (0x10, inch/gal), → 0. SetUnitFlag applies the
                 // reverse mapping.
-                if (UnitFlag == 17)
+                if (UnitFlag == Unit_Flag_m_L)
                 {
                     UnitFlagIndex = 1;
                 }
-                else if (UnitFlag == 18)
+                else if (UnitFlag == Unit_Flag_cm_L)
                 {
                     UnitFlagIndex = 2;
                 }

@@ -330,7 +330,7 @@ namespace torsaTix.PC.ViewModels
             if (this.SysDeviceTypeIndex == 0)
                 this.SysDeviceType = 0x0000;
             else if (this.SysDeviceTypeIndex == 1)
-                this.SysDeviceType = 0x1111;
+                this.SysDeviceType = SysDeviceType_PiaoShui;
             else
                 return false;
 

@@ -5,6 +5,7 @@ using ReactiveUI;
 using torsaTix.Core.Resources;
 using torsaTix.Model;
 using torsaTix.Modbus;
+using torsaTix.Modbus.SubFuncCode;
 using torsaTix.Mldp;
 using torsaTix.Shared.ViewModels.Level;
 
@@ -159,7 +160,7 @@ namespace torsaTix.Core.ViewModels
                 var m = ModbusRtuDevice.GetModbusRtuMaster(ModbusAddress);
                 // Writes 0x0A to the register numbered 49056; any error is swallowed, so the
                 // caller gets no failure.
-                await m.WritSingleRegister(49056, 0x0A);
+                await m.WritSingleRegister(ModbusRtuSfcMaster.RebootBTLEReg, 0x0A);
             }
             catch (Exception)
             {

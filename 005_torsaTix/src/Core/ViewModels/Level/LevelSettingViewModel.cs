@@ -1003,7 +1003,7 @@ namespace torsaTix.Core.ViewModels.Level
                     //43000   写1生效
                     byte address;
                     byte.TryParse(ModbusAddr, out address);
-                    await _levelRtuMaster.WritSingleRegister(42000, address);
+                    await _levelRtuMaster.WritSingleRegister(ModbusRtuSfcMaster.CommReg, address);
                     await Task.Delay(500);
                     await _levelRtuMaster.WritSingleRegister(43000, 1);
 
