@@ -8,7 +8,7 @@ using torsaTix.Modbus;
 
 namespace torsaTix.PC.ViewModels
 {
-    // The backing fields, constructor and members no other piece of this class holds.
+    // The backing fields, the constructor and what loading reads.
     partial class SP910FactoryViewModel
     {
         private ReactiveCommand colorAutoCurrentCommand, colorReadADCommand, readDColorMethodCommad, writeDColorMethodCommad, readTColorMethodCommad, writeTColorMethodCommad, color16mmTestCommand, color16mmShowAllCommand, color16mmSaveExcelCommand, rebootBTLECommand, sp910ParaSaveCommand, setWorkStatusCommand, getWorkStatusCommand, setChinaParaCommand, setForeignParaCommand, sysSetSerialCommand, sysSetHardVersionCommand, sysSetDeviceNameCommand, sysSetBrareliaFlagCommand, sysSetScreenOffTimeCommand, sysSetPowerOffTimeCommand, sysSetPNCommand, sysReadCommand, sysFactoryDefaultCommand, sysSetSP910Command, sysSetSP910CTCommand, sysSetSP910DRASANIXCommand, sysSetSP910CRESTCommand, sysSetSP910USCommand, sysSetDeviceTypeCommand;

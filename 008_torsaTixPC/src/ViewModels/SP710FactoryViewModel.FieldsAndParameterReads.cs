@@ -8,7 +8,7 @@ using torsaTix.Modbus;
 
 namespace torsaTix.PC.ViewModels
 {
-    // The backing fields, constructor and members no other piece of this class holds.
+    // The backing fields, the constructor and the parameter reads.
     partial class SP710FactoryViewModel
     {
         private string sysSerial;
