@@ -1,4 +1,4 @@
-// Stand-in for an MC17 serial BLE dongle (a host the tool talks to, not rebuilt here), as 009 MC17Adapter drives it:
+// Stand-in for an MC17 serial BLE dongle (a host the tool talks to, not rebuilt here), as torsaTix.Rn4020 MC17Adapter drives it:
 // AT commands ending in CR LF on a serial device (e.g. one end of a socat pty pair). "AT+EX=<key>" answers "BY=00",
 // "AT+SC" lists the one device it relays to as "SC:<name>,<mac>,0" (name, address, a signal strength it doesn't have),
 // "AT+CT=<that mac>" answers "OK" then "+CONNECTED>><mac>" and switches to data mode, in which bytes are relayed both

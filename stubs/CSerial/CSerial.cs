@@ -1,4 +1,4 @@
-// Replaces CSerial, the Windows serial-port class 009's SerialPort derives from, on System.IO.Ports.
+// Replaces CSerial, the Windows serial-port class torsaTix.Rn4020's SerialPort derives from, on System.IO.Ports.
 // Ports are numbered as in "COMn"; the environment variable CSERIAL_COM<n> (e.g. CSERIAL_COM7=/dev/pts/4)
 // maps port n to a device path, else the name "COMn" is opened.
 using System;

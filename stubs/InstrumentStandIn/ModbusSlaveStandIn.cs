@@ -1,6 +1,6 @@
 // Stand-in for the field instrument itself (a host the tool talks to, not rebuilt here): a Modbus RTU slave reached
 // over Wi-Fi (a loopback TCP port, as TcpModbusRtuDevice/TcpSocket reach it) or over a USB-RS485 line (a serial pty,
-// as 009 SerialModbusRtuDevice reaches it). It answers FC 3/6/16 and the vendor sub-function frames from its
+// as torsaTix.Rn4020 SerialModbusRtuDevice reaches it). It answers FC 3/6/16 and the vendor sub-function frames from its
 // RegisterBank and the request, replies with an exception frame for what it doesn't hold, and in bootloader mode
 // receives a YModem transfer (CRC-16/XMODEM, 128/1024-byte blocks) and keeps the file.
 using System;
