@@ -27,7 +27,7 @@ namespace torsaTix.Modbus.SubFuncCode
         }
 
         /// <summary>
-        /// Reads big-endian from index 0. Here index 0 is the error-code byte, not the payload.
+        /// Reads big-endian from index 0: the 4-byte info reply carries no error-code byte.
         /// </summary>
         public DatalogFileInfo ParseDatalogInfo()
         {

@@ -827,9 +827,8 @@ namespace torsaTix.Shared.ViewModels.Level
             // 12, the reads are (12,5), (7,5), (2,2).
             for (int i = 0; i < total; i += 5)
             {
-                // start_index counts down from total, but each read is still bounded by TotalLog,
-                // so the recent read with total 100 and TotalLog 500 asks for indices 100 down to
-                // 1 rather than the newest 100.
+                // start_index is an offset back from the newest record (1 is the newest), so the
+                // recent read with total 100 and TotalLog 500 asks for the newest 100.
                 var start_index = total - i;
 
                 if (start_index > 0)
