@@ -34,9 +34,8 @@ namespace torsaTix.PC.ViewModels
         }
         
         /// <summary>
-        /// Callback from the access-point connect. A failure is only logged: Connected and
-        /// DialogResult are still set to true, and the SSID is still taken from the current
-        /// selection.
+        /// Callback from the access-point connect. A failure is only logged and leaves the dialog
+        /// open; on success the SSID is taken from the current selection.
         /// </summary>
         void OnWifiConnected(bool connected)
         {
@@ -44,6 +43,7 @@ namespace torsaTix.PC.ViewModels
             if (!connected)
             {
                 LogUtil.Info(Resources.ConnectWifiViewModel_Wifi_Connect_Faied_DebugOutput);
+                return;
             }
 
             Connected = true;
