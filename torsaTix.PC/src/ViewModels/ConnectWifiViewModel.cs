@@ -35,9 +35,9 @@ namespace torsaTix.PC.ViewModels
         
         /// <summary>
         /// Callback from the access-point connect. A failure is only logged and leaves the dialog
-        /// open; on success the SSID is taken from the current selection.
+        /// open; on success the SSID is taken from the access point the connect was started on.
         /// </summary>
-        void OnWifiConnected(bool connected)
+        void OnWifiConnected(AccessPoint accessPoint, bool connected)
         {
             IsConnecting = false;
             if (!connected)
@@ -47,9 +47,7 @@ namespace torsaTix.PC.ViewModels
             }
 
             Connected = true;
-            // Reads SelectedIndex when the callback fires. A refresh during the connect can change
-            // or reset the index (GetAplist sets it to -1).
-            DeviceSsid = DeviceApList[SelectedIndex].Name;
+            DeviceSsid = accessPoint.Name;
             DialogResult = true;
         }
 
@@ -215,7 +213,7 @@ namespace torsaTix.PC.ViewModels
                     }
                 }
                 IsConnecting = true;
-                selectedAccessPoint.ConnectAsync(authRequest, useDefaultPassword, OnWifiConnected);
+                selectedAccessPoint.ConnectAsync(authRequest, useDefaultPassword, connected => OnWifiConnected(selectedAccessPoint, connected));
 
             }, DeviceApList.CountChanged.StartWith(new[] { 0 }).Select(count => count > 0));
             RefreshCommand =
