@@ -36,9 +36,14 @@ namespace torsaTix.PC.Views
                 var filestore = Mvx.IoCProvider.Resolve<IMvxFileStore>();
                 filestore.EnsureFolderExists("torsaTix");
 
-                ProgressDialog.Show(
+                ProgressViewModel Vm = ProgressDialog.Show(
                                     ViewModel.DoExportData,
                                         string.Format(TranslateHelper.GetString("G_GetData")), "", null, "Hidden");
+                // A cancelled or failed fetch leaves the progress below 100 and writes no file.
+                if (Vm.PercentComplete < 100)
+                {
+                    return;
+                }
                 // Runs only after ProgressDialog.Show returns, so the CSV is built after
                 // DoExportData has been handed to it.
                 var csv = ViewModel.WriteCsvFile();
