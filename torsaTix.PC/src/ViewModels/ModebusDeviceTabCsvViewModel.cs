@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using CsvHelper;
 using CsvHelper.Configuration.Attributes;
@@ -98,6 +99,10 @@ namespace torsaTix.PC.ViewModels
         public bool ExcelSP8xxSP9xx16mmTestDataSave(CsvSP8xxSP9xx16mmData p) => CsvWrite(Name("16mmTest", p.SN), false, p);
         public bool CsvTemperatureCalAddOne(CsvTemperatureCal p) => CsvWrite("TemperatureCal.csv", true, p);
         public bool CsvpHORPCalAddOne(CsvpHorpCalibPara p) => CsvWrite("pHOrpCal.csv", true, p);
+        /// <summary>One row per sample, the first DataNum slots of the arrays.</summary>
+        public bool CsvpHOrpTestDataSave(CsvpHModelMeasureData p) => CsvWrite(Name("pHOrpTestData", p.SN), false, p,
+            Enumerable.Range(0, p.DataNum).Select(i => new { pHValue = p.pHValue[i], pHVoltage = p.pHVoltage[i], OrpValue = p.OrpValue[i],
+                OrpVoltage = p.OrpVoltage[i], Temp100Res = p.Temp100Res[i], TempC = p.TempC[i] }));
     }
 
     public class CsvDeviceHead
@@ -194,12 +199,12 @@ namespace torsaTix.PC.ViewModels
 
     public class CsvpHModelMeasureData : CsvSysHead
     {
-        public float[] pHValue;
-        public float[] pHVoltage;
-        public float[] OrpValue;
-        public float[] OrpVoltage;
-        public float[] Temp100Res;
-        public float[] TempC;
+        [Ignore] public float[] pHValue;
+        [Ignore] public float[] pHVoltage;
+        [Ignore] public float[] OrpValue;
+        [Ignore] public float[] OrpVoltage;
+        [Ignore] public float[] Temp100Res;
+        [Ignore] public float[] TempC;
         public int DataNum;
     }
 

@@ -873,6 +873,14 @@ namespace torsaTix.PC.ViewModels
             }
             // Marks how many array slots are valid. Slots past DataNum stay 0.
             one.DataNum = Count;
+            if (this.CsvpHOrpTestDataSave(one) == false)
+            {
+                this.Message = this.Message + Environment.NewLine + "pH/ORP test data save failed!";
+            }
+            else
+            {
+                this.Message = this.Message + Environment.NewLine + "pH/ORP test data save success!";
+            }
 
         }
 
