@@ -63,10 +63,16 @@ namespace torsaTix.PC.ViewModels.Probe
             if (ProductId == ProductId.ST720)
             {
                 // The version is the text from the first "v" after the last backslash up to
-                // ".bin", e.g. "C:\fw\st720_v4.1.bin" gives "v4.1".
+                // ".bin", e.g. "C:\fw\st720_v4.1.bin" gives "v4.1". A name without them is a
+                // mismatch.
                 int start = BinFilePath.LastIndexOf("\\");
-                start = BinFilePath.IndexOf("v", start);
-                int end = BinFilePath.IndexOf(".bin", start);
+                start = BinFilePath.IndexOf("v", start + 1);
+                int end = start < 0 ? -1 : BinFilePath.IndexOf(".bin", start);
+                if (end < 0)
+                {
+                    d.ShowError(Resources.firmware_version_mismatch);
+                    return;
+                }
                 string binVersion = BinFilePath.Substring(start, end - start);
 
                 // Hardware v4.0 and later accepts only v4.0+ images, and older hardware only
