@@ -10,8 +10,8 @@ namespace torsaTix.PC.Views.SP910
 	public partial class ProductEditWindow : Window
 	{
 		/// <summary>
-		/// Holds the result. The two-argument constructor replaces it with the caller's object, so
-		/// edits land on that same instance.
+		/// Holds the result. The two-argument constructor fills it with a copy of the caller's
+		/// object, so a cancelled edit leaves that object as it was.
 		/// </summary>
 		public ClFile cProduct = new ClFile(); 
 		private bool PNEnabled = true;
@@ -24,7 +24,7 @@ namespace torsaTix.PC.Views.SP910
 		public ProductEditWindow(ClFile clFile,bool PnEnabled = true)
 		{
 			this.InitializeComponent();
-			cProduct = clFile;
+			cProduct = new ClFile(clFile.Pn, clFile.Factor) { Index = clFile.Index, P1 = clFile.P1, P2 = clFile.P2, IsChecked = clFile.IsChecked };
 			PNEnabled = PnEnabled;
 		}
 
