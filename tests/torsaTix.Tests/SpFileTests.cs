@@ -73,6 +73,20 @@ namespace torsaTix.Tests
             Assert.Equal("MEAS0001.LOG", Assert.Single(tab.LogFileNameList).FileName);
         }
 
+        [Fact]
+        public void Datalog_Sp710ItemWithoutSpacedValueStillEndsItsCsvLine()
+        {
+            CoreHost.Start(_dialogs);
+            var page = new Sp710DatalogFileXFViewModel(null, new DevicePageParameter { ProductId = ProductId.SP710, SerialNum = "SN1" }, null) { LogFileName = new LogFileName { FileName = "MEAS0001.LOG" } };
+            page.SP710DatalogRecordList.Add(new SP710DatalogRecord { Time = "t1", Content = "pH:7.00" });
+            page.SP710DatalogRecordList.Add(new SP710DatalogRecord { Time = "t2", Content = "ORP: 200 mV" });
+            var csv = Path.Combine(Directory.CreateTempSubdirectory("splog").FullName, "SP710-MEAS0001.csv");
+            page.WriteCsvFile(csv);
+            Assert.Equal(new[] { "t1,pH", "t2,ORP,200,mV" }, File.ReadAllLines(csv).Skip(3));
+            var shared = (string)typeof(Sp710DatalogFileXFViewModel).GetMethod("GetCsvString", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, null);
+            Assert.Equal(new[] { "t1,pH,", "t2,ORP,200,mV," }, shared.Split('\n').Skip(3).Take(2));
+        }
+
         [Theory]
         [InlineData(ProductId.SP910, "LogContent")]
         [InlineData(ProductId.SP710, "Content")] // the SP710 family keeps its own rows

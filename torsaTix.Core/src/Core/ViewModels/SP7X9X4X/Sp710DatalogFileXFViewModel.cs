@@ -332,8 +332,8 @@ namespace torsaTix.Core.ViewModels.SP7X9X4X
                                 {
                                     csvString += (s3[2] + ",");
                                 }
-                                csvString += "\n";
                             }
+                            csvString += "\n";
                         }
                         else
                         {
@@ -413,8 +413,8 @@ namespace torsaTix.Core.ViewModels.SP7X9X4X
                                 {
                                     csv.WriteField(s3[2]);
                                 }
-                                csv.NextRecord();
                             }
+                            csv.NextRecord();
                         }
                         else
                         {
