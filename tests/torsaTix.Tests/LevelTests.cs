@@ -249,6 +249,22 @@ namespace torsaTix.Tests
         }
 
         [Fact]
+        public async Task Ma485db_CheckUpdateComparesReleaseWithTheBoxFirmware()
+        {
+            var (s, d) = await Open("slave=1\n");
+            using var _ = s;
+            var dir = Directory.CreateTempSubdirectory("macloud").FullName;
+            using var cloud = new CloudStandIn.CloudServer(dir).Start();
+            File.WriteAllText(Path.Combine(dir, "release.json"), "{\"MA-485DB\":[{\"version\":\"v2.1r0\"}]}");
+            torsaTix.Cloud.CloudSettings.FirmwareReleaseUrl = cloud.BaseUrl + "release.json";
+            var master = Join(d, new MADBModbusRtuMaster(ProductId.MA_485DB, d.StreamResource, 1, "mac"), ProductId.MA_485DB, "v2.2r0");
+            var vm = new Ma485dbSettingViewModel(master, Param(d, ProductId.MA_485DB, MetricUnit.InchGallon, "v2.2r0"));
+            await vm.CheckUpdateCommand.Execute();
+            Assert.Null(vm.LatestSwVersion);
+            Assert.Equal(string.Format(torsaTix.Core.Resources.Resources.UpdateFirmwareViewModel_Toast_VerAvaliable, ProductId.MA_485DB.GetFullName(), "v2.2r0"), Assert.Single(_dialogs.Shown));
+        }
+
+        [Fact]
         public async Task Beacon_LevelPayloadBecomesListReadingAndPageVolume()
         {
             CoreHost.Start();

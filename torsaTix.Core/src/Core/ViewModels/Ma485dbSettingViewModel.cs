@@ -1268,7 +1268,7 @@ namespace torsaTix.Core.ViewModels
                     {
                         for (int i = 0; i < notes.Count; i++)
                         {
-                            var curVer = new Version("v2.0r001".Replace('r', '.').Substring(1));
+                            var curVer = new Version(curFWVersion.Replace('r', '.').Substring(1));
                             var serverVer = new Version(notes[i].version.Replace('r', '.').Substring(1));
                             if (serverVer.CompareTo(curVer) > 0)
                             {
@@ -1279,7 +1279,7 @@ namespace torsaTix.Core.ViewModels
                             {
                                 Mvx.Resolve<IUserDialogs>()
                                     .Toast(
-                                        $"{string.Format(Resources.Resources.UpdateFirmwareViewModel_Toast_VerAvaliable, ProductId.GetFullName(), 0)}");
+                                        $"{string.Format(Resources.Resources.UpdateFirmwareViewModel_Toast_VerAvaliable, ProductId.GetFullName(), curFWVersion)}");
                             }
                         }
                     }
