@@ -92,6 +92,18 @@ namespace torsaTix.Tests
             await scan.Disconnect();
         }
 
+        [Theory]
+        [InlineData("v1.0r100", true)]
+        [InlineData("1.05r10", true)]
+        [InlineData("1.0r9", false)]
+        public void Level_PageGivesNewerDiagnosisTabFromFirmwareRevision(string fw, bool shown)
+        {
+            CoreHost.Start(_dialogs);
+            var page = new LevelPageViewModel(null);
+            page.Prepare(new DevicePageParameter { ProductId = ProductId.SLS100_C2A, SerialNum = "SN1", FwVersion = fw, MetricUnit = MetricUnit.MeterLiter });
+            Assert.Equal(shown, page.LevelDiagnosis != null);
+        }
+
         [Fact]
         public async Task Level_StrappingTableWritesRowsSkippingEmptyOneAndReadsBack()
         {

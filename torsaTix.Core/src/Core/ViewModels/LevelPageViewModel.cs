@@ -136,14 +136,9 @@ namespace torsaTix.Core.ViewModels
 
                 if (!param.IsBeacon)
                 {
-                    double version = 0;
-                    // Removes the first 'r' part-split to form a number: "1.05r5" gives 1.055. A
-                    // version with no 'r' throws IndexOutOfRangeException; text that does not
-                    // parse leaves version at 0, which hides the new diagnosis tab.
-                    double.TryParse(param.FwVersion.Split('r')[0] + param.FwVersion.Split('r')[1], NumberStyles.Float, CultureInfo.InvariantCulture, out version);
-                    // Only SLS100_C2A above 1.054 gets the newer diagnosis tab. LS100 and radar
+                    // Only SLS100_C2A from v1.0r55 on gets the newer diagnosis tab. LS100 and radar
                     // sensors get the LS202 tab instead, and other products get none.
-                    if (ProductId == ProductId.SLS100_C2A && version > 1.054)
+                    if (ProductId == ProductId.SLS100_C2A && VersionNum.CompareGE(param.FwVersion, "v1.0r55"))
                     {
                         LevelDiagnosis = new LevelDiagnosisViewModel((LevelModbusBleMaster)master, param);
                         DevicePageItems.Add(LevelDiagnosis);
