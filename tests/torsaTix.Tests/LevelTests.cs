@@ -297,5 +297,23 @@ namespace torsaTix.Tests
             item.UpdateData(payload);
             Assert.Equal(("150.0", "cm"), (item.Reading, item.Unit));
         }
+
+        [Fact]
+        public void Beacon_ClosedReadingTabsNoLongerTakeBusMessages()
+        {
+            CoreHost.Start();
+            var payload = new byte[20];
+            BitConverter.GetBytes(1234u).CopyTo(payload, 4);
+            BitConverter.GetBytes((ushort)1500).CopyTo(payload, 8);
+            DevicePageParameter P(ProductId id) => new DevicePageParameter { ProductId = id, SerialNum = "SN: 1234", IsBeacon = true, MetricUnit = MetricUnit.MeterLiter };
+            var tabs = new ProbeTabViewModel[] { new ProbeTabViewModel(null, P(ProductId.LS202)), new LevelReadingViewModel(null, P(ProductId.LS202)),
+                new LevelOverviewViewModel(null, P(ProductId.LS202)), new CorrosionReadingViewModel(null, P(ProductId.CR200)) };
+            foreach (var tab in tabs)
+                tab.ViewDestroy(); // as the navigation service does when the tab is closed
+            MessageBus.Current.SendMessage(new ProbeReading(ProductId.LS202) { Reading = 10, SerialNumber = "SN: 1234" });
+            MessageBus.Current.SendMessage(new LevelBeaconData(payload));
+            MessageBus.Current.SendMessage(new CorrosionBeaconData(payload));
+            Assert.All(tabs, tab => Assert.Null(tab.Reading));
+        }
     }
 }

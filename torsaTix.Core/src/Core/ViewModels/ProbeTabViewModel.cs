@@ -23,6 +23,12 @@ namespace torsaTix.Core.ViewModels
         string _MetricReading;
 
         /// <summary>
+        /// Subscriptions to the global message bus, disposed in ViewDestroy so that a closed tab
+        /// stops handling readings and can be collected.
+        /// </summary>
+        protected readonly CompositeDisposable BusSubscriptions = new CompositeDisposable();
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="ProbeTabViewModel"/> class.
         /// </summary>
         public ProbeTabViewModel(ModbusRtuMaster master, DevicePageParameter param, bool updateReading = true) : base(master, param)
@@ -32,7 +38,7 @@ namespace torsaTix.Core.ViewModels
             if (updateReading)
             {
                 //接收数据
-                MessageBus.Current.Listen<ProbeReading>().Subscribe
+                BusSubscriptions.Add(MessageBus.Current.Listen<ProbeReading>().Subscribe
                 (reading =>
                 {
                     // Every tab receives all probe readings on the bus, so this check drops those
@@ -41,7 +47,7 @@ namespace torsaTix.Core.ViewModels
                     {
                         UpdateAction(reading, DateTime.Now);
                     }
-                });
+                }));
             }
 
             //下位机数据 
@@ -50,6 +56,15 @@ namespace torsaTix.Core.ViewModels
                 // at construction with the initial Reading, which may be null.
                 OnReading(r);
             });
+        }
+
+        public override void ViewDestroy(bool viewFinishing = true)
+        {
+            if (viewFinishing)
+            {
+                BusSubscriptions.Dispose();
+            }
+            base.ViewDestroy(viewFinishing);
         }
 
         public string Reading

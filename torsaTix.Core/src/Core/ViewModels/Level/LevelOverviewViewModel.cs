@@ -181,7 +181,7 @@ namespace torsaTix.Core.ViewModels.Level
                 MetricMaxVolumeString = MetricVolumeConvert(t);
             });
 
-            MessageBus.Current.Listen<LevelBeaconData>().Subscribe(data =>
+            BusSubscriptions.Add(MessageBus.Current.Listen<LevelBeaconData>().Subscribe(data =>
             {
                 // This is set before the serial-number filter, so it takes the version of any
                 // level beacon heard, not only this sensor's.
@@ -239,9 +239,9 @@ namespace torsaTix.Core.ViewModels.Level
                     _lastBeaconTime = DateTime.Now;
                 }
                
-            });
+            }));
 
-            MessageBus.Current.Listen<Lsp100BeaconData>().Subscribe(data=>
+            BusSubscriptions.Add(MessageBus.Current.Listen<Lsp100BeaconData>().Subscribe(data=>
             {
                 if (!SerialNum.Contains(data.SN.ToString()))
                 {
@@ -257,7 +257,7 @@ namespace torsaTix.Core.ViewModels.Level
                     _lastBeaconTime = DateTime.Now;
                 }
                 
-            });
+            }));
         }
 
         public void OnMetricUnitMessage(MetricUnitViewModel vm,MetricUnit newUni)

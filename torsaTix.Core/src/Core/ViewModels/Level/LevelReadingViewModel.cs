@@ -76,7 +76,7 @@ namespace torsaTix.Core.ViewModels.Level
                     {
                     }
                 }
-                MessageBus.Current.Listen<LevelBeaconData>().Subscribe(data =>
+                BusSubscriptions.Add(MessageBus.Current.Listen<LevelBeaconData>().Subscribe(data =>
                 {
                     if (!SerialNum.Contains(data.SN.ToString()))
                     {
@@ -106,8 +106,8 @@ namespace torsaTix.Core.ViewModels.Level
                     }
                     UpdateAction(new ProbeReading(ProductId, ((float)data.Distance).Mm2Inch()),DateTime.Now);
                     _lastBeaconTime = DateTime.Now;
-                });
-                MessageBus.Current.Listen<Lsp100BeaconData>().Subscribe(data =>
+                }));
+                BusSubscriptions.Add(MessageBus.Current.Listen<Lsp100BeaconData>().Subscribe(data =>
                 {
                     if (!SerialNum.Contains(data.SN.ToString()))
                     {
@@ -123,7 +123,7 @@ namespace torsaTix.Core.ViewModels.Level
                     Volume = data.LeftVolume.M3Gallon().FromGallons(UnitViewModel.MetricUnit).ToString($"F{UnitViewModel.MetricUnit.VolumeDecimal()}");
                     UpdateAction(new LspReading(ProductId, ((float)data.Level).Mm2Inch(),data.LeftVolume.M3Gallon(),data.UsedVolume.M3Gallon()),DateTime.Now);
                     _lastBeaconTime = DateTime.Now;
-                });
+                }));
             }
             else
             {

@@ -93,9 +93,8 @@ namespace torsaTix.Shared.ViewModels.Level
                     IsSlopeEnable = false;
                 }
             }
-            // The subscription is never disposed here, so it lives as long as the message bus
-            // keeps the handler.
-            MessageBus.Current.Listen<CorrosionBeaconData>().Subscribe(data =>
+            // The subscription is disposed with the others in ViewDestroy.
+            BusSubscriptions.Add(MessageBus.Current.Listen<CorrosionBeaconData>().Subscribe(data =>
             {
                 // Packets for other probes arrive on the same bus; a match is a substring test of
                 // this SerialNum against the packet serial number.
@@ -132,7 +131,7 @@ namespace torsaTix.Shared.ViewModels.Level
                     UpdateAction(cr, DateTime.Now);
                     _lastBeaconTime = DateTime.Now;
                 }
-            });
+            }));
 
             SampleInterval = 3;
         }
