@@ -15,14 +15,21 @@ namespace torsaTix.Core.Helpers
     public static class Settings
     {
         /// <summary>
-        /// These titles are translated once, when the type is first used. The storage keys below
-        /// come from them, so the keys follow the UI culture at that moment.
+        /// These titles are translated once, when the type is first used, and are only shown. The
+        /// storage keys are the ones the default-language titles give, so saved values are found
+        /// whatever the language.
         /// </summary>
         public static readonly string UserNameTitle = CoreTranslateHelper.GetString("G_UserName");
 
         public static readonly string UserEmailTitle = CoreTranslateHelper.GetString("G_Email");
 
         public static readonly string UserPhoneTitle = CoreTranslateHelper.GetString("G_PhoneNumber");
+
+        public const string UserNameKey = "username";
+
+        public const string UserEmailKey = "email";
+
+        public const string UserPhoneKey = "phone_number";
 
         private static readonly string SettingsDefault = string.Empty;
 
@@ -49,20 +56,20 @@ namespace torsaTix.Core.Helpers
 
         public static string UserNameSetting
         {
-            get => AppSettings.GetValueOrDefault(KeyName(UserNameTitle), string.Empty);
-            set => AppSettings.AddOrUpdateValue(KeyName(UserNameTitle), value);
+            get => AppSettings.GetValueOrDefault(UserNameKey, string.Empty);
+            set => AppSettings.AddOrUpdateValue(UserNameKey, value);
         }
 
         public static string UserEmailSetting
         {
-            get => AppSettings.GetValueOrDefault(KeyName(UserEmailTitle), string.Empty);
-            set => AppSettings.AddOrUpdateValue(KeyName(UserEmailTitle), value);
+            get => AppSettings.GetValueOrDefault(UserEmailKey, string.Empty);
+            set => AppSettings.AddOrUpdateValue(UserEmailKey, value);
         }
 
         public static string UserPhoneSetting
         {
-            get => AppSettings.GetValueOrDefault(KeyName(UserPhoneTitle), string.Empty);
-            set => AppSettings.AddOrUpdateValue(KeyName(UserPhoneTitle), value);
+            get => AppSettings.GetValueOrDefault(UserPhoneKey, string.Empty);
+            set => AppSettings.AddOrUpdateValue(UserPhoneKey, value);
         }
 
         public static bool ManualConnect

@@ -37,9 +37,9 @@ namespace torsaTix.Core.ViewModels
             Header = Resources.Resources.UserXFViewModel_Header;
             UserInfoList = new List<UserInfoViewModel>
             {
-                new UserInfoViewModel(Settings.UserNameTitle),
-                new UserInfoViewModel(Settings.UserEmailTitle),
-                new UserInfoViewModel(Settings.UserPhoneTitle),
+                new UserInfoViewModel(Settings.UserNameTitle, Settings.UserNameKey),
+                new UserInfoViewModel(Settings.UserEmailTitle, Settings.UserEmailKey),
+                new UserInfoViewModel(Settings.UserPhoneTitle, Settings.UserPhoneKey),
             };
             // Keeps the button caption in step with the login state, so setting IsLoggedIn is
             // enough to relabel it.
@@ -216,15 +216,17 @@ namespace torsaTix.Core.ViewModels
     }
 
     /// <summary>
-    /// One profile row; its value lives in app settings under a key derived from the title.
+    /// One profile row; its value lives in app settings under the key it is given, or else a key
+    /// derived from the title.
     /// </summary>
     [MvvmCross.Preserve(AllMembers = true)]
     public class UserInfoViewModel : MvxViewModel<UserPageParameter>
     {
         public UserInfoViewModel() { }
-        public UserInfoViewModel(string title)
+        public UserInfoViewModel(string title, string keyName)
         {
             _title = title;
+            _key = keyName;
         }
         public override void Prepare(UserPageParameter parameter)
         {
@@ -232,12 +234,13 @@ namespace torsaTix.Core.ViewModels
         }
 
         string _title;
+        string _key;
         public string Title { get { return _title; } }
 
         /// <summary>
-        /// Rows with the same title share one settings key and so one value.
+        /// Rows with the same key share one value.
         /// </summary>
-        string _keyName { get { return Settings.KeyName(_title); } }
+        string _keyName { get { return _key ?? Settings.KeyName(_title); } }
         public string Detail
         {
             get
