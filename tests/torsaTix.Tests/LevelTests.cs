@@ -306,10 +306,15 @@ namespace torsaTix.Tests
             BitConverter.GetBytes(1234u).CopyTo(payload, 4);
             BitConverter.GetBytes((ushort)1500).CopyTo(payload, 8);
             DevicePageParameter P(ProductId id) => new DevicePageParameter { ProductId = id, SerialNum = "SN: 1234", IsBeacon = true, MetricUnit = MetricUnit.MeterLiter };
-            var tabs = new ProbeTabViewModel[] { new ProbeTabViewModel(null, P(ProductId.LS202)), new LevelReadingViewModel(null, P(ProductId.LS202)),
-                new LevelOverviewViewModel(null, P(ProductId.LS202)), new CorrosionReadingViewModel(null, P(ProductId.CR200)) };
-            foreach (var tab in tabs)
-                tab.ViewDestroy(); // as the navigation service does when the tab is closed
+            var level = new LevelPageViewModel(null);
+            level.Prepare(P(ProductId.LS202));
+            var corrosion = new CorrosionPageViewModel(null);
+            corrosion.Prepare(P(ProductId.CR200));
+            var tabs = level.DevicePageItems.Concat(corrosion.DevicePageItems).OfType<ProbeTabViewModel>().Append(new ProbeTabViewModel(null, P(ProductId.LS202))).ToList();
+            Assert.Equal(4, tabs.Count);
+            level.ViewDestroy(); // as the navigation service does when the page is closed
+            corrosion.ViewDestroy();
+            tabs[3].ViewDestroy();
             MessageBus.Current.SendMessage(new ProbeReading(ProductId.LS202) { Reading = 10, SerialNumber = "SN: 1234" });
             MessageBus.Current.SendMessage(new LevelBeaconData(payload));
             MessageBus.Current.SendMessage(new CorrosionBeaconData(payload));

@@ -131,6 +131,11 @@ namespace torsaTix.Core.ViewModels
                 _connectionLostSubscription?.Dispose();
                 _connectionLostSubscription = null;
             }
+            // The tabs are shown inside this page, so they end with it.
+            foreach (var tab in DevicePageItems)
+            {
+                tab.ViewDestroy(viewFinishing);
+            }
             base.ViewDestroy(viewFinishing);
         }
 
