@@ -38,6 +38,28 @@ namespace torsaTix.Tests
         }
 
         [Fact]
+        public async Task TcpSocket_PeerClosingMidReplyFailsTheRead()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var serving = Task.Run(async () =>
+            {
+                using var peer = await listener.AcceptTcpClientAsync();
+                var s = peer.GetStream();
+                await s.ReadExactlyAsync(new byte[8]);
+                await s.WriteAsync(new byte[] { 0x0A, 0x03, 0x04, 0x00, 0x01, 0x00 });
+            });
+            var socket = await TestRig.Socket(((IPEndPoint)listener.LocalEndpoint).Port);
+            var frame = new byte[] { 0x0A, 0x03, 0x00, 0x00, 0x00, 0x02, 0xC4, 0xB0 };
+
+            await Assert.ThrowsAsync<System.IO.IOException>(() => Task.Run(() => socket.WriteReadAsync(frame, 9, CancellationToken.None)).WaitAsync(System.TimeSpan.FromSeconds(10)));
+            await serving;
+            await Assert.ThrowsAsync<System.IO.IOException>(() => Task.Run(() => socket.WriteReadAsync(frame, 9, CancellationToken.None)).WaitAsync(System.TimeSpan.FromSeconds(10)));
+            await socket.Disconnect();
+            listener.Stop();
+        }
+
+        [Fact]
         public async Task TcpSocket_RefusedConnectionGivesUpAfterRetries()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);

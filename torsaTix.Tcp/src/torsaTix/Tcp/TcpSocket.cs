@@ -132,7 +132,13 @@ namespace torsaTix.Tcp
             {
                 header = 5;
                 exceptionFrame = new byte[header];
-                while (length < header) length += await _client.ReadStream.ReadAsync(exceptionFrame, length, header - length, token).TimeoutAfter(4000);
+                while (length < header)
+                {
+                    var probeLength = await _client.ReadStream.ReadAsync(exceptionFrame, length, header - length, token).TimeoutAfter(4000);
+                    // 0 means the peer closed the connection before the whole reply arrived.
+                    if (probeLength == 0) throw new System.IO.IOException();
+                    length += probeLength;
+                }
                 // A reply whose second byte is the request's function code with the high bit set
                 // is treated as a short error frame and returned as is.
                 if (exceptionFrame[1] == (data[1] | 0x80))
@@ -151,8 +157,9 @@ namespace torsaTix.Tcp
                 var temp = length;
 
                 // Each read may return fewer bytes than asked, so the loop continues until
-                // responseLength bytes in total have arrived.
+                // responseLength bytes in total have arrived; a read of 0 means the peer closed.
                 var realLength = await _client.ReadStream.ReadAsync(buffer, length - header, responseLength - length, token).TimeoutAfter(4000);
+                if (realLength == 0) throw new System.IO.IOException();
                 length = temp + realLength;
             }
 
