@@ -171,6 +171,18 @@ namespace torsaTix.Tests
         }
 
         [Fact]
+        public async Task Sp910Oil_ProductWrittenLeavesThe24mmCurvesWhole()
+        {
+            using var s = TestRig.StandIn("slave=1\n43000-43061=0\n51500-51819=7\n");
+            var master = new SP910OILModbusRtuMaster((await TestRig.TcpDevice(s)).StreamResource, s.Registers.SlaveAddress, "mac");
+            var p = new SP910OIL();
+            "OIL".CopyTo(0, p.Name, 0, 3);
+            Assert.Equal("success", await master.SetPtsaParameters(p));
+            Assert.Equal(new string(p.Name), new string((await master.GetPtsaParameters()).Name));
+            Assert.Equal(7, (await master.GetOneCurve(true, 0)).SetPoint[0]);
+        }
+
+        [Fact]
         public async Task MaBle2_SettingsReadThenParityTextWrittenBack()
         {
             using var s = TestRig.StandIn();

@@ -36,10 +36,10 @@ namespace torsaTix.Modbus
         ushort SP910OILZeroCurve16mmReg = 49073;
 
         /// <summary>
-        /// Product settings share their start register with the 24 mm curve table, so a read or
-        /// write here touches curve 0 of the 24 mm cell.
+        /// Product settings start at the PTSA product block, 43000, as on the other SP masters,
+        /// apart from the curve tables.
         /// </summary>
-        ushort SP910OILReg = 51500;
+        ushort SP910OILReg = Sp910PtsaReg;
 
         /// <summary>
         ///     构造函数
