@@ -54,6 +54,7 @@ namespace torsaTix.Tests
             Assert.Equal(10, ProductId.ST500.GetDefaultAddress());
             Assert.Equal(1, ProductId.ST510.GetDefaultAddress()); // no DefaultAddress named: the Modbus default
             Assert.Equal(-1500f, ProductId.ST711.GetLowerRange());
+            Assert.Equal(("ST-720", "ST-1720"), (53101u.ToProductId().ToText(), 52413u.ToProductId().ToText()));
             // ST-540 carries no ProductId attribute: the extension's fallbacks apply.
             Assert.Equal("F0", ProductId.ST540.GetFormatString());
             Assert.Equal(float.MaxValue, ProductId.ST540.GetUpperRange());

@@ -267,13 +267,11 @@ namespace torsaTix.Model
         ST726 = 53114,
 
         /// <summary>
-        /// Has the same underlying value as ST720 (53101). At run time the two members are one
-        /// value, so ToString, Enum.GetName and attribute lookup through the value may resolve to
-        /// either member's name and attributes.
+        /// 52413, beside ST1710 (52412) and ST1730 (52414); the boot menu groups it with ST720.
         /// </summary>
         [ProductId(UpperRange = 15000.0f, LowerRange = 1.0f, Unit = "uS/cm", FormatString = "F0", DefaultAddress = 0x0E), Text("PID_ST_1720")]
         [FullName("PID_ST_1720_Conductivity")]
-        ST1720 = 53101,
+        ST1720 = 52413,
 
         /// <summary>
         /// 0x0F is address 15. The lower bound of 1.0 NTU sits above zero, as it does for the other
@@ -875,7 +873,6 @@ namespace torsaTix.Model
         PRODUCT_LT635_CR = 900091,
         PTSA10 = 900092,
         PTSA20 = 900093,
-        Pelvorix52413 = 52413,
         PowerPackPro4_S = 900103,
         ProbeCR = 900104,
         ProbePower = 900105,
@@ -1010,6 +1007,7 @@ namespace torsaTix.Model
             public static ProductId LT737_HART2 => ProductId.LT737;
             public static ProductId Pelvorix51007 => ProductId.CR300; // the Pelvorix and SCT names carry their code
             public static ProductId Pelvorix52412 => ProductId.ST1710;
+            public static ProductId Pelvorix52413 => ProductId.ST1720;
             public static ProductId Pelvorix53001 => ProductId.ST710;
             public static ProductId Pelvorix53002 => ProductId.ST711;
             public static ProductId Pelvorix53003 => ProductId.ST712;
