@@ -109,6 +109,20 @@ namespace torsaTix.Tests
             Assert.Equal("{\"stored\":[\"MEAS0001.LOG\"]}", _dialogs.Shown.Last());
         }
 
+        [Fact]
+        public async Task Datalog_FluoresceinProbeInfoBelowItsLimitShowsItsValue()
+        {
+            using var s = TestRig.StandIn("slave=1\n");
+            var r = new byte[64];
+            r[6] = (byte)torsaTix.Model.SubFuncCode.LogRecordType.PROBEINFOFLUOR;
+            Encoding.UTF8.GetBytes("Fluorescein").CopyTo(r, 15);
+            BitConverter.GetBytes(0.3f).CopyTo(r, 35);
+            BitConverter.GetBytes(120f).CopyTo(r, 43);
+            s.SpLogFiles = new List<SpLogFile> { new SpLogFile("MEAS0001.LOG", r) };
+            var master = new torsaTix.Modbus.SP910ModbusRtuMaster((await TestRig.TcpDevice(s)).StreamResource, s.Registers.SlaveAddress, "mac");
+            Assert.StartsWith("120 ", (await master.ReadDatalogRecord(0, 0, false)).ValueString);
+        }
+
         // The system tab the SP page builds; the chosen file's bytes go where the code keeps them.
         static SpUpdateFirmwareViewModel FirmwareTab(DeviceItemViewModel item, DevicePageParameter p, string bin)
         {

@@ -213,9 +213,9 @@ namespace torsaTix.Modbus.SubFuncCode
                         + BitConverter.ToSingle(this.DataBytes, 37).ToString() + ", " 
                         + BitConverter.ToSingle(this.DataBytes, 41).ToString();
                     val = BitConverter.ToSingle(this.DataBytes, 45);//ppb
-                    // Unlike the other cases, the limit is read from inside the method-name bytes
-                    // (offset 27) and multiplied by 1000.
-                    upperLimit = BitConverter.ToSingle(this.DataBytes, 27) * 1000;
+                    // The limit is the float at offset 37, as in the records with the same name
+                    // and factor layout, and is multiplied by 1000.
+                    upperLimit = BitConverter.ToSingle(this.DataBytes, 37) * 1000;
                     record.Voltage = BitConverter.ToSingle(this.DataBytes, 49).ToString("F2") + " V";
                     break;
                 case LogRecordType.PROBEINFOPPM:
